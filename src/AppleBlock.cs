@@ -1,0 +1,6 @@
+/// <summary>
+/// Relies fully on AutoCollectingBlock, so it always has one life.
+/// </summary>
+public class AppleBlock : AutoCollectingBlock
+{
+}

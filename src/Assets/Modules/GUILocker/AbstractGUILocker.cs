@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Assets.modules.GUILocker
+{
+	public class AbstractGUILocker : MonoBehaviour
+	{
+		public AbstractGUILocker()
+		{
+		}
+	}
+}

@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using Object = UnityEngine.Object;
+
+namespace Assets.modules.utils.FileUtilsNS
+{
+	/// <summary>
+	/// Per-path read/write table. Readers may share a path, but a writer needs it free of all
+	/// readers and writers. Take methods never block and return false when refused, so callers
+	/// retry in a loop.
+	/// </summary>
+	public class FileAccessProvider
+	{
+		private readonly object lockObj;
+		private readonly HashSet<string> readingFiles;
+		private readonly HashSet<string> writingFiles;
+
+
+		public FileAccessProvider()
+		{
+			lockObj = new object();
+			readingFiles = new HashSet<string>();
+			writingFiles = new HashSet<string>();
+		}
+
+
+		public bool TakeFileOnReading(string file)
+		{
+			lock (lockObj)
+			{
+				if (!writingFiles.Contains(file))
+				{
+					readingFiles.Add(file);
+					return true;
+				}
+				return false;
+			}
+		}
+
+		public bool TakeFileOnWriting(string file)
+		{
+			lock (lockObj)
+			{
+				if (!writingFiles.Contains(file) && !readingFiles.Contains(file))
+				{
+					writingFiles.Add(file);
+					return true;
+				}
+				return false;
+			}
+		}
+
+		public void GiveFileFromReading(string file)
+		{
+			lock (lockObj)
+			{
+				readingFiles.Remove(file);
+			}
+		}
+
+		public void GiveFileFromWriting(string file)
+		{
+			lock (lockObj)
+			{
+				writingFiles.Remove(file);
+			}
+		}
+
+	}
+}

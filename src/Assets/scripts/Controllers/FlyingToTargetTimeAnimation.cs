@@ -1,0 +1,177 @@
+using System;
+using Assets.Modules.utils.singletone;
+using Assets.Scripts.inGame.grid;
+using Tweeners;
+using UnityEngine;
+using Vexe.Runtime.Extensions;
+
+namespace Assets.scripts.Controllers
+{
+	/// <summary>
+	/// Sets the flight time from how far right the start point sits on the board, using a fixed
+	/// easing curve.
+	/// </summary>
+	public class FlyingToTargetTimeAnimation : AbstractTweenParams
+	{
+		private static FlyingToTargetTimeAnimation _self;
+
+		[Tooltip("Коэффициенты координат, использующиеся для нахождения промежуточной точки")]
+		public Vector3 bezierCPK1 = new Vector3(0.2f, 0.6f, 1f);
+
+		[Tooltip("Коэффициенты координат, использующиеся для нахождения промежуточной точки")]
+		public Vector3 bezierCPK2 = new Vector3(0.7f, 0.2f, 1f);
+
+		[Tooltip("Время полета от левой границы поля")]
+		public float minT = 1f;
+
+		[Tooltip("Время полета от правой границы поля")]
+		public float maxT = 2f;
+
+		[Tooltip("Кривая таймингов")]
+		public AnimationCurve animCurve;
+
+		[Tooltip("Звук полета")]
+		public AudioSource flyingSound;
+
+		private CellPosition leftmostCellPosition;
+
+		private CellPosition rightmostCellPosition;
+
+		private InGameGrid grid;
+
+		private InGameGrid Grid
+		{
+			get
+			{
+				if (this.grid != null)
+				{
+					return this.grid;
+				}
+				this.grid = (InGameGrid)SceneComponentProvider.GetComponent(typeof(InGameGrid));
+				return this.grid;
+			}
+		}
+
+		public float LeftLimit
+		{
+			get
+			{
+				if (this.leftmostCellPosition != null)
+				{
+					return this.leftmostCellPosition.transform.position.x;
+				}
+				if (this.Grid != null)
+				{
+					this.leftmostCellPosition = this.Grid.SomeLeftCellPosition;
+					if (this.leftmostCellPosition != null)
+					{
+						return this.leftmostCellPosition.transform.position.x;
+					}
+				}
+				// With no grid cell available, a fallback limit that depends on screen
+				// orientation.
+				return (Screen.width > Screen.height) ? -3f : -1.2f;
+			}
+		}
+
+		public float RightLimit
+		{
+			get
+			{
+				if (this.rightmostCellPosition != null)
+				{
+					return this.rightmostCellPosition.transform.position.x;
+				}
+				if (this.Grid != null)
+				{
+					this.rightmostCellPosition = this.Grid.SomeRightCellPosition;
+					if (this.rightmostCellPosition != null)
+					{
+						return this.rightmostCellPosition.transform.position.x;
+					}
+				}
+				return (Screen.width > Screen.height) ? 3f : 1.2f;
+			}
+		}
+
+		public Vector3 BezierCPK1 { get; set; }
+
+		public Vector3 BezierCPK2 { get; set; }
+
+		public static FlyingToTargetTimeAnimation GetInstance()
+		{
+			return _self;
+		}
+
+		public float GetFlyingTime(Vector3 sourcePosition)
+		{
+			float leftLimit = this.LeftLimit;
+			float rightLimit = this.RightLimit;
+			// Lerp clamps the fraction, so starts beyond the limits give minT or maxT; e.g. limits
+			// -3 and 3 with x = 0 give 1.5 s for minT 1 and maxT 2.
+			return Mathf.Lerp(this.minT, this.maxT, (sourcePosition.x - leftLimit) / (rightLimit - leftLimit));
+		}
+
+		public float ApplyFlyingAnimation(GameObject targetGameObject, Vector3 sourcePosition, Vector3 destinationPosition, Action callBack)
+		{
+			Vector3 sourcePosition2 = sourcePosition;
+			Vector3 vector = destinationPosition;
+			vector.Set(vector.x, vector.y, sourcePosition.z);
+			Vector3 vector2 = vector - sourcePosition2;
+			Vector3 cp = sourcePosition + new Vector3(vector2.x * this.BezierCPK1.x, vector2.y * this.BezierCPK1.y, sourcePosition.z);
+			Vector3 vector3 = -vector2;
+			Vector3 cp2 = vector + new Vector3(vector3.x * this.BezierCPK2.x, vector3.y * this.BezierCPK2.y, sourcePosition.z);
+			float flyingTime = this.GetFlyingTime(sourcePosition);
+			float result = 0f;
+			if (!sourcePosition.ApproxEqual(vector))
+			{
+				LeanTween.move(targetGameObject, new Vector3[]
+				{
+					sourcePosition,
+					cp2,
+					cp,
+					vector
+				}, flyingTime).setEase(this.animCurve).setOrientToPath(false).setOnComplete(callBack);
+				// Returns zero when no tween ran.
+				result = flyingTime;
+			}
+			else
+			{
+				callBack.Invoke();
+			}
+			return result;
+		}
+
+		public void CustomApply(GameObject targetObject, Vector3 from, Vector3 to, Vector3 customBezierCPK1, Vector3 customBezierCPK2, float flyTime, AnimationCurve flyTimeCurve, Action<object> callBack, object callBackParam)
+		{
+			Vector3 sourcePosition = from;
+			Vector3 vector = to;
+			vector.Set(vector.x, vector.y, from.z);
+			Vector3 vector2 = vector - sourcePosition;
+			Vector3 cp = from + new Vector3(vector2.x * customBezierCPK1.x, vector2.y * customBezierCPK1.y, from.z);
+			Vector3 vector3 = -vector2;
+			Vector3 cp2 = vector + new Vector3(vector3.x * customBezierCPK2.x, vector3.y * customBezierCPK2.y, from.z);
+			if (!from.ApproxEqual(vector))
+			{
+				LeanTween.move(targetObject, new Vector3[]
+				{
+					from,
+					cp2,
+					cp,
+					vector
+				}, flyTime).setEase(flyTimeCurve).setOrientToPath(false).setOnComplete(callBack).setOnCompleteParam(callBackParam);
+			}
+			else
+			{
+				callBack.Invoke(callBackParam);
+			}
+		}
+
+		protected void Awake()
+		{
+			_self = this;
+			this.BezierCPK1 = this.bezierCPK1;
+			this.BezierCPK2 = this.bezierCPK2;
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using Assets.Modules.PopupManager;
+using Assets.Modules.utils;
+using Assets.Modules.utils.singletone;
+using Assets.Scripts.inGame.scenarios;
+using Assets.scripts.inGame;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
+using Assets.scripts.moduleImplementations.GEManagerImpl.userDataModel.modifications;
+using GEM.models;
+using UnityUtils.GameEventModule;
+using UnityUtils.GameEventModule.events;
+
+namespace Assets.scripts.JewelBay.inGame.Scenarios
+{
+    /// <summary>
+    /// Adds nothing to JbStartScenario; it only gives the bonus start its own component type.
+    /// </summary>
+    public class JbStartBonusScenario : JbStartScenario
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Assets.scripts.JewelBay.popups.preExitPopup
+{
+    public class JbPreExitPopup : PreExitPopup
+    {
+    }
+}

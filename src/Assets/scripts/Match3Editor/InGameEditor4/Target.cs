@@ -1,0 +1,228 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Assets.modules.Toast;
+using Assets.Modules.utils;
+using Assets.scripts.inGame;
+using Assets.Scripts.inGame.winCondition.getSomeCell;
+using Assets.Scripts.Utils.MVVMUtils;
+using UnityEngine;
+
+namespace Assets.scripts.Match3Editor.InGameEditor4
+{
+    /// <summary>
+    /// One level goal: its element layouts, the required amount and optional progress ranges.
+    /// </summary>
+    public class Target : MonoBehaviour
+    {
+        [SerializeField] private UIToggle editingToggle;
+        [SerializeField] private UIGrid blocksGrid;
+        [SerializeField] private Transform elementLayoutParent;
+        [SerializeField] private UIInput amountInput;
+        [SerializeField] private TargetProgressView targetProgressView;
+        [SerializeField] private EditorGrid grid;
+
+        public event Action<Target> EditRequest;
+        public event Action<Target> DeleteRequest;
+        public List<ElementLayout> ElementLayouts { get; private set; }
+
+        public bool IsEditing
+        {
+            get { return editingToggle.value; }
+            set { editingToggle.value = value; }
+        }
+
+        public int Amount
+        {
+            // int.Parse throws on empty or non-numeric input.
+            get { return int.Parse(amountInput.value); }
+            set { amountInput.value = value.ToString(); }
+        }
+
+        public float[] MinTargetProgress { get; set; }
+        public float[] MaxTargetProgress { get; set; }
+
+        public void Init(ElementLayout[] elementLayouts)
+        {
+            ElementLayouts = new List<ElementLayout>();
+            foreach (var el in elementLayouts)
+            {
+                AddElement(el);
+            }
+
+            CoroutineRunner.Instance.RunCoroutine(RepositionGrids());
+        }
+
+        public void AddElement(ElementLayout el)
+        {
+            el.transform.parent = elementLayoutParent;
+            el.transform.localPosition = Vector3.zero;
+            el.transform.localScale = Vector3.one;
+            ElementLayouts.Add(el);
+
+            CoroutineRunner.Instance.RunCoroutine(RepositionGrids());
+        }
+
+        /// <summary>
+        /// Sets Amount to the number of board elements matching each goal element, summed over all
+        /// goal elements.
+        /// </summary>
+        public void Recount()
+        {
+            int c = 0;
+
+            foreach (ElementLayout ell in ElementLayouts)
+            {
+                MonoBehavioursModelProvider prov = ell.GetComponent<MonoBehavioursModelProvider>();
+                object mell = prov.GetModel(typeof(BaseModel));
+
+                bool isBear = false;
+                bool isCarpet = false;
+
+                var modelBear = mell as BearCellModel;
+                if (modelBear != null)
+                {
+                    isBear = true;
+                }
+
+                var modelCarpet = mell as CarpetCellModel;
+                if (modelCarpet != null)
+                {
+                    isCarpet = true;
+                }
+
+                var model = mell as CellModel;
+
+                for (int i = 0; i < grid.Width; i++)
+                for (int j = 0; j < grid.Height; j++)
+                {
+                    var layout = grid[i, j];
+                    foreach (ElementLayout el in layout.ElementLayouts)
+                    {
+                        MonoBehavioursModelProvider proveel = el.GetComponent<MonoBehavioursModelProvider>();
+                        if (proveel == null) continue;
+                        // Bear and carpet goals count by model type alone; every bear or
+                        // simple-cell model counts, whatever its view.
+                        if (isBear) //bear
+                        {
+                            object bbear = proveel.GetModel(typeof(BaseModel));
+                            var bear = bbear as BearCellModel;
+                            if (bear != null)
+                            {
+                                c++;
+                            }
+
+                            continue;
+                        }
+
+                        if (isCarpet)
+                        {
+                            object bcarpet = proveel.GetModel(typeof(SimpleCellModel));
+                            var carpet = bcarpet as SimpleCellModel;
+                            if (carpet != null)
+                            {
+                                c++;
+                            }
+
+                            continue;
+                        }
+
+                        if (mell is BlockModel)
+                        {
+                            object bblock = proveel.GetModel(typeof(BlockModel));
+                            var block = bblock as BlockModel;
+                            if (block != null)
+                            {
+                                var model2 = mell as BlockModel;
+                                // Blocks match on the same view or on a TARGET_VIEW_MAP entry in
+                                // either direction. Example: a goal for view A counts a board
+                                // block of view B when the map has B→A or A→B.
+                                if (block.View == model2.View || 
+                                    (WinConditionGetSomeBlock.TARGET_VIEW_MAP.ContainsKey(block.View) && WinConditionGetSomeBlock.TARGET_VIEW_MAP[block.View] == model2.View) ||
+                                    (WinConditionGetSomeBlock.TARGET_VIEW_MAP.ContainsKey(model2.View) && WinConditionGetSomeBlock.TARGET_VIEW_MAP[model2.View] == block.View))
+                                {
+                                    c++;
+                                }
+                            }
+
+                            continue;
+                        }
+
+                        if (model != null)
+                        {
+                            object bcell = proveel.GetModel(typeof(CellModel));
+                            var cell = bcell as CellModel;
+                            if (cell != null)
+                            {
+                                // Cells match only one way: the board cell's view maps to the
+                                // goal's view.
+                                if (cell.View == model.View ||
+                                    (WinConditionGetSomeCell.TARGET_VIEW_MAP.ContainsKey(cell.View) && WinConditionGetSomeCell.TARGET_VIEW_MAP[cell.View] == model.View))
+                                {
+                                    c++;
+                                }
+                            }
+
+                            continue;
+                        }
+
+                        object bel = proveel.GetModel(typeof(BaseModel));
+                        var elbase = bel as BaseModel;
+                        // Any other goal matches only on the same layer with an equal model.
+                        if (el.Layer == ell.Layer && mell.Equals(elbase))
+                        {
+                            c++;
+                        }
+                    }
+                }
+            }
+
+            Amount = c;
+        }
+
+        public void _OnDeleteButtonClick()
+        {     
+            DeleteRequest?.Invoke(this);
+        }
+
+        public void _OnRecountButtonClick()
+        {
+            Recount();
+        }
+        
+        public void _OnTargetProgressButtonClick()
+        {
+            // The handlers are removed on apply and on cancel, so repeated clicks do not stack
+            // subscriptions once the dialog closes.
+            targetProgressView.Applyed += OnTargetProgressViewApplyed;
+            targetProgressView.Canceled += OnTargetProgressViewCanceled;
+            targetProgressView.Init(MinTargetProgress, MaxTargetProgress, Amount);
+        }
+
+        private void OnTargetProgressViewApplyed(float[] minTargets, float[] maxTargets)
+        {
+            targetProgressView.Applyed -= OnTargetProgressViewApplyed;
+            targetProgressView.Canceled -= OnTargetProgressViewCanceled;
+            
+            MinTargetProgress = minTargets;
+            MaxTargetProgress = maxTargets;
+        }
+
+        private void OnTargetProgressViewCanceled()
+        {
+            targetProgressView.Applyed -= OnTargetProgressViewApplyed;
+            targetProgressView.Canceled -= OnTargetProgressViewCanceled;
+        }
+
+        public void OnSelected()
+        {
+            EditRequest?.Invoke(this);
+        }
+
+        private IEnumerator RepositionGrids()
+        {
+            yield return null;
+            blocksGrid.Reposition();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Assets.Scripts.Match3InGameModels.Models.AdaptiveModels
+{
+    [Serializable]
+    public class LevelUnusedMovesAdaptiveRuleModel : MovesAdaptiveRuleModel
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Assets.scripts.Models.UserProfile
+{
+	/// <summary>
+	/// Статус покупки.
+	/// </summary>
+	public enum PurchaseStatus
+	{
+		Success,
+		Fail,
+		Cancel
+	}
+}

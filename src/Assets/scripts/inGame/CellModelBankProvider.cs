@@ -1,0 +1,11 @@
+using System;
+using Tools.ModelBank;
+using UnityEngine;
+using Random = UnityEngine.Random;
+
+namespace Assets.scripts.inGame
+{
+    public class CellModelBankProvider : ModelBankProvider
+    {
+    }
+}

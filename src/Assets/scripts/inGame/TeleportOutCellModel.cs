@@ -1,0 +1,7 @@
+using System;
+
+namespace Assets.scripts.inGame {
+    [Serializable]
+    public class TeleportOutCellModel : CellModel {
+    }
+}

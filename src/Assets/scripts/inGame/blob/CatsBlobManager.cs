@@ -1,0 +1,13 @@
+using UnityEngine;
+using Valdavio.MiniJson;
+using Assets.Scripts.inGame.blob;
+
+namespace Assets.scripts.inGame.blob
+{
+  /// <summary>
+  /// Adds nothing to BlobManager and exists only as a separate component type.
+  /// </summary>
+  public class CatsBlobManager : BlobManager
+  {
+  }
+}

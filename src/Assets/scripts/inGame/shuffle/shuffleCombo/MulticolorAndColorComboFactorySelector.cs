@@ -1,0 +1,11 @@
+using Assets.Scripts.inGame.shuffle.shuffleCombo.comboFactory;
+
+namespace Assets.Scripts.inGame.shuffle.shuffleCombo
+{
+	/// <summary>
+	/// Declares no members of its own; everything comes from ShuffleComboSelectorByView.
+	/// </summary>
+	public class MulticolorAndColorComboFactorySelector : ShuffleComboSelectorByView
+	{
+	}
+}

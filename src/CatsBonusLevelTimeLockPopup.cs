@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class CatsBonusLevelTimeLockPopup : MonoBehaviour
+{
+	void Start ()
+	{
+	}
+
+	void Update ()
+	{
+	
+	}
+}

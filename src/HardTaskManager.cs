@@ -1,0 +1,103 @@
+using System;
+
+public class HardTaskManager
+{
+    /// <summary>
+    /// Pooled jumper that runs an action asynchronously and hands its result to cb when inGThread
+    /// is called. It goes back to the pool in onRemove.
+    /// </summary>
+    private class HardTask : InGThreadReturner.ThreadJumper
+    {
+        private Func<object, object> action;
+        private Action<object> cb;
+        private object hardTaskArg;
+        private IAsyncResult asyncResult = null;
+        static SimplePool pool = new SimplePool(CreateHardTask);
+        private static HardTask CreateHardTask() { return new HardTask(); }
+        public HardTask()
+        {
+        }
+
+        public static HardTask GetJumper(Func<object, object> action, Action<object> cb, object hardTaskArg)
+        {
+            var hardTaskJumper = pool.GetObject() as HardTask;
+            hardTaskJumper.Init(action, cb, hardTaskArg);
+            return hardTaskJumper;
+        }
+
+        public void Init(Func<object, object> action, Action<object> cb, object hardTaskArg)
+        {
+            this.action = action;
+            this.cb = cb;
+            this.hardTaskArg = hardTaskArg;
+        }
+        public void run()
+        {
+            // With no action, cb gets null at once and the task is never registered with
+            // InGThreadReturner.
+            if (this.action == null)
+            {
+                if (this.cb != null)
+                {
+                    this.cb(null);
+                }
+                return;
+            }
+            try
+            {
+                asyncResult = this.action.BeginInvoke(this.hardTaskArg, null, null);
+            }
+            catch (Exception)
+            {
+                // If BeginInvoke throws, the action runs synchronously on the calling thread and
+                // its result is dropped.
+                this.action(this.hardTaskArg);
+            }
+            InGThreadReturner.getInstance().addJumper(this);
+        } 
+        public bool isDone()
+        {
+            // Null until BeginInvoke has succeeded, so the task never counts as done before that.
+            if (asyncResult == null)
+            {
+                return false;
+            }
+            return asyncResult.IsCompleted;
+        }
+
+        public bool canBeRemoved()
+        {
+            return this.isDone();
+        }
+
+        public void inGThread()
+        {
+            if (this.cb != null)
+            {
+                this.cb(action.EndInvoke(asyncResult));
+            }
+        }
+        /// <summary>
+        /// Clears every reference so a pooled instance keeps no closure or argument alive.
+        /// Releasing to the pool must come last, because the instance can be handed out and
+        /// re-initialised.
+        /// </summary>
+        public void onRemove()
+        {
+            this.action = null;
+            this.cb = null;
+            this.hardTaskArg = null;
+            asyncResult = null;
+            pool.ReleaseObject(this);
+        }
+    }
+    public HardTaskManager()
+    {
+    }
+    public static void runHardTask(Func<object, object> action, Action<object> cb, object hardTaskArg)
+    {
+        HardTask hardTask = HardTask.GetJumper(action, cb, hardTaskArg);
+        hardTask.run();
+    }
+
+}

@@ -1,0 +1,48 @@
+using Assets.scripts.inGame;
+using Assets.Scripts.JewelBay.Level.Control;
+using System.Collections.Generic;
+
+namespace InGame
+{
+    /// <summary>
+    /// Errors make a level invalid; warnings are only reported.
+    /// </summary>
+    public static class InGameModelValidator
+    {
+        public static bool ValidateModel(InGameModel model, out List<string> errors, out List<string> warnings)
+        {
+            var result = true;
+
+            errors = new List<string>();
+            warnings = new List<string>();
+
+            if (string.IsNullOrEmpty(model.Name))
+            {
+                result = false;
+                errors.Add($"Level name is null or empty: {model.Name}");
+            }
+
+            // Width must be 1 to 55 and height 1 to 45.
+            if (model.GridWidth < 1
+                || model.GridWidth > 55)
+            {
+                result = false;
+                errors.Add($"Bad grid width: {model.GridWidth}, min: {1} max: {55}");
+            }
+
+            if (model.GridHeight < 1
+                || model.GridHeight > 45)
+            {
+                result = false;
+                errors.Add($"Bad grid height: {model.GridHeight}, min: {1} max: {45}");
+            }
+
+            if (model.DifficultLevel < 1 || model.DifficultLevel > 10)
+            {
+                warnings.Add($"Difficult level is out of range: {model.DifficultLevel}, min: {1} max: {10}");
+            }
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Language.Lua
+{
+	/// <summary>
+	/// How operators of equal precedence group.
+	/// </summary>
+	public enum Associativity
+	{
+		NonAssociative,
+		LeftAssociative,
+		RightAssociative
+	};
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class LodsObject
+{
+	[SerializeField] public GameObject LowLOD;
+	[SerializeField] public GameObject HighLOD;
+}

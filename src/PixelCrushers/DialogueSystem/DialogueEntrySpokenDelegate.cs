@@ -1,0 +1,7 @@
+namespace PixelCrushers.DialogueSystem
+{
+    /// <summary>
+    /// Called when a dialogue entry is spoken.
+    /// </summary>
+    public delegate void DialogueEntrySpokenDelegate(Subtitle subtitle);
+}

@@ -1,0 +1,6 @@
+namespace PixelCrushers.DialogueSystem {
+    /// <summary>
+    /// Returns text to store with the save.
+    /// </summary>
+    public delegate string GetCustomSaveDataDelegate();
+}

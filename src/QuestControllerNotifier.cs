@@ -1,0 +1,10 @@
+using Assets.Modules.utils.singletone;
+using UnityEngine;
+
+/// <summary>
+/// Notification hook with no effect yet.
+/// </summary>
+public class QuestControllerNotifier : MonoBehaviour {
+    public void NotifiControllerOnChange() {
+    }
+}

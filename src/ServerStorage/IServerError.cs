@@ -1,0 +1,10 @@
+namespace ServerStorage
+{
+	/// <summary>
+	/// Error from server storage; Msg holds the text.
+	/// </summary>
+	public interface IServerError
+	{
+		string Msg { get; }
+	}
+}

@@ -1,0 +1,56 @@
+using UnityEngine;
+
+public class TeleportOutCell : Cell
+{
+    [System.NonSerialized]
+    public int portedBlockCount;
+
+    /// <summary>
+    /// The block jumps to transformToAppear, then tweens to this cell over the given time. onPort
+    /// runs after the tween, and the count rises at once.
+    /// </summary>
+    public void TeleportReceive(Block block, float time, System.Action<Block> onPort)
+    {
+        ++portedBlockCount;
+        block.transform.position = transformToAppear.position;
+        LeanTween.move(block.gameObject, transform, time).setOnComplete(()=>
+        {
+            if (onPort != null)
+            {
+                onPort(block);
+            }
+        });
+    }
+
+    public Transform transformToAppear;
+
+    /// <summary>
+    /// Rotates the view so that down in its art matches the cell's gravity direction.
+    /// </summary>
+    public void RotateByGravity()
+    {
+        switch (cellPosition.gravityDir)
+        {
+            case Gravity.Down:
+                view.transform.localEulerAngles = Vector3.zero;
+                break;
+            case Gravity.Left:
+                view.transform.localEulerAngles = new Vector3(0f, 0f, -90f);
+                break;
+            case Gravity.Right:
+                view.transform.localEulerAngles = new Vector3(0f, 0f, 90f);
+                break;
+            case Gravity.Up:
+                view.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Resets the teleport count. Nothing here calls it.
+    /// </summary>
+    public void Flush()
+    {
+        portedBlockCount = 0;
+    }
+}

@@ -1,0 +1,57 @@
+namespace UnityUtils.GameEventModule
+{
+    using System;
+    using Assets.modules.utils.pref;
+    using Assets.Modules.utils.singletone;
+    using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
+    using Assets.scripts.Controllers.UserProfileControllers;
+    using Assets.Modules.utils.bundle;
+    using Assets.scripts.userDataManagers;
+
+    /// <summary>
+    /// Class that adds additional level info to analytics.
+    /// </summary>
+    public class EventAnalyticsLevelAdder : IGameEventProcessor
+    {
+        /// <summary>
+        /// Looked up again on every access; the cast with "as" yields null, and the call then
+        /// throws, if the provider returns something else.
+        /// </summary>
+        private static AbstractGEUserDataManager UDManager
+        {
+            get
+            {
+                return (ComponentProvider.GetProviderComponent(typeof(AbstractGEManager)) as AbstractGEManager).getUserDataManager();
+            }
+        }
+
+        /// <summary>
+        /// Processes the event.
+        /// </summary>
+        /// <param name="eventId">The event id.</param>
+        /// <param name="eventArgs">The event arguments.</param>
+        public void ProcessEvent(string eventId, GameEventsArgs eventArgs)
+        {
+            // Skips the event until user data has loaded, so no stale or default level count is
+            // reported.
+            if (UDManager == null || !UDManager.IsLoaded)
+            {
+                return;
+            }
+
+            try
+            {
+                this.StoreCompletedLevelsCount(eventArgs);
+            }
+            catch (Exception e)
+            {
+                DebugConsole.Log(e);
+            }
+        }
+
+        private void StoreCompletedLevelsCount(GameEventsArgs eventArgs)
+        {
+            eventArgs.SetArg("CompletedLevels", UDManager.GetUserLevel());
+        }
+    }
+}

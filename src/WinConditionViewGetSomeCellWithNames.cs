@@ -1,0 +1,44 @@
+using System;
+using Assets.Scripts.inGame.winCondition.getSomeCell;
+
+/// <summary>
+/// Same plural-form choice as for blocks, here for cells.
+/// </summary>
+public class WinConditionViewGetSomeCellWithNames : WinConditionViewGetSomeCell
+{
+    public override void SetWinCondition(WinCondition wc)
+    {
+        base.SetWinCondition(wc);
+        WinConditionGetSomeCell winCondition = wc as WinConditionGetSomeCell;
+
+        int targetBlockCount = winCondition.targetCellCount;
+        string unlockBlockCountTemplate = Localization.Get("wc_collect_template");
+
+        string blockName = Localization.Get(winCondition.TargetCells[0].View);
+
+        var arrBlockName = blockName.Split(';');
+
+        // Needs at least three ';'-separated forms; 1, 21 and 31 give the first form, 2 to 4 the
+        // second, 11 to 14 and 5 upward the third.
+        if (arrBlockName.Length > 2)
+        {
+            int s1 = targetBlockCount % 10;
+            int s2 = targetBlockCount / 10;
+
+            if (s1 == 1 && s2 != 1)
+            {
+                blockName = arrBlockName[0];
+            }
+            else if (s1 < 5 && s2 != 1)
+            {
+                blockName = arrBlockName[1];
+            }
+            else
+            {
+                blockName = arrBlockName[2];
+            }
+        }
+
+        countLabel.text = string.Format(unlockBlockCountTemplate, Convert.ToString(targetBlockCount), blockName);
+    }
+}
