@@ -1,12 +1,7 @@
 using System;
-using DanielLochner.Assets.SimpleScrollSnap;
-using DG.Tweening;
 using Facebook.Unity;
-using IJunior.TypedScenes;
-using Assets.build.msc;
 using UnityEngine;
 using BillingModule;
-using Assets.Modules.Network;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.Reflection;
 using Assets.modules.utils.Json;
-using Assets.modules.utils.Attributes;
 using GEM;
 using Assets.Modules.utils.singletone;
 

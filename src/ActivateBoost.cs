@@ -1,5 +1,4 @@
 using Assets.Modules.utils.singletone;
-using Assets.scripts.moduleImplementations.GEManagerImpl.geCostManager;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using GEM;

@@ -4,7 +4,6 @@ using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.Models.UserProfile;
-using Assets.scripts.popups;
 using UnityEngine;
 
 /// <summary>

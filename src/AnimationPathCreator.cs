@@ -1,4 +1,3 @@
-using PathologicalGames;
 using System.Collections.Generic;
 using UnityEngine;
 

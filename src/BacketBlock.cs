@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Modules.utils;
-using Assets.modules.utils.singletone;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.gridElement.blocks.view;
-using Assets.Scripts.Utils.attributes;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.JewelBay.Helpers;
 using Assets.Scripts.inGame.gridElement.blocks.behaviour;
 using Assets.Scripts.inGame.grid;
-using Assets.Scripts.Utils.Extensions;
 using Assets.Scripts.Utils.MVVMUtils;
-using Assets.Scripts.Utils.SaveSystem;
 using Assets.modules.Match3InGameModels.Providers.GridElements.blocks;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 
-using Assets.Scripts.inGame.gridElement.blocks.logic.cellLogic;
 using Assets.scripts.inGame.gridElement.blocks;
-using Assets.scripts.inGame.logic.data.blockData;
 
 using UnityEngine;
 

@@ -1,39 +1,14 @@
 using System;
 using System.Collections.Generic;
-using Assets.modules.utils.main;
-using Assets.scripts.utils.managers;
 using UnityEngine;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using ECS;
-using GameEngine;
 using Sales;
 using ResourceModel = Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models.ResourceModel;
 using UnityEngine.Assertions;
-using Assets.Scripts.Utils.PathFinding;
-using Assets.Scripts.Utils.ECS;
 using Assets.scripts.moduleImplementations.GEManagerImpl;
-using Assets.Scripts.Models;
-using Assets.Scripts.Models.GladiatorNeeds;
-using Assets.Scripts.Utils.GladiatorsSpawn;
-using Assets.Scripts.Utils.Massive;
-using Assets.Scripts.Models.Quests;
-using Assets.Modules.KoreaBuild;
-using Assets.Modules.Core.Components.Upgrades;
 using Assets.Modules.utils.singletone;
 using UnityEngine.SceneManagement;
 using Assets.Scripts.Utils;
-using GseControllers;
-using TrainingGround;
-using Assets.scripts.aspects.under_bonfire;
-using Assets.Scripts.UI;
-using Assets.Scripts.Models.Feast;
-using Assets.Scripts.Models.SubscriptionCore;
-using Assets.Scripts.Models.Shop;
-using Assets.Modules.Core.Components.Upgrades.Models;
-using Assets.Scripts.Models.NewGladiatorSystem;
-using Assets.Scripts.Models.Buildings;
-using Assets.scripts.aspects.CityPointController;
-using Assets.Scripts.Utils.ECS.ECSUtils;
 
 
 /// <summary>

@@ -5,20 +5,10 @@ using System.Reflection;
 using UnityEngine;
 using System.Linq;
 using Assets;
-using Assets.modules.intefaces;
 using Assets.modules.utils;
-using Assets.Modules.GE.Interfaces;
-using Assets.Modules.GE.Objects;
 using Assets.Modules.utils;
-using Assets.Modules.Utils;
 using Assets.Scripts;
-using Assets.Scripts.FacebookStates;
-using Assets.Scripts.geManager.Interfaces;
-using Assets.Scripts.geManager.models;
-using Assets.Scripts.geUserDataManager;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using Assets.UserDataManager;
-using Assets.UserDataManager.AcheevmentsTesting;
 using UserDataSync;
 
 /// <summary>

@@ -1,11 +1,3 @@
-using Assets.Scripts.inGame.boosts.shuffleController;
-using Assets.Scripts.Scripts.InGame;
-using Assets.scripts.inGame.BlockExplosion;
-using Assets.scripts.inGame.blockGenerators;
-using Assets.scripts.inGame.blockGenerators.rules;
-using Assets.scripts.inGame.InGameEventActions;
-using Assets.scripts.IoC;
-using Assets.scripts.ui.blocks;
 using UnityEngine;
 
 /// <summary>

@@ -1,10 +1,7 @@
 using Assets.Modules.PopupManager;
-using Assets.Modules.Reward.API;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.Controllers.AnimationControllers;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using Assets.scripts.UI;
 using GEM;
 using Assets.scripts.Models.UserProfile;
 using PixelCrushers.DialogueSystem;

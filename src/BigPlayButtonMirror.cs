@@ -1,5 +1,4 @@
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.Common.Model.LevelProgressController;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Assets.modules.Sounds;
-using Assets.modules.Stores.Store;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.inGame.blob;

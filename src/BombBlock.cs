@@ -2,21 +2,14 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Assets.scripts.inGame;
-using Assets.modules.utils.singletone;
 using Assets.scripts.inGame.grid;
 using Assets.scripts.inGame.blockChain;
 using Damaging;
 using UnityEngine.Audio;
 using Assets.modules.Sounds;
-using UG;
-using Assets.Scripts.inGame.blockEffect;
 using System;
 using Assets.Modules.utils;
-using Assets.Scripts.Generators;
-using Assets.Modules.diContainerGlobal.globalServiceController;
 using Assets.Scripts.inGame.InGameCycleController;
-using Assets.Scripts.GlobalEventService;
-using Assets.Scripts.GlobalEventService.Models;
 using Assets.Scripts.inGame.shuffle.shuffleCombo;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Assets.Modules.animations;
 using Assets.modules.Sounds;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
@@ -7,8 +6,6 @@ using Assets.scripts.inGame;
 using Assets.scripts.inGame.boosts;
 using Assets.scripts.inGame.gridElement.blocks.behaviour;
 using Assets.scripts.inGame.gridElement.blocks.view;
-using Assets.scripts.inGame.gridElement.blocks.view.effects;
-using Assets.scripts.inGame.protocols;
 using UnityEngine;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using Assets.scripts.inGame.blockChain;
 using Assets.scripts.inGame.boosts;
 using Assets.scripts.inGame.gridElement.blocks;
-using Assets.scripts.inGame.gridElement.cell;
-using Assets.Scripts.inGame.gridElement.cell.cellModel;
 using System;
 using UnityEngine;
 

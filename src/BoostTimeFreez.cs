@@ -1,4 +1,3 @@
-using Assets.scripts.inGame.InGameResources;
 
 /// <summary>
 /// Acts on the time resource of the current level.

@@ -1,6 +1,5 @@
 using Assets.scripts.Match3Editor.InGameEditor4;
 using Assets.scripts.inGame.AdaptiveGameplay;
-using Assets.scripts.Match3Editor.G00;
 using Assets.scripts.inGame;
 using Assets.Modules.utils.singletone;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Assets.Scripts.inGame.scenarios.BotScenarios;
 using System;
-using Assets.scripts.analytics.events;
 
 /// <summary>
 /// On a loss, the bot may grant extra moves or time instead of losing, with the player's

@@ -2,7 +2,6 @@ using Assets.Modules.utils.singletone;
 using Assets.Modules.PopupManager;
 using UnityEngine;
 using Assets.scripts.Match3Editor.InGameEditor4;
-using Assets.game.lobby;
 using Assets.scripts.Match3Editor.Popup;
 
 /// <summary>

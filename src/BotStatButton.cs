@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Assets.scripts.lobby.lvlSelector;
-using Assets.Scripts.Match3Editor.InGameEditor4;
 using System.IO;
 using Assets.scripts.inGame;
-using Assets.Scripts.GaPlayer;
 
 /// <summary>
 /// Builds an HTML report from the saved BotRunningState and opens it in the default browser.

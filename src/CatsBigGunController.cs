@@ -2,7 +2,6 @@ using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.scripts.moduleImplementations.GEManagerImpl;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
-using Valdavio.MiniJson;
 using UnityEngine;
 
 public class CatsBigGunController : BigGunController

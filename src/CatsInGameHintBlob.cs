@@ -12,11 +12,8 @@ using Assets.Scripts.Utils;
 using Assets.scripts.inGame.shuffle;
 using Assets.Modules.utils;
 using Assets.Modules.utils.DeviceStatus;
-using Assets.Modules.AnimationModule.Tweening.Data;
-using Assets.scripts.Utils.analytics;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame.grid;
-using Assets.scripts.inGame.Manager;
 
 
 /// <summary>

@@ -1,10 +1,6 @@
-using Assets.Scripts.JewelBay.Components;
 using Assets.scripts.JewelBay.Components;
 using Assets.scripts.JewelBay.lobby.Controls.Buttons;
-using Assets.scripts.lobby.level.ShowAreaColorChallenge;
-using Assets.scripts.lobby.mainMenu;
 using Assets.scripts.lobby.popups.winConditionsViewFactory;
-using Assets.scripts.utils.analytics;
 using UnityEngine;
 using Assets.Modules.PopupManager;
 

@@ -1,9 +1,7 @@
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.JewelBay.core.models.api;
 using Assets.scripts.JewelBay.lobby.Map;
 using Assets.scripts.Models;
-using LayoutUI;
 using PixelCrushers.DialogueSystem;
 using PixelCrushers.DialogueSystem.NGUI;
 using System;

@@ -1,16 +1,13 @@
 using Assets.Scripts.lobby.popups;
-using CommunityResourceManager;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
-using Assets.build.msc;
 using GEM;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using Assets.scripts.Communication;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
-using NGUI;
 using UnityEngine;
 
 /// <summary>

@@ -9,13 +9,10 @@ using Assets.scripts.controllers;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.blockChain;
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.scripts.inGame.utils;
 using System.Linq;
 using Assets.modules.Sounds;
 using Assets.Modules.utils.DeviceStatus;
 using Assets.Scripts.Utils.MVVMUtils;
-using UI.Windows.GameOrientedWindows;
-using UI.Windows.GameWindows;
 using Random = UnityEngine.Random;
 
 public class CatsPreWinExploder : PreWinElementsExploder

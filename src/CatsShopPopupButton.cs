@@ -3,7 +3,6 @@ using Assets.scripts.JewelBay.lobby.Controls.Buttons;
 using Assets.Modules.utils.singletone;
 using Assets.Modules.PopupManager;
 using System.Collections.Generic;
-using Assets.scripts.analytics.analyticsReports2;
 
 public class CatsShopPopupButton : PopupButton
 {

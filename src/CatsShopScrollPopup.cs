@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.Controllers.UserProfileControllers;
-using Assets.scripts.SessionModule;
 using BillingModule;
 using UnityEngine;
 

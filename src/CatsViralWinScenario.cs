@@ -3,18 +3,11 @@ using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.scenarios;
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.scripts.inGame.views;
 using Assets.scripts.lobby;
 using Assets.scripts.lobby.popups;
 using Assets.scripts.lobby.popups.winConditionsViewFactory;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
-using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager.utils;
-using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager.view;
-using Assets.scripts.moduleImplementations.modelManagerImpl.models;
-using Assets.scripts.Prefab_scripts.lobbyMap_scripts;
-using Assets.scripts.View;
 using PixelCrushers.DialogueSystem;
-using Security;
 using UnityEngine;
 
 public class CatsViralWinScenario : ViralWinScenario

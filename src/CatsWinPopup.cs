@@ -2,23 +2,17 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.actions;
-using Assets.scripts.Common.GameEvents;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.JewelBay;
 using Assets.scripts.JewelBay.lobby;
 using Assets.scripts.JewelBay.lobby.Map;
 using Assets.scripts.lobby.popups;
-using Assets.scripts.SettingsManager;
-using Assets.scripts.View;
 using Facebook.Unity;
-using GameAnalyticsSDK;
 using GEM;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityUtils.GameEventModule;
-using Vectrosity;
 using LobbyTopPanelController = Assets.scripts.JewelBay.lobby.Map.LobbyTopPanelController;
 
 /// <summary>

@@ -5,7 +5,6 @@ using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
 using Assets.Scripts.Lobby;
-using ChestPopups;
 using UnityEngine;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using GEM;

@@ -1,7 +1,5 @@
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.Common.Model.LevelMetaCollection.Models;
 using Assets.scripts.lobby.popups;
-using Assets.scripts.lobby.utils.jsonPreferences;
 using PixelCrushers.DialogueSystem;
 using System;
 using UnityEngine;

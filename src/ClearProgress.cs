@@ -1,4 +1,3 @@
-using Modules.GameSituation;
 using PixelCrushers.DialogueSystem;
 using SQLite;
 using System;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Assets.Modules.utils.singletone;
 using UnityEngine;
 using UnityUtils.GameEventModule;
-using static CommonEventParts;
+using CommonEventParts;
 
 
 public class ClickEventSender : MonoBehaviour

@@ -1,13 +1,11 @@
 using System;
 using Assets.Modules.utils.singletone;
 using Assets.Modules.PopupManager;
-using Assets.modules.utils.pref;
 using Assets.modules.utils.timer;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Assets.scripts.userDataManagers;
 using Assets.Scripts;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 

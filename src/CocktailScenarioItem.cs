@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
 using PixelCrushers.DialogueSystem;
-using Rewards;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;

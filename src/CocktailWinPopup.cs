@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Common;
 using Assets.Modules.utils.singletone;
 using UnityEngine;
 

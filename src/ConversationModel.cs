@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Assets.modules.utils.Json;
 using PixelCrushers.DialogueSystem;
-using DialogueExtensions;
 
 
 /// <summary>

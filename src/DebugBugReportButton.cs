@@ -1,7 +1,4 @@
 using System;
-using SimpleMVC.Interfaces;
-using SocialModule;
-using Assets.modules.Common;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

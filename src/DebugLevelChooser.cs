@@ -1,7 +1,6 @@
 using System.Collections;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
-using Assets.modules.GEM;
 using Assets.scripts.JewelBay.popups.LevelTargets;
 using UnityEngine;
 

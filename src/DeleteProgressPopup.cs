@@ -1,9 +1,6 @@
 using Assets.Modules.utils.singletone;
 using Assets.modules.ServerApi;
-using Assets.modules.utils.singletone;
-using Assets.Scripts.Components.Popups;
 using Assets.Modules.PopupManager;
-using Assets.scripts.social;
 
 /// <summary>
 /// First step of deleting progress; Yes opens the final confirmation popup and No only closes this

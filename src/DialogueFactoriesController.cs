@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.Scripts.Lobby;
-using GameModes.QuestMode.Dialogue.Factories;
 using PixelCrushers.DialogueSystem;
 using UniversalAnalytics;
 using UnityEngine;
 using UnityUtils.GameEventModule;
-using UnityUtils.GameEventModule.Args;
 using UnityEngine.SceneManagement;
 using FocusGroups;
 

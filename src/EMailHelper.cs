@@ -1,9 +1,7 @@
 using UnityEngine;
 using Facebook.Unity;
 using System.IO;
-using SimpleMVC.Interfaces;
 using System;
-using Assets.modules.Common;
 
 
 public class EMailHelper {

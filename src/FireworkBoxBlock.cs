@@ -7,8 +7,6 @@ using UnityEngine;
 using Assets.Scripts.inGame.gridElement.blocks.view;
 using Assets.scripts.inGame;
 using System.Collections.Generic;
-using Assets.Modules.HintsSystem;
-using Match3.Providers.GridElements.Cells;
 
 /// <summary>
 /// Box that, when destroyed normally, releases helpersNumber helper pieces from its own position.

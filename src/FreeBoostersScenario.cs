@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.GUI;
 using Assets.scripts.lobby.popups;
 using UnityEngine;
 

@@ -1,14 +1,9 @@
 using System.Collections.Generic;
 
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
-using Assets.Scripts.GEManagerImpl.geModelManager.models.providers;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.blockGenerator;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models.toUserDataConverters;
-using Assets.scripts.notifications.pushNotif;
-using Assets.scripts.OSADISPLATFORM.melrezoCore;  
-using Assets.scripts.OSADISPLATFORM.melrezoCore.rateApp;
 using Assets.Modules.utils.FileUtils;
 using Controllers;
 using DeepLinks;

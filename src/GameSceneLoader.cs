@@ -1,9 +1,7 @@
 using Assets.modules.BillingModule_git;
-using Assets.modules.commongames_git.CommonGames.GEngine;
 using Assets.modules.utils;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.Controllers.LvlModelControllers;
 using GEM;
 using SceneLoader;
 using UnityEngine;

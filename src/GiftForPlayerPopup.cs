@@ -5,7 +5,6 @@ using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.modules.utils;
 using Assets.scripts.Controllers.UserProfileControllers;
-using Assets.scripts.LogicEvaluators.BilingModule;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using BillingModule;
 using UnityEngine;

@@ -2,8 +2,6 @@ using Assets.scripts.inGame;
 using Assets.Scripts.inGame.grid;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame;
-using Assets.scripts.Modules.snapshotBuilder;
-using Assets.Scripts.Modules.snapshotBuilder.builders;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.grid;
-using Assets.modules.PuzzleEditor;
 using Assets.scripts.inGame;
 using System.Collections;
 using UnityEngine;

@@ -2,13 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Assets.Modules.FX;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
-using Assets.Scripts.Lobby.GE;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using Assets.Scripts.UI;
 using Assets.modules.Sounds;
 
 using PixelCrushers.DialogueSystem;

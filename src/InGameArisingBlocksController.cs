@@ -1,7 +1,6 @@
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.Scripts.JewelBay.Level.Control;
 using Assets.Scripts.Utils.MVVMUtils;
 using System;
 using System.Collections;

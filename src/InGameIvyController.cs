@@ -8,7 +8,6 @@ using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.JewelBay.Helpers;
 using Assets.Scripts.inGame.gridElement.blocks.behaviour;
-using Assets.Scripts.JewelBay.Level.Control;
 using Assets.Scripts.Utils.MVVMUtils;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using GEM;
-using GEM.config;
 using ServerStorage;
 using UnityEngine;
-using GEM.exceptions;
 
 public class InGameModel_Server_StorageDriver : AbstractModelProviderStorageDriver
 {

@@ -4,7 +4,6 @@ using Assets.scripts.inGame;
 using System;
 using UnityEngine;
 using GEM;
-using GEM.exceptions;
 
 /// <summary>
 /// Reads and writes a level selector with its embedded in-game data and lobby data as JSON strings.

@@ -1,6 +1,5 @@
 using System;
 using Assets.modules.utils.Json;
-using Assets.modules.utils.FileLogNamespace;
 
 public static class JsonParsableUtility
 	{

@@ -2,15 +2,9 @@ using System.Collections.Generic;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
-using Assets.Modules.utils.uniqScriptsExecution;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
-using Assets.Scripts.UI.inGame;
-using Assets.Scripts.UI.widgets;
 using LevelCloning;
 using UnityEngine;
-using Assets.Scripts.Services.DLL;
-using Assets.scripts.utils;
-using Assets.scripts.lib.secure;
 
 /// <summary>
 /// Base popup with a level selector; exposes what was picked and closes itself on OK.

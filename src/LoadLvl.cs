@@ -2,7 +2,6 @@ using UnityEngine;
 using PixelCrushers.DialogueSystem;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using Assets.Modules.utils.singletone;
-using Assets.Modules.GEManager;
 
 public class LoadLvl : MonoBehaviour {
 

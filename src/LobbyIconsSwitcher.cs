@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Modules.GEManager;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using UnityEngine;

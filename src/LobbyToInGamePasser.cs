@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.scripts.Controllers.UserProfileControllers;
-using Assets.Scripts.Controllers.ModelControllers;
 using Assets.Scripts.Lobby;
-using Assets.Scripts.Models.Experiment;
-using Common.Ut;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityUtils.GameEventModule;

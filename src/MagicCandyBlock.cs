@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Modules.moduleEvents;
 using Assets.Scripts.inGame.grid;
 using Assets.Scripts.inGame.shuffle.shuffleCombo;
 using Assets.scripts.inGame;

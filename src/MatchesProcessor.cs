@@ -3,7 +3,6 @@ using Assets.Scripts.inGame.grid;
 using Assets.scripts.inGame.blockChain;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts.inGame.GridIndicators;
 
 /// <summary>
 /// Checks the grid again for matches, at most once per time delay and frame delay, and only after

@@ -2,7 +2,6 @@ using Assets.modules.Match3InGameModels.Providers.GridElements.blocks;
 using Assets.Modules.utils.singletone;
 using System.Collections.Generic;
 using UnityEngine;
-using Assets.Scripts.inGame.gridElement.cells.view;
 using Assets.Scripts.inGame.gridElement.blocks.behaviour;
 using Assets.scripts.inGame.blockChain;
 using Assets.scripts.inGame.InGameCycleController;

@@ -1,8 +1,6 @@
 using Assets.scripts.inGame.gridElement.blocks.behaviour;
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.Scripts.Service.FormulaService;
-using Assets.ScriptsAds.Helpers;
 using Assets.scripts.inGame.gridElement.blocks.view;
 
 public class MovesChangeBlockView : BlockView {

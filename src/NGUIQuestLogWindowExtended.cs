@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
-using Assets.Scripts.Lobby.AbstractFieldElement;
-using Assets.Scripts.Lobby.IsoField;
 using Lobby;
 using PixelCrushers.DialogueSystem;
 using PixelCrushers.DialogueSystem.NGUI;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SocialClientModule;
-using Scripts.locale;
 using Assets.scripts.JewelBay.Components;
 using Assets.Modules.utils.singletone;
 

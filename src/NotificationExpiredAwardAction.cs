@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections;
 using Assets.Modules.utils.singletone;
 using PixelCrushers.DialogueSystem;
-using Assets.Scripts.Dialogs.Factories;
 using SceneLoader;
 using GameSettingsModule;
 

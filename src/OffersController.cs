@@ -4,7 +4,6 @@ using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
 using Assets.scripts.Controllers.UserProfileControllers;
-using Assets.scripts.JewelBay.Controllers.PopupOpenController;
 using System;
 using UnityEngine;
 

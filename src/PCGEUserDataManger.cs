@@ -5,8 +5,6 @@ using Assets.Modules.utils;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using Sales;
-using Server.serverWorkers;
-using LocalNotifications;
 
 public class PCGEUserDataManger : QUAVATRAUserDataManger
 {

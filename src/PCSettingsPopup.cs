@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Modules.PopupManager;
 using UnityEngine;
 using Assets.Modules.utils.singletone;
-using SocialContoller;
 
 /// <summary>
 /// tabs and tabsButtons are matched by index, so both lists must be in the same order.

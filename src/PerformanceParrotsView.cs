@@ -1,4 +1,3 @@
-using Serializator;
 using UnityEngine;
 using AssetBundles;
 using Assets.Modules.utils;

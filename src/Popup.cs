@@ -1,9 +1,7 @@
 using System;
 using Assets.Modules.utils.singletone;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityUtils.GameEventModule;
-using Popups.Otherpopups.Data.Providers;
 using Assets.Modules.PopupManager;
 using UniversalAnalytics;
 

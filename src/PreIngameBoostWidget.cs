@@ -7,7 +7,6 @@ using Assets.scripts.inGame;
 using GEM;
 using ComponentProvider = Assets.Modules.utils.singletone.ComponentProvider;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
-using Assets.scripts.undo.commands;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 
 /// <summary>

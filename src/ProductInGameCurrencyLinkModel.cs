@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.modules.utils.Attributes;
 
 /// <summary>
 /// Same shape as ProductModificationLinkModel, but read from each ingame_price_modification entry.

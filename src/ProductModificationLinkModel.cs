@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.modules.utils.Attributes;
 
 public class ProductModificationLinkModel : GEModel {
     public ProductModificationLinkModel(int id, string name)

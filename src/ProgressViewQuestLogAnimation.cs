@@ -2,7 +2,6 @@ using Assets.Modules.utils.singletone;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Assets.modules.Sounds;
-using UnityCore.DataModel;
 
 public class ProgressViewQuestLogAnimation : QuestLogAnimation
 {

@@ -6,8 +6,6 @@ using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes;
 using Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes.Impls;
 using GEM;
-using GEM.config;
-using GEM.exceptions;
 using UnityEngine;
 
 /// <summary>

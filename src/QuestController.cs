@@ -2,23 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Assets.Scripts.MessageModule;
-using Assets.scripts.moduleImplementations.AbstractImplementations;
 
 using Assets.Scripts.Lobby;
 
-using Assets.Modules.gameminigame.models.bundles;
 using PixelCrushers.DialogueSystem;
-using PixelCrushers.DialogueSystem.Articy;
-using DevionGames.UIWidgets;
 
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.Lobby.Lobby_HeroSkins.EquippedSkinItem;
 using UnityEngine;
 using UnityUtils.GameEventModule;
 
 using GEM;
-using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.templates;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using QUAVATRAUserDataManger = Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager.QUAVATRAUserDataManger;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Modules.utils.singletone;
 using PixelCrushers.DialogueSystem;
-using UnityCore.DataModel;
 using UnityEngine;
 
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DialogueExtensions;
 using PixelCrushers;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Assets.scripts.gameModules.gameSettings;
 using PixelCrushers.DialogueSystem;
 using System;
 using UnityEngine;
-using UnityUtils.GameEventModule.Args;
 using Assets.Scripts.Lobby;
 using UnityEngine.SceneManagement;
 

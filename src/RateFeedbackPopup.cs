@@ -1,9 +1,7 @@
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
-using UG.models;
 using UnityEngine;
 using UnityUtils.GameEventModule;
-using UnityUtils.InputModule;
 
 public class RateFeedbackPopup : BaseNGUIPopup
 {

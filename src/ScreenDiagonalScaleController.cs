@@ -1,10 +1,5 @@
-using Scripts.Utils.Dispatcher;
 using UnityEngine;
-using SS.Config.Interfaces;
-using Assets.Modules.utils.TimeSynchronisation;
-using Assets.Scripts.Helpers;
 using Assets.Modules.utils.DeviceStatus;
-using Store;
 
 /// <summary>
 /// Picks one of two inspector scales once in Awake, from the device aspect ratio at startup; later

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
-using Scripts.Utils.Dispatcher;
 using UnityEngine;
-using Scripts.Utils.Dispatcher;
-using SS.Config.Interfaces;
 using System.Collections.Generic;
 using Assets.Modules.utils;
-using Assets.Modules.utils.TimeSynchronisation;
-using Assets.Scripts.Helpers;
 using Assets.Modules.utils.DeviceStatus;
 using Facebook.Unity.Canvas;
 

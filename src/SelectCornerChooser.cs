@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Scripts.inGame.blockModel.generic;
 using Assets.Scripts.inGame.grid;
 using UnityEngine;
 

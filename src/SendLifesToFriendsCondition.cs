@@ -3,7 +3,6 @@ using Assets.Modules.utils.singletone;
 using Assets.modules.utils;
 using Assets.scripts.gameModules.gameSettings;
 using Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveMoves.Scripts;
-using Assets.subProjects.JewelBay.Resources.Popups.SendLifesToFriends.Scripts;
 using Controllers;
 using SocialClientModule;
 

@@ -2,7 +2,6 @@ using Assets.Modules.utils.singletone;
 using Assets.modules.Match3InGameModels.Providers.GridElements.blocks;
 using Assets.scripts.inGame;
 using Assets.Scripts.inGame.gridElement.blocks.behaviour;
-using Assets.Scripts.utils;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,11 +1,9 @@
-using Assets.modules.Match3InGameModels.Providers.MapElements;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.grid;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.Scripts.inGame.gridElement.blocks.behaviour;
 using Assets.Scripts.Utils.MVVMUtils;
-using Assets.Scripts.Utils.SingletoneUtils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.PlayerGridInputController;
-using Assets.scripts.inGame.BaseShapeManager;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame.InGameCycleController;
 

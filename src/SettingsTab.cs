@@ -6,7 +6,6 @@ using Assets.Modules.PopupManager;
 using BillingModule;
 using GEM;
 using SocialClientModule;
-using SocialContoller;
 using UnityUtils.GameEventModule;
 
 /// <summary>

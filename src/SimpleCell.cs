@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Scripts.uiView.animations;
 using Tweeners;
 using Assets.scripts.inGame;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.scripts.Controllers.Telemetry;
 using UnityEngine;
 
 public class SimpleNotificationManager : MonoBehaviour {

@@ -1,7 +1,6 @@
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.Scripts.coreCommon.modules.commonPreloader;
 using PixelCrushers.DialogueSystem;
 using System.Collections.Generic;
 using UnityEngine;

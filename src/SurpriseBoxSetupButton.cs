@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.UI.Popups.RemotePopups;
 using Assets.Scripts.Utils.MVVMUtils;
 using Assets.scripts.inGame;
 using UnityEngine;

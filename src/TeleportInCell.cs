@@ -1,8 +1,6 @@
 using Assets.modules.utils.Json;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.grid;
-using Assets.scripts.inGame.controllers.gameState;
-using Assets.scripts.inGame.factories;
 using System;
 using UnityEngine;
 

@@ -1,18 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Modules.Advertising.UI.Behaviours;
-using Assets.Modules.inGame.gridElement.blocks;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.grid;
 using Assets.Scripts.inGame.winCondition;
-using Assets.Scripts.EditorScripts.createClassicLevel.customScriptableObjects.customBlockModel;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.blockChain;
-using Assets.scripts.inGame.gridElement.blocks.controllers.damagers;
 using Facebook.Unity;
-using Match3.Providers;
 using UnityEngine;
 
 /// <summary>

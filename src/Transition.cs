@@ -1,6 +1,5 @@
 using Assets.modules.utils.Json;
 using System;
-using Assets.Modules.utils.model;
 
 [Serializable]
 public class Transition : DialogueModel

@@ -2,7 +2,7 @@ using System.Collections;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityUtils.GameEventModule;
-using static CommonEventParts;
+using CommonEventParts;
 
 public class TriggerExtensionComponent : MonoBehaviour {
     public DialogueEventStarter trigger;

@@ -8,7 +8,6 @@ using Assets.Scripts.GEManagerImpl;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
 using Assets.Scripts.Lobby;
 using PixelCrushers.DialogueSystem;
-using Prefs;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityUtils.GameEventModule;

@@ -4,9 +4,6 @@ using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.Scripts.inGame;
 using Assets.Scripts.inGame.grid;
-using Assets.Scripts.inGame.player;
-using Assets.scripts.Modules.commands;
-using Assets.Scripts.Settings;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

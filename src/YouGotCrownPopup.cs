@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.moduleImplementations.Configuration;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
-using Assets.scripts.resourceManager;
 using SocialClientModule;
-using SPPluginScripts;
 using UnityEngine;
 
 /// <summary>

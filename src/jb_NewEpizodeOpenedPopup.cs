@@ -1,5 +1,4 @@
 using Assets.Modules.PopupManager;
-using Assets.Modules.PopupManager.Message;
 using UnityEngine;
 
 public class jb_NewEpizodeOpenedPopup : BaseNGUIPopup {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Assets.Modules.SaveDataModule;
 using Assets.Modules.utils.FileUtils;
 using Assets.Modules.utils.singletone;
 using Tools;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.moduleImplementations.GEManagerImpl.geManager.bonusGenerator;
 using UnityEngine;
 using UnityUtils.GameEventModule;
 

@@ -1,5 +1,4 @@
 using System;
-using UnityCommon.Assets.Plugins.CodeBase.CSharp.BillingAnalytics;
 using UnityEngine;
 using Assets.Modules.utils.singletone;
 using UnityUtils.GameEventModule;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SocialPlatforms.Impl;
 using Assets.modules.utils.Json;
 using System;
 

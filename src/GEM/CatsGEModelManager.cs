@@ -1,8 +1,6 @@
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.GEManagerImpl.ge.models.level;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
-using Assets.Scripts.gameModules.GEModule;
 using UnityEngine;
 using System.Collections.Generic;
 using System;

@@ -9,7 +9,6 @@ namespace GEM
     using Assets.scripts.inGame;
     using Assets.Modules.utils;
     using Assets.Modules.utils.singletone;
-    using Assets.GEM;
     using Assets.scripts.Controllers.UserProfileControllers;
 
     /// <summary>

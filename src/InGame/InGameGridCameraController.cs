@@ -1,8 +1,6 @@
 using System.Collections;
 
 using Assets.Modules.utils.DeviceStatus;
-using Core.Utils;
-using DG.Tweening;
 using Assets.Scripts.inGame.grid;
 using Assets.Modules.utils.singletone;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Assets.scripts.inGame;
-using Assets.Scripts.JewelBay.Level.Control;
 using System.Collections.Generic;
 
 namespace InGame

@@ -6,7 +6,6 @@ using Assets.Scripts.inGame.grid;
 
 using Input = UnityEngine.Input;
 using Touch = UnityEngine.Touch;
-using Assets.Scripts.inGame.grid.cameraControllers;
 using Assets.Scripts.inGame.InputController;
 using Assets.scripts.inGame.boosts;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using Assets.Scripts.inGame.grid;
 using System.Collections.Generic;
-using Assets.Scripts.inGame.Block;
-using Assets.Scripts.inGame.Block.Booster;
 using Assets.Modules.utils.singletone;
 
 namespace InGame

@@ -1,6 +1,5 @@
 using Assets.Scripts.Utils.MVVMUtils;
 using Assets.scripts.Match3Editor.InGameEditor4;
-using Assets.scripts.utils.serializator;
 using Assets.Modules.utils.singletone;
 using Assets.modules.Toast;
 using Assets.Modules.PopupManager;

@@ -1,6 +1,5 @@
 using Assets.modules.Toast;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.inGame.Generators;
 using Assets.scripts.Match3Editor.InGameEditor4;
 using System.Collections.Generic;
 using UnityEngine;

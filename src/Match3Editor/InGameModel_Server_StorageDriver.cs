@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.modules.utils.ge.models;
 using Assets.modules.utils.Json;
 using Assets.scripts.inGame;
 using Match3Editor.ServerApi;

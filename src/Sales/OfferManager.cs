@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.modules.gameExtensions;
 using Assets.Modules;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Modules.SocialModule;
 using SocialClientModule.Helpers;
 
 namespace SocialClientModule

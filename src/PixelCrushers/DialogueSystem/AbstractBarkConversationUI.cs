@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PixelCrushers.DialogueSystem.UGUI;
 using UnityEngine;
 
 namespace PixelCrushers.DialogueSystem

@@ -1,6 +1,5 @@
 using AssetBundles;
 using Singleton = Assets.Modules.utils.singletone.Singleton<AssetBundles.CommonAssetBundleManager>;
-using Assets.Scripts.Settings;
 using UnityEngine;
 
 namespace PixelCrushers.DialogueSystem

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using Assets.AssetBundles;
 using PixelCrushers.DialogueSystem.ChatMapper;
 namespace PixelCrushers.DialogueSystem
 {

@@ -1,5 +1,3 @@
-using Assets.Modules.PopupManager.QuestsWindow;
-using Assets.Scripts.Lobby.QuestsWindow;
 using System;
 using UnityEngine;
 using PixelCrushers.DialogueSystem.ChatMapper;

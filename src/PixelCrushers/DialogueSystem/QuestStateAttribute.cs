@@ -1,6 +1,5 @@
 using PixelCrushers.DialogueSystem;
 using PixelCrushers.DialogueSystem.UnityGUI;
-using PixelCrushers.DialogueSystem.Wrappers;
 using PixelCrushers.DialogueSystem.SequencerCommands;
 using System;
 using UnityEngine;

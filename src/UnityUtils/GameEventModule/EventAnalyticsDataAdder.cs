@@ -3,14 +3,11 @@ namespace UnityUtils.GameEventModule
     using System;
     using System.Collections.Generic;
     using UnityEngine.SceneManagement;
-    using Assets.Modules.utils.bundle;
     using Assets.Modules.utils.singletone;
-    using Assets.modules.utils.pref;
     using GameSettingsModule;
     using Assets.scripts.inGame.InGameCycleController;
     using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager;
     using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
-    using Assets.scripts.userDataManagers;
     using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
     using UnityUtils.GameEventModule;
     using GEM;

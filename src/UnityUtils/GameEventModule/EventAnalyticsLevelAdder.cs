@@ -1,12 +1,9 @@
 namespace UnityUtils.GameEventModule
 {
     using System;
-    using Assets.modules.utils.pref;
     using Assets.Modules.utils.singletone;
     using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
     using Assets.scripts.Controllers.UserProfileControllers;
-    using Assets.Modules.utils.bundle;
-    using Assets.scripts.userDataManagers;
 
     /// <summary>
     /// Class that adds additional level info to analytics.

@@ -1,4 +1,3 @@
-using Assets.Modules.fileProvider;
 using System.Collections.Generic;
 using Assets.Modules.utils.FileUtils;
 

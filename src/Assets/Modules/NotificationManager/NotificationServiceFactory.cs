@@ -1,7 +1,5 @@
 using UnityEngine;
-using Prefabs.DataLoaders;
 using GameSettingsModule;
-using NotificationManager;
 
 namespace Assets.modules.NotificationManager
 {

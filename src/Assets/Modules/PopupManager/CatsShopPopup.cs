@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Assets.Modules.utils.singletone;
 using Assets.modules.utils.PopupUtils;
-using Assets.scripts.SessionModule;
 using UnityEngine;
 using System;
-using System.Runtime.Remoting.Messaging;
 using BillingModule;
 
 namespace Assets.Modules.PopupManager

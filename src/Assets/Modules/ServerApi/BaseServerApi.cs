@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Modules.utils;
-using Assets.scripts.moduleImplementations.ServerApi.network;
 using Assets.modules.utils.Json;
 using UnityEngine;
 using System;

@@ -1,6 +1,5 @@
 using System.Collections;
 using Assets.Modules.utils.singletone;
-using CodeStage.AntiCheat.Common;
 using UnityEngine;
 
 namespace Assets.modules.Sounds

@@ -2,9 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models.factories;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
-using Assets.scripts.ui.popupImpl.specificPopup;
 using GEM;
 using UnityEngine;
 

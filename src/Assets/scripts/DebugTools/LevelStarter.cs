@@ -1,6 +1,5 @@
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.ui.popupImpl.specificPopup;
 
 namespace Assets.Scripts.DebugTools
 {

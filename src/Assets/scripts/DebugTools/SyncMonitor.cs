@@ -1,5 +1,4 @@
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.Classes;
 using SQLite;
 using System.Collections;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using NotNullExt;
-using PixelCrushers.DialogueSystem.States;
 using System;
 using UnityEngine;
 

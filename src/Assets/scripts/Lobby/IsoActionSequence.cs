@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Lobby.Model;
 using Facebook.Unity;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Assets.Modules.utils.DeviceStatus;
-using Shapes;
 namespace Assets.Scripts.Lobby
 {
     [System.Serializable]

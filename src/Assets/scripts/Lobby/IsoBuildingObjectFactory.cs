@@ -1,6 +1,4 @@
 using Assets.Modules.utils.singletone;
-using Assets.scripts.Controllers.BonusItems.BonusProducingBuildings;
-using Assets.scripts.Controllers.Data.MainSceneData;
 using Assets.scripts.Controllers.UserProfileControllers;
 using AssetBundles;
 using IsoTools;

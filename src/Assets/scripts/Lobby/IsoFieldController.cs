@@ -2,18 +2,13 @@ using UnityEngine;
 using System.Collections.Generic;
 using AssetBundles;
 using IsoTools;
-using PartnerPoint;
-using Common;
 using System.Collections;
 using System;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
-using Extentions;
 using Assets.modules.utils.Json;
-using Assets.Modules.dust;
 using UnityEngine.SceneManagement;
 using UnityUtils.GameEventModule;
-using Assets.Modules.gui.Misc;
 
 namespace Assets.Scripts.Lobby
 {

@@ -1,5 +1,4 @@
 using IsoTools;
-using IsoTools.FX;
 using System.Collections.Generic;
 using UnityEngine;
 

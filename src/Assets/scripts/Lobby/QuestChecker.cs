@@ -1,7 +1,5 @@
-using Assets.Modules.GEManager;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
-using controllers.NodeClientControllers;
 using PixelCrushers.DialogueSystem;
 using System.Collections;
 using UnityEngine;

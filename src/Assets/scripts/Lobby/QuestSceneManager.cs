@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Modules.utils;
-using DialogueController;
 using GameSettingsModule;
 using SceneLoader;
 using UnityEngine;

@@ -9,7 +9,6 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using UnityUtils.GameEventModule;
 using PixelCrushers.DialogueSystem;
-using Popup = Assets.Modules.PopupManager.Popup;
 
 namespace Assets.Scripts.Lobby
 {

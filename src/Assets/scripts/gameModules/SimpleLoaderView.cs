@@ -5,12 +5,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using Assets.modules.GEManager.geModelManager.defaultModels;
-using Assets.modules.GEM;
-using CompassNavigator;
-using FGV3;
-using RateUsPlugin;
-using Serializator;
-using SerializedDataSystem;
 using UnityUtils.GameEventModule;
 
 namespace Assets.Scripts.gameModules

@@ -2,12 +2,7 @@ using System;
 using UnityEngine;
 
 using Assets.modules.utils.Json;
-using Assets.Scripts.utils;
-using Assets.Scripts.Utils.Exceptions;
-using Assets.Scripts.Utils.SaveSystem;
-using Assets.Scripts.Utils.Extensions;
 using Assets.Scripts.Utils.MVVMUtils;
-using Assets.Scripts.Utils.Tools;
 
 namespace Assets.scripts.inGame
 {

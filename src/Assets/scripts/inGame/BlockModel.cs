@@ -1,6 +1,4 @@
-using Assets.modules.Analytic.Utils;
 using Assets.modules.utils.Json;
-using Assets.Scripts.inGame.Models.Serialization;
 using System;
 using UnityEngine;
 using Assets.Modules.utils.TypeUtils;

@@ -1,5 +1,4 @@
 using System;
-using Tools.ModelBank;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Assets.modules.utils.Json;
-using Assets.Scripts.utils;
-using Assets.Scripts.Utils.Exceptions;
 using Assets.Scripts.Utils.MVVMUtils;
-using Assets.Scripts.Utils.SaveSystem;
-using Assets.Scripts.Utils.Extensions;
 using JetBrains.Annotations;
-using Assets.Scripts.Utils.Tools;
 
 namespace Assets.scripts.inGame
 {

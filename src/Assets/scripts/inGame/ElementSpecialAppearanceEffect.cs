@@ -1,5 +1,4 @@
 using Assets.Modules.utils.singletone;
-using Assets.scripts.utils;
 using System;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Assets.modules.utils.Json;
 using Assets.Scripts.Utils.MVVMUtils;
-using Assets.Scripts.Utils.MVVMUtils.Attributes;
 
 namespace Assets.scripts.inGame
 {

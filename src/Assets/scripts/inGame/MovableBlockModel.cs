@@ -4,13 +4,6 @@ using Assets.modules.utils.Json;
 namespace Assets.scripts.inGame
 {
 	/// <summary>
-	/// Adds no fields; it stays a separate type so it can be recognised by type, as the tornado fix
-	/// does.
-	/// </summary>
-	[Serializable]
-	public class TornadoBlockModel : MovableBlockModel {
-	}
-	/// <summary>
 	/// Block with movement settings. Every field is part of Equals, GetHashCode and JSON, so a new
 	/// field must be added in all three places.
 	/// </summary>

@@ -1,5 +1,4 @@
 using Assets.Scripts.inGame.grid;
-using Assets.scripts.inGame.gridElement.blocks.model;
 using Assets.Modules.utils.singletone;
 using System;
 using UnityEngine;

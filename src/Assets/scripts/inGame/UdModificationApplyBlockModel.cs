@@ -1,20 +1,13 @@
-using Assets.modules.Match3InGameModels.Factories;
 using Assets.modules.utils;
 using Assets.modules.utils.Json;
-using Assets.Modules.utils.Json;
-using Assets.modules.utils.singletone;
 using Assets.Scripts.Utils;
 using Assets.scripts.inGame.grid;
 using Assets.Scripts.Utils.MVVMUtils;
-using Assets.scripts.Utils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Assets.Scripts.inGame.gridElement.blocks.behaviour;
-using Assets.Scripts.inGame.BoardEditor.Models.ArtifactGrid;
-using Assets.scripts.inGame.shuffle.grid;
 using Assets.scripts.inGame.blockChain;
-using Assets.scripts.Utils.analytics;
 
 namespace Assets.scripts.inGame
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Utils.MVVMUtils;
-using Assets.scripts.model;
 using UnityEngine;
 using Assets.modules.utils;
 

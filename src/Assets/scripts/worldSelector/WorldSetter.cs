@@ -3,10 +3,7 @@ using UnityEngine.SceneManagement;
 using Assets.scripts.gameModules.gameSettings;
 using Assets.scripts.gameModules;
 using Assets.Scripts.gameModules;
-using Assets.Scripts.gameModules.ShopSystem;
 using Assets.Modules.PopupManager;
-using Assets.Modules.PopupManager.Binders;
-using Assets.Modules.PopupManager.Binders.Commands;
 using Assets.Modules.utils.singletone;
 
 namespace Assets.Scripts.worldSelector

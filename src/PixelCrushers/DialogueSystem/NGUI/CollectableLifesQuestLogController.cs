@@ -1,10 +1,8 @@
-using Assets.modules.utils.logger;
 using Assets.modules.utils.timer;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using BillingModule;
 using Bonuses;
-using Modules.utils.bonusRefresher;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

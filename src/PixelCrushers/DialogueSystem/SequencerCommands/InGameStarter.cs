@@ -5,7 +5,6 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
 	using System.Collections;
 	using Assets.Modules.utils.singletone;
 	using Sales;
-	using GameEngine.GEManager;
 	using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 	using Assets.scripts.moduleImplementations.GEManagerImpl;
 

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System;
 using PixelCrushers.DialogueSystem;
-using Assets.Modules.battle.components;
 using Assets.Scripts.Lobby;
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.Lobby.Components.PositionComponents;
 
 
 /// <summary>

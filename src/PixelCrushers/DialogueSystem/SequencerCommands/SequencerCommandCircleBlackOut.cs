@@ -2,7 +2,6 @@ using System;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
-using Nodes;
 using UnityEngine;
 
 namespace PixelCrushers.DialogueSystem.SequencerCommands {

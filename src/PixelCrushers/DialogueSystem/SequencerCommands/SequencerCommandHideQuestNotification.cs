@@ -3,7 +3,6 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
     using Assets.Modules.utils;
     using Assets.Modules.utils.singletone;
     using Assets.Scripts.Lobby;
-    using UI;
     using UnityEngine;
 
     /// <summary>

@@ -4,7 +4,6 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
     using AssetBundles;
     using Assets.Modules.utils;
     using Assets.Modules.utils.singletone;
-    using UI;
     using UnityEngine;
 
     /// <summary>

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Assets.GE.Model;
-using Assets.Game.Modules.GameCore.Scripts.Assets.Scripts.GE.Model;
 using Assets.modules.utils.DateUtils;
 using Assets.modules.utils.Serializer;
-using Assets.Scripts.GE.Model.Fields;
 using UnityEngine;
 
 namespace Assets.modules.utils.ReflectionUtils

@@ -5,7 +5,6 @@ using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.Models.UserProfile;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
-using Assets.Scripts.gameModules.GEModule;
 using FocusGroups;
 using UnityEngine;
 

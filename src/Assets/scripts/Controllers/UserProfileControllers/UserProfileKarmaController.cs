@@ -1,6 +1,5 @@
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.scripts.UserModule;
 using UnityUtils.GameEventModule;
 
 namespace Assets.scripts.Controllers.UserProfileControllers

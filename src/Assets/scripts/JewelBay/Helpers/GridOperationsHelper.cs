@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Assets.Scripts.inGame.grid;
 using Assets.scripts.inGame;
 using UnityEngine;
-using Assets.modules.Match3InGameModels.Providers.MapElements;
 
 namespace Assets.scripts.JewelBay.Helpers {
     /// <summary>

@@ -1,12 +1,7 @@
 using Assets.Modules.utils.singletone;
 using Assets.scripts.JewelBay.inGame;
 using Assets.scripts.moduleImplementations.GEManagerImpl;
-using Assets.scripts.Resource;
-using Assets.scripts.Controllers.GameStates.Configs;
-using Assets.scripts.Controllers.GameStates;
 using GameSettingsModule;
-using Assets.scripts.UI;
-using Assets.scripts.Managers.StartingManager;
 
 namespace Assets.scripts.JewelBay.inGame
 {

@@ -1,5 +1,4 @@
 using Assets.modules.utils.Json;
-using Assets.scripts.editor;
 using System;
 using UnityEngine;
 

@@ -7,8 +7,6 @@ using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.JewelBay.popups.Taro;
-using Assets.SharedScripts.Models.Elements.level;
-using Assets.SharedScripts.Models.Xml;
 
 namespace Assets.scripts.lobby.popups
 {

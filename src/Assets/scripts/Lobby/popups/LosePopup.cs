@@ -2,7 +2,6 @@ using Assets.Modules.PopupManager;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using Assets.modules.utils.timer;
-using Assets.scripts.moduleImplementations.GEManagerImpl.lvlTileHandlerModule.lvlModel;
 using Assets.scripts.lobby.popups.winConditionsViewFactory;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,7 +11,6 @@ using GEM;
 using ComponentProvider = Assets.Modules.utils.singletone.ComponentProvider;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using Assets.scripts.undo.commands;
 
 namespace Assets.Scripts.lobby.popups
 {

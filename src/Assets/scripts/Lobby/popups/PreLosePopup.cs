@@ -9,7 +9,6 @@ using UnityEngine;
 using GEM;
 using ComponentProvider = Assets.Modules.utils.singletone.ComponentProvider;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
-using Assets.scripts.undo.commands;
 
 namespace Assets.scripts.lobby.popups
 {

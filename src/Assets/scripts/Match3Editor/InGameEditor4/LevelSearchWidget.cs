@@ -1,4 +1,3 @@
-using Assets.Modules.utils.mvvm;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.Utils.MVVMUtils;
 using System;

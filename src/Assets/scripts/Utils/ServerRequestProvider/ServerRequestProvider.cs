@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Assets.Scripts.Utils.Observer;
 using UnityEngine;
-using Event = Assets.Scripts.Utils.Observer.Event;
 
 namespace Assets.Scripts.Utils.ServerRequestProvider
 {

@@ -1,10 +1,6 @@
 using System;
 using Assets.Modules.utils.singletone;
-using Assets.modules.display;
-using Assets.Modules.utils.unity_object_forwarders.time;
 using Assets.scripts;
-using Assets.scripts.gameModules.gameSceneController;
-using Assets.scripts.gameModules.social_networks;
 using UnityEngine;
 using UnityUtils.GameEventModule;
 

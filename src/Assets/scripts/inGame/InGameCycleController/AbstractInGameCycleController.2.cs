@@ -3,7 +3,6 @@ using Assets.Scripts.inGame.InputController;
 using Assets.Scripts.inGame.scoreManager;
 using Assets.scripts.inGame.boosts;
 using System.Collections.Generic;
-using Mg;
 using UnityEngine;
 using System;
 

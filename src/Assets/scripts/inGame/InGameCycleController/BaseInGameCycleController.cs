@@ -3,23 +3,17 @@ namespace Assets.scripts.inGame.InGameCycleController
     using UnityEngine;
     using System.Collections;
     using Assets.Scripts.inGame.grid;
-    using UnityUtils.CoroutineUtils;
     using System.Collections.Generic;
-    using Assets.scripts.inGame.witches;
     using Assets.scripts.JewelBay.Helpers;
     using Assets.Modules.utils;
     using Assets.Modules.utils.singletone;
     using System;
     using Assets.Scripts.inGame.scoreManager;
-    using Assets.Modules.utils.math;
     using Assets.scripts.inGame.grid.GridDataStrategies;
-    using Assets.scripts.inGame.CellPositionDamager;
     using Assets.modules.Match3InGameModels.Providers.GridElements.blocks;
-    using Assets.scripts.inGame.winConditions;
     using Assets.scripts.inGame.boosts;
     using Assets.Modules.utils.TypeUtils;
     using Assets.scripts.inGame.blockGenerator;
-    using Assets.modules.Match3InGameModels.Providers.GridElements.cells;
     using System.Linq;
 
     public abstract class BaseInGameCycleController: AbstractInGameCycleController

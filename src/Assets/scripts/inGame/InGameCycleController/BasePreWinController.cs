@@ -2,7 +2,6 @@ using System;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.scripts.inGame.utils;
 using UnityEngine;
 
 

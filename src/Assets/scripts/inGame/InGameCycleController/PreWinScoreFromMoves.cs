@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Assets.Modules.utils.TypeUtils;
-using constants.dataKeys;
 using UnityEngine;
 
 namespace Assets.scripts.inGame.InGameCycleController

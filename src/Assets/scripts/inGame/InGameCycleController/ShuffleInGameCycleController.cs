@@ -12,15 +12,8 @@ using Assets.Scripts.inGame.gridElement.cells.behaviours;
 using Assets.Scripts.inGame.InputController;
 using Assets.Scripts.inGame.shuffle.shuffleCombo;
 using Assets.Scripts.inGame.shuffle.shuffleFigure.SizableFigure;
-using Backgrounds;
-using Boosts.UserBoosts;
-using Election;
 using InGame;
-using InGame.TuningOptions;
-using Mg;
-using Stories;
 using Tweeners;
-using UnityDebugExtensions;
 using Utils;
 
 namespace Assets.scripts.inGame.InGameCycleController

@@ -4,8 +4,6 @@ using System;
 using Assets.Scripts.inGame.grid;
 using Assets.scripts.inGame.blockChain;
 using Assets.scripts.inGame.boosts;
-using Assets.scripts.inGame.InGameEventActions;
-using Assets.scripts.inGame.userBonus;
 using Assets.Modules.utils.singletone;
 using Damaging;
 using Tweeners;

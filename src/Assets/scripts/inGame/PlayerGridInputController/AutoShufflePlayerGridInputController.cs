@@ -1,6 +1,5 @@
 using Assets.Modules.utils.TypeUtils;
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.inGame.blockChain;
 using Assets.Scripts.inGame.grid;
 using Assets.Scripts.inGame.InputController;
 using Assets.Scripts.inGame.PlayerGridInputController.AutoShuffle;

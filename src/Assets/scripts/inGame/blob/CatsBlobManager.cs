@@ -1,6 +1,4 @@
 using UnityEngine;
-using Valdavio.MiniJson;
-using Assets.Scripts.inGame.blob;
 
 namespace Assets.scripts.inGame.blob
 {

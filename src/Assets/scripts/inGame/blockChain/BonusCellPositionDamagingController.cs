@@ -4,8 +4,6 @@ using Assets.scripts.inGame.blockChain;
 using Assets.scripts.inGame.gridElement.blocks.view;
 using UnityEngine;
 using Assets.Modules.utils;
-using Assets.scripts.inGame.gridElement.obstacles;
-using Assets.scripts.inGame.gridElement.obstacles.view;
 using Tweeners;
 
 namespace Assets.scripts.inGame.blockChain

@@ -1,8 +1,6 @@
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.Scripts.inGame.grid;
-using Assets.scripts.inGame.launch;
-using Assets.Scripts.UI.Shop;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using UnityEngine;

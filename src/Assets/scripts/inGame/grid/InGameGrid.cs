@@ -6,17 +6,13 @@ namespace Assets.Scripts.inGame.grid {
     using Assets.modules.Sounds;
     using Assets.modules.utils;
     using Assets.scripts.inGame;
-    using Assets.scripts.inGame.Analytics;
-    using Assets.scripts.inGame.Bosses;
     using Assets.scripts.inGame.InGameCycleController;
-    using Assets.scripts.inGame.View;
     using Assets.scripts.JewelBay.Helpers;
     using UnityEngine;
     using UnityEngine.Serialization;
     using Object = UnityEngine.Object;
     using Assets.Scripts.inGame.gridElement.cells.behaviours;
     using Assets.Scripts.inGame.gridElement.blocks.behaviour;
-    using Assets.Scripts.inGame.Utils;
 
     public class InGameGrid : MonoBehaviour {
         public const int MAX_WIDTH = 55;

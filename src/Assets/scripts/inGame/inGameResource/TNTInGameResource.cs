@@ -9,7 +9,6 @@ using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.blockChain;
 using Assets.Modules.utils;
-using Assets.scripts.inGame.blocksMechanics.Mechanics;
 
 namespace Assets.Scripts.inGame.inGameResource {
     /// <summary>

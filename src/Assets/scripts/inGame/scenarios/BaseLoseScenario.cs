@@ -8,13 +8,11 @@ using Assets.Scripts.lobby.popups;
 using UnityUtils.GameEventModule;
 using Assets.scripts.inGame.InGameCycleController;
 using GEM;
-using GEM.models;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils;
 using UnityEngine.SceneManagement;
 using Assets.scripts.inGame.blob;
 using Assets.scripts.JewelBay;
-using GU_EXTEND.widgets;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.lobby.popups.winConditionsViewFactory;
 

@@ -6,16 +6,12 @@ using UnityEngine;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
-using Assets.scripts.gameResources;
 using Assets.scripts.gameModules.gameSettings;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.boosts;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using Assets.scripts.moduleImplementations.GEManagerImpl.userDataModel.modifications;
-using GEM.models;
 using UnityUtils.GameEventModule;
-using UnityUtils.GameEventModule.events;
 
 namespace Assets.scripts.inGame.scenarios
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.inGame.blockModel.generic;
-using Assets.Scripts.inGame.blockRules;
 using Assets.Scripts.inGame.grid;
 using Assets.scripts.inGame.shuffle.shuffleCombo;
 using Assets.Scripts.inGame.shuffle.shuffleCombo;

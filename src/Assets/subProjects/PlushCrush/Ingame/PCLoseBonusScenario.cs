@@ -1,10 +1,7 @@
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.scenarios;
-using Assets.scripts.GUI;
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.scripts.inGame.scenarios.statesMachine;
-using Assets.scripts.Prefab_scripts.login_scripts;
 using Assets.subProjects.PlushCrush.Popups;
 using UnityEngine;
 

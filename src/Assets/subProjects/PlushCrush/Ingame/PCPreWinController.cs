@@ -1,5 +1,4 @@
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.scripts.inGame.winCondition;
 using UnityEngine;
 
 namespace Assets.subProjects.PlushCrush.Ingame

@@ -6,18 +6,11 @@ using Assets.Modules.utils.singletone;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
 using Assets.Scripts.inGame.scenarios;
 using Assets.scripts.inGame;
-using Assets.scripts.inGame.scenarios.statesMachine;
-using Assets.scripts.Lobby;
 using Assets.scripts.lobby.popups;
 using Assets.scripts.lobby.popups.winConditionsViewFactory;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
-using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager.utils;
-using Assets.scripts.moduleImplementations.modelManagerImpl.models;
-using Assets.scripts.Prefab_scripts.lobbyMap_scripts;
-using Assets.scripts.View;
 using InGame;
 using PixelCrushers.DialogueSystem;
-using Security;
 using UnityEngine;
 
 namespace Assets.subProjects.PlushCrush.Ingame

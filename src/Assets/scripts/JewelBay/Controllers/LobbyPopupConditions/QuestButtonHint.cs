@@ -1,4 +1,3 @@
-using Assets.Modules.GEManager;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;

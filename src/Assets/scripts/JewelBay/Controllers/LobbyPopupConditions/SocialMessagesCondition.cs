@@ -5,7 +5,6 @@ using Assets.scripts.inGame.InGameCycleController;
 using Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveMoves.Scripts;
 using Assets.subProjects.JewelBay.Resources.Popups.SocialMessages.Scripts;
 using Controllers;
-using GEUserDataManager;
 using SocialClientModule;
 using UnityUtils.GameEventModule;
 

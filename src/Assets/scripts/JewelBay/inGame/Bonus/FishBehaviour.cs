@@ -1,8 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
-using Game;
-using GameEngine.BonusManager;
-using view.BoardElements.BonusController;
 using Assets.scripts.Controllers;
 using Assets.scripts.JewelBay.Controllers;
 using Assets.scripts.inGame.InGameCycleController;

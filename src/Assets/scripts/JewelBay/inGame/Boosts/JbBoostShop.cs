@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Assets.scripts.inGame.boosts;
 using Assets.Modules.PopupManager;
-using Assets.Scripts.utils.language;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 

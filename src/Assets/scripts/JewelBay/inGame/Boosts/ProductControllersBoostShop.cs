@@ -8,9 +8,7 @@ using UnityEngine;
 
 using BillingModule;
 
-using Assets.modules.utils.PropertiesCalculator.ResourcesCalculators;
 
-using QuestModule;
 
 using UnityUtils.GameEventModule;
 

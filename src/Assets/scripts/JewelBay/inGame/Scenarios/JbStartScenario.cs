@@ -6,10 +6,7 @@ using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.scenarios;
 using Assets.scripts.inGame;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using Assets.scripts.moduleImplementations.GEManagerImpl.userDataModel.modifications;
-using GEM.models;
 using UnityUtils.GameEventModule;
-using UnityUtils.GameEventModule.events;
 
 namespace Assets.scripts.JewelBay.inGame.Scenarios
 {

@@ -6,7 +6,6 @@ using Assets.modules.utils.DateUtils;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using GEM;
-using nl.layana.animations;
 using UnityEngine;
 
 namespace Assets.scripts.JewelBay.lobby.Map

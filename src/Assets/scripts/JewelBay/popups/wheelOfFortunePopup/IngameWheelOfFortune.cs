@@ -9,7 +9,6 @@ using Assets.modules.utils;
 using BillingModule;
 using UnityEngine.Analytics;
 using Assets.scripts.inGame.InGameCycleController;
-using GMEvent;
 using UnityUtils.GameEventModule;
 using System;
 using UniversalAnalytics;

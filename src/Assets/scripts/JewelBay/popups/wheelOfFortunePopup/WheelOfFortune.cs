@@ -7,7 +7,6 @@ using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.Controllers.PushNotifications;
 using Assets.scripts.JewelBay.popups.wheelOfFortunePopup;
 using Assets.scripts.JewelBay.popups.wheelOfFortunePopup.Controls;
-using GMEvent;
 using UnityUtils.GameEventModule;
 using BillingModule;
 

@@ -3,7 +3,6 @@ using Assets.Modules.utils.singletone;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
 using Assets.scripts.Match3Editor.Map;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using GEMScripts.levelMap.ui;
 using UnityEngine;
 
 namespace Assets.Scripts.Match3Editor.Map.Episode

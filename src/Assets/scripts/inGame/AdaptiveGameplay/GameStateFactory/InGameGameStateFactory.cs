@@ -10,8 +10,6 @@ using UnityEngine;
 using Assets.Modules.PopupManager;
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.inGame.stateMachine;
-using Assets.Scripts.Modules.Grid;
 
 namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
 {

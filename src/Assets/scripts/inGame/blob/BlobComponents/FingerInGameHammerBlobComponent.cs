@@ -1,4 +1,3 @@
-using Assets.scripts.inGame.Boosts;
 using System.Collections.Generic;
 using UnityEngine;
 

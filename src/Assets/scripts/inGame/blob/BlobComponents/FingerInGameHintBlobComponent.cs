@@ -2,7 +2,6 @@ using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame.blob.concreteBlob;
 using Assets.scripts.inGame.grid;
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.Scripts.Utils.singletone;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

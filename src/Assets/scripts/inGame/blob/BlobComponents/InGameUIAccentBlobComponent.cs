@@ -1,8 +1,6 @@
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame.blob.concreteBlob;
 using UnityEngine;
-using Assets.Scripts.Utils.singletone;
-using Assets.Scripts.Utils.UI;
 
 namespace Assets.scripts.inGame.blob.BlobComponents
 {

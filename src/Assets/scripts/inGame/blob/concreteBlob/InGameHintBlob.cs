@@ -1,8 +1,6 @@
 using System;
-using Assets.scripts.cheats;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.grid;
-using Assets.scripts.inGame.input.userInputModel;
 using Assets.scripts.inGame.InGameCycleController;
 using GEM;
 using UnityEngine;
@@ -12,7 +10,6 @@ using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.grid;
 using Assets.scripts.inGame.blob;
 using Assets.scripts.inGame.blob.BlobComponents;
-using Assets.Scripts.Utils.singletone;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using ResourceModel = Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models.ResourceModel;
 

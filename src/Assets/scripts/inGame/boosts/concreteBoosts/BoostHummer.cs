@@ -1,4 +1,3 @@
-using Assets.scripts.Utils;
 using Assets.scripts.inGame.boosts;
 using System.Collections.Generic;
 using UnityEngine;

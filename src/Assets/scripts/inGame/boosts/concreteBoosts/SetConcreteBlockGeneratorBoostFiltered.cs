@@ -4,7 +4,6 @@ using Assets.Scripts.inGame.gridElement.blocks.behaviour;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.Scripts.Utils.MVVMUtils;
-using Assets.Scripts.Utils.SingletoneUtils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -8,7 +8,6 @@ using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.lobby.lvlSelector;
 using Assets.Modules.utils.singletone;
 using Assets.Modules.PopupManager;
-using Assets.scripts.analytics;
 using UnityEngine.SceneManagement;
 
 namespace Assets.Scripts.inGame.scenarios.BotScenarios {

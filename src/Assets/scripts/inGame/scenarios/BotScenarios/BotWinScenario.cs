@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.scripts.analytics.events;
 
 namespace Assets.Scripts.inGame.scenarios.BotScenarios {
     /// <summary>

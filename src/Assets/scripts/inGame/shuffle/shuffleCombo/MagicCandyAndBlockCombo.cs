@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Assets.Scripts.inGame.gridElement.blocks.behaviour;
 using Assets.scripts.inGame.blockChain;
-using Assets.scripts.inGame.cycle;
 using UnityEngine;
 namespace Assets.Scripts.inGame.shuffle.shuffleCombo
 {

@@ -1,4 +1,3 @@
-using Assets.Scripts.inGame.shuffle.shuffleCombo.comboFactory;
 
 namespace Assets.Scripts.inGame.shuffle.shuffleCombo
 {

@@ -1,6 +1,5 @@
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
-using Assets.modules.utils.Viewable.MonoTreeDecorators;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.gridElement.blocks.view;
 using Assets.scripts.inGame.InGameCycleController;

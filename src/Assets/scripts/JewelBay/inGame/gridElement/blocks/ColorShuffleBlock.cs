@@ -5,11 +5,8 @@ using Assets.Scripts.inGame.gridElement.blocks.behaviour;
 using Assets.scripts.inGame;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
-using Assets.modules.utils.singletone;
-using Assets.scripts.inGame.EffectManagers;
 using Assets.scripts.inGame.InGameCycleController;
 using System;
-using Assets.scripts.OtherControllers.EffectManagers;
 
 namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.modules.JewelBay.Match3InGame.paths.Builders;
 using Assets.modules.Match3InGameModels.Providers.GridElements.blocks;
 using Assets.Modules.utils;
 using Assets.scripts.inGame;

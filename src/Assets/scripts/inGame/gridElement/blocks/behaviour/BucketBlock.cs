@@ -8,7 +8,6 @@ namespace Assets.scripts.inGame.gridElement.blocks.behaviour
     using Assets.scripts.inGame.blockChain;
     using Assets.scripts.inGame.InGameCycleController;
     using Assets.Scripts.inGame.gridElement.blocks.behaviour;
-    using Assets.Scripts.inGame.models.gridElement.blocks;
     using UnityEngine;
 
     /// <summary>

@@ -7,7 +7,6 @@ using Assets.Scripts.inGame.winCondition.getSomeCell;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.blockChain;
 using Assets.scripts.inGame.gridElement.blocks.view;
-using Match3.Providers;
 using UnityEngine;
 
 namespace Assets.Scripts.inGame.gridElement.blocks.behaviour {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.scripts.inGame.gridElement.blocks.view;
 using Assets.scripts.inGame.blockChain;
 using Assets.scripts.inGame;
-using Assets.scripts.inGame.winCondition;
 using Assets.scripts.inGame.InGameCycleController;
 using System;
 using Assets.Modules.utils.singletone;

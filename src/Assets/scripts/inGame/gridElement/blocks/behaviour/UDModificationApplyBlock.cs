@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using Assets.modules.Upgrades;
-using Assets.modules.Upgrades.models;
 using JetBrains.Annotations;
 using Assets.Modules.utils.singletone;
-using Assets.modules.utils.Extensions;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.grid;
 

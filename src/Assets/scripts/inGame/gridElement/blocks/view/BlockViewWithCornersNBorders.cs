@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
-using Assets.modules.utils.PositionManagement.GridPositionManagement;
 using Assets.scripts.inGame.gridElement.blocks.view;
 using Assets.Scripts.inGame.grid;
 using Assets.Scripts.inGame.gridElement.blocks;

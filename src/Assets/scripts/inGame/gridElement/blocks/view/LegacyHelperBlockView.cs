@@ -1,9 +1,7 @@
 using System;
 using Assets.Scripts.inGame.gridElement.blocks.behaviour;
-using Assets.scripts.Service.ParticlesService;
 using Assets.scripts.Sounds;
 using UnityEngine;
-using Assets.scripts.utils;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.Modules.utils.singletone;
 

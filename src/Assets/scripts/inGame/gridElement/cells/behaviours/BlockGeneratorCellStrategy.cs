@@ -3,13 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
-using Assets.Scripts.Controllers.UserProfileControllers.Model;
 using Assets.Scripts.inGame.grid;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.AdaptiveGameplay;
 using Assets.scripts.inGame.blockGenerator;
-using Assets.scripts.inGame.BonusControllers;
 using UnityEngine;
 using Object = System.Object;
 

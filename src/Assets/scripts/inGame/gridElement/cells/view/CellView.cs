@@ -2,12 +2,10 @@ using System.Collections.Generic;
 
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame;
-using Assets.Scripts.inGame.gridElement.blocks.logic.cellLogic.damageSystems;
 using Assets.scripts.controllers;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.gridElement.blocks;
 using Assets.scripts.Sounds;
-using Assets.Scripts.Utils.colors;
 
 using UnityEngine;
 

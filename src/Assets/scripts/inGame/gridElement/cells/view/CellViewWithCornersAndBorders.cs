@@ -5,10 +5,8 @@ using Assets.Scripts.inGame;
 using Assets.Scripts.inGame.grid;
 using Assets.scripts.inGame.gridElement.blocks.view;
 using Assets.scripts.inGame.InGameCycleController;
-using Assets.scripts.inGame.utils;
 using UnityEngine.Serialization;
 using Assets.Modules.utils.singletone;
-using Assets.Modules.commands;
 using Assets.Modules.utils;
 
 namespace Assets.scripts.inGame.gridElement.cells.view {

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Assets.scripts.inGame.gridElement.cells.model;
 using Assets.scripts.inGame.gridElement.blocks.view;
 using Assets.scripts.inGame.gridElement.cells.view;
 using Assets.Scripts.inGame.grid;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Assets.scripts.inGame.gridElement.cells.view;
-using Assets.scripts.inGame.gridElement.cells.model;
 using Assets.Scripts.inGame;
 using Assets.Modules.utils.singletone;
 using Assets.Modules.utils;

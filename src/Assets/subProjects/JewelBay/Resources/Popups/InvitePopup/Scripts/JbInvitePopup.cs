@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Modules.autoLocalization;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.modules.utils;
-using Assets.modules.utils.FileLogNamespace;
 using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToAskLifes.Scripts;

@@ -4,7 +4,6 @@ using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Controllers;
 using SocialClientModule;
-using Soomla.Store;
 using UnityEngine;
 
 namespace Assets.subProjects.JewelBay.Resources.Popups.SocialMessages.Scripts {
