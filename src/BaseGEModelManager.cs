@@ -872,7 +872,7 @@ public class BaseGEModelManager : AbstractGEModelManager
 	/// <summary>
 	/// The removed queue is cleared whatever the delete result.
 	/// </summary>
-	private void OnModelsDeletingCompleted(Boolean result, Object requestId)
+	private void OnModelsDeletingCompleted(Boolean result, object requestId)
 	{
 		geModelProvider.OnModelsDeletingComplete -= OnModelsDeletingCompleted;
 		this.removedModels.Clear();

@@ -14,7 +14,7 @@ using UserDataSync;
 /// <summary>
 /// базовая реализация IGEUserDataManager
 /// </summary>
-public class BaseGEUserDataManger : AbstractGEUserDataManager
+public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
 {
 	private bool isLoading;
 	protected bool isSyncing;
@@ -720,7 +720,7 @@ public class BaseGEUserDataManger : AbstractGEUserDataManager
 		AbstractModelProvider modelProvider = (AbstractModelProvider)sender;
 		modelProvider.OnModelsSavingComplete -= OnLocalModelProviderSavingComplete;
 
-        if (eArg.savingResult == ModelProvider_SavingResult.ok)
+        if (eArg.savingResult == ModelProvider_ModelsSavingEventArgs.SavingResult.success)
         {
             OnLocalModelProviderSavingSuccessComplete(eArg.models);
         }
@@ -739,7 +739,7 @@ public class BaseGEUserDataManger : AbstractGEUserDataManager
 		AbstractModelProvider modelProvider = (AbstractModelProvider)sender;
 		modelProvider.OnModelsSavingComplete -= OnLocalSaveOnServerSync;
 
-		if (eArg.savingResult == ModelProvider_SavingResult.ok)
+		if (eArg.savingResult == ModelProvider_ModelsSavingEventArgs.SavingResult.success)
 		{
 			OnLocalSaveOnServerSyncSuccess(eArg.models);
 		}

@@ -1,6 +1,5 @@
 using UnityEngine;
 #if UNITY_EDITOR
-using UnityEditor;
 using UnityEngine.SceneManagement;
 using System.Linq;
 #endif

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Utils;
 using UnityEngine;
-using UnityEngine.AI;
 using System;
 
 /**

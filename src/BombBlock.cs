@@ -5,7 +5,6 @@ using Assets.scripts.inGame;
 using Assets.scripts.inGame.grid;
 using Assets.scripts.inGame.blockChain;
 using Damaging;
-using UnityEngine.Audio;
 using Assets.modules.Sounds;
 using System;
 using Assets.Modules.utils;

@@ -1,7 +1,6 @@
 using Assets.Modules.utils.DeviceStatus;
 using Assets.Modules.utils.singletone;
 using UnityEngine;
-using UnityEngine.UI;
 
 /**
  * CameraDiagonalController class.

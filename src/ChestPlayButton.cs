@@ -6,7 +6,6 @@ using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using System;
-using DevToDev.Analytics;
 using Assets.scripts.inGame;
 using GEM;
 

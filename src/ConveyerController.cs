@@ -1,4 +1,4 @@
-using Assets.modules.utils;
+using Assets.Modules.utils;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.grid;
 using Assets.Scripts.Utils.MVVMUtils;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using Assets.modules.utils;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.Controllers.UserProfileControllers;

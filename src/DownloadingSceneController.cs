@@ -6,7 +6,6 @@ using GameSettingsModule;
 using SceneLoader;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using AssetBundles;
 
 /// <summary>

@@ -176,7 +176,7 @@ public class EditorGEManager : BaseGEManager
 
     private void OnInGamesSaved(object sender, ModelProvider_ModelsSavingEventArgs e)
     {
-        if(e.savingResult == ModelsSavingResult.Success)
+        if(e.savingResult == ModelProvider_ModelsSavingEventArgs.SavingResult.success)
         {
             this.modelsSavedCallback("");
         } else

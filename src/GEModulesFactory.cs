@@ -339,7 +339,7 @@ public class GEModulesFactory
     **/
     public static BaseModelProvider CreateModelSQLiteProvider(
         string db,
-        ConditionActionQueue migrations,
+        ConditionActionQueue migrations = null,
         int version = -1
     ) {
         SQLiteModelProviderStrategy sqliteStrategy =

@@ -30,7 +30,7 @@ public static class GameObjectUtils
     /// <summary>
     /// Recurses through the whole hierarchy: iterating a Transform yields only its direct children.
     /// </summary>
-    public static void MoveToLayer(Transform root, int layer)
+    public static void MoveToLayer(this Transform root, int layer)
     {
         root.gameObject.layer = layer;
 

@@ -45,7 +45,7 @@ public class HardTaskManager
             }
             try
             {
-                asyncResult = this.action.BeginInvoke(this.hardTaskArg, null, null);
+                asyncResult = System.Threading.Tasks.Task.Run(() => action(hardTaskArg));
             }
             catch (Exception)
             {
@@ -74,7 +74,7 @@ public class HardTaskManager
         {
             if (this.cb != null)
             {
-                this.cb(action.EndInvoke(asyncResult));
+                this.cb(((System.Threading.Tasks.Task<object>)asyncResult).GetAwaiter().GetResult());
             }
         }
         /// <summary>
@@ -94,7 +94,7 @@ public class HardTaskManager
     public HardTaskManager()
     {
     }
-    public static void runHardTask(Func<object, object> action, Action<object> cb, object hardTaskArg)
+    public static void runHardTask(Func<object, object> action, Action<object> cb, object hardTaskArg = null)
     {
         HardTask hardTask = HardTask.GetJumper(action, cb, hardTaskArg);
         hardTask.run();

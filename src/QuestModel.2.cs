@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using PixelCrushers;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
-using UnityEngine.Scripting;
 
 public class QuestModelsProvider : AbstractModelProvider
 {

@@ -143,9 +143,9 @@ public class ResourceUserData : GEUserData
 	{
 		set
 		{
-			foreach (var field in fields)
+			foreach (var @field in fields)
 			{
-				GEUDFieldNumeric numericField = field.Value as GEUDFieldNumeric;
+				GEUDFieldNumeric numericField = @field.Value as GEUDFieldNumeric;
 				if (numericField != null)
 				{
 					numericField.AutoClamp = value;

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Assets.Modules.utils;
 using Assets.Modules.utils.DeviceStatus;
-using Facebook.Unity.Canvas;
 
 /// <summary>
 /// Switches between two object sets by aspect ratio, applying once at Awake and again on every

@@ -8,7 +8,6 @@ using Assets.scripts.inGame.blockGenerator;
 using Assets.scripts.Match3Editor.InGameEditor4;
 using Assets.Scripts;
 using UnityEngine;
-using UnityEngine.UI;
 
 
 public class TORVORIOImporter : MonoBehaviour {

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Collections.Generic;
-using Currency;
 using UnityEngine;
 
 /// <summary>

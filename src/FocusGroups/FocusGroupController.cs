@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Assets.modules.ServerApi;
-using Assets.modules.utils;
+using Assets.Modules.utils;
 using Assets.modules.utils.Json;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.Modules.utils.singletone;

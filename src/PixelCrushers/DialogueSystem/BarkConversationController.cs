@@ -240,7 +240,7 @@ namespace PixelCrushers.DialogueSystem
             gameEventsArgs.SetArg("IdleEventType", startedByUser ? "StartedByUser" : "StartedByCharacter");
             gameEventsArgs.SetArg("ConversationName", model.conversationName);
             gameEventsArgs.SetArg("ActorName", actorName);
-            gameEventManager.Notify(gameEventManager.RegisterGameEvent("Idle.Start"), gameEventsArgs, isSticky: false);
+            gameEventManager.Notify(gameEventManager.RegisterGameEvent("Idle.Start"), gameEventsArgs, false);
         }
     }
 }

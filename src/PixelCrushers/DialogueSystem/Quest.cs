@@ -36,6 +36,14 @@ namespace PixelCrushers.DialogueSystem
 
         public int Location;
 
+        /// <summary>
+        /// Database location ids that quests are placed in.
+        /// </summary>
+        public static class QuestLocation
+        {
+            public const int Lobby = 1;
+        }
+
         [SerializeField]
         public int QuestDelta;
 

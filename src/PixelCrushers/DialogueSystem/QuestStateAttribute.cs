@@ -3,7 +3,6 @@ using PixelCrushers.DialogueSystem.UnityGUI;
 using PixelCrushers.DialogueSystem.SequencerCommands;
 using System;
 using UnityEngine;
-using UnityEngine.Scripting;
 using Object = UnityEngine.Object;
 
 namespace PixelCrushers.DialogueSystem

@@ -1,4 +1,4 @@
-using PixelCrushers.DialogueSystem.DialogueManager;
+using PixelCrushers.DialogueSystem;
 using Assets.Modules.utils.singletone;
 using Lobby;
 
@@ -11,16 +11,16 @@ namespace Assets.Scripts.Lobby
     {
         public override bool CheckCondition()
         {
-            return !string.IsNullOrEmpty(QuestSceneManager.LobbyToLobbyPasser.focusTarget);
+            return !string.IsNullOrEmpty(DialogueManager.QuestSceneManager.LobbyToLobbyPasser.focusTarget);
         }
 
 
         public override void Execute()
         {
-            var targetName = QuestSceneManager.LobbyToLobbyPasser.focusTarget;
+            var targetName = DialogueManager.QuestSceneManager.LobbyToLobbyPasser.focusTarget;
             // The name is cleared before focusing, so the item runs once even if the camera or
             // object is missing.
-            QuestSceneManager.LobbyToLobbyPasser.focusTarget = null;
+            DialogueManager.QuestSceneManager.LobbyToLobbyPasser.focusTarget = null;
 
             CameraController cameraController = SceneComponentProvider.GetComponent(typeof(CameraController)) as CameraController;
             if (cameraController != null)

@@ -3,7 +3,6 @@ using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.Models.UserProfile;
 using Assets.scripts.Controllers.UserProfileControllers;
-using PixelCrushers.DialogueSystem.DialogueManager;
 using Lobby;
 using UnityEngine;
  

@@ -1,4 +1,3 @@
-using PixelCrushers.DialogueSystem.DialogueManager;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.Models.UserProfile;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PixelCrushers.DialogueSystem.DialogueManager;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.Models.UserProfile;

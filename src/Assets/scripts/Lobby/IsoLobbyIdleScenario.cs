@@ -4,7 +4,7 @@ using Assets.Modules.utils.singletone;
 using Assets.Modules.PopupManager;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Lobby;
-using PixelCrushers.DialogueSystem.DialogueManager;
+using PixelCrushers.DialogueSystem;
 using SceneLoader;
 using UnityEngine;
 

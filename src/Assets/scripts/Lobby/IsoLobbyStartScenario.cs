@@ -7,7 +7,6 @@ using Assets.scripts.Models.UserProfile;
 using Lobby;
 using UnityEngine;
 using PixelCrushers.DialogueSystem;
-using PixelCrushers.DialogueSystem.DialogueManager.QuestSceneManager;
 using Sales;
 using SceneLoader;
 using UnityUtils.GameEventModule;
@@ -230,7 +229,7 @@ namespace Assets.Scripts.Lobby
 		private bool TryStartSomeSpecialIdle()
 		{
 			// Returning from a quest scene suppresses all special idle items.
-			if (LobbyToLobbyPasser.fromQuestScene)
+			if (DialogueManager.QuestSceneManager.LobbyToLobbyPasser.fromQuestScene)
 			{
 				return false;
 			}

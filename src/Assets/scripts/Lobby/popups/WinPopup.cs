@@ -7,7 +7,6 @@ using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using SocialClientModule;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityUtils.GameEventModule;
 using Random = System.Random;
 

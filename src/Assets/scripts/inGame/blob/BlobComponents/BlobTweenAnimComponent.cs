@@ -1,6 +1,4 @@
-using UnityEngine.EventSystems;
 using UnityEngine;
-using UnityEngine.UI;
 using Assets.Modules.utils.DeviceStatus;
 
 namespace Assets.scripts.inGame.blob.BlobComponents

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public static class CameraExtension
+{
+    /// <summary>
+    /// The world point under a screen position that lies at world depth z: where the camera's
+    /// ray through that pixel crosses the plane z. For a perspective camera the result depends on
+    /// z, which ScreenToWorldPoint does not let one choose directly.
+    /// </summary>
+    public static Vector3 ScreenToWorldPointForPerspectiveCamera(this Camera camera, Vector3 screenPosition, float z = 0f)
+    {
+        Ray ray = camera.ScreenPointToRay(screenPosition);
+        if (Mathf.Approximately(ray.direction.z, 0f))
+        {
+            return new Vector3(ray.origin.x, ray.origin.y, z);
+        }
+        float distance = (z - ray.origin.z) / ray.direction.z;
+        return ray.origin + ray.direction * distance;
+    }
+}

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Assets.Modules.utils.singletone
+{
+    /// <summary>
+    /// The game-wide service registry. Services are registered under a type (usually the type
+    /// callers ask for, or an interface of it) and live as long as the game, unless they are
+    /// scene objects that get destroyed with their scene.
+    ///
+    /// GetProviderComponent(type) looks, in this order:
+    /// 1. the entry registered under exactly that type;
+    /// 2. the first registered entry (in registration order) that is of that type, so a service
+    ///    registered as SocialClientSwitcher is found as ISocialNetworkService and one registered
+    ///    under IUserProfileController as UserProfileController;
+    /// 3. a component of that type on the provider's own object (the services the first scene
+    ///    puts next to it, or that RegisterInSingleScope added);
+    /// 4. a live component of that type among the loaded objects; it is registered under the type
+    ///    from then on.
+    /// Otherwise it returns null: it never makes a service, so a plain service that was
+    /// unregistered (RegisterComponent(type, null)) or never registered reads as absent.
+    /// A registered Unity object that has been destroyed counts as not registered.
+    ///
+    /// RegisterInSingleScope(type) is "get or make": it returns what GetProviderComponent finds,
+    /// or adds a new component of that type to the provider's object (kept across scene loads)
+    /// and registers it.
+    /// </summary>
+    public class ComponentProvider : Singleton<ComponentProvider>
+    {
+        private readonly Dictionary<Type, object> components = new Dictionary<Type, object>();
+        private readonly List<Type> registrationOrder = new List<Type>();
+
+        /// <summary>
+        /// Registers component under type, replacing an earlier one; null removes the entry.
+        /// </summary>
+        public static void RegisterComponent(Type type, object component)
+        {
+            Instance.Register(type, component);
+        }
+
+        public static object GetProviderComponent(Type type)
+        {
+            return Instance.Find(type);
+        }
+
+        public static object RegisterInSingleScope(Type type)
+        {
+            ComponentProvider provider = Instance;
+            object component = provider.Find(type);
+            if (component == null)
+            {
+                component = provider.gameObject.AddComponent(type);
+                provider.Register(type, component);
+            }
+            return component;
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            DontDestroyOnLoad(transform.root.gameObject);
+        }
+
+        private void Register(Type type, object component)
+        {
+            registrationOrder.Remove(type);
+            if (component == null)
+            {
+                components.Remove(type);
+                return;
+            }
+            components[type] = component;
+            registrationOrder.Add(type);
+        }
+
+        private object Find(Type type)
+        {
+            object component;
+            if (components.TryGetValue(type, out component))
+            {
+                if (IsAlive(component))
+                {
+                    return component;
+                }
+                Register(type, null);
+            }
+
+            foreach (Type registeredType in registrationOrder.ToArray())
+            {
+                component = components[registeredType];
+                if (!IsAlive(component))
+                {
+                    Register(registeredType, null);
+                    continue;
+                }
+                if (type.IsInstanceOfType(component))
+                {
+                    return component;
+                }
+            }
+
+            component = null;
+            if (type.IsInterface || typeof(Component).IsAssignableFrom(type))
+            {
+                component = GetComponent(type);
+            }
+            if (component == null && typeof(Component).IsAssignableFrom(type))
+            {
+                component = FindObjectOfType(type);
+            }
+            if (component == null)
+            {
+                return null;
+            }
+            Register(type, component);
+            return component;
+        }
+
+        /// <summary>
+        /// False for a Unity object that has been destroyed.
+        /// </summary>
+        private static bool IsAlive(object component)
+        {
+            Object unityObject = component as Object;
+            return ReferenceEquals(unityObject, null) || unityObject != null;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// Менеджер игровых сущностей редактора; операции описывает AbstractGEModelManager.
+/// </summary>
+public interface IGEModelManager {
+}

@@ -1,0 +1,4 @@
+// Stand-in for NGUI: UISlider, a progress bar the player sets.
+public class UISlider : UIProgressBar
+{
+}

@@ -1,0 +1,171 @@
+// Stand-in for the Unity engine: Instantiate's copy of an object. A GameObject is copied with its
+// children and components; a script's serialized fields (public or [SerializeField]) are copied, and
+// references into the copied hierarchy point at the copies, as the engine's serializer does.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine.StandIn
+{
+	internal static class Cloner
+	{
+		internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+		{
+			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+			GameObject srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
+			if (srcGo == null)
+			{
+				Object copy = original.CloneObject();
+				copy.name = original.name + "(Clone)";
+				ScriptableObject so = copy as ScriptableObject;
+				if (so != null)
+				{
+					World.Register(so);
+					Messages.Call(so, "Awake");
+					Messages.Call(so, "OnEnable");
+				}
+				return copy;
+			}
+
+			Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+			List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
+			GameObject go = CloneTree(srcGo, map, pairs);
+			go.name = srcGo.name + "(Clone)";
+			foreach (KeyValuePair<Component, Component> p in pairs) CopyFields(p.Key, p.Value, map);
+
+			Transform t = go.transform;
+			World.AddRoot(go, World.ActiveScene);
+			if (parent != null)
+			{
+				World.RemoveRoot(go);
+				t.m_Parent = parent;
+				parent.m_Children.Add(t);
+			}
+			if (position.HasValue)
+			{
+				t.position = position.Value;
+				t.rotation = rotation.Value;
+			}
+			else if (parent != null && worldSpace)
+			{
+				Transform src = srcGo.transform;
+				t.position = src.position;
+				t.rotation = src.rotation;
+			}
+			if (go.activeInHierarchy) World.Activate(go);
+			return original is GameObject ? (Object)go : map[original];
+		}
+
+		static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map, List<KeyValuePair<Component, Component>> pairs)
+		{
+			GameObject go = new GameObject(src.name, false);
+			go.m_ActiveSelf = src.m_ActiveSelf;
+			go.tag = src.tag;
+			go.layer = src.layer;
+			map[src] = go;
+			World.Register(go);
+			foreach (Component c in src.m_Components)
+			{
+				if (c.m_Destroyed) continue;
+				Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
+				copy.m_GameObject = go;
+				map[c] = copy;
+				Transform ct = copy as Transform;
+				if (ct != null) go.SetTransform(ct);
+				else go.m_Components.Add(copy);
+				World.Register(copy);
+				pairs.Add(new KeyValuePair<Component, Component>(c, copy));
+			}
+			foreach (Transform child in src.transform.m_Children)
+			{
+				if (child.m_Destroyed) continue;
+				GameObject cg = CloneTree(child.gameObject, map, pairs);
+				cg.transform.m_Parent = go.transform;
+				go.transform.m_Children.Add(cg.transform);
+			}
+			return go;
+		}
+
+		static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
+
+		// The engine's own components keep their state in private fields: all of them are copied.
+		// A game class keeps what the serializer keeps: public or [SerializeField] fields, not [NonSerialized].
+		static FieldInfo[] Fields(Type type)
+		{
+			FieldInfo[] result;
+			if (s_Fields.TryGetValue(type, out result)) return result;
+			List<FieldInfo> list = new List<FieldInfo>();
+			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+			{
+				bool engine = t.Assembly == typeof(Object).Assembly;
+				if (t == typeof(Behaviour) || t == typeof(Transform))
+				{
+					foreach (string n in t == typeof(Behaviour) ? new[] { "m_Enabled" } : new[] { "m_LocalPosition", "m_LocalRotation", "m_LocalScale" })
+						list.Add(t.GetField(n, BindingFlags.Instance | BindingFlags.NonPublic));
+					continue;
+				}
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly && !engine) continue;
+					if (engine || f.IsPublic || f.IsDefined(typeof(SerializeField), true)) list.Add(f);
+				}
+			}
+			result = list.ToArray();
+			s_Fields[type] = result;
+			return result;
+		}
+
+		static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
+		{
+			foreach (FieldInfo f in Fields(src.GetType()))
+				f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
+		}
+
+		static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
+		{
+			if (value == null || value is string || value.GetType().IsValueType || value is Delegate) return value;
+			Object uo = value as Object;
+			if (uo != null)
+			{
+				Object mapped;
+				return map.TryGetValue(uo, out mapped) ? mapped : value;
+			}
+			if (depth > 7) return value;
+			Type type = value.GetType();
+			Array array = value as Array;
+			if (array != null)
+			{
+				Array copy = (Array)array.Clone();
+				if (array.Rank == 1)
+					for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map, depth + 1), i);
+				return copy;
+			}
+			IList list = value as IList;
+			if (list != null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				IList copy = (IList)Activator.CreateInstance(type);
+				foreach (object item in list) copy.Add(CopyValue(item, map, depth + 1));
+				return copy;
+			}
+			if (type.IsGenericType && type.Namespace == "System.Collections.Generic")
+			{
+				try { return Activator.CreateInstance(type, value); }
+				catch (MissingMethodException) { return value; }
+			}
+			if (type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract)
+			{
+				object copy;
+				ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+				copy = ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
+				for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+							f.SetValue(copy, CopyValue(f.GetValue(value), map, depth + 1));
+				return copy;
+			}
+			return value;
+		}
+	}
+}
