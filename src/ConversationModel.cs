@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Assets.modules.utils.Json;
 using PixelCrushers.DialogueSystem;
+using DialogueExtensions;
 
 
 /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DialogueExtensions;
 using PixelCrushers;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;

@@ -153,6 +153,12 @@ public class LeanTween : MonoBehaviour
 		return descr;
 	}
 
+	/// <summary>Calls onUpdate with the value and the tweened object.</summary>
+	public static LTDescr value(GameObject gameObject, Action<float, object> onUpdate, float from, float to, float time)
+	{
+		return value(gameObject, v => onUpdate(v, gameObject), from, to, time);
+	}
+
 	public static LTDescr delayedCall(float delayTime, Action callback)
 	{
 		return Add(null, LTDescr.Kind.Call, delayTime).setOnComplete(callback);

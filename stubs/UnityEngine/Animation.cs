@@ -1,13 +1,10 @@
 // Stand-in for the Unity engine: the legacy Animation component. No curves are sampled here; it keeps
 // its clips and plays one for the clip's length in game time (Play returns false for a clip it lacks).
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
 	public sealed class Animation : Behaviour
 	{
 		private AnimationClip m_Clip;
-		private Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
 		private AnimationClip m_Playing;
 		private float m_StartTime;
 
@@ -23,21 +20,9 @@ namespace UnityEngine
 			get { return m_Playing != null && Time.time - m_StartTime < m_Playing.length; }
 		}
 
-		public bool IsPlaying(string name)
-		{
-			return isPlaying && Find(name) == m_Playing;
-		}
-
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			m_Clips[newName] = clip;
-		}
-
+		// Only the default clip is known here (no prefab lists the others).
 		private AnimationClip Find(string name)
 		{
-			AnimationClip found;
-			if (m_Clips.TryGetValue(name, out found))
-				return found;
 			return m_Clip != null && m_Clip.name == name ? m_Clip : null;
 		}
 

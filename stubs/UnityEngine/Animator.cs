@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Animator. No controller asset and no playback engine here: the
 // animator keeps the parameters the game sets, the state it was last told to play on each layer
-// (with a normalized time that runs on from Play at the animator's speed, one second a loop, the
+// (with a normalized time that runs on from Play, one second a loop, the
 // length of a state that has no clip) and a cross-fade in progress, and reports them back.
 using System;
 using System.Collections.Generic;
@@ -33,7 +33,6 @@ namespace UnityEngine
 		internal int m_FullPath;
 		internal float m_NormalizedTime;
 		internal float m_Length;
-		internal float m_Speed;
 
 		public bool IsName(string name)
 		{
@@ -41,21 +40,15 @@ namespace UnityEngine
 			return hash == m_Name || hash == m_FullPath;
 		}
 
-		public int shortNameHash { get { return m_Name; } }
-		public int fullPathHash { get { return m_FullPath; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
-		public float speed { get { return m_Speed; } }
-		public bool loop { get { return false; } }
 	}
 
 	public struct AnimatorClipInfo
 	{
 		internal AnimationClip m_Clip;
-		internal float m_Weight;
 
 		public AnimationClip clip { get { return m_Clip; } }
-		public float weight { get { return m_Weight; } }
 	}
 
 	public class Animator : Behaviour
@@ -73,7 +66,6 @@ namespace UnityEngine
 		}
 
 		private RuntimeAnimatorController m_Controller;
-		private float m_Speed = 1f;
 		private bool m_LogWarnings = true;
 		private Dictionary<int, AnimatorControllerParameter> m_Parameters = new Dictionary<int, AnimatorControllerParameter>();
 		private List<int> m_ParameterOrder = new List<int>();
@@ -87,12 +79,6 @@ namespace UnityEngine
 		{
 			get { return m_Controller; }
 			set { m_Controller = value; }
-		}
-
-		public float speed
-		{
-			get { return m_Speed; }
-			set { m_Speed = value; }
 		}
 
 		public bool logWarnings
@@ -127,8 +113,6 @@ namespace UnityEngine
 				return result;
 			}
 		}
-
-		public int parameterCount { get { return m_ParameterOrder.Count; } }
 
 		private void Declare(int id, string name, AnimatorControllerParameterType type)
 		{
@@ -208,20 +192,19 @@ namespace UnityEngine
 			state.nameHash = hash;
 			state.startTime = now;
 			state.startNormalized = normalizedTime;
-			state.transitionEnd = fade > 0f ? now + fade / Math.Max(Math.Abs(m_Speed), 1E-06f) : float.NegativeInfinity;
+			state.transitionEnd = fade > 0f ? now + fade : float.NegativeInfinity;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			var state = Layer(layerIndex);
-			var normalized = state.startNormalized + (Time.time - state.startTime) * m_Speed / StateLength;
+			var normalized = state.startNormalized + (Time.time - state.startTime) / StateLength;
 			return new AnimatorStateInfo
 			{
 				m_Name = state.nameHash,
 				m_FullPath = StringToHash(LayerName(layerIndex) + "." + state.name),
 				m_NormalizedTime = normalized,
-				m_Length = StateLength,
-				m_Speed = m_Speed
+				m_Length = StateLength
 			};
 		}
 
@@ -259,11 +242,6 @@ namespace UnityEngine
 		{
 			Layer(layerIndex).weight = layerIndex == 0 ? 1f : weight;
 		}
-
-		public float GetLayerWeight(int layerIndex)
-		{
-			return Layer(layerIndex).weight;
-		}
 	}
 
 	public class Motion : Object
@@ -273,30 +251,11 @@ namespace UnityEngine
 	public sealed class AnimationClip : Motion
 	{
 		private float m_Length;
-		private float m_FrameRate = 60f;
-		private List<AnimationEvent> m_Events = new List<AnimationEvent>();
 
 		public float length
 		{
 			get { return m_Length; }
 			internal set { m_Length = value; }
-		}
-
-		public float frameRate
-		{
-			get { return m_FrameRate; }
-			set { m_FrameRate = value; }
-		}
-
-		public AnimationEvent[] events
-		{
-			get { return m_Events.ToArray(); }
-			set { m_Events = new List<AnimationEvent>(value ?? new AnimationEvent[0]); }
-		}
-
-		public void AddEvent(AnimationEvent evt)
-		{
-			m_Events.Add(evt);
 		}
 	}
 
@@ -406,19 +365,7 @@ namespace UnityEngine
 		{
 		}
 
-		public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-		{
-		}
-
-		public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
-		{
-		}
-
 		public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash)
-		{
-		}
-
-		public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash)
 		{
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AudioSource, AudioClip and AudioListener. Nothing is heard; a source
+// Stand-in for the Unity engine: AudioSource and AudioClip. Nothing is heard; a source
 // keeps its clip and settings and plays for the clip's length in real time (forever when looping).
 namespace UnityEngine
 {
@@ -17,13 +17,11 @@ namespace UnityEngine
 	{
 		private AudioClip m_Clip;
 		private float m_Volume = 1f;
-		private float m_Pitch = 1f;
 		private bool m_Mute;
 		private bool m_Loop;
 		private bool m_Playing;
 		private bool m_Paused;
 		private float m_StartedAt;
-		private float m_PausedAt;
 
 		public AudioClip clip
 		{
@@ -35,12 +33,6 @@ namespace UnityEngine
 		{
 			get { return m_Volume; }
 			set { m_Volume = Mathf.Clamp01(value); }
-		}
-
-		public float pitch
-		{
-			get { return m_Pitch; }
-			set { m_Pitch = value; }
 		}
 
 		public bool mute
@@ -55,19 +47,6 @@ namespace UnityEngine
 			set { m_Loop = value; }
 		}
 
-		// Seconds into the clip.
-		public float time
-		{
-			get
-			{
-				if (!m_Playing)
-					return 0f;
-				var elapsed = ((m_Paused ? m_PausedAt : Time.realtimeSinceStartup) - m_StartedAt) * m_Pitch;
-				var length = m_Clip != null ? m_Clip.length : 0f;
-				return m_Loop && length > 0f ? elapsed % length : Mathf.Min(elapsed, length);
-			}
-		}
-
 		public bool isPlaying
 		{
 			get
@@ -76,7 +55,7 @@ namespace UnityEngine
 					return false;
 				if (m_Loop)
 					return true;
-				return (Time.realtimeSinceStartup - m_StartedAt) * m_Pitch < m_Clip.length;
+				return Time.realtimeSinceStartup - m_StartedAt < m_Clip.length;
 			}
 		}
 
@@ -95,27 +74,8 @@ namespace UnityEngine
 
 		public void Pause()
 		{
-			if (!m_Playing || m_Paused)
-				return;
-			m_Paused = true;
-			m_PausedAt = Time.realtimeSinceStartup;
-		}
-
-		public void UnPause()
-		{
-			if (!m_Paused)
-				return;
-			m_Paused = false;
-			m_StartedAt += Time.realtimeSinceStartup - m_PausedAt;
-		}
-
-		// A one-shot plays beside the source's own clip and does not change isPlaying's clip.
-		public void PlayOneShot(AudioClip clip)
-		{
-		}
-
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
+			if (m_Playing)
+				m_Paused = true;
 		}
 	}
 }

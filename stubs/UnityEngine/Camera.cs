@@ -88,11 +88,6 @@ namespace UnityEngine
 			set { m_Aspect = value; }
 		}
 
-		public void ResetAspect()
-		{
-			m_Aspect = -1f;
-		}
-
 		// The viewport rect, in fractions of the screen.
 		public Rect rect
 		{
@@ -104,9 +99,6 @@ namespace UnityEngine
 		{
 			get { return new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height); }
 		}
-
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
 
 		public Color backgroundColor
 		{

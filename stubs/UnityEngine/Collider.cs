@@ -8,18 +8,11 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		private bool m_Enabled = true;
-		private bool m_IsTrigger;
 
 		public bool enabled
 		{
 			get { return m_Enabled; }
 			set { m_Enabled = value; }
-		}
-
-		public bool isTrigger
-		{
-			get { return m_IsTrigger; }
-			set { m_IsTrigger = value; }
 		}
 
 		// Distance along the ray to the shape, or a negative value when the ray misses it.
@@ -77,14 +70,7 @@ namespace UnityEngine
 
 	public class Collider2D : Behaviour
 	{
-		private bool m_IsTrigger;
 		private Vector2 m_Offset;
-
-		public bool isTrigger
-		{
-			get { return m_IsTrigger; }
-			set { m_IsTrigger = value; }
-		}
 
 		public Vector2 offset
 		{
@@ -98,7 +84,7 @@ namespace UnityEngine
 			yield break;
 		}
 
-		public bool OverlapPoint(Vector2 point)
+		internal bool OverlapPoint(Vector2 point)
 		{
 			var local = (Vector2)transform.InverseTransformPoint(point);
 			foreach (var path in Paths())
@@ -179,28 +165,11 @@ namespace UnityEngine
 	{
 		private List<Vector2[]> m_Paths = new List<Vector2[]>();
 
-		public int pathCount
-		{
-			get { return m_Paths.Count; }
-			set
-			{
-				while (m_Paths.Count < value)
-					m_Paths.Add(new Vector2[0]);
-				if (m_Paths.Count > value)
-					m_Paths.RemoveRange(value, m_Paths.Count - value);
-			}
-		}
-
 		public void SetPath(int index, Vector2[] points)
 		{
-			if (index >= m_Paths.Count)
-				pathCount = index + 1;
+			while (m_Paths.Count <= index)
+				m_Paths.Add(new Vector2[0]);
 			m_Paths[index] = (Vector2[])points.Clone();
-		}
-
-		public Vector2[] GetPath(int index)
-		{
-			return (Vector2[])m_Paths[index].Clone();
 		}
 
 		internal override IEnumerable<Vector2[]> Paths()

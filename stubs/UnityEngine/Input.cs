@@ -14,7 +14,6 @@ namespace UnityEngine
 		public static DeviceOrientation deviceOrientation { get { return InputState.deviceOrientation; } }
 
 		public static int touchCount { get { return InputState.touches.Length; } }
-		public static Touch[] touches { get { return (Touch[])InputState.touches.Clone(); } }
 
 		public static Touch GetTouch(int index)
 		{
@@ -26,7 +25,6 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return InputState.Held(InputState.KeyName(key)); }
 		public static bool GetKey(string name) { return InputState.Held(name); }
 		public static bool GetKeyDown(KeyCode key) { return InputState.Down(InputState.KeyName(key)); }
-		public static bool GetKeyUp(KeyCode key) { return InputState.Up(InputState.KeyName(key)); }
 
 		public static bool GetMouseButton(int button) { return InputState.Held(InputState.MouseName(button)); }
 		public static bool GetMouseButtonDown(int button) { return InputState.Down(InputState.MouseName(button)); }

@@ -26,12 +26,6 @@ namespace UnityEngine
 			name = source.name;
 		}
 
-		public Shader shader
-		{
-			get { return m_Shader; }
-			set { m_Shader = value; }
-		}
-
 		public Color color
 		{
 			get { return GetColor("_Color"); }
@@ -62,15 +56,19 @@ namespace UnityEngine
 
 		public void SetTexture(string propertyName, Texture value) { m_Textures[propertyName] = value; }
 
-		public Texture GetTexture(string propertyName)
+		private Texture GetTexture(string propertyName)
 		{
 			Texture value;
 			return m_Textures.TryGetValue(propertyName, out value) ? value : null;
 		}
 
-		public bool HasProperty(string propertyName)
+		internal override Object CloneObject()
 		{
-			return m_Colors.ContainsKey(propertyName) || m_Floats.ContainsKey(propertyName) || m_Textures.ContainsKey(propertyName);
+			var copy = (Material)base.CloneObject();
+			copy.m_Colors = new Dictionary<string, Color>(m_Colors);
+			copy.m_Floats = new Dictionary<string, float>(m_Floats);
+			copy.m_Textures = new Dictionary<string, Texture>(m_Textures);
+			return copy;
 		}
 	}
 

@@ -11,11 +11,6 @@ namespace UnityEngine
 		public float m02, m12, m22, m32;
 		public float m03, m13, m23, m33;
 
-		public static Matrix4x4 identity
-		{
-			get { return new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f }; }
-		}
-
 		// Translation, then rotation, then scale: M = T * R * S.
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
@@ -28,21 +23,6 @@ namespace UnityEngine
 			m.m20 = r0.z * s.x; m.m21 = r1.z * s.y; m.m22 = r2.z * s.z; m.m23 = pos.z;
 			m.m33 = 1f;
 			return m;
-		}
-
-		public Vector3 MultiplyPoint3x4(Vector3 p)
-		{
-			return new Vector3(
-				m00 * p.x + m01 * p.y + m02 * p.z + m03,
-				m10 * p.x + m11 * p.y + m12 * p.z + m13,
-				m20 * p.x + m21 * p.y + m22 * p.z + m23);
-		}
-
-		public Vector3 MultiplyPoint(Vector3 p)
-		{
-			var v = MultiplyPoint3x4(p);
-			var w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-			return w != 0f && w != 1f ? v / w : v;
 		}
 
 		public Vector3 MultiplyVector(Vector3 v)

@@ -28,12 +28,6 @@ namespace UnityEngine
 			set { m_Triangles = value != null ? (int[])value.Clone() : new int[0]; }
 		}
 
-		public Vector3[] normals
-		{
-			get { return (Vector3[])m_Normals.Clone(); }
-			set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
-		}
-
 		public void SetVertices(List<Vector3> inVertices) { m_Vertices = inVertices.ToArray(); }
 		public void SetNormals(List<Vector3> inNormals) { m_Normals = inNormals.ToArray(); }
 		public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) m_UV = uvs.ToArray(); }

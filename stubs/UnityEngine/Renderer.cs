@@ -7,6 +7,8 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
+		private static readonly Dictionary<int, string> s_SortingLayers = new Dictionary<int, string> { { 0, "Default" } };
+
 		private bool m_Enabled = true;
 		private Material[] m_SharedMaterials = new Material[0];
 		private bool m_MaterialsCopied;
@@ -31,11 +33,21 @@ namespace UnityEngine
 			set { m_SortingLayerName = value ?? "Default"; }
 		}
 
-		// Layers are known by name only: the id is the name's hash, 0 for "Default".
+		// Layers are known by name only: a layer's id is its name's hash (0 for "Default"), and an id
+		// that was handed out names its layer again.
 		public int sortingLayerID
 		{
-			get { return m_SortingLayerName == "Default" ? 0 : Animator.StringToHash(m_SortingLayerName); }
-			set { if (value == 0) m_SortingLayerName = "Default"; }
+			get
+			{
+				var id = m_SortingLayerName == "Default" ? 0 : Animator.StringToHash(m_SortingLayerName);
+				s_SortingLayers[id] = m_SortingLayerName;
+				return id;
+			}
+			set
+			{
+				string layerName;
+				m_SortingLayerName = s_SortingLayers.TryGetValue(value, out layerName) ? layerName : "Default";
+			}
 		}
 
 		public Material sharedMaterial
@@ -187,11 +199,6 @@ namespace UnityEngine
 		public void SetPosition(int index, Vector3 position)
 		{
 			m_Positions[index] = position;
-		}
-
-		public Vector3 GetPosition(int index)
-		{
-			return m_Positions[index];
 		}
 
 		public void SetPositions(Vector3[] positions)

@@ -6,8 +6,6 @@ namespace UnityEngine
 	{
 		private Sprite m_Sprite;
 		private Color m_Color = Color.white;
-		private bool m_FlipX;
-		private bool m_FlipY;
 
 		public Sprite sprite
 		{
@@ -19,18 +17,6 @@ namespace UnityEngine
 		{
 			get { return m_Color; }
 			set { m_Color = value; }
-		}
-
-		public bool flipX
-		{
-			get { return m_FlipX; }
-			set { m_FlipX = value; }
-		}
-
-		public bool flipY
-		{
-			get { return m_FlipY; }
-			set { m_FlipY = value; }
 		}
 
 		internal override Bounds LocalBounds()

@@ -27,7 +27,6 @@ namespace UnityEngine
 		private Color m_Color = Color.white;
 		private int m_FontSize;
 		private TextAlignment m_Alignment;
-		private TextAnchor m_Anchor;
 
 		public string text
 		{
@@ -51,12 +50,6 @@ namespace UnityEngine
 		{
 			get { return m_Alignment; }
 			set { m_Alignment = value; }
-		}
-
-		public TextAnchor anchor
-		{
-			get { return m_Anchor; }
-			set { m_Anchor = value; }
 		}
 	}
 }

@@ -74,19 +74,14 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		private TextureFormat m_Format;
-
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
 		{
 		}
 
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
-			m_Format = textureFormat;
 			Allocate(width, height);
 		}
-
-		public TextureFormat format { get { return m_Format; } }
 
 		public void SetPixels(Color[] colors)
 		{
@@ -95,19 +90,10 @@ namespace UnityEngine
 			Array.Copy(colors, m_Pixels, colors.Length);
 		}
 
-		public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
-
-		public void SetPixel(int x, int y, Color color)
+		private void SetPixel(int x, int y, Color color)
 		{
 			if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
 				m_Pixels[y * m_Width + x] = color;
-		}
-
-		public Color GetPixel(int x, int y)
-		{
-			x = Mathf.Clamp(x, 0, m_Width - 1);
-			y = Mathf.Clamp(y, 0, m_Height - 1);
-			return m_Pixels.Length > 0 ? m_Pixels[y * m_Width + x] : Color.clear;
 		}
 
 		// Uploading to a graphics card: nothing to do here.

@@ -16,7 +16,7 @@ namespace Assets.modules.utils
         /// <summary>
         /// A local or unspecified time is taken as local time and converted to UTC first.
         /// </summary>
-        public static int DateTime2UnixTimeStamp(DateTime dateTime)
+        public static int DateTime2UnixTimeStamp(this DateTime dateTime)
         {
             return (int)(dateTime.ToUniversalTime() - TimeSpanUtil.UnixEpoch).TotalSeconds;
         }

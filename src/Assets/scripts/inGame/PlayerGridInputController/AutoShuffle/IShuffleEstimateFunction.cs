@@ -1,0 +1,4 @@
+namespace Assets.Scripts.inGame.PlayerGridInputController.AutoShuffle
+{
+    public interface IShuffleEstimateFunction {}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Assets.scripts.inGame
+{
+	[Serializable]
+	public class VlineBlockModel : BlockModel
+	{
+	}
+}

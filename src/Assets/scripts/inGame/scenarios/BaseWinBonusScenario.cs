@@ -1,0 +1,4 @@
+namespace Assets.Scripts.inGame.scenarios
+{
+    public class BaseWinBonusScenario : BaseWinScenario {}
+}

@@ -1,0 +1,4 @@
+namespace Assets.scripts.inGame
+{
+    public class StartScenario : UnityEngine.MonoBehaviour {}
+}

@@ -1,0 +1,4 @@
+namespace Assets.Scripts.inGame.scoreManager
+{
+    public class ScoreManagerView : UnityEngine.MonoBehaviour {}
+}

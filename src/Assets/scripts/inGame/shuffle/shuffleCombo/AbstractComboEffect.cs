@@ -1,0 +1,4 @@
+namespace Assets.Scripts.inGame.shuffle.shuffleCombo
+{
+    public abstract class AbstractComboEffect {}
+}

@@ -1,0 +1,4 @@
+namespace Assets.Scripts.inGame.shuffle.shuffleFigure.SizableFigure
+{
+    public class SizableShuffleFigureSelector : IShuffleFigureSelector {}
+}

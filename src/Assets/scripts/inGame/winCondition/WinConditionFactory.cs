@@ -1,0 +1,4 @@
+namespace Assets.scripts.inGame.blockOnFieldViews.winConditions
+{
+    public class WinConditionFactory : UnityEngine.MonoBehaviour {}
+}

@@ -1,0 +1,4 @@
+namespace Assets.Scripts.inGame.winCondition.getSomeCell
+{
+    public class WinConditionGetSomeCell : WinCondition {}
+}

@@ -1,0 +1,4 @@
+namespace Assets.Scripts.inGame.winCondition.scoresOnStars
+{
+    public class ScoreWinConditionContainer : UnityEngine.MonoBehaviour {}
+}

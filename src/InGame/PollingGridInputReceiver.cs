@@ -1,0 +1,4 @@
+namespace InGame
+{
+    public class PollingGridInputReceiver : UnityEngine.MonoBehaviour {}
+}

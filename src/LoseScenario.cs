@@ -1,0 +1,1 @@
+public class LoseScenario : UnityEngine.MonoBehaviour {}
