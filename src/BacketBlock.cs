@@ -106,8 +106,8 @@ public class BacketBlock : Block
     {
         // Counts only steps with no swap while the game is undecided, and only after the first
         // damage.
-        if (_inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.NONE &&
-            intervention == AbstractInGameCycleController.UserIntervention.NO_SWAP &&
+        if (_inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown &&
+            intervention == AbstractInGameCycleController.UserIntervention.gridModification &&
             _isDamaged)
         {
             // Period must be above zero, or the modulo throws.

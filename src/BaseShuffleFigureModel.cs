@@ -34,8 +34,8 @@ public class SizableShuffleFigureModel : BaseShuffleFigureModel
 
     public int Height { get; private set; }
 
-    public SizableShuffleFigureModel(int width, int height, int priority, AbstractBlockGenerationRule blockGenerationRule,
-        AbstractBlockSetter blockSetter, BlockExplosionViewFactoyController explFactory)
+    public SizableShuffleFigureModel(int width, int height, int priority, AbstractBlockGenerationRule blockGenerationRule = null,
+        AbstractBlockSetter blockSetter = null, BlockExplosionViewFactoyController explFactory = null)
         : base(priority, blockGenerationRule, blockSetter, explFactory)
     {
         Width = width;

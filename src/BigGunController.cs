@@ -258,7 +258,7 @@ public class BigGunController : Boost
 		while (_inGameCycleController.IsSomethingHappening())
 			yield return null;
 
-		if (_inGameCycleController.CurrentGameResult != Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult.none)
+		if (_inGameCycleController.CurrentGameResult != Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult.unknown)
 			yield break;
 
 		SendShowEvent();
@@ -532,7 +532,7 @@ public class BigGunController : Boost
 	private void OnCurrentInGameResultChangeEvent(Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult prevState,
 		Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult currentState)
 	{
-		if (currentState != Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult.none)
+		if (currentState != Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult.unknown)
 		{
 			// If the game ends while the first hint is open, the flag is deleted so the hint can
 			// appear in a later game.
@@ -642,7 +642,7 @@ public class BigGunController : Boost
 	private void OnCurrentGameResultChangeEvent(Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult prevGameResult,
 		Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult currentGameResult)
 	{
-		if (currentGameResult != Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult.none)
+		if (currentGameResult != Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult.unknown)
 		{
 			if(_secondHint.activeSelf)
 				CloseSecondHint();

@@ -76,7 +76,7 @@ public class BigPlayButton : MonoBehaviour
             AbstractGEManager;
 
         CommonGEModelManager modelManager = manager.getModelManager() as CommonGEModelManager;
-        modelManager.loadLvlInGameData(lvl);
+        modelManager.loadLvlInGameData(lvl, null);
     }
 
     /// <summary>

@@ -244,7 +244,7 @@ public class CatsLevelTargetsPopup : LevelTargetsPopup
                 }
 
                 passer.FromLobby = true;
-                GameSceneLoader.GetInstance().LoadLevel(lvlModel);
+                GameSceneLoader.GetInstance().LoadLevel(lvlModel, true);
             }
         }
         else

@@ -54,8 +54,8 @@ public class CellGeneratorBlock : Block
     void onFinishStepEvent(AbstractInGameCycleController.UserIntervention intervention) {
         // Only moves made through the UI and only while the game is still running count toward the
         // step total.
-        if (_inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.IN_PROGRESS
-            && intervention == AbstractInGameCycleController.UserIntervention.BY_UI) {
+        if (_inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown
+            && intervention == AbstractInGameCycleController.UserIntervention.gridModification) {
             
             stepCounter++;
             if (isGenerationTimeByStep())

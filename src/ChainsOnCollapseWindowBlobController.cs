@@ -23,7 +23,7 @@ public class ChainsOnCollapseWindowBlobController : BlobController
         // Fires only while the game is resumed and still in progress, and only if a display
         // handler is attached.
         if (inGameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed && 
-            inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.inProcess &&
+            inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown &&
             minChains <= chains && chains <= maxChains && DisplayOrderEventHandler != null)
         {
             DisplayOrderEventHandler(this);

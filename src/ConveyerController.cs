@@ -199,7 +199,7 @@ public class ConveyerController : GridBuilderExtension
         /// </summary>
         private void OnFinishStep(AbstractInGameCycleController.UserIntervention userIntervention)
         {
-            if (userIntervention != AbstractInGameCycleController.UserIntervention.free)
+            if (userIntervention != AbstractInGameCycleController.UserIntervention.gridModification)
                 return;
             if (!isWaiting && inGameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed)
             {

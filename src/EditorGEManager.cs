@@ -66,7 +66,7 @@ public class EditorGEManager : BaseGEManager
         // A separate SQLite in-game strategy is passed to the server saver for the InGameModel
         // type.
         InGameModel_SQLite_ModelProviderStrategy inGameProviderStrategySQlite = new InGameModel_SQLite_ModelProviderStrategy();
-        inGameProviderStrategySQlite.init(new Assets.scripts.inGame.InGameModelJsonStrategy());
+        inGameProviderStrategySQlite.init(new Assets.scripts.inGame.InGameModelJsonStrategy(), "id", "data", "name");
         inGameSqliteStrategy = inGameProviderStrategySQlite;
 
         // In local mode, in-game models are kept in their own adaptivity database under the
@@ -74,10 +74,10 @@ public class EditorGEManager : BaseGEManager
         if (apiSettings.IsLocalStorage())
         {
             SQLiteModelProviderStorageDriver storageSQLite = new SQLiteModelProviderStorageDriver();
-            storageSQLite.init(DBFileNames.AdaptivityLevels);
+            storageSQLite.init(DBFileNames.AdaptivityLevels, -1, false);
             AbstractModelProviderStrategy[] modelProvidersForStorageSQLite = new AbstractModelProviderStrategy[1];
             InGameModel_SQLite_ModelProviderStrategy inGameProviderStrategy = new InGameModel_SQLite_ModelProviderStrategy();
-            inGameProviderStrategy.init(new Assets.scripts.inGame.InGameModelJsonStrategy());
+            inGameProviderStrategy.init(new Assets.scripts.inGame.InGameModelJsonStrategy(), "id", "data", "name");
             modelProvidersForStorageSQLite[0] = inGameProviderStrategy;
 
             SQLiteModelProviderStrategyWrapper strategyinGameSQLite = new SQLiteModelProviderStrategyWrapper();
@@ -196,8 +196,8 @@ public class EditorGEManager : BaseGEManager
         // loading completes.
         if (this.apiSettings.IsLocalStorage())
         {
-            var focusGroup = new Assets.Scripts.GEManagerImpl.geModelManager.models.FocusGroupModel(1, "default");
-            this.geModelManager.AddOrUpdateModels(typeof(Assets.Scripts.GEManagerImpl.geModelManager.models.FocusGroupModel), new List<object>{ focusGroup });
+            var focusGroup = new FocusGroupModel(1, "default");
+            this.geModelManager.AddOrUpdateModels(typeof(FocusGroupModel), new List<object>{ focusGroup });
         }
         base.onSuccessLoading();
     }

@@ -128,7 +128,7 @@ public class ImageSelectUI : MonoBehaviour
 	/// The hide event uses target.Name, which is the top parent; the show event reports the name as
 	/// passed in.
 	/// </summary>
-	public void Show(string isoObjectName, ImageSelectionFlags flags, Action callback)
+	public void Show(string isoObjectName, ImageSelectionFlags flags, Action callback = null)
 	{
         SendSelectUIShowEvent(isoObjectName, (flags & ImageSelectionFlags.build) != 0);
 
@@ -411,7 +411,7 @@ public class ImageSelectUI : MonoBehaviour
             // requested and may call FinishCustomizing a second time.
             if (CameraController.IsBusy)
             {
-                DebugConsole.Log("Somehow camera is busy during selectui", toScreen:true);
+                DebugConsole.Log("Somehow camera is busy during selectui", onlyUnityConsole: false);
                 FinishCustomizing();
             }
 

@@ -129,7 +129,7 @@ public class InGameArisingBlocksController : GridBuilderExtension
     {
         // Only player turns count; other step kinds neither raise blocks nor advance the
         // countdown.
-        if (obj != AbstractInGameCycleController.UserIntervention.playerTurn) return;
+        if (obj != AbstractInGameCycleController.UserIntervention.gridModification) return;
         stepsBeforeGeneration--;
         AriseAll();
         if (stepsBeforeGeneration <= 0)

@@ -346,7 +346,7 @@ public class InGameIvyController : GridBuilderExtension
     private void FinishStep(AbstractInGameCycleController.UserIntervention intervention)
     {
         // Steps after the game is decided or from boost use do not make ivy grow.
-        if (inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.undefined
+        if (inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown
             || intervention == AbstractInGameCycleController.UserIntervention.boostUsing) return;
         finishStep++;
         damagedIvyOnStep = false;

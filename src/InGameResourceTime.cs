@@ -157,7 +157,7 @@ public class InGameResourceTime:InGameResource {
 
         // All event handlers funnel here. The countdown runs only while the result is undecided,
         // the player may move, and the game is resumed.
-        if (inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.undefine 
+        if (inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown 
             && inGameCycleController.IsUserInterventionAwating 
             && inGameCycleController.CurrentInGameState==AbstractInGameCycleController.InGameState.resumed) {
             // Если игра не завершенаю игрок может проявить свою интерверенцию, и игра в настоящий момент воспроизводится нормально, резюмируем таймер.

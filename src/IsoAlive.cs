@@ -357,7 +357,7 @@ public class IsoAlive : IsoFieldObject
         });
     }
 
-    public void StopOneShotRig(Action onComplete)
+    public void StopOneShotRig(Action onComplete = null)
     {
         // The main rig cannot be stopped, but both callbacks still fire so the calling sequence
         // does not stall.

@@ -35,7 +35,7 @@ public class IsoStaticStateView : MonoBehaviour
         get { return alphaTweenCoroutine != null || lTween != null; }
     }
 
-    public void CancelTweens(bool doCallback)
+    public void CancelTweens(bool doCallback = true)
     {
         if (alphaTweenCoroutine != null)
         {

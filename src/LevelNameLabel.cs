@@ -21,7 +21,7 @@ public class LevelNameLabel : MonoBehaviour {
 		if (inGameCycleController == null || levelLabel == null)
 			return;
 
-		if (inGameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.prepare || 
+		if (inGameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.notInited || 
 			inGameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.inited) {
 			// The level is not ready yet, so waiting for the next state change is needed.
 			inGameCycleController.CurrentInGameStateChangeEventHandler += OnChangeState;
@@ -36,7 +36,7 @@ public class LevelNameLabel : MonoBehaviour {
 	/// This path never adds dashes, even when makeDashes is set.
 	/// </summary>
 	void OnChangeState(AbstractInGameCycleController.InGameState oldState, AbstractInGameCycleController.InGameState newState) {
-		if(newState == AbstractInGameCycleController.InGameState.prepare || newState == AbstractInGameCycleController.InGameState.inited) 
+		if(newState == AbstractInGameCycleController.InGameState.notInited || newState == AbstractInGameCycleController.InGameState.inited) 
 			return;
 		
 		// Unsubscribes after the first usable state so the title is set only once.

@@ -73,10 +73,10 @@ public class MilkCell : Cell {
     /// </summary>
     private void OnFinishStepEvent( AbstractInGameCycleController.UserIntervention intervention ) {
 
-        if ( _inGameCycleController.CurrentGameResult != InGameCycleStep._AbstractInGameCycleStep.InGameResult.None ) {
+        if ( _inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown ) {
             return;
         }
-        if ( intervention != AbstractInGameCycleController.UserIntervention.None ) {
+        if ( intervention != AbstractInGameCycleController.UserIntervention.gridModification ) {
             return;
         }
 

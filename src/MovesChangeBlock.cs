@@ -45,7 +45,7 @@ public class MovesChangeBlock : Block
     {
         // Moves change only while the game is undecided, or in pre-win when addMovesOnPrewin is
         // set; after that the damage still goes through without changing moves.
-        if (inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.none ||
+        if (inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown ||
             (inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.preWin && addMovesOnPrewin))
         {
             targetResource.ModifyAmount(movesChange);

@@ -101,7 +101,7 @@ public class NightBlackout : MonoBehaviour
     /// </summary>
     private void StartIngameChangedStateHandler(AbstractInGameCycleController.InGameState previous, AbstractInGameCycleController.InGameState newState)
     {
-        if (newState == AbstractInGameCycleController.InGameState.resumed && inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.inProcess)
+        if (newState == AbstractInGameCycleController.InGameState.resumed && inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown)
         {
             inGameCycleController.CurrentInGameStateChangeEventHandler -= StartIngameChangedStateHandler;
             inGameCycleController.CurrentGameResultChangeEventHandler += OnIngameResultChanged;

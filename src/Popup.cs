@@ -46,7 +46,7 @@ public class Popup : MonoBehaviour
 
     public PopupState CurrentPopupState { get { return currentPopupState; } }
 
-    public virtual void ObjectiveInit(object[] objects) { }
+    public virtual void ObjectiveInit(params object[] objects) { }
     public void pause()
     {
         var oldState = currentPopupState;

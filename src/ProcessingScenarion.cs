@@ -31,7 +31,7 @@ public class ProcessingScenarion : MonoBehaviour
         // Pauses only a running, unfinished game, so a finished game is never paused by a popup.
         if(inGameCycleController != null 
             && inGameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed
-            && inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.none)
+            && inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown)
         {           
             inGameCycleController.pause();
         } 
@@ -48,7 +48,7 @@ public class ProcessingScenarion : MonoBehaviour
         if(popupManager.popupStack.Count <= 0 
             && inGameCycleController != null 
             && inGameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.paused
-            && inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.none)
+            && inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown)
         {
             inGameCycleController.resume();
         }

@@ -82,6 +82,15 @@ public class QuestModelUserData : GEUserData
 		ABANDONED_STATE_IND
 	};
 
+	/// <summary>
+	/// Values of the seen field.
+	/// </summary>
+	public enum SeenState
+	{
+		NOT_SEEN = 0,
+		FIRST_SEEN = 1
+	}
+
 	// our fields
 	private GEUDFieldNumeric _state;
 	private GEUDFieldNumeric _seen;

@@ -11,7 +11,7 @@ using UnityEngine;
 /// <summary>
 /// Never places blocks on cells covered by a level hint mask.
 /// </summary>
-public class SetConcreteStartBlocksGeneratorBoost : SetConcreteBlocksGeneratorBoost {
+public class SetConcreteStartBlocksGeneratorBoost : Assets.scripts.inGame.boosts.concreteBoosts.SetConcreteBlockGeneratorBoost {
 
     /// <summary>
     /// The hint set is static and shared by all instances. It is built once and reset in OnDestroy.

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Assets.scripts.inGame;
-using Assets.scripts.inGame.PlayerGridInputController;
+using Assets.Scripts.inGame.PlayerGridInputController;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame.InGameCycleController;
 

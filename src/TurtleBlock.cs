@@ -32,9 +32,9 @@ public class TurtleBlock : Block
     /// </summary>
     protected virtual void onFinishStepEvent()
     {
-        if(_inGameCycleController.CurrentGameResult == Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult.NoValue)
+        if(_inGameCycleController.CurrentGameResult == Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult.unknown)
         {
-            if (_inGameCycleController.LastUserInterventionType == Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.UserIntervention.NoValue)
+            if (_inGameCycleController.LastUserInterventionType == Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.UserIntervention.gridModification)
             {
                 if (!_isDamaged && lifeCount < _turtleBlockModel.LifeCount)
                 {

@@ -75,7 +75,7 @@ public class UDModification : GEModel
     /// <summary>
     /// Addresses the target model by numeric id; model_name_id stays null.
     /// </summary>
-    public static UDModification createUDModification(Type modelType, int modelId, string geUdFieldName, int? value, int? delta)
+    public static UDModification createUDModification(Type modelType, int modelId, string geUdFieldName, int? value, int? delta = null)
     {
         return createUDModification(modelType, modelId, null, geUdFieldName, value, delta);
     }
@@ -83,12 +83,12 @@ public class UDModification : GEModel
     /// <summary>
     /// Addresses the target model by name id; model_id stays null.
     /// </summary>
-    public static UDModification createUDModification(Type modelType, string modelNameId, string geUdFieldName, int? value, int? delta)
+    public static UDModification createUDModification(Type modelType, string modelNameId, string geUdFieldName, int? value, int? delta = null)
     {
         return createUDModification(modelType, null, modelNameId, geUdFieldName, value, delta);
     }
 
-    public static UDModification createUDModification(Type modelType, int? modelId, string modelNameId, string geUdFieldName, int? value, int? delta)
+    public static UDModification createUDModification(Type modelType, int? modelId, string modelNameId, string geUdFieldName, int? value, int? delta = null)
     {
         // Each runtime modification gets id 0 and a fresh GUID as its name, so two modifications
         // are never equal by name.

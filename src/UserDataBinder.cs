@@ -517,38 +517,32 @@ public class UserDataBinder : MonoBehaviour, IGameEventObserver
             }
             var ud = questModel.UserData as QuestModelUserData;
             var model = questModel as QuestModel;
-            if (!model.HasFocusGroup (DialogueFactoriesController.fgID) && ud.state != QuestState.Unassigned) 
+            if (!model.HasFocusGroup (DialogueFactoriesController.fgID) && ud.QuestState != QuestState.Unassigned) 
             {
                 SetQuestState (model, QuestState.Abandoned);
                 continue;
             }
-            switch (ud.state) 
+            switch (ud.QuestState) 
             {
             case QuestState.Active:
-            case QuestState.ForSale:
                 SetQuestState (model, QuestState.Active);
                 break;
-            case QuestState.Done:
-            case QuestState.Closed:
+            case QuestState.Success:
                 SetQuestState (model, QuestState.Success);
                 break;
             case QuestState.BuildingInProcess:
-            case QuestState.BuildedAfterBuilding:
                 SetQuestState (model, QuestState.BuildingInProcess);
                 break;
             case QuestState.ReadyToBeAbandoned:
-            case QuestState.ReadyToBeAbandonedOnStart:
                 SetQuestState (model, QuestState.ReadyToBeAbandoned);
                 break;
             case QuestState.Abandoned:
-            case QuestState.FailedToBuild:
                 SetQuestState (model, QuestState.Abandoned);
                 break;
             case QuestState.CanBeDone:
                 SetQuestState (model, QuestState.CanBeDone);
                 break;
-            case QuestState.Locked:
-                // Locked quests map to FinalState.
+            case QuestState.FinalState:
                 SetQuestState (model, QuestState.FinalState);
                 break;
             default:

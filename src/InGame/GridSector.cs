@@ -706,7 +706,7 @@ namespace InGame
 
             // The inner call puts cellPos1's block into cellPos2 and returns cellPos2's old block,
             // which then goes into cellPos1. Either block may be null.
-            cellPos1.cell.SetBlock(cellPos2.cell.SetBlock(cellPos1.cell.block, animDuration, isSwap: true), animDuration, isSwap: false);
+            cellPos1.cell.SetBlock(cellPos2.cell.SetBlock(cellPos1.cell.block, animDuration, rightTween: true), animDuration, rightTween: false);
 
             if (!string.IsNullOrEmpty(shuffleSoundEvent))
             {

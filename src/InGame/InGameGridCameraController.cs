@@ -192,7 +192,7 @@ namespace InGame
             // set up.
             if (gridCamera.orthographic != inGameCameraManager.mainCamera.orthographic)
             {
-                DebugConsole.Log("GridCamera and MainCamera should have the same type (orthogonal or perspective", isShowing: true);
+                DebugConsole.Log("GridCamera and MainCamera should have the same type (orthogonal or perspective", onlyUnityConsole: false);
                 return;
             }
             deviceStatus = DeviceStatus.Instance;

@@ -1,4 +1,5 @@
 using Assets.modules;
+using Toast = Assets.modules.Toast;
 using Assets.scripts.Match3Editor.InGameEditor4;
 using UnityEngine;
 

@@ -169,7 +169,7 @@ namespace UserDataSync
 		{
 			JSONNode json = Json.Parse(jsonString);
 			if(json == null) {
-				DebugConsole.Log("Failed to parse json\n" + jsonString, logInBuild: true);
+				DebugConsole.Log("Failed to parse json\n" + jsonString, UnityEngine.LogType.Error);
 				return null;
 			}
 			return FromJSON(json);
@@ -179,7 +179,7 @@ namespace UserDataSync
 		{
 			JSONArray jsonModifications = json["modifications"].AsArray;
 			if(jsonModifications == null) {
-				DebugConsole.Log("Modifications is null in json\n" + (string)json, logInBuild: true);
+				DebugConsole.Log("Modifications is null in json\n" + (string)json, UnityEngine.LogType.Error);
 				return null;
 			}
 
@@ -223,7 +223,7 @@ namespace UserDataSync
 			{
 				int value;
 				if(!int.TryParse(field_value, out value)) {
-					DebugConsole.Log("Failed to parse field_value " + field_value, logInBuild: true);
+					DebugConsole.Log("Failed to parse field_value " + field_value, UnityEngine.LogType.Error);
 					return null;
 				}
 
@@ -236,7 +236,7 @@ namespace UserDataSync
 			{
 				int delta;
 				if(!int.TryParse(field_delta, out delta)) {
-					DebugConsole.Log("Failed to parse field_delta " + field_delta, logInBuild: true);
+					DebugConsole.Log("Failed to parse field_delta " + field_delta, UnityEngine.LogType.Error);
 					return null;
 				}
 					
@@ -262,7 +262,7 @@ namespace UserDataSync
 			GEModelAttribute geModelAttr = Attribute.GetCustomAttribute(t, typeof(GEModelAttribute)) as GEModelAttribute;
 			if(geModelAttr == null)
 			{
-				DebugConsole.Log("class doesnt have GEModelAttribute " + t, logInBuild: true);
+				DebugConsole.Log("class doesnt have GEModelAttribute " + t, UnityEngine.LogType.Error);
 				return null;
 			}
 			return geModelAttr.geModelSynonym;

@@ -158,7 +158,7 @@ namespace UserDataSync
 			}
 			else
 			{
-				FileUtils.CopyFileFromBundleToSandbox(bundlePathToFile, sandboxPathToFile, forceRewrite: true, onFinished: (bool result) => {
+				FileUtils.CopyFileFromBundleToSandbox(bundlePathToFile, sandboxPathToFile, isBinaryFile: true, callback: (bool result) => {
 							if(result)
 							{
 								db = SqliteDatabaseManager.Instance.GetDatabase("unsynced.sqlite");
@@ -212,7 +212,7 @@ namespace UserDataSync
 		void BeginStoringModificationsToDatabase(ModificationInfo[] modifications)
 		{
 			isBusy = true;
-			HardTaskManager.runHardTask(DoStoreModifications, OnModificationsStored, arg: modifications);
+			HardTaskManager.runHardTask(DoStoreModifications, OnModificationsStored, hardTaskArg: modifications);
 		}
 
 		object DoStoreModifications(object arg)

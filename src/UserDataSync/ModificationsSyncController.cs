@@ -274,7 +274,7 @@ namespace UserDataSync
 
         void OnGetRequestFailure(ServerApiError error)
         {
-            DebugConsole.Log("Failed to get modifications from server " + error, isError: true);
+            DebugConsole.Log("Failed to get modifications from server " + error, LogType.Error);
 
             DoReceivedModificationsCallback(null, null);
         }
@@ -305,7 +305,7 @@ namespace UserDataSync
 
                 if (mod == null)
                 {
-                    DebugConsole.Log("Bad modification: " + receivedModifications[i], isError: true);
+                    DebugConsole.Log("Bad modification: " + receivedModifications[i], LogType.Error);
 
                     continue;
                 }

@@ -25,6 +25,15 @@ namespace Assets.modules.Sounds
         {
         }
 
+        /// <summary>
+        /// The music setting mutes the music, now and whenever it changes.
+        /// </summary>
+        public void Init(Assets.scripts.gameModules.gameSettings.GameSettings settings)
+        {
+            mute = !settings.music;
+            settings.musicChangeEventHandler += () => mute = !settings.music;
+        }
+
         private bool _mute;
         public bool mute
         {

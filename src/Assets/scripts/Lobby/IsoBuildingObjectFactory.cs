@@ -12,7 +12,7 @@ namespace Assets.Scripts.Lobby
 	{
 		public enum BuildType
 		{
-			none,
+			unknown,
 			buildingObject,
 			fall,
 			alpha,

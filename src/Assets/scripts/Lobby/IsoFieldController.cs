@@ -580,7 +580,7 @@ namespace Assets.Scripts.Lobby
                 }
                 else
                 {
-                    DebugConsole.Log("isoAliveObj.Name is null or empty " + isoAliveObj, LogType.Error, asSilent: true);
+                    DebugConsole.Log("isoAliveObj.Name is null or empty " + isoAliveObj, LogType.Error, onlyUnityConsole: true);
                 }
             }
             else

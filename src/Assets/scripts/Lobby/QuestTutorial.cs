@@ -56,7 +56,7 @@ namespace Assets.Scripts.Lobby {
                     questPopupButton = FindObjectOfType<QuestPopupButton>();
                 }
 
-                questPopupButton.OpenPopupExternal(OnPopupOpened);
+                questPopupButton.OpenPopupExternal(OnPopupOpened, null);
                 firstHint.PlayForward();
             }
         }

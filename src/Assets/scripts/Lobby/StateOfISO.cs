@@ -114,7 +114,7 @@ namespace Assets.Scripts.Lobby
         /// the view back to its original local position. If the bundle is not loaded yet,
         /// instantiation continues in a coroutine after this returns. The result is always true.
         /// </summary>
-        public bool Load(Transform parent, bool setActiveTrue)
+        public bool Load(Transform parent, bool setActiveTrue = true)
         {
             if (spriteRenderer == null)
             {

@@ -10,7 +10,7 @@ using Assets.Modules.utils.singletone;
 using Assets.scripts.gameModules;
 using SomeCommonMigrations = Assets.Scripts.Controllers.UserProfileControllers.Migrations.MigrationConditionAction.SomeCommonMigrations;
 using Assets.scripts.gameModules.gameSettings;
-using Assets.scripts.Sounds;
+using Assets.modules.Sounds;
 using BillingModule;
 using BillingModule.BiilingProviders;
 using Bonuses;

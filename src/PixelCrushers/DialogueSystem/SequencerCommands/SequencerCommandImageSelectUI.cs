@@ -21,9 +21,8 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
         {
             isoObjectName = GetParameter(0);
 
-            var flags = ImageSelectUI.ImageSelectionFlags.showHideDialogue |
-                        ImageSelectUI.ImageSelectionFlags.showPurchaseAndChangeImage |
-                        ImageSelectUI.ImageSelectionFlags.showChangeImage;
+            var flags = ImageSelectUI.ImageSelectionFlags.isSequence |
+                        ImageSelectUI.ImageSelectionFlags.build;
 
             if (GetParameterAsBool(1))
             {

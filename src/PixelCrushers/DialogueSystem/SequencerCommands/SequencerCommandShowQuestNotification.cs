@@ -44,7 +44,7 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
             
             // Any direction other than "right" here is "left", since other values were rejected
             // above.
-            questPanel.ShowNotification(questDescriptionParams, direction == "right");
+            questPanel.ShowNotification(questDescriptionParams, direction == "right", 0);
 
             Stop();
         }

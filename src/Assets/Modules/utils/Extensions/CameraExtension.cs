@@ -17,4 +17,12 @@ public static class CameraExtension
         float distance = (z - ray.origin.z) / ray.direction.z;
         return ray.origin + ray.direction * distance;
     }
+
+    /// <summary>
+    /// The same for a viewport position (0..1 across the camera's view).
+    /// </summary>
+    public static Vector3 ViewportToWorldPointForPerspectiveCamera(this Camera camera, Vector3 viewportPosition, float z = 0f)
+    {
+        return ScreenToWorldPointForPerspectiveCamera(camera, camera.ViewportToScreenPoint(viewportPosition), z);
+    }
 }

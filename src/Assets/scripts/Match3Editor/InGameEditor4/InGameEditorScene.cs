@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Modules.utils.singletone;
 using Assets.modules;
+using Toast = Assets.modules.Toast;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -5,7 +5,7 @@ using Assets.Modules.utils.singletone;
 using Assets.scripts.gameModules.gameSettings;
 using Assets.scripts.inGame;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
-using Assets.scripts.Sounds;
+using Assets.modules.Sounds;
 using GEM;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -387,7 +387,7 @@ namespace Assets.Scripts.Match3Editor.Loader
             SQLiteModelProviderStorageDriver inGameModelStorageDriver = new SQLiteModelProviderStorageDriver();
             // The adaptivity provider writes "inGameModels" in the "_"-prefixed adaptivity file.
             // saveModels clears that same table.
-            inGameModelStorageDriver.init("_" + DBFileNames.AdaptivityLevels, -2);
+            inGameModelStorageDriver.init("_" + DBFileNames.AdaptivityLevels, -2, false);
             selectorInGameModelsProvider =
                 new BaseModelProvider(inGameModelStorageDriver, wrappedInGameModelProviderStrategy);
         }

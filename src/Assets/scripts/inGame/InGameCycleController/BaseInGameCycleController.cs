@@ -94,7 +94,7 @@ namespace Assets.scripts.inGame.InGameCycleController
         #region shadow states
         protected UnityUtils.GameEventModule.GameEventManager eventManager;
 
-        AbstractInGameCycleController.InGameState _currentInGameState = AbstractInGameCycleController.InGameState.none;
+        AbstractInGameCycleController.InGameState _currentInGameState = AbstractInGameCycleController.InGameState.notInited;
         AbstractInGameCycleController.GameResult _currentGameResult = AbstractInGameCycleController.GameResult.unknown;
 
         LvlModel _currentLvl = null;
@@ -108,7 +108,7 @@ namespace Assets.scripts.inGame.InGameCycleController
         int _winStep = 0;
         bool forcedInGameResult = false;
 
-        UserIntervention lastUserInterventionType = UserIntervention.none;
+        UserIntervention lastUserInterventionType = UserIntervention.gridModification;
         bool userInterventionAwaiting = false;
 
         BlockModelBank _blockModelBank;
@@ -283,7 +283,7 @@ namespace Assets.scripts.inGame.InGameCycleController
             }
         }
 
-        public override Assets.scripts.inGame.CollapseSolver CollapseSolver
+        public override CollapseSolver CollapseSolver
         {
             get
             {

@@ -8,7 +8,7 @@ using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.inGame.shuffle;
 using UnityEngine;
 
-namespace Assets.scripts.inGame.PlayerGridInputController {
+namespace Assets.Scripts.inGame.PlayerGridInputController {
     /// <summary>
     /// Bot that asks Adaptivity for the best move and performs it as two taps, only while the level
     /// is resumed and nothing near either tile is locked or clearing.

@@ -6,7 +6,7 @@ using Assets.Scripts.inGame.PlayerGridInputController.AutoShuffle;
 using Assets.Scripts.inGame.PlayerGridInputController.AutoShuffle.ShuffleEstimateFunctionsImpl;
 using Assets.scripts.inGame.boosts;
 using Assets.scripts.inGame.blockChain;
-using Assets.scripts.inGame.PlayerGridInputController;
+using Assets.Scripts.inGame.PlayerGridInputController;
 using Assets.scripts.inGame.shuffle;
 using Assets.scripts.inGame.shuffle.shuffleCombo;
 using Assets.Scripts.inGame.shuffle.shuffleCombo;

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using Assets.Scripts.inGame.grid;
 using UnityEngine;
 
-namespace Assets.scripts.inGame.PlayerGridInputController {
+namespace Assets.Scripts.inGame.PlayerGridInputController {
 
     /// <summary>
     /// Base for automated players: reacts to step starts by computing a move and performs it

@@ -496,7 +496,7 @@ namespace Assets.Scripts.inGame.grid {
         /// Cells outside the sector or without a cell are skipped, and empty cells are kept only
         /// when evenEmpty is set. Order follows the HashSet, not the walk.
         /// </summary>
-        public List<CellPosition> GetCellPositionInRadiusFixed(CellPosition startCellPos, int radius, bool evenEmpty) {
+        public List<CellPosition> GetCellPositionInRadiusFixed(CellPosition startCellPos, int radius, bool evenEmpty = false) {
             List<CellPosition> resultCells = new List<CellPosition>();
             if (startCellPos == null) {
                 return resultCells;
@@ -570,7 +570,7 @@ namespace Assets.Scripts.inGame.grid {
         /// <summary>
         /// Список ячеек в заданном радиусе
         /// </summary>
-        public List<CellPosition> GetCellPositionInRadius(CellPosition startCellPos, int radius, bool evenEmpty) {
+        public List<CellPosition> GetCellPositionInRadius(CellPosition startCellPos, int radius, bool evenEmpty = false) {
             List<CellPosition> resultCells = new List<CellPosition>();
             if (radius < 0) {
                 Debug.LogWarning(string.Format("bad radius {0}!", radius));

@@ -35,7 +35,7 @@ namespace Assets.scripts.inGame.grid
 
             // Goals may not exist yet this early, so setup waits for the game state to move past
             // none or inited.
-            if (ingameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.none ||
+            if (ingameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.notInited ||
                 ingameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.inited)
             {
                 ingameCycleController.CurrentInGameStateChangeEventHandler += OnInGameStateChanged;
@@ -64,7 +64,7 @@ namespace Assets.scripts.inGame.grid
         private void OnInGameStateChanged(AbstractInGameCycleController.InGameState s1,
             AbstractInGameCycleController.InGameState s2)
         {
-            if (ingameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.none ||
+            if (ingameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.notInited ||
                 ingameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.inited)
             {
                 return;

@@ -437,7 +437,7 @@ namespace Assets.Scripts.inGame.scenarios
         /// </summary>
         protected override void deinitAndLoadInGame()
         {
-            GameSceneLoader.GetInstance().LoadLevel(inGameCycleController.CurrentLvl);
+            GameSceneLoader.GetInstance().LoadLevel(inGameCycleController.CurrentLvl, false);
         }
     }
 }

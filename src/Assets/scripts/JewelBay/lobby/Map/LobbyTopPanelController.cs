@@ -222,7 +222,7 @@ namespace Assets.scripts.JewelBay.lobby.Map
         /// </summary>
         private void GetInfiniteTimeLabel(int utc)
         {
-            string label = TimeSpanUtil.GetDateLabel(utc);
+            string label = TimeSpanUtil.GetDateLabel(utc, true);
             if (label == null)
             {
                 return;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 using Assets.modules.utils.Json;
 using Assets.Scripts.inGame;
+using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.lobby.lvlSelector;
 using Assets.Modules.utils.singletone;

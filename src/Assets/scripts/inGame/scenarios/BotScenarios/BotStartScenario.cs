@@ -4,7 +4,7 @@ using Assets.scripts.inGame.InGameCycleController;
 using Assets.Scripts.inGame;
 using Assets.scripts.inGame;
 using Assets.scripts.lobby.lvlSelector;
-using Assets.scripts.inGame.PlayerGridInputController;
+using Assets.Scripts.inGame.PlayerGridInputController;
 
 namespace Assets.Scripts.inGame.scenarios.BotScenarios
 {

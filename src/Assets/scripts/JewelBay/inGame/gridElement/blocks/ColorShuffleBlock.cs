@@ -82,8 +82,8 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
 
         private void OnFinishStepEvent(AbstractInGameCycleController.UserIntervention intervention)
         {
-            if (InGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.NONE &&
-                intervention == AbstractInGameCycleController.UserIntervention.NO_SWAP)
+            if (InGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown &&
+                intervention == AbstractInGameCycleController.UserIntervention.gridModification)
             {
                 // With period 3 the counter runs 0,1,2,0, so the shuffle fires on the 1st, 4th,
                 // 7th qualifying steps.

@@ -223,8 +223,8 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
         {
             // Only a move made by the player while the game is still undecided resets the
             // one-hit-per-step flag.
-            if (_inGameCycleController == null || _inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.NotSet ||
-                intervention != AbstractInGameCycleController.UserIntervention.User)
+            if (_inGameCycleController == null || _inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown ||
+                intervention != AbstractInGameCycleController.UserIntervention.gridModification)
                 return;
 
             OnGameStep();

@@ -112,8 +112,8 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
 		{
 		    // Only a player move counts; other step kinds and any finished game leave the counter
 		    // untouched.
-		    if (_inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.InGame || 
-                intervention != AbstractInGameCycleController.UserIntervention.Step)
+		    if (_inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown || 
+                intervention != AbstractInGameCycleController.UserIntervention.gridModification)
 		        return;
 
 			// Wraps the counter into 0..Period-1 before testing, so the action fires once every

@@ -91,8 +91,8 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
         {
             // This only counts ordinary steps while the game is undecided; steps with a user
             // intervention do not move the counter.
-            if (_inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.NoValue ||
-                intervention != AbstractInGameCycleController.UserIntervention.NoValue)
+            if (_inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown ||
+                intervention != AbstractInGameCycleController.UserIntervention.gridModification)
                 return;
 
             // The goal is looked up lazily and cached. If none is found, the step is skipped

@@ -211,7 +211,7 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
     protected virtual void OnFinishStepEvent(AbstractInGameCycleController.UserIntervention intervention)
     {
       // Moves only while the game is still running and the step ended without a user intervention.
-      if (this._inGameCycleController.CurrentGameResult != InGameCycleController.GameResult.NONE || intervention != AbstractInGameCycleController.UserIntervention.NONE)
+      if (this._inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown || intervention != AbstractInGameCycleController.UserIntervention.gridModification)
       {
         return;
       }

@@ -139,7 +139,7 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.cells {
     }
 
     protected virtual void OnFinishStepEvent(AbstractInGameCycleController.UserIntervention intervention) {
-      if (_inGameCycleController.CurrentGameResult != InGameRunningSchema.CycleResult.CONTINUE || intervention != AbstractInGameCycleController.UserIntervention.NONE) {
+      if (_inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown || intervention != AbstractInGameCycleController.UserIntervention.gridModification) {
         return;
       }
       // A damaged step uses up the flag and spreads nothing. Nothing spreads when no blocks are

@@ -84,10 +84,10 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours {
         }
 
         private void OnFinishStepEvent( AbstractInGameCycleController.UserIntervention intervention ) {
-            if ( _inGameCycleController.CurrentGameResult != InGameCycleStep._AbstractInGameCycleStep.InGameResult.None ) {
+            if ( _inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown ) {
                 return;
             }
-            if ( intervention != AbstractInGameCycleController.UserIntervention.None ) {
+            if ( intervention != AbstractInGameCycleController.UserIntervention.gridModification ) {
                 return;
             }
             if ( block == null ||
