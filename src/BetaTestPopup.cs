@@ -41,8 +41,8 @@ public class BetaTestPopup : BaseNGUIPopup
 
 	private void GetResource(string resourceName, int amount)
 	{
-		GEM.AbstractGEManager geManager = 
-            (GEM.AbstractGEManager) Assets.Modules.utils.singletone.ComponentProvider.GetProviderComponent(typeof(GEM.AbstractGEManager));
+		AbstractGEManager geManager = 
+            (AbstractGEManager) Assets.Modules.utils.singletone.ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
         var mManager = (GEM.CommonGEModelManager) geManager.getModelManager();
         var udManager = (Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager.QUAVATRAUserDataManger) (geManager.getUserDataManager());
 

@@ -22,7 +22,7 @@ public class BetaTestPopupController : MonoBehaviour
 
     bool CheckForShowAvailability()
     {
-        var geManager = (GEM.AbstractGEManager)Assets.Modules.utils.singletone.ComponentProvider.GetProviderComponent(typeof(GEM.AbstractGEManager));
+        var geManager = (AbstractGEManager)Assets.Modules.utils.singletone.ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
         var udManager = (Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager.QUAVATRAUserDataManger)(geManager.getUserDataManager());
         int lastLevelNumber = udManager.GetLastAvailableNotBonusLvl().calcLvlNumber();
         // Shown once, and only after the last non-bonus level reaches ShowAfterLevel.

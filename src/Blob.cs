@@ -89,7 +89,7 @@ public class Blob : MonoBehaviour {
         gArgs.SetArg("controllerType", controllerType);
         gArgs.SetArg("controllerName", controllerName);
         // Unlike the hide event, no check guards a missing GameEventManager.
-        ManagedGameEvent gameEvent = eventManager.RegisterGameEvent("InGameBlob.show");
+        string gameEvent = eventManager.RegisterGameEvent("InGameBlob.show");
         eventManager.Notify(gameEvent, gArgs);
     }
 
@@ -118,7 +118,7 @@ public class Blob : MonoBehaviour {
 
         gArgs.SetArg("controllerType", controllerType);
         gArgs.SetArg("controllerName", controllerName);
-        ManagedGameEvent gameEvent = eventManager.RegisterGameEvent("InGameBlob.hide");
+        string gameEvent = eventManager.RegisterGameEvent("InGameBlob.hide");
         eventManager.Notify(gameEvent, gArgs);
     }
 

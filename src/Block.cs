@@ -244,8 +244,9 @@ public class Block : PoolableMonoBehaviour
 
 	/// <summary>
 	/// Puts dBlock beneath this block; when dBlock dies, the block beneath it takes its place.
+	/// Returns the block that was beneath before.
 	/// </summary>
-	public void setDecoratedBlock(Block dBlock)
+	public Block setDecoratedBlock(Block dBlock)
 	{
 		InGameGrid.NotifyGridOfChange();
 		if (decoratedBlock != null)
@@ -259,7 +260,9 @@ public class Block : PoolableMonoBehaviour
 			dBlock.cellPosition = cellPosition;
 			dBlock.destroyEventHandler += OnDestroyDecoratedBlockEvent;
 		}
+		Block result = decoratedBlock;
 		decoratedBlock = dBlock;
+		return result;
 	}
 
 	public void SetIsCollapsing(bool value)
@@ -287,7 +290,12 @@ public class Block : PoolableMonoBehaviour
 
 	public bool willLink(Block block)
 	{
-		return block != null && (linkBit & block.linkBit) != 0;
+		return block != null && willLink(block.linkBit);
+	}
+
+	public bool willLink(int linkBit)
+	{
+		return (this.linkBit & linkBit) != 0;
 	}
 
 	/// <summary>

@@ -71,15 +71,15 @@ public class BlockCatchCell : Cell
 
         switch (cellPosition.gravityDir)
         {
-            case CellPosition.GravityDir.DOWN:
+            case (int)CellPosition.GravityDir.Down:
                 break;
-            case CellPosition.GravityDir.UP:
+            case (int)CellPosition.GravityDir.Up:
                 transform.localEulerAngles = new Vector3(0, 0, 180);
                 break;
-            case CellPosition.GravityDir.LEFT:
+            case (int)CellPosition.GravityDir.Left:
                 transform.localEulerAngles = new Vector3(0, 0, -90);
                 break;
-            case CellPosition.GravityDir.RIGHT:
+            case (int)CellPosition.GravityDir.Right:
                 transform.localEulerAngles = new Vector3(0, 0, 90);
                 break;
             default:

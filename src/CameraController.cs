@@ -828,7 +828,7 @@ public class CameraController : MonoBehaviour
         // Shifts the path so that descr.relativePosition lands on pos. Each point's z is set to
         // the camera's.
         var off = pos - descr.relativePosition;
-        for (int i = 0; i < descr.points.Length; i++)
+        for (int i = 0; i < descr.points.Count; i++)
         {
             var point = descr.points[i] + off;
             point.z = playerCamera.transform.position.z;

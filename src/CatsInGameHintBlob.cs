@@ -408,7 +408,7 @@ public class CatsInGameHintBlob : Assets.scripts.inGame.blob.concreteBlob.InGame
         continue;
 
       NGUITools.AddChild(specialHintsParent,
-        DeviceStatus.Instance.AspectRatio == DeviceAspectRatio.Portrait
+        DeviceStatus.Instance.AspectRatioFloat < 1f
           ? hint.hintPortrait
           : hint.hintLandscape);
       break;

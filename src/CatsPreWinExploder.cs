@@ -163,7 +163,7 @@ public class CatsPreWinExploder : PreWinElementsExploder
 
         // The mobile aspect ratio takes NotMobContainer and the others take MobContainer. The swap
         // is kept as is because both containers are scene references.
-        if (DeviceStatus.Instance.AspectRatio == DeviceStatus.DeviceAspectRatio.mobile)
+        if (DeviceStatus.Instance.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by9 || DeviceStatus.Instance.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by10)
         {
             coinContainer = NotMobContainer;
         }

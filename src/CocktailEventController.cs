@@ -4,6 +4,7 @@ using Assets.Modules.PopupManager;
 using Assets.modules.utils.timer;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager;
+using GEM;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Assets.Scripts;
@@ -201,7 +202,7 @@ public class CocktailEventController : MonoBehaviour
 			return false;
 		}
 		
-		if (questController.GetQuestState(this.questShowFrom) < EQuestState.ECOMPLETING)
+		if (questController.GetQuestState(this.questShowFrom) < PixelCrushers.DialogueSystem.QuestState.CanBeDone)
 		{
 			return false;
 		}

@@ -10,9 +10,9 @@ public class DayTimeChanger : MonoBehaviour {
     public void OnClick() {
         isDay = !isDay;
         if (isDay) {
-            FXController.Instance.SetDay();
+            FXController.Instance.SetDay(0f);
         } else {
-            FXController.Instance.SetNight();
+            FXController.Instance.SetNight(0f);
         }
     }
 }

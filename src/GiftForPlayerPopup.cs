@@ -5,6 +5,7 @@ using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.modules.utils;
 using Assets.scripts.Controllers.UserProfileControllers;
+using Assets.scripts.Models.UserProfile;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using BillingModule;
 using UnityEngine;

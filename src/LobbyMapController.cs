@@ -59,6 +59,23 @@ public class LobbyMapController : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// The map's corners are the outermost fragment centres, left-top and right-bottom; extents is
+	/// the largest fragment extent, by which a fragment reaches past its centre.
+	/// </summary>
+	public void CalculateBorders(out Vector2 leftTop, out Vector2 rightBottom, out float extents) {
+		leftTop = Vector2.zero;
+		rightBottom = Vector2.zero;
+		extents = 0f;
+		LobbyMapFragment[] mapFragments = GetComponentsInChildren<LobbyMapFragment>(true);
+		for (int i = 0; i < mapFragments.Length; i++) {
+			Vector3 pos = mapFragments[i].transform.position;
+			leftTop = i == 0 ? new Vector2(pos.x, pos.y) : new Vector2(Mathf.Min(leftTop.x, pos.x), Mathf.Max(leftTop.y, pos.y));
+			rightBottom = i == 0 ? new Vector2(pos.x, pos.y) : new Vector2(Mathf.Max(rightBottom.x, pos.x), Mathf.Min(rightBottom.y, pos.y));
+			extents = Mathf.Max(extents, mapFragments[i].extents);
+		}
+	}
+
+	/// <summary>
 	/// Fragments within the radius load and all others unload, so only the area near the camera
 	/// stays in memory.
 	/// </summary>

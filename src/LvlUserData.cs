@@ -53,7 +53,7 @@ public class LvlUserData : GEUserData
 
     public bool isComplete              { get { return score > 0;      } }
 
-    public bool isLock(int currentStarCount) {
+    public bool isLock(int currentStarCount = 0) {
         return (lvl.PrevLvl != null && !lvl.PrevLvl.lvlUD.isComplete)
             || (lvl.IsBonus && (currentStarCount < lvl.Stars));
     }

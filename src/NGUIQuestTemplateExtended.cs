@@ -176,7 +176,7 @@ public class NGUIQuestTemplateExtended : NGUIQuestTemplate
             if (cameraControllerBase != null)
             {
                 IsoFieldObject isoObject = IsoFieldController.Instance.GetIsoFieldObjectByName(rushTarget);
-                if (isoObject != null) cameraControllerBase.TryFocusOnObjectSmooth(isoObject.FocusTransform);
+                if (isoObject != null) cameraControllerBase.TryFocusOnObjectSmooth(isoObject.FocusTransform, null, Vector3.zero);
             }
 
         }

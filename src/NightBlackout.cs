@@ -75,7 +75,7 @@ public class NightBlackout : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        if (Assets.Modules.utils.DeviceStatus.DeviceStatus.Instance.AspectRatio == Assets.Modules.utils.DeviceStatus.AspectRatio.Tablet)
+        if (Assets.Modules.utils.DeviceStatus.DeviceStatus.Instance.AspectRatio == Assets.Modules.utils.DeviceStatus.DeviceStatus.AspectRatioSupport.Aspect4by3)
         {
             horizontalBound = tabletHorizontal;
         }

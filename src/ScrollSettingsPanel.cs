@@ -286,6 +286,6 @@ public class ScrollSettingsPanel : MonoBehaviour
         args.SetArg("Scene", UniversalAnalytics.GameAnalyticsConstants.BusinessEvents.GetCurrentCart());
 
         // persist: false is passed for this open event.
-        manager.Notify(eventModel, args, persist: false);
+        manager.Notify(eventModel, args, false);
     }
 }

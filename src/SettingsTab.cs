@@ -332,7 +332,7 @@ public class SettingsTab : MonoBehaviour
         // The analytics event carries the cart, the network tag in upper case, and the action name
         // "Logout".
         var architectureEvent = new DesignEventArgs(UniversalAnalytics.GameAnalyticsConstants.BusinessEvents.GetCurrentCart(), social.SocialNetworkTag.ToUpper(), "Logout");
-        int eventId = ge.RegisterGameEvent("INITME");
+        string eventId = ge.RegisterGameEvent("INITME");
         ge.Notify(eventId, architectureEvent, false);
         OnSocialStatusChanged();
         if (!social.IsLogIn)

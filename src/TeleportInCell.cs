@@ -42,16 +42,16 @@ public class TeleportInCell : Cell {
     /// </summary>
     internal void RotateByGravity() {
         switch(cellPosition.gravityDir) {
-            case CellPosition.GravityDir.TOP:
+            case (int)CellPosition.GravityDir.Down:
                 view.transform.localEulerAngles = Vector3.zero;
                 break;
-            case CellPosition.GravityDir.RIGHT:
+            case (int)CellPosition.GravityDir.Left:
                 view.transform.localEulerAngles =  new Vector3(0, 0, -90);
                 break;
-            case CellPosition.GravityDir.LEFT:
+            case (int)CellPosition.GravityDir.Right:
                 view.transform.localEulerAngles = new Vector3(0, 0, 90);
                 break;
-            case CellPosition.GravityDir.BOT:
+            case (int)CellPosition.GravityDir.Up:
                 view.transform.localEulerAngles = new Vector3(0, 0, 180);
                 break;
         }

@@ -31,16 +31,16 @@ public class TeleportOutCell : Cell
     {
         switch (cellPosition.gravityDir)
         {
-            case Gravity.Down:
+            case (int)CellPosition.GravityDir.Down:
                 view.transform.localEulerAngles = Vector3.zero;
                 break;
-            case Gravity.Left:
+            case (int)CellPosition.GravityDir.Left:
                 view.transform.localEulerAngles = new Vector3(0f, 0f, -90f);
                 break;
-            case Gravity.Right:
+            case (int)CellPosition.GravityDir.Right:
                 view.transform.localEulerAngles = new Vector3(0f, 0f, 90f);
                 break;
-            case Gravity.Up:
+            case (int)CellPosition.GravityDir.Up:
                 view.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
                 break;
         }

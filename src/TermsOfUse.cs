@@ -52,7 +52,7 @@ public class TermsOfUse : MonoBehaviour {
                 request.SendWebRequest();
             }
             catch(System.Exception e) {
-                DebugConsole.Log(e, debug: false);
+                DebugConsole.Log(e, onlyUnityConsole: false);
                 OnFail();
                 yield break;
             }
@@ -67,7 +67,7 @@ public class TermsOfUse : MonoBehaviour {
                         request.Abort();
                     }
                     catch(System.Exception e) {
-                        DebugConsole.Log(e, debug: false);
+                        DebugConsole.Log(e, onlyUnityConsole: false);
                     }
                     finally {
                         // Opens the fallback popup even when Abort throws.

@@ -20,6 +20,7 @@ public enum Analytics
 	UnityAnalytics,
     CloudLogger,
     ServerApiV2,
+    Facebook,
 }
 
 /// <summary>

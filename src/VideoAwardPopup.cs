@@ -54,7 +54,7 @@ public class VideoAwardPopup : BaseNGUIPopup
 		
 		rea.SetArg("popupOpenID", Assets.Modules.utils.singletone.Singleton<PopupManager>.Instance.ActivePopupOpenTime);
 		
-		int eventID = gem.RegisterGameEvent("ads_award_revent");
+		string eventID = gem.RegisterGameEvent("ads_award_revent");
 		
 		gem.Notify(eventID, rea, false);
 

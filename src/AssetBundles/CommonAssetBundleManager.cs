@@ -527,7 +527,7 @@ namespace AssetBundles
 			}
 			return bundle.LoadAsset(RESOURCE_FOLDER_PATH + "/" + name);
 		}
-		public static IEnumerator LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive)
+		public static IEnumerator LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive = false)
 		{
 			if (!CustomBuildSettings.Instance.scenesFromAssetBundles)
 			{

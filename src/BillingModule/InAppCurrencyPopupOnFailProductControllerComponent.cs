@@ -27,11 +27,11 @@ namespace BillingModule
 
             if (GetResourceCount(Product.inGameCurrencyModifications, "gold") > 0)
             {
-                _coinsPopupController.OpenGoldsPopup(context: sender.context);
+                _coinsPopupController.OpenGoldsPopup(analyticsContext: sender.context);
             }
             else if (GetResourceCount(Product.inGameCurrencyModifications, "coins") > 0)
             {
-                _coinsPopupController.OpenCoinsPopup(context: sender.context);
+                _coinsPopupController.OpenCoinsPopup(analyticsContext: sender.context);
             }
             else
             {

@@ -15,7 +15,7 @@ namespace BillingModule
             foreach (UDModification currencyModification in Product.inGameCurrencyModifications)
             {
                 eventArgs.SetArg("price", currencyModification.field_delta.ToString());
-                long currencyID = currencyModification.model_name_id;
+                string currencyID = currencyModification.model_name_id;
                 eventArgs.SetArg("currency", currencyID.ToString());
             }
         }

@@ -59,6 +59,17 @@ namespace Lobby
             }
         }
 
+        /// <summary>
+        /// Hands this container to the branch behaviours of the animator's states.
+        /// </summary>
+        public void Init(Animator animator)
+        {
+            foreach (var behaviour in animator.GetBehaviours<BranchAnimStateBehaviour>())
+            {
+                behaviour.Init(this);
+            }
+        }
+
         public void ClearBrunchAnimator()
         {
             this.branchAnimator.Clear();

@@ -285,7 +285,7 @@ namespace Sales
             FinishOfferAndCreateNextTimers(boughtInfo);
         }
 
-        public void ShowOfferPopup(OfferModel offerModel, Action<Popup> onOpen, Action<Popup> onClose, Action<string> onAbort)
+        public void ShowOfferPopup(OfferModel offerModel, Action<Popup> onOpen = null, Action<Popup> onClose = null, Action<string> onAbort = null)
         {
             PopupManager.Instance.OpenPopup(
                 offerModel.PopupNameFull,

@@ -31,7 +31,7 @@ namespace SceneLoader
         /// Only one load runs at a time; a second request while loading is logged and dropped, not
         /// queued.
         /// </summary>
-        public void loadScene(string sceneName, bool hint, bool waitForSync = false, SceneLoaderFactory sceneLoaderFactory = null)
+        public void loadScene(string sceneName, bool hint = false, bool waitForSync = false, SceneLoaderFactory sceneLoaderFactory = null)
         {
             if (sceneLoading)
             {

@@ -107,7 +107,7 @@ namespace SocialClientModule
                 {
                     string errorText = fbResult != null && fbResult.Error != null ? fbResult.Error : "result.Error == null";
 
-					OnLogInFailed(fbResult.Cancelled ? LoginFailReason.UserInterrupt : LoginFailReason.NetworkError, errorText);
+					OnLogInFailed(fbResult.Cancelled ? LoginFailReason.USER_CANCELLED : LoginFailReason.NETWORK_ERROR, errorText);
 				}
 			});
 		}

@@ -7,6 +7,7 @@ namespace SocialClientModule
     /// </summary>
     USER_CANCELLED = 0,
     UNKNOWN = 1,
-    SUCCESS = 2
+    SUCCESS = 2,
+    NETWORK_ERROR = 3
   }
 }

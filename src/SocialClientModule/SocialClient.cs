@@ -12,5 +12,6 @@ namespace SocialClientModule
   public enum SocialClientCapability
   {
     MULTIPLE_INVITE,
+    POST_TO_PAGE,
   }
 }

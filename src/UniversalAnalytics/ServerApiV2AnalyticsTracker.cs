@@ -61,7 +61,7 @@ namespace UniversalAnalytics
         public override void Initialize()
         {
             string baseUrl = debugUrl;
-            if (CustomBuildSettings.Instance.debugModelSettings == CBSDebugModel.Release)
+            if (CustomBuildSettings.Instance.debugModelSettings == CustomBuildSettings.DebugModelSettings.release)
             {
                 baseUrl = releaseUrl;
             }

@@ -112,7 +112,7 @@ namespace UniversalAnalytics
                 parameters.Add(parKey, eventArgs.GetArg(parKey).ToString());
             }
 
-            analytics.TrackEvent(eventId, parameters);
+            analytics.TrackEvent(eventId, parameters, 0);
         }
     }
 }

@@ -209,6 +209,12 @@ namespace UnityEngine
 		}
 
 		// No state has a clip here: none is playing.
+		// The behaviours attached to the controller's states: no controller asset is loaded here, so none.
+		public T[] GetBehaviours<T>() where T : StateMachineBehaviour
+		{
+			return new T[0];
+		}
+
 		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
 		{
 			return new AnimatorClipInfo[0];

@@ -93,6 +93,12 @@ namespace UnityEngine.Networking
 			return m_Transfer != null && m_Transfer.HeadersReady && m_Transfer.responseHeaders.TryGetValue(name, out v) ? v : null;
 		}
 
+		// The older name of SendWebRequest.
+		public AsyncOperation Send()
+		{
+			return SendWebRequest();
+		}
+
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
 			if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin sending the request again");

@@ -3,7 +3,7 @@
 -- its data the InGameModel JSON. The game ships the built file; rebuild it after a change with
 --   rm -f adaptivity_levels.db && sqlite3 adaptivity_levels.db < adaptivity_levels.sql
 -- Each board: 5x5 simple cells, generator cells on the top row (row 4), three colour blocks
--- generated with equal chance, 20 moves.
+-- generated with equal chance, 20 moves. The first board carries the tutorial hint of level 1.
 
 CREATE TABLE inGameModels (
     id INTEGER PRIMARY KEY,
@@ -47,7 +47,7 @@ INSERT INTO inGameModels (id, name, data) VALUES (1, 'level_1_fg1', '{
   ],
   "cellBank": [
     {"id": 1, "type": "simpleCell", "view": "simpleCell", "lifeCount": 0, "lockBit": 0},
-    {"id": 2, "type": "block generator cell", "view": "blockGeneratorCell", "lifeCount": 0, "lockBit": 0, "generationRules": [1, 2, 3]}
+    {"id": 2, "type": "block generator cell", "view": "blockGeneratorCell", "lifeCount": 0, "lockBit": 0, "generationRules": [1, 2, 3], "sectorList": []}
   ],
   "blockBank": [
     {"id": 1, "type": "colorBlock", "view": "redBlock", "lifeCount": 1, "linkBit": 1, "dynamic": true, "damageBypass": false, "minBlockInBlockChain": 3},
@@ -66,6 +66,9 @@ INSERT INTO inGameModels (id, name, data) VALUES (1, 'level_1_fg1', '{
     {"id": 1, "type": "winConditionScoresOnStars", "required": true, "udModifications": [], "targetScore": 300},
     {"id": 2, "type": "winConditionScoresOnStars", "required": false, "udModifications": [], "targetScore": 600},
     {"id": 3, "type": "winConditionScoresOnStars", "required": false, "udModifications": [], "targetScore": 900}
+  ],
+  "hints": [
+    {"moves": 0, "message": "gs_hint1_1", "unlockedCells": [[1, 1], [2, 1]], "visibleCells": [[1, 1], [2, 1], [1, 2], [1, 3]], "unlockedBoosters": [], "showNextButton": false}
   ]
 }');
 
@@ -105,7 +108,7 @@ INSERT INTO inGameModels (id, name, data) VALUES (2, 'level_2_fg1', '{
   ],
   "cellBank": [
     {"id": 1, "type": "simpleCell", "view": "simpleCell", "lifeCount": 0, "lockBit": 0},
-    {"id": 2, "type": "block generator cell", "view": "blockGeneratorCell", "lifeCount": 0, "lockBit": 0, "generationRules": [1, 2, 3]}
+    {"id": 2, "type": "block generator cell", "view": "blockGeneratorCell", "lifeCount": 0, "lockBit": 0, "generationRules": [1, 2, 3], "sectorList": []}
   ],
   "blockBank": [
     {"id": 1, "type": "colorBlock", "view": "redBlock", "lifeCount": 1, "linkBit": 1, "dynamic": true, "damageBypass": false, "minBlockInBlockChain": 3},

@@ -204,7 +204,7 @@ namespace Assets.modules.FileManager
                         OnCopyFail();
                     }
                 }),
-                updateFileIfExist: true
+                replace: true
             );
         }
 

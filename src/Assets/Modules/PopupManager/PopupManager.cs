@@ -410,7 +410,7 @@ namespace Assets.Modules.PopupManager
             OpenPopup(popupPrefabName, null, null, null);
         }
 
-        public void LockGui(bool isInvisibleLocker)
+        public void LockGui(bool isInvisibleLocker = false)
         {
             GUILockerProvider provider = isInvisibleLocker ? invisibleGuiLockerProvider : guiLockerProvider;
             // Unity's bool conversion also treats a destroyed provider as missing.
@@ -432,7 +432,7 @@ namespace Assets.Modules.PopupManager
             UnlockGui(true);
         }
 
-        public void UnlockGui(bool isInvisibleLocker)
+        public void UnlockGui(bool isInvisibleLocker = false)
         {
             GUILockerProvider provider = isInvisibleLocker ? invisibleGuiLockerProvider : guiLockerProvider;
             if(!provider)

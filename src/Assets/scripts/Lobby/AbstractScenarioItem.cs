@@ -10,8 +10,8 @@ namespace Assets.Scripts.Lobby
   {
     public event System.Action<AbstractScenarioItem> ReadyForExecutionEvent;
 
-    public abstract bool CheckCondition();
-    public abstract void Execute();
+    public virtual bool CheckCondition() { return false; }
+    public virtual void Execute() { }
 
     protected static int UserStars
     {

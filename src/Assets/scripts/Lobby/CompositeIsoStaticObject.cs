@@ -452,7 +452,8 @@ namespace Assets.Scripts.Lobby
             string stateName = stateList[targetState].name;
             ForEachGroupObject(o =>
             {
-                if (o.CurrentStateInd != targetState)
+                // A group object already building this state, as after a load, goes on with it.
+                if (o.CurrentStateInd != targetState && o.BuildingStateInd != targetState)
                 {
                     o.StartBuilding(stateName, buildOverrideDuration, null);
                 }

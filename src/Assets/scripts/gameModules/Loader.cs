@@ -273,7 +273,7 @@ namespace Assets.Scripts.gameModules
         }
 
         public ModulesController _modulesController;
-        public MusicController _musicController;
+        public MusicController _musicController = new MusicController();
 
         protected virtual void InitMusicController()
         {
@@ -402,7 +402,7 @@ namespace Assets.Scripts.gameModules
             {
                 // If the user cancels, the social preference is cleared, so InitGEManager loads
                 // local data instead of social data.
-                if (reason == LoginFailReason.cancel)
+                if (reason == LoginFailReason.USER_CANCELLED)
                 {
                     gameSettings.fbFakeLogin = false;
                 }

@@ -222,7 +222,7 @@ namespace Assets.Scripts.gameModules
 
         private void SendLoginEvent(bool result)
         {
-            SocialClientModule.ISocialNetworkService socialNetwork = (SocialClientModule.ISocialNetworkService)ComponentProvider.GetProviderComponent(typeof(SocialClientModule.ISocialNetworkService));
+            global::SocialClientModule.ISocialNetworkService socialNetwork = (global::SocialClientModule.ISocialNetworkService)ComponentProvider.GetProviderComponent(typeof(global::SocialClientModule.ISocialNetworkService));
             GameEventManager gameEventManager = (GameEventManager) ComponentProvider.GetProviderComponent(typeof(GameEventManager));
             DesignEventArgs gameEventsArgs = new DesignEventArgs(UniversalAnalytics.GameAnalyticsConstants.BusinessEvents.GetCurrentCart(), socialNetwork.SocialNetworkTag.ToUpper(), result? "Success": "Fail");
             gameEventManager.Notify(gameEventManager.RegisterGameEvent("Social.Login"), gameEventsArgs);

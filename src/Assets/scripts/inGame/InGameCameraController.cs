@@ -35,7 +35,7 @@ namespace Assets.Scripts.inGame
             // calling the callback.
             if (isFocusing)
             {
-                DebugConsole.Log("Camera is already focusing", isShowing: true);
+                DebugConsole.Log("Camera is already focusing", onlyUnityConsole: false);
                 return false;
             }
 
@@ -47,7 +47,7 @@ namespace Assets.Scripts.inGame
         {
             if (isFocusing)
             {
-                DebugConsole.Log("Camera is already focusing", isShowing: true);
+                DebugConsole.Log("Camera is already focusing", onlyUnityConsole: false);
                 return false;
             }
 

@@ -19,7 +19,7 @@ namespace Assets.scripts.inGame {
 			DeviceStatus deviceStatus = DeviceStatus.Instance;
 			if (deviceStatus == null) 
 				return notMobileFactory.createInGameResource(inGameResourceModel);
-			return deviceStatus.AspectRatio == DeviceStatus.AspectRatioEnum._16x9 ? notMobileFactory.createInGameResource(inGameResourceModel) : mobileFactory.createInGameResource(inGameResourceModel);
+			return deviceStatus.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by9 ? notMobileFactory.createInGameResource(inGameResourceModel) : mobileFactory.createInGameResource(inGameResourceModel);
 		}
 	}
 }

@@ -95,6 +95,16 @@ namespace Assets.modules.utils.Json
             set { base.AsBool = value; }
         }
 
+        /// <summary>
+        /// The bare value, as the game's readers of a single value use it (a key, a name, an id):
+        /// a string without quotes, a JSON null as "null". Objects and arrays still write their
+        /// strings quoted.
+        /// </summary>
+        public override string ToString()
+        {
+            return text;
+        }
+
         protected override void Assign(JSONData data)
         {
             CopyFrom(data);

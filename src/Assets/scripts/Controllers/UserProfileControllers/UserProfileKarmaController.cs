@@ -1,5 +1,6 @@
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame.InGameCycleController;
+using Assets.scripts.Models.UserProfile;
 using UnityUtils.GameEventModule;
 
 namespace Assets.scripts.Controllers.UserProfileControllers

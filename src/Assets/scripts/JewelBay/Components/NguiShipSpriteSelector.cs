@@ -49,11 +49,11 @@ namespace Assets.scripts.JewelBay.Components
 
             UnloadShipTexture();
 
-            shipTexture = Resources.Load<Texture>(name);
+            shipTexture = UnityEngine.Resources.Load<Texture>(name);
             if (shipTexture == null)
             {
                 name = defaultShipTextureName;
-                shipTexture = Resources.Load<Texture>(name);
+                shipTexture = UnityEngine.Resources.Load<Texture>(name);
             }
 
             shipTextureName = name;
@@ -130,7 +130,7 @@ namespace Assets.scripts.JewelBay.Components
             if (shipTexture != null)
             {
                 shipWidget.mainTexture = null;
-                Resources.UnloadAsset(shipTexture);
+                UnityEngine.Resources.UnloadAsset(shipTexture);
 
                 shipTexture = null;
                 shipTextureName = null;

@@ -62,7 +62,7 @@ namespace Assets.scripts.JewelBay.lobby {
     /// </summary>
     private Texture LoadTexture(string resourceName) {
       if (!resourceLoaded.ContainsKey(resourceName)) {
-        Texture result = Resources.Load<Texture>(resourceName);
+        Texture result = UnityEngine.Resources.Load<Texture>(resourceName);
         if (result != null) {
           resourceLoaded.Add(resourceName, 1);
           textures.Add(resourceName, result);
@@ -92,7 +92,7 @@ namespace Assets.scripts.JewelBay.lobby {
         if (resourceLoaded[resourceName] <= 0) {
           resourceLoaded.Remove(resourceName);
           textures.Remove(resourceName);
-          Resources.UnloadAsset(texture);
+          UnityEngine.Resources.UnloadAsset(texture);
         }
       } else {
         DebugConsole.Log("eptttttttttttttttttttttttt");

@@ -60,9 +60,9 @@ namespace Assets.scripts.JewelBay.lobby
                     return;
                 }
                 popupManager.OpenPopup(popupName,
-                                       onPopupOpen: null,
-                                       onPopupClose: OnHidePopupEvent,
-                                       onPopupCancel: (string canceledPopupName) =>
+                                       PopupOpenedCallback: null,
+                                       PopupClosedCallback: OnHidePopupEvent,
+                                       PopupOpeningAbortCallback: (string canceledPopupName) =>
                                        {
                                            if (this.ScenarioCanceledEvent != null)
                                                this.ScenarioCanceledEvent(this);

@@ -194,7 +194,7 @@ namespace Assets.scripts.lobby.popups
 
         public void OnLoginButtonClick()
         {
-            var popup = PopupManager.Instance.OpenPopup(loginPopupResource);
+            PopupManager.Instance.OpenPopup(loginPopupResource);
             var controller = ComponentProvider.GetProviderComponent(typeof(ModulesController)) as ModulesController;
             controller.SessionOperationCompleted += OnLoginPopupClosed;
         }
@@ -210,7 +210,7 @@ namespace Assets.scripts.lobby.popups
         /// </summary>
         protected virtual void OnLoginCompleted(bool res, LoginFailReason reason, string whatever)
         {
-            if (res || !res && reason != LoginFailReason.UserCanceled)
+            if (res || !res && reason != LoginFailReason.USER_CANCELLED)
             {
                 SendPopupLoginEvent("WinPopup", _social.SocialNetworkTag, res);
             }

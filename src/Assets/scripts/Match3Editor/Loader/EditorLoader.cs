@@ -24,7 +24,7 @@ namespace Assets.scripts.Match3Editor.Loader
         [SerializeField] private UIPopupList sceneNamePopupList;
         [SerializeField] private UILabel logsLabel;
 
-        [SerializeField] private MusicController musicController;
+        [SerializeField] private MusicController musicController = new MusicController();
         
         [Header("Crash Reporter")]
         [SerializeField] private string accessToken = "YOUR_CRASH_REPORTER_ACCESS_TOKEN";

@@ -246,7 +246,7 @@ namespace Assets.scripts.Models.UserProfile
             NodeName = "currentFocusGroupInfo";
             if (json[NodeName] != null)
             {
-                profileModel.currentFocusGroupInfo = FocusGroups.FocusGroupInfo.FromJsonLowCase(json[NodeName]);
+                profileModel.currentFocusGroupInfo = FocusGroups.FocusGroupInfo.FromJsonLowCase(json[NodeName], 1, string.Empty);
             }
 
             NodeName = "higherUserAppVersion";

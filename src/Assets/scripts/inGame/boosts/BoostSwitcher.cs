@@ -223,14 +223,14 @@ namespace Assets.scripts.inGame.boosts
             if (eventManager == null)
                 return;
 
-            userDataManager.applayUDModifications(delayedModifications, withStatsChangedAnaliticsEvent: true, withFlush: false, discardPreModificationState: false);
+            userDataManager.applayUDModifications(delayedModifications, true, false, false);
 
             for (int i = 0; i < delayedEvents.Count; ++i)
             {
                 eventManager.Notify(
                     eventManager.RegisterGameEvent(delayedEvents[i].Item1), 
                     delayedEvents[i].Item2, 
-                    includeModuleName: false
+                    false
                 );
             }
 
@@ -276,7 +276,7 @@ namespace Assets.scripts.inGame.boosts
                     if (isDelayedModificationsEnabled)
                         delayedModifications.AddRange(modificationList);
                     else
-                        geManager.getUserDataManager().applayUDModifications(modificationList, withStatsChangedAnaliticsEvent: true, withFlush: false, discardPreModificationState: false);
+                        geManager.getUserDataManager().applayUDModifications(modificationList, true, false, false);
                 }
                 else
                 {
@@ -286,7 +286,7 @@ namespace Assets.scripts.inGame.boosts
                     if (isDelayedModificationsEnabled)
                         delayedModifications.AddRange(modificationList);
                     else
-                        geManager.getUserDataManager().applayUDModifications(modificationList, withStatsChangedAnaliticsEvent: true, withFlush: false, discardPreModificationState: false);
+                        geManager.getUserDataManager().applayUDModifications(modificationList, true, false, false);
 
                     // The difference is taken after the change is applied. When modifications are
                     // delayed the stored value has not changed yet, so the difference can be 0.
@@ -309,7 +309,7 @@ namespace Assets.scripts.inGame.boosts
                 if (isDelayedModificationsEnabled)
                     delayedEvents.Add(new Tuple<string, GameEventsArgs>("BoostSwitcher.boostUsing", args));
                 else
-                    eventManager.Notify(eventManager.RegisterGameEvent("BoostSwitcher.boostUsing"), args, includeModuleName: false);
+                    eventManager.Notify(eventManager.RegisterGameEvent("BoostSwitcher.boostUsing"), args, false);
             }
 
             // Subscribed before the lock so the matching unlock in onBoostActionCompleteEvent can
@@ -396,7 +396,7 @@ namespace Assets.scripts.inGame.boosts
             args.SetArg(BoostEvents.BoostClick.Args.isAutoActivatedBoost, boost.isAutoActivatedBoost);
 
             args.SetArg(BoostEvents.BoostClick.Args.lvlTitle, LobbyToInGamePasser.getInstance().LastRunnedLvl.Title);
-            eventManager.Notify(eventManager.RegisterGameEvent("BoostSwitcher.boostClick"), args, includeModuleName: false);
+            eventManager.Notify(eventManager.RegisterGameEvent("BoostSwitcher.boostClick"), args, false);
 
             // Activates only when the boost is a debug boost, the resource is infinite, or at
             // least one unit is held. Otherwise the failure event lets the UI react.

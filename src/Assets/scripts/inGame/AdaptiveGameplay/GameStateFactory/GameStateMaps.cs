@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
 {
+    using CellModelProvider = global::Match3Editor.CellModelProvider;
+
     /// <summary>
     /// Static lookup tables that turn view names into the numeric codes used for board snapshots
     /// and level goals, and turn some codes back into names. All fields are public, static and

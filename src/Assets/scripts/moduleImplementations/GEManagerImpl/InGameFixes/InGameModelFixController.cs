@@ -66,7 +66,7 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes
 
 						if(Fix(fixes, lvl.InGame, string.Format("lvlId:{0} | lvlTitle:{1} | episodeName:{2} | ", lvlId, lvlTitle, lvlEpisode)))
 						{
-							lvl.status = GEM.GEModel.GEMStatus.Modified;
+							lvl.status = GEModel.GEMStatus.Modified;
 							hasChanges = true;
 						}
 					}
@@ -86,7 +86,7 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes
 
 						if(Fix(fixes, adaptivity.InGame, string.Format("selectorId:{0} | lvlId:{1} | lvlTitle:{2} | episodeName:{3} | ", lvlSelectorId, lvlId, lvlTitle, lvlEpisode)))
 						{
-							adaptivity.status = GEM.GEModel.GEMStatus.Modified;
+							adaptivity.status = GEModel.GEMStatus.Modified;
 							hasChanges = true;
 						}
 					}

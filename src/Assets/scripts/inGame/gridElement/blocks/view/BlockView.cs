@@ -672,25 +672,25 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
 
         switch (dir)
         {
-            case cDir.DOWN:
+            case (int)CellPosition.GravityDir.Down:
                 positionVector = new Vector3(0, tweenParams.OnFellDeltaPosition, 0);
                 scaleVector = new Vector3(tweenParams.OnFellDeltaScaleX, tweenParams.OnFellDeltaScaleY, 1);
                 scaleFirstFallVector = new Vector3(tweenParams.OnFellDeltaFirstFallScaleX, tweenParams.OnFellDeltaFirstFallScaleY, 1);
                 positionFirstFallVector = new Vector3(0, -tweenParams.OnFellDeltaFirstFallPosition, 0);
                 break;
-            case cDir.UP:
+            case (int)CellPosition.GravityDir.Up:
                 positionVector = new Vector3(0, -tweenParams.OnFellDeltaPosition, 0);
                 scaleVector = new Vector3(tweenParams.OnFellDeltaScaleX, tweenParams.OnFellDeltaScaleY, 1);
                 scaleFirstFallVector = new Vector3(tweenParams.OnFellDeltaFirstFallScaleX, tweenParams.OnFellDeltaFirstFallScaleY, 1);
                 positionFirstFallVector = new Vector3(0, tweenParams.OnFellDeltaFirstFallPosition, 0);
                 break;
-            case cDir.LEFT:
+            case (int)CellPosition.GravityDir.Left:
                 positionVector = new Vector3(tweenParams.OnFellDeltaPosition, 0, 0);
                 scaleVector = new Vector3(tweenParams.OnFellDeltaScaleY, tweenParams.OnFellDeltaScaleX, 1);
                 scaleFirstFallVector = new Vector3(tweenParams.OnFellDeltaFirstFallScaleY, tweenParams.OnFellDeltaFirstFallScaleX, 1);
                 positionFirstFallVector = new Vector3(-tweenParams.OnFellDeltaFirstFallPosition, 0, 0);
                 break;
-            case cDir.RIGHT:
+            case (int)CellPosition.GravityDir.Right:
                 positionVector = new Vector3(-tweenParams.OnFellDeltaPosition, 0, 0);
                 scaleVector = new Vector3(tweenParams.OnFellDeltaScaleY, tweenParams.OnFellDeltaScaleX, 1);
                 scaleFirstFallVector = new Vector3(tweenParams.OnFellDeltaFirstFallScaleY, tweenParams.OnFellDeltaFirstFallScaleX, 1);
