@@ -25,7 +25,9 @@ public class LogsWriter
             File.Delete(oldFiles[i]);
         }
 
-        writer = new StreamWriter(folder + "/log_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".txt", true);
+        // Shared for reading, so that the support mail can copy the file of this run.
+        var file = new FileStream(folder + "/log_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".txt", FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+        writer = new StreamWriter(file);
         writer.AutoFlush = true;
 
         Application.logMessageReceivedThreaded += OnLogMessageReceived;

@@ -104,14 +104,23 @@ namespace CrashReporterNS
 
             if (!string.IsNullOrEmpty(popupResource))
             {
-                Singleton<PopupManager>.Instance.OpenPopup(popupResource, popup =>
+                // A failure of the popup is logged as a warning: reported, it would bring the
+                // popup back again and again.
+                try
                 {
-                    // Shown over the rest of the interface.
-                    if (overlayUI != null)
+                    Singleton<PopupManager>.Instance.OpenPopup(popupResource, popup =>
                     {
-                        popup.transform.SetParent(overlayUI, false);
-                    }
-                });
+                        // Shown over the rest of the interface.
+                        if (overlayUI != null)
+                        {
+                            popup.transform.SetParent(overlayUI, false);
+                        }
+                    });
+                }
+                catch (System.Exception e)
+                {
+                    Debug.LogWarning("CrashReporter: the report popup failed: " + e.Message);
+                }
             }
         }
 

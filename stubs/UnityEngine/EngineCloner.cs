@@ -117,6 +117,29 @@ namespace UnityEngine.StandIn
 			return result;
 		}
 
+		// As the serializer leaves a new script: a serialized field that is null holds an empty array, an empty
+		// list, an empty string or a new [Serializable] object (nested as deep as the serializer goes).
+		internal static void FillSerializedDefaults(object target, int depth = 0)
+		{
+			if (depth > 7 || target.GetType().Assembly == typeof(Object).Assembly) return;
+			foreach (FieldInfo f in Fields(target.GetType()))
+			{
+				if (f.GetValue(target) != null || f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+				Type type = f.FieldType;
+				object value = null;
+				if (type == typeof(string)) value = "";
+				else if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
+				else if (type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type.IsSerializable
+					&& !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+				{
+					value = Activator.CreateInstance(type);
+					FillSerializedDefaults(value, depth + 1);
+				}
+				if (value != null) f.SetValue(target, value);
+			}
+		}
+
 		static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
 			foreach (FieldInfo f in Fields(src.GetType()))

@@ -99,6 +99,7 @@ namespace UnityEngine
 				foreach (Type required in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
 					if (required != null && !required.IsAbstract && GetComponent(required) == null) AddComponent(required);
 			Component c = (Component)Activator.CreateInstance(componentType, true);
+			StandIn.Cloner.FillSerializedDefaults(c);
 			c.m_GameObject = this;
 			m_Components.Add(c);
 			World.Register(c);

@@ -44,11 +44,13 @@ namespace Game.Tests
             return server;
         }
 
-        private static string FindRoot()
+        // Above the test binaries, or above this source file when the binaries are built elsewhere (--artifacts-path).
+        private static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string source = "")
         {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets")))
-                    return dir.FullName;
+            foreach (string start in new[] { AppContext.BaseDirectory, Path.GetDirectoryName(source) })
+                for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                    if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets")))
+                        return dir.FullName;
             throw new InvalidOperationException("no src/Assets above the test binaries");
         }
     }

@@ -34,9 +34,9 @@ namespace UnityUtils.GameEventModule {
 		/// <summary>
 		/// The args getter copies, so the new instance shares no dictionary with the original.
 		/// </summary>
-		public GameEventsArgs(GameEventsArgs original) {
-			this.Sernder = original.Sernder;
-			this._args = original.args;
+		public GameEventsArgs(GameEventsArgs original) : this(original != null ? original.Sernder : null) {
+			if (original != null)
+				this._args = original.args;
 		}
 
 		public void SetArg(string key, object value) {

@@ -123,7 +123,7 @@ namespace Assets.Modules.utils.FileUtils
             return PersistentDataPathProvider.persistentDataPath + "/" + fileName;
         }
 
-        public static string[] GetFiles(string path, string[] searchPatterns)
+        public static string[] GetFiles(string path, params string[] searchPatterns)
         {
             List<string> files = new List<string>();
             // Results are joined per pattern in the given order, so a file matching two patterns

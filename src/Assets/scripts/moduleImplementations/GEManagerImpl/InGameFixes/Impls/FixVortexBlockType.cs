@@ -23,8 +23,8 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes.Impls {
 		/// Static initialiser, resolved on first use of this class. A missing enum entry in the
 		/// table would fail type initialisation.
 		/// </summary>
-		static string vortexBlockView = Match3Editor.BlockModelProvider.BlockViewEnum2String[
-			Match3Editor.BlockModelProvider.BlockView.jb_vortex];
+		static string vortexBlockView = global::Match3Editor.BlockModelProvider.BlockViewEnum2String[
+			global::Match3Editor.BlockModelProvider.BlockView.jb_vortex];
 
 	}
 }

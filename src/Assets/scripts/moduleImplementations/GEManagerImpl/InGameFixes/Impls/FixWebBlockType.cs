@@ -20,8 +20,8 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes.Impls {
 			return hasFix;
 		}
 
-		static string webBlockView = Match3Editor.BlockModelProvider.BlockViewEnum2String[
-			Match3Editor.BlockModelProvider.BlockView.jb_webEmitter];
+		static string webBlockView = global::Match3Editor.BlockModelProvider.BlockViewEnum2String[
+			global::Match3Editor.BlockModelProvider.BlockView.jb_webEmitter];
 
 	}
 }
