@@ -75,10 +75,10 @@ public class BackButtonController : MonoBehaviour
                 BaseInGameCycleController inGameCycleController = SceneComponentProvider.GetComponent(typeof(BaseInGameCycleController)) as BaseInGameCycleController;
                 // The pre-exit popup only appears with no popups open and the round result still
                 // unknown.
-                if (inGameCycleController != null && popupManager.popupCount == 0 && inGameCycleController.CurrentGameResult == GameResult.Unknown)
+                if (inGameCycleController != null && popupManager.popupCount == 0 && inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown)
                 {
                     LoseScenario loseScenario = GameObjectUtils.findComponent<LoseScenario>("inGameScenearios");
-                    if (loseScenario != null && inGameCycleController.CurrentInGameState >= InGameStates.NotInitialized)
+                    if (loseScenario != null && inGameCycleController.CurrentInGameState >= AbstractInGameCycleController.InGameState.notInited)
                     {
                         loseScenario.displayPreExitPopup();
                     }

@@ -48,6 +48,17 @@ public class InGameModel_Server_StorageDriver : AbstractModelProviderStorageDriv
 		}
 	}
 
+	/// <summary>
+	/// The game only reads its levels from the server; a save is answered as failed.
+	/// </summary>
+	public override void beginSaveData(object data)
+	{
+		if(dataSavingEventHandler != null)
+		{
+			dataSavingEventHandler(this, new ModelProviderStorageDriver_SavingDataEventArgs(ModelProviderStorageDriver_SavingDataEventArgs.SavingResult.fail));
+		}
+	}
+
 	private void onDataLoadingComplete(string log, object data)
 	{
 		if(log != null)

@@ -149,7 +149,7 @@ public class SurpriseBlock : Block
     private void SpawnBlock(int id, bool singleCells=false)
     {
         var model = provider.modelBank.getModelById(id) as BlockModel;
-        var cellsList = grid.currentSector.unlockedCellPositionList.ShaffleArray<CellPosition>();
+        var cellsList = Assets.Modules.utils.CDRandom.ShaffleArray<CellPosition>(grid.currentSector.unlockedCellPositionList);
 
         foreach (CellPosition cp in cellsList)
         {

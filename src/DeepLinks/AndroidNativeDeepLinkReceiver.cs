@@ -12,6 +12,7 @@ namespace DeepLinks
     {
       string url = null;
       // The using blocks release the Java references after the call.
+      if (Application.platform == RuntimePlatform.Android) // off a device there is no activity to ask
       using(var actClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
       {
         using (var actObject = actClass.GetStatic<AndroidJavaObject>("currentActivity"))

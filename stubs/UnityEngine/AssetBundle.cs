@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine: AssetBundle, AssetBundleManifest, the bundle requests and Hash128.
 // A bundle is what exists under the given path: a folder whose files are its assets (found by file name or by
 // path inside the folder, without extension). A path with nothing there gives null, as the engine does; so does
-// loading a bundle that is already loaded. Text files load as TextAsset (or as the ScriptableObject type asked
-// for, from .json); missing art asked for as Texture/Sprite loads as a blank placeholder, as in Resources; the
+// loading a bundle that is already loaded. Text files load as TextAsset (or, from .json, as the ScriptableObject
+// type asked for or the one its "m_Script" names); missing art asked for as Texture/Sprite loads as a blank placeholder, as in Resources; the
 // manifest asset ("AssetBundleManifest") reads AssetBundleManifest.json: {"bundle": ["dependency", ...], ...}.
 // Caching: the engine's cache of downloaded bundles, which this player does not keep.
 using System;
@@ -88,6 +88,8 @@ namespace UnityEngine
 			string file = FindFile(name);
 			if (file != null && Path.GetExtension(file).ToLowerInvariant() != ".unity")
 			{
+				Type script = ScriptOf(file);
+				if (script != null && type.IsAssignableFrom(script)) type = script;
 				if (type.IsAssignableFrom(typeof(TextAsset)))
 					return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
 				if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && Path.GetExtension(file).ToLowerInvariant() == ".json")
@@ -99,6 +101,20 @@ namespace UnityEngine
 				}
 			}
 			if (type == typeof(Texture) || type == typeof(Texture2D) || type == typeof(Sprite)) return Resources.Load(name, type);
+			return null;
+		}
+
+		// The class of a .json asset, as the engine knows each asset's class: the ScriptableObject its "m_Script" names.
+		static Type ScriptOf(string file)
+		{
+			if (Path.GetExtension(file).ToLowerInvariant() != ".json") return null;
+			var match = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(file), "\"m_Script\"\\s*:\\s*\"([^\"]+)\"");
+			if (!match.Success) return null;
+			foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type t = a.GetType(match.Groups[1].Value);
+				if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return t;
+			}
 			return null;
 		}
 

@@ -118,7 +118,8 @@ namespace UnityEngine.StandIn
 		}
 
 		// As the serializer leaves a new script: a serialized field that is null holds an empty array, an empty
-		// list, an empty string or a new [Serializable] object (nested as deep as the serializer goes).
+		// list, an empty string or a new [Serializable] object of a class that is not generic (nested as deep as the
+		// serializer goes; a HashSet or Dictionary it leaves alone).
 		internal static void FillSerializedDefaults(object target, int depth = 0)
 		{
 			if (depth > 7 || target.GetType().Assembly == typeof(Object).Assembly) return;
@@ -130,7 +131,7 @@ namespace UnityEngine.StandIn
 				if (type == typeof(string)) value = "";
 				else if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
 				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
-				else if (type.IsClass && !type.IsAbstract && !typeof(Object).IsAssignableFrom(type) && type.IsSerializable
+				else if (type.IsClass && !type.IsAbstract && !type.IsGenericType && !typeof(Object).IsAssignableFrom(type) && type.IsSerializable
 					&& !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
 				{
 					value = Activator.CreateInstance(type);

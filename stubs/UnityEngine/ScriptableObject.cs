@@ -9,6 +9,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+			Cloner.FillSerializedDefaults(so);
 			World.Register(so);
 			Messages.Call(so, "Awake");
 			Messages.Call(so, "OnEnable");

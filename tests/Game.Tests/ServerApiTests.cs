@@ -1,8 +1,9 @@
 using Assets.Modules.utils.singletone;
 using Assets.modules.ServerApi;
-using Assets.modules.utils.Json;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.ServerApi;
 using SocialClientModule;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -35,6 +36,102 @@ namespace Game.Tests
                 Assert.True(World.RunUntil(() => error != null || answered));
                 Assert.False(answered);
                 Assert.False(string.IsNullOrEmpty(error.Type));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        // The player logged in to Facebook (the local user of the SDK stand-in), the game loaded and its session
+        // opened on the server, as the loader leaves them.
+        private static PCGEManager LoggedInGame()
+        {
+            var facebook = new FacebookClientManager(false);
+            new GameObject("Services").AddComponent<FacebookProxy>();
+            facebook.Init();
+            facebook.LogIn();
+            Assert.True(World.RunUntil(() => facebook.IsLogIn));
+            ComponentProvider.RegisterComponent(typeof(ISocialNetworkService), facebook);
+
+            var gem = World.LoadGame();
+            var apis = (BaseServerApiManager)ComponentProvider.GetProviderComponent(typeof(BaseServerApiManager));
+            var auth = (IAuthorizationServerApi)apis.GetServerApi(typeof(IAuthorizationServerApi));
+            auth.Login();
+            Assert.True(World.RunUntil(() => auth.CurrentSessionState == SessionState.Opened));
+            return gem;
+        }
+
+        private static int Lives(PCGEManager gem)
+        {
+            return ((ResourceModel)gem.getModelManager().getModelByName(typeof(ResourceModel), "life")).ResourceUserData.Value;
+        }
+
+        // The player's next install (new persistent data, so a new device id) on the same Facebook account, after
+        // the game's pull of the modifications of the account's other devices.
+        private static PCGEManager SyncedNewInstall()
+        {
+            World.Start();
+            var gem = LoggedInGame();
+            bool synced = false;
+            gem.getUserDataManager().ModificationsFromServerSynced += () => synced = true;
+            gem.getUserDataManager().DoModificationsSyncFromServer();
+            Assert.True(World.RunUntil(() => synced));
+            return gem;
+        }
+
+        private static void SpendALife(PCGEManager gem)
+        {
+            var life = (ResourceModel)gem.getModelManager().getModelByName(typeof(ResourceModel), "life");
+            gem.getUserDataManager().applayUDModifications(life.ResourceUserData.CreateeModificationsOnSkillUsing());
+        }
+
+        [Fact]
+        public void ALifeSpentOnOneDeviceIsSentAndReachesTheAccountsNextDevice()
+        {
+            World.Start();
+            var server = World.StartServer();
+            try
+            {
+                var gem = LoggedInGame();
+                int lives = Lives(gem);
+                bool sent = false;
+                gem.getUserDataManager().ModificationsSyncCompleted += ok => sent = ok;
+
+                SpendALife(gem);
+
+                Assert.True(World.RunUntil(() => sent));
+                Assert.Equal(lives - 1, Lives(SyncedNewInstall()));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        // A send that fails keeps the modifications; the next send takes them along.
+        [Fact]
+        public void ModificationsThatFailedToSendGoWithTheNextSend()
+        {
+            World.Start();
+            var server = World.StartServer();
+            try
+            {
+                var gem = LoggedInGame();
+                int lives = Lives(gem);
+                bool? sent = null;
+                gem.getUserDataManager().ModificationsSyncCompleted += ok => sent = ok;
+
+                server.Stop();
+                SpendALife(gem);
+                Assert.True(World.RunUntil(() => sent != null));
+                Assert.False(sent.Value);
+
+                server.Start(server.Port);
+                sent = null;
+                SpendALife(gem);
+                Assert.True(World.RunUntil(() => sent == true));
+                Assert.Equal(lives - 2, Lives(SyncedNewInstall()));
             }
             finally
             {

@@ -1,6 +1,15 @@
 using System;
 using System.IO;
+using AssetBundles;
+using Assets.Modules.utils.singletone;
+using Assets.modules.ServerApi;
+using Assets.scripts.Controllers.UserProfileControllers;
+using Assets.scripts.moduleImplementations.ServerApi;
+using GEM;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
 using UnityEngine.StandIn;
+using UnityUtils.GameEventModule;
 using Xunit;
 
 // The engine stand-in is one world per process: tests take turns.
@@ -18,6 +27,10 @@ namespace Game.Tests
             persistent = persistent ?? Path.Combine(Path.GetTempPath(), "match3-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(persistent);
             Engine.Init(Path.Combine(Root, "src", "Assets"), persistent);
+            // A start is a new process of the game: its process-wide database manager (a plain static) opens the files
+            // of this world's folder, not those of the test before.
+            typeof(SQLite.SqliteDatabaseManager).GetField("instance", System.Reflection.BindingFlags.NonPublic
+                | System.Reflection.BindingFlags.Static).SetValue(null, null);
             return persistent;
         }
 
@@ -42,6 +55,59 @@ namespace Game.Tests
             server.Start(0);
             Environment.SetEnvironmentVariable("UNITY_HOSTS", server.UnityHosts);
             return server;
+        }
+
+        // The loader scene's services as the game data loads, kept across scene loads: the event manager, the
+        // dialogue manager holding the game's dialogue database (the quest models link to its quests as they load),
+        // the GE manager, the user data binder and the user profile (loaded first); then the GE manager loads the
+        // shipped data with the factories and server APIs the loader registers.
+        public static PCGEManager LoadGame()
+        {
+            var services = new GameObject("Services");
+            UnityEngine.Object.DontDestroyOnLoad(services);
+            ComponentProvider.RegisterInSingleScope(typeof(GameEventManager));
+            var dialogue = new GameObject("Dialogue Manager");
+            dialogue.SetActive(false);
+            dialogue.transform.SetParent(services.transform);
+            dialogue.AddComponent<DialogueSystemController>().initialDatabase = (DialogueDatabase)Singleton<CommonAssetBundleManager>.Instance
+                .LoadAssetFromBundle("res", "Assets/_iso_common/DialogueDatabase/DialogueDatabase.asset", typeof(DialogueDatabase));
+            dialogue.SetActive(true);
+            var factories = new ModelFactoryProvider();
+            factories.AddFactory(typeof(ProductModel), new ProductModelFactory());
+            ComponentProvider.RegisterComponent(typeof(ModelFactoryProvider), factories);
+            ComponentProvider.RegisterComponent(typeof(BaseServerApiManager), new PCServerApiManager(DeviceIDHelper.Get()));
+            var gem = Add<PCGEManager>(services, "GEManager");
+            gem.init();
+            services.AddComponent<UserDataBinder>();
+            var profile = services.AddComponent<UserProfileController>();
+            Assert.True(RunUntil(() => profile.IsInitialized));
+
+            var state = AbstractGEManager.LoadingEventArgs.LoadingState.inProgress;
+            gem.loadingEventHandler += (sender, args) => state = args.state;
+            gem.Load(null);
+            Assert.True(RunUntil(() => state != AbstractGEManager.LoadingEventArgs.LoadingState.inProgress));
+            Assert.Equal(AbstractGEManager.LoadingEventArgs.LoadingState.complete, state);
+            return gem;
+        }
+
+        // A serialized reference or value of a scene or prefab object, as the scene file sets it.
+        public static void Set(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+                    | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        // An object of the scene or prefab under parent, with the component.
+        public static T Add<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent.transform);
+            return go.AddComponent<T>();
         }
 
         // Above the test binaries, or above this source file when the binaries are built elsewhere (--artifacts-path).

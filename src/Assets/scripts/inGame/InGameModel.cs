@@ -73,7 +73,7 @@ namespace Assets.scripts.inGame
 		public bool DisableFlyThroughHoles { get; set; }
 
 		[ModelField("sectorTransitionThreshold")]
-		public float SectorTransitionThreshold { get; set; }
+		public int SectorTransitionThreshold { get; set; }
 
 		[ModelField("maxSameInColumn")]
 		public int MaxSameInColumn { get; set; }

@@ -279,7 +279,7 @@ namespace Assets.scripts.inGame
         /// A null argument means the character's current spot; returns null at finish or for a spot
         /// that is not on the path.
         /// </summary>
-        public CellPosition GetSomeNextPosition(CellPosition somePosition)
+        public CellPosition GetSomeNextPosition(CellPosition somePosition = null)
         {
             if (somePosition == null)
             {

@@ -20,7 +20,7 @@ namespace Assets.Scripts.inGame.InGameCycleController
 		
 		bool failurePrevWinStep;
 		
-		public override PlayerGridInputController GridInputController => flInputController;
+		public override Assets.Scripts.inGame.InputController.PlayerGridInputController GridInputController => flInputController;
 
 		public override bool CanSomethingHappen
 		{

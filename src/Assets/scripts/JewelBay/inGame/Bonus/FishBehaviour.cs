@@ -111,7 +111,7 @@ namespace Assets.scripts.JewelBay.inGame.Bonus
 		private void OnWinConditionUpdated(Block block)
 		{
 			// Pieces collected after a result is decided do not trigger eating.
-			if(inGameCircleController.CurrentGameResult != AbstractInGameCycleController.GameResultState.None)
+			if(inGameCircleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown)
 			{
 				return;
 			}

@@ -19,7 +19,7 @@ namespace Assets.scripts.JewelBay.inGame.Scenarios
         protected override List<UDModification> GetStartModifications()
         {
             var modifications = base.GetStartModifications();
-            modifications.AddRange(LvlUserData.createLvlStateModification(InGameCycleController.CurrentLvl.Id, LvlUserData.LvlState.started));
+            modifications.AddRange(LvlUserData.createLvlStateModification(InGameCycleController.CurrentLvl.Id, LvlUserData.LVL_STATE_FAILED));
 
             return modifications;
         }

@@ -112,7 +112,7 @@ namespace Assets.scripts.inGame.boosts.concreteBoosts
             if (ingameCycleController == null) {
                 return false;
             }
-            if (ingameCycleController.CurrentGameResult != GameResult.NONE) {
+            if (ingameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown) {
                 return false;
             }
 

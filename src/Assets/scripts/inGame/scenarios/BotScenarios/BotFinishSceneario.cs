@@ -36,7 +36,7 @@ namespace Assets.Scripts.inGame.scenarios.BotScenarios {
 
         void Awake() {
             passer = LobbyToInGamePasser.getInstance();
-            modelManager = ComponentProvider.GetProviderComponent(typeof(AbstractGEManager)).getModelManager() as EditorJBGEModelManager;
+            modelManager = ((AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager))).getModelManager() as EditorJBGEModelManager;
         }
 
         void OnDestroy()

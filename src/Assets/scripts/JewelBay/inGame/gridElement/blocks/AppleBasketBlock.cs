@@ -77,7 +77,7 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
             if(blocks.Count > 0)
             {
                 blocks[blocks.Count - 1].damage(dmgType);
-                ((blocks[blocks.Count - 1].view as RebindableBlockView).SetSprite(flushedSprite, 0));
+                (blocks[blocks.Count - 1].view as RebindableBlockView).SetSprite(flushedSprite, 0);
 
                 blocks.RemoveAt(blocks.Count - 1);
 
@@ -163,7 +163,7 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
         {
             // Values up to BOOSTING count as preparation; the loop waits out every frame until the
             // state passes it.
-            while (ingameCycleController.CurrentInGameState <= InGameState.BOOSTING)                               //wait until the preparation of the step has ended, opening during the step modifies a collection that is being enumerated
+            while (ingameCycleController.CurrentInGameState <= AbstractInGameCycleController.InGameState.started)                               //wait until the preparation of the step has ended, opening during the step modifies a collection that is being enumerated
             {
                 yield return null;
             }

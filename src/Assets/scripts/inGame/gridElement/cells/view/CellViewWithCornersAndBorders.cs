@@ -293,8 +293,8 @@ namespace Assets.scripts.inGame.gridElement.cells.view {
 
         protected override void Start() {
             base.Start();
-            // The start sound plays only for states ordered after Playing.
-            if (cycleController.CurrentInGameState > ShuffleInGameState.Playing) {
+            // The start sound plays only for states ordered after started (a cell made during play).
+            if (cycleController.CurrentInGameState > AbstractInGameCycleController.InGameState.started) {
                 SoundsProvider.SoundOnStart.Play();
             }
         }

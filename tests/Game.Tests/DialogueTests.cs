@@ -1,0 +1,96 @@
+using Assets.Modules.utils.singletone;
+using Assets.Scripts.Lobby;
+using GEM;
+using PixelCrushers.DialogueSystem;
+using PixelCrushers.DialogueSystem.NGUI;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Quests and conversations: the game's quest data and dialogue database, its quest controller, state saver,
+    // sequencer commands and NGUI dialogue UI on the Dialogue System stand-in.
+    public class DialogueTests
+    {
+        // The lobby's dialogue UI: NPC and player lines, a continue button and one response button with its label.
+        private static NGUIDialogueUI DialogueUI()
+        {
+            var go = new GameObject("Dialogue UI");
+            go.SetActive(false);
+            var ui = go.AddComponent<NGUIDialogueUI>();
+            ui.npcSubtitleLine = World.Add<UILabel>(go, "npc line");
+            ui.pcSubtitleLine = World.Add<UILabel>(go, "pc line");
+            ui.continueButton = World.Add<UIButton>(go, "continue");
+            ui.responseButtons = new[] { World.Add<UIButton>(go, "response") };
+            World.Add<UILabel>(ui.responseButtons[0].gameObject, "response label");
+            go.SetActive(true);
+            DialogueManager.Instance.displaySettings.dialogueUI = go;
+            return ui;
+        }
+
+        [Fact]
+        public void AQuestsConversationRunsThroughTheDialogueUIAndItsNewStateIsSavedInTheUserData()
+        {
+            string persistent = World.Start();
+            var gem = World.LoadGame();
+            var ui = DialogueUI();
+            new GameObject("Quest state saver").AddComponent<QuestStateSaver>();
+            Engine.RunFrames(1);
+            ComponentProvider.RegisterComponent(typeof(QuestController), new QuestController());
+
+            // conversation_1 is linked to quest_1 while Active: the quest waits for it instead of moving on at once.
+            QuestLog.SetQuestState("quest_1", QuestState.Active);
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestState("quest_1"));
+            DialogueManager.StartConversation("conversation_1");
+            Assert.True(DialogueManager.IsConversationActive);
+            Assert.True(World.RunUntil(() => ui.npcSubtitleLine.text != "", 5));
+            Assert.Equal("Ahoy, captain! The old pier has fallen apart.", ui.npcSubtitleLine.text);
+
+            UICamera.Click(ui.continueButton.gameObject);
+            var response = ui.responseButtons[0].GetComponentInChildren<UILabel>();
+            Assert.True(World.RunUntil(() => response.text != "", 5));
+            Assert.Equal("I'll rebuild it.", response.text);
+            UICamera.Click(ui.responseButtons[0].gameObject);
+            Assert.True(World.RunUntil(() => ui.pcSubtitleLine.text != "", 5));
+            Assert.Equal("I'll rebuild it.", ui.pcSubtitleLine.text);
+            UICamera.Click(ui.continueButton.gameObject);
+            Assert.True(World.RunUntil(() => ui.npcSubtitleLine.text.StartsWith("Thank you"), 10));
+            UICamera.Click(ui.continueButton.gameObject);
+            Assert.True(World.RunUntil(() => !DialogueManager.IsConversationActive, 10));
+
+            Assert.Equal(QuestState.CanBeDone, QuestLog.GetQuestState("quest_1"));
+            Assert.Equal(QuestModelUserData.CAN_BE_DONE_STATE_IND, SavedState(gem));
+            World.RunUntil(() => false, 1);
+
+            World.Start(persistent);
+            Assert.Equal(QuestModelUserData.CAN_BE_DONE_STATE_IND, SavedState(World.LoadGame()));
+        }
+
+        [Fact]
+        public void ASequenceRunsTheGamesCommandsFrameByFrameAndMakeQuestCompletesTheQuestThroughTheQuestController()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            new GameObject("Quest state saver").AddComponent<QuestStateSaver>();
+            Engine.RunFrames(1);
+            ComponentProvider.RegisterComponent(typeof(QuestController), new QuestController());
+            QuestLog.SetQuestState("quest_1", QuestState.CanBeDone);
+
+            DialogueManager.PlaySequence("Delay(0.5)->Message(Waited); MakeQuest(quest_1)@Message(Waited)");
+            Engine.RunFrames(20);
+            Assert.Equal(QuestState.CanBeDone, QuestLog.GetQuestState("quest_1"));
+
+            // Made, it succeeds; no conversation is linked to its later states, so it goes on to be handed in.
+            Assert.True(World.RunUntil(() => QuestLog.GetQuestState("quest_1") != QuestState.CanBeDone, 5));
+            Assert.Equal(QuestState.ReadyToBeAbandoned, QuestLog.GetQuestState("quest_1"));
+            Assert.Equal(QuestModelUserData.READY_TO_BE_ABANDONED_STATE_IND, SavedState(gem));
+        }
+
+        private static int SavedState(PCGEManager gem)
+        {
+            var quest = (QuestModel)gem.getModelManager().getModelByName(typeof(QuestModel), "quest_1");
+            return ((QuestModelUserData)quest.UserData).state;
+        }
+    }
+}

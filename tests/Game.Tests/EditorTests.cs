@@ -1,0 +1,289 @@
+using System;
+using System.IO;
+using System.Threading;
+using Assets.Modules.utils.singletone;
+using Assets.scripts.inGame;
+using Assets.scripts.Match3Editor.InGameEditor4;
+using Assets.scripts.Match3Editor.Loader;
+using Assets.Scripts.GEManagerImpl.geModelManager.models;
+using CrashReporterNS;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityUtils.GameEventModule;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The level editor, its crash reporter and its licence check, built as the editor's scenes hold them, against the
+    // game-server stand-in.
+    public class EditorTests
+    {
+        [Fact]
+        public void TheEditorLogsInLoadsTheTreeSavesAChangedLevelAndReadsItBack()
+        {
+            string persistent = World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw");
+            try
+            {
+                // The first run makes the tree on the empty server.
+                var models = OpenEditor("ed", "pw");
+                var season = new SeasonModel(1, "main_season") { IsMain = true };
+                var episode = new EpisodeModel(1, "episode1") { Season = season };
+                var level = new LvlModel(1, "1") { Episode = episode, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 9, GridHeight = 9 } };
+                models.AddModel(typeof(SeasonModel), season);
+                models.AddModel(typeof(EpisodeModel), episode);
+                models.AddModel(typeof(LvlModel), level);
+                Assert.Equal("success", Save());
+
+                // The next run loads the tree from the server and changes the level.
+                World.Start(persistent);
+                models = OpenEditor("ed", "pw");
+                Assert.Single(models.getModels(typeof(SeasonModel)));
+                Assert.Single(models.getModels(typeof(EpisodeModel)));
+                level = (LvlModel)Assert.Single(models.getModels(typeof(LvlModel)));
+                Assert.Equal("episode1", level.Episode.Name);
+                LoadInGame(models, level).GridWidth = 7;
+                level.status = GEModel.GEMStatus.Modified;
+                Assert.Equal("success", Save());
+
+                World.Start(persistent);
+                models = OpenEditor("ed", "pw");
+                level = (LvlModel)Assert.Single(models.getModels(typeof(LvlModel)));
+                Assert.Equal(7, LoadInGame(models, level).GridWidth);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheEditorAdminRefusesAWrongPasswordAndListsOnlyTheLoginsServers()
+        {
+            World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw", "mobile release");
+            try
+            {
+                var first = new FirstScene();
+                Assert.False(first.LogIn("ed", "wrong"));
+                Assert.True(first.Form.activeSelf);
+
+                Assert.True(first.LogIn("ed", "pw"));
+                Assert.False(first.Form.activeSelf);
+                Assert.Equal(new[] { "Tropical Forest", "Any" }, first.Games.items);
+                Assert.Equal(new[] { "mobile release (http://app.game-backend.example:5171)" }, first.Servers.items);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ALoadTheServerDoesNotAnswerIsReportedAndStaysOnTheFirstScene()
+        {
+            World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw");
+            var first = new FirstScene();
+            Assert.True(first.LogIn("ed", "pw"));
+            server.Stop();
+
+            first.Load("mobile dev");
+
+            Assert.True(World.RunUntil(() => first.Logs.text == "loading complete! result: failed", 10), first.Logs.text);
+            Engine.RunFrames(2);
+            Assert.NotEqual("InGameEditor4", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void ASaveTheServerDoesNotAnswerShowsFailUnlocksTheEditorAndKeepsTheChange()
+        {
+            World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw");
+            var models = OpenEditor("ed", "pw");
+            var season = new SeasonModel(1, "main_season") { IsMain = true };
+            models.AddModel(typeof(SeasonModel), season);
+            server.Stop();
+
+            Assert.Equal("fail", Save());
+            Assert.Equal(GEModel.GEMStatus.Created, season.status);
+        }
+
+        [Fact]
+        public void AnExceptionBecomesACrashReport()
+        {
+            string persistent = World.Start();
+            new CrashReporter("YOUR_CRASH_REPORTER_ACCESS_TOKEN", "test", "1.0", null, null);
+            new GameObject("thrower").AddComponent<Thrower>();
+            Engine.RunFrames(1);
+
+            string report = File.ReadAllText(Path.Combine(persistent, CrashReporter.LAST_REPORT_FILE_NAME));
+            Assert.Contains("environment: test", report);
+            Assert.Contains("code version: 1.0", report);
+            Assert.Contains("type: Exception", report);
+            Assert.Contains("thrown in Update", report);
+            Assert.Contains("Thrower.Update", report);
+        }
+
+        [Fact]
+        public void TheGamesReporterTakesMainThreadExceptionsOnlyAndTheEditorsShowsErrorsAndClearsItsFile()
+        {
+            string persistent = World.Start();
+            string file = Path.Combine(persistent, CrashReporter.LAST_REPORT_FILE_NAME);
+            new CrashReporter("YOUR_CRASH_REPORTER_ACCESS_TOKEN", "test", "1.0", null, null);
+            Debug.LogError("an error");
+            var worker = new Thread(() => Debug.LogException(new InvalidOperationException("off the main thread")));
+            worker.Start();
+            worker.Join();
+            Assert.False(File.Exists(file));
+
+            new EditorCrashReporter();
+            Debug.LogError("an editor error");
+            Assert.Contains("an editor error", File.ReadAllText(file));
+            Engine.RunFrames(2);
+            Assert.NotNull(GameObject.Find("CrashWindow").GetComponent<EditorCrashReporterWindow>());
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void TheLicenceServersRefusalQuitsTheEditor()
+        {
+            World.Start();
+            var server = World.StartServer();
+            try
+            {
+                var go = new GameObject("license");
+                go.SetActive(false);
+                var checker = go.AddComponent<LicenseChecker>();
+                World.Set(checker, "buildId", "build-1");
+                World.Set(checker, "turnOffAfter", 0);
+                go.SetActive(true);
+
+                Assert.True(World.RunUntil(() => Engine.QuitRequested, 10));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        // The editor's first scene: the login form, the server selector, the loader and the editor manager that lives on.
+        private sealed class FirstScene
+        {
+            public GameObject Form;
+            public UIInput Login;
+            public UIInput Password;
+            public Authorize Authorize;
+            public ServerSelectorView Selector;
+            public UIPopupList Games;
+            public UIPopupList Servers;
+            public UIButton LoadButton;
+            public UILabel Logs;
+            public EditorGEManager Manager;
+
+            public FirstScene()
+            {
+                new GameObject("settings").AddComponent<SimpleGameSettings>();
+                ComponentProvider.RegisterInSingleScope(typeof(GameEventManager));
+                var ge = new GameObject("ge");
+                Manager = ge.AddComponent<EditorGEManager>();
+                ge.AddComponent<Immortal>();
+
+                var loaderObject = new GameObject("loader");
+                loaderObject.SetActive(false);
+                var loader = loaderObject.AddComponent<EditorLoader>();
+                var scenes = World.Add<UIPopupList>(loaderObject, "scenes");
+                scenes.items.Add("InGameEditor4");
+                scenes.Set("InGameEditor4", false);
+                Logs = World.Add<UILabel>(loaderObject, "logs");
+                World.Set(loader, "geManager", Manager);
+                World.Set(loader, "sceneNamePopupList", scenes);
+                World.Set(loader, "logsLabel", Logs);
+                loaderObject.SetActive(true);
+
+                var selectorObject = new GameObject("selector");
+                selectorObject.SetActive(false);
+                Selector = selectorObject.AddComponent<ServerSelectorView>();
+                Games = World.Add<UIPopupList>(selectorObject, "games");
+                Games.Set("Tropical Forest", false);
+                Servers = World.Add<UIPopupList>(selectorObject, "servers");
+                LoadButton = World.Add<UIButton>(selectorObject, "load");
+                World.Set(Selector, "gameList", Games);
+                World.Set(Selector, "serverPopupList", Servers);
+                World.Set(Selector, "editorLoader", loader);
+                World.Set(Selector, "loadingBtn", LoadButton);
+
+                Form = new GameObject("auth");
+                Form.SetActive(false);
+                Authorize = Form.AddComponent<Authorize>();
+                Login = World.Add<UIInput>(Form, "login");
+                Password = World.Add<UIInput>(Form, "password");
+                World.Set(Authorize, "loginInput", Login);
+                World.Set(Authorize, "passwordInput", Password);
+                World.Set(Authorize, "serverSelectorView", Selector);
+                Form.SetActive(true);
+                Engine.RunFrames(1);
+            }
+
+            // True when the editor admin let the login in: the form gives way to the server selector.
+            public bool LogIn(string login, string password)
+            {
+                Login.value = login;
+                Password.value = password;
+                Authorize.OnLogIn();
+                return World.RunUntil(() => Selector.gameObject.activeSelf, 3);
+            }
+
+            public void Load(string server)
+            {
+                Servers.value = Servers.items.Find(s => s.StartsWith(server + " ("));
+                Selector.OnBtnClick();
+            }
+        }
+
+        // Logs in, loads from the "mobile dev" server and waits for the editor scene. Its model manager.
+        private static EditorJBGEModelManager OpenEditor(string login, string password)
+        {
+            var first = new FirstScene();
+            Assert.True(first.LogIn(login, password));
+            first.Load("mobile dev");
+            Assert.True(World.RunUntil(() => first.LoadButton.isEnabled && SceneManager.GetActiveScene().name == "InGameEditor4", 15));
+            return (EditorJBGEModelManager)first.Manager.getModelManager();
+        }
+
+        // The editor scene's save button; the result its label shows.
+        private static string Save()
+        {
+            var saverObject = new GameObject("saver");
+            var saver = saverObject.AddComponent<ModelsSaverWidget>();
+            var locker = new GameObject("locker");
+            var result = World.Add<UILabel>(saverObject, "result");
+            World.Set(saver, "guiLocker", locker);
+            World.Set(saver, "saveResultLabel", result);
+            saver._OnSaveButtonClick();
+            Assert.True(World.RunUntil(() => !locker.activeSelf, 15));
+            return result.text;
+        }
+
+        private static InGameModel LoadInGame(EditorJBGEModelManager models, LvlModel level)
+        {
+            InGameModel loaded = null;
+            models.LoadInGameModel(level, inGame => loaded = inGame);
+            Assert.True(World.RunUntil(() => loaded != null, 10));
+            return loaded;
+        }
+
+        public class Thrower : MonoBehaviour
+        {
+            private void Update()
+            {
+                throw new InvalidOperationException("thrown in Update");
+            }
+        }
+    }
+}
