@@ -18,9 +18,21 @@ namespace Facebook.Unity
 
 		public static string AppId { get { return LocalGraph.AppId; } }
 
-		public static bool IsInitialized { get; private set; }
+		private static bool isInitialized;
 
-		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
+		public static bool IsInitialized { get { StartIfNewWorld(); return isInitialized; } private set { isInitialized = value; } }
+
+		public static bool IsLoggedIn { get { StartIfNewWorld(); return AccessToken.CurrentAccessToken != null; } }
+
+		// The engine's world was started anew (a new start of the app, whose login lives with its data): the SDK
+		// starts uninitialized and logged out, as in a new process.
+		private static void StartIfNewWorld()
+		{
+			if (ReferenceEquals(answers, null) || answers != null) return;
+			answers = null;
+			isInitialized = false;
+			AccessToken.CurrentAccessToken = null;
+		}
 
 		public static void Init(Action onInitComplete)
 		{
@@ -169,6 +181,7 @@ namespace Facebook.Unity
 
 		private static void Answer(Action answer)
 		{
+			StartIfNewWorld();
 			if (answers == null)
 			{
 				GameObject holder = new GameObject("Facebook stand-in");

@@ -105,7 +105,7 @@ namespace UnityEngine
 		}
 
 		// The class of a .json asset, as the engine knows each asset's class: the ScriptableObject its "m_Script" names.
-		static Type ScriptOf(string file)
+		internal static Type ScriptOf(string file)
 		{
 			if (Path.GetExtension(file).ToLowerInvariant() != ".json") return null;
 			var match = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(file), "\"m_Script\"\\s*:\\s*\"([^\"]+)\"");

@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine: Resources, TextAsset and ResourceRequest. Assets come from the files in
 // every "Resources" folder under Application.dataPath: a text file (.txt .json .bytes .xml .csv .html
 // .htm .yaml .fnt) loads as a TextAsset, and a ScriptableObject asset kept as a .json file of its fields
-// loads as that ScriptableObject. Art that is not here loads as a blank placeholder (Texture/Texture2D/
-// Sprite); a prefab or any other asset that is not here loads as null, as the engine answers a missing path.
+// loads as that ScriptableObject (asked for by its type, or named by the file's "m_Script"). Art that is not
+// here loads as a blank placeholder (Texture/Texture2D/Sprite); a prefab or any other asset that is not here
+// loads as null, as the engine answers a missing path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,6 +92,8 @@ namespace UnityEngine
 			foreach (string file in files)
 			{
 				if (!IsText(file)) continue;
+				Type script = AssetBundle.ScriptOf(file);
+				if (script != null && type.IsAssignableFrom(script)) type = script;
 				if (type.IsAssignableFrom(typeof(TextAsset)))
 					return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
 				if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && Path.GetExtension(file).ToLowerInvariant() == ".json")

@@ -1,6 +1,10 @@
+using System;
+using System.IO;
 using Assets.modules.utils.Json;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using Assets.scripts.moduleImplementations.ServerApi;
 using Assets.modules.ServerApi;
 using UnityEngine;
@@ -11,7 +15,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The game's service locator and JSON module, as the loader and the models use them.
+    // The game's service locator, JSON module and resource timer, as the loader, the models and the user data use them.
     public class CoreUtilsTests
     {
         [Fact]
@@ -48,6 +52,49 @@ namespace Game.Tests
 
             Assert.Equal(tornado, read);
             Assert.Equal(7, JSON.Parse(text)["generatedBlock"].AsInt);
+        }
+
+        // The player's lives after a restart whose saved restore start is moved back (the game was away that long), and
+        // the life timer that the user-data manager runs for them.
+        private static ResourceTimer LifeTimerAfterAway(string persistent, int seconds)
+        {
+            using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(persistent, DBFileNames.FbOfflineUds)))
+            {
+                db.Open();
+                var command = db.CreateCommand();
+                command.CommandText = "UPDATE resources SET last_restore_start_time = last_restore_start_time - $s WHERE modelName = 'life'";
+                command.Parameters.AddWithValue("$s", seconds);
+                Assert.Equal(1, command.ExecuteNonQuery());
+            }
+            World.Start(persistent);
+            var gem = World.LoadGame();
+            var life = (ResourceModel)gem.getModelManager().getModelByName(typeof(ResourceModel), "life");
+            return ((QUAVATRAUserDataManger)gem.getUserDataManager()).GetResourceTimer(life);
+        }
+
+        // Every full restore period since the restore start adds a life; periods that passed while the game was away
+        // come at once, the next is counted from the last one due, and the lives stop at their cap.
+        [Fact]
+        public void TheLifeTimerAddsALifePerRestorePeriodUpToTheCap()
+        {
+            string persistent = World.Start();
+            var gem = World.LoadGame();
+            var life = ((ResourceModel)gem.getModelManager().getModelByName(typeof(ResourceModel), "life")).ResourceUserData;
+            int period = life.RestorePeriod;
+            for (int i = 0; i < 3; i++)
+                gem.getUserDataManager().applayUDModifications(life.CreateeModificationsOnSkillUsing());
+            int start = life.LastRestoreStartTime;
+            World.RunUntil(() => false, 1);
+
+            var timer = LifeTimerAfterAway(persistent, 2 * period + 60);
+            Assert.Equal(2 + 2, timer.ResourceUserData.Value);
+            Assert.Equal(start - 60, timer.ResourceUserData.LastRestoreStartTime);
+            Assert.InRange(timer.TimeToRestore, TimeSpan.FromSeconds(period - 62), TimeSpan.FromSeconds(period - 58));
+            World.RunUntil(() => false, 1);
+
+            timer = LifeTimerAfterAway(persistent, 10 * period);
+            Assert.Equal(5, timer.ResourceUserData.Value);
+            Assert.Equal(TimeSpan.Zero, timer.TimeToRestore);
         }
 
         public class CameraHolder : MonoBehaviour

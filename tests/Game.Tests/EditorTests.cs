@@ -48,6 +48,7 @@ namespace Game.Tests
                 level.status = GEModel.GEMStatus.Modified;
                 Assert.Equal("success", Save());
 
+                // A third run reads the changed level back.
                 World.Start(persistent);
                 models = OpenEditor("ed", "pw");
                 level = (LvlModel)Assert.Single(models.getModels(typeof(LvlModel)));
@@ -88,15 +89,22 @@ namespace Game.Tests
             World.Start();
             var server = World.StartServer();
             server.AddEditorUser("ed", "pw");
-            var first = new FirstScene();
-            Assert.True(first.LogIn("ed", "pw"));
-            server.Stop();
+            try
+            {
+                var first = new FirstScene();
+                Assert.True(first.LogIn("ed", "pw"));
+                server.Stop();
 
-            first.Load("mobile dev");
+                first.Load("mobile dev");
 
-            Assert.True(World.RunUntil(() => first.Logs.text == "loading complete! result: failed", 10), first.Logs.text);
-            Engine.RunFrames(2);
-            Assert.NotEqual("InGameEditor4", SceneManager.GetActiveScene().name);
+                Assert.True(World.RunUntil(() => first.Logs.text == "loading complete! result: failed", 10), first.Logs.text);
+                Engine.RunFrames(2);
+                Assert.NotEqual("InGameEditor4", SceneManager.GetActiveScene().name);
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         [Fact]
@@ -105,13 +113,20 @@ namespace Game.Tests
             World.Start();
             var server = World.StartServer();
             server.AddEditorUser("ed", "pw");
-            var models = OpenEditor("ed", "pw");
-            var season = new SeasonModel(1, "main_season") { IsMain = true };
-            models.AddModel(typeof(SeasonModel), season);
-            server.Stop();
+            try
+            {
+                var models = OpenEditor("ed", "pw");
+                var season = new SeasonModel(1, "main_season") { IsMain = true };
+                models.AddModel(typeof(SeasonModel), season);
+                server.Stop();
 
-            Assert.Equal("fail", Save());
-            Assert.Equal(GEModel.GEMStatus.Created, season.status);
+                Assert.Equal("fail", Save());
+                Assert.Equal(GEModel.GEMStatus.Created, season.status);
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         [Fact]
@@ -161,7 +176,6 @@ namespace Game.Tests
                 go.SetActive(false);
                 var checker = go.AddComponent<LicenseChecker>();
                 World.Set(checker, "buildId", "build-1");
-                World.Set(checker, "turnOffAfter", 0);
                 go.SetActive(true);
 
                 Assert.True(World.RunUntil(() => Engine.QuitRequested, 10));

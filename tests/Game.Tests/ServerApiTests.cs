@@ -43,8 +43,8 @@ namespace Game.Tests
             }
         }
 
-        // The player logged in to Facebook (the local user of the SDK stand-in), the game loaded and its session
-        // opened on the server, as the loader leaves them.
+        // The player logged in to Facebook (the local user of the SDK stand-in), the game loaded, its session opened on
+        // the server and the first start's modifications sent, as the loader leaves them.
         private static PCGEManager LoggedInGame()
         {
             var facebook = new FacebookClientManager(false);
@@ -55,10 +55,12 @@ namespace Game.Tests
             ComponentProvider.RegisterComponent(typeof(ISocialNetworkService), facebook);
 
             var gem = World.LoadGame();
+            bool sent = false;
+            gem.getUserDataManager().ModificationsSyncCompleted += ok => sent = sent || ok;
             var apis = (BaseServerApiManager)ComponentProvider.GetProviderComponent(typeof(BaseServerApiManager));
             var auth = (IAuthorizationServerApi)apis.GetServerApi(typeof(IAuthorizationServerApi));
             auth.Login();
-            Assert.True(World.RunUntil(() => auth.CurrentSessionState == SessionState.Opened));
+            Assert.True(World.RunUntil(() => auth.CurrentSessionState == SessionState.Opened && sent));
             return gem;
         }
 
@@ -67,17 +69,21 @@ namespace Game.Tests
             return ((ResourceModel)gem.getModelManager().getModelByName(typeof(ResourceModel), "life")).ResourceUserData.Value;
         }
 
-        // The player's next install (new persistent data, so a new device id) on the same Facebook account, after
-        // the game's pull of the modifications of the account's other devices.
-        private static PCGEManager SyncedNewInstall()
+        // The game's pull of the modifications of the account's other devices.
+        private static PCGEManager Pulled(PCGEManager gem)
         {
-            World.Start();
-            var gem = LoggedInGame();
             bool synced = false;
             gem.getUserDataManager().ModificationsFromServerSynced += () => synced = true;
             gem.getUserDataManager().DoModificationsSyncFromServer();
             Assert.True(World.RunUntil(() => synced));
             return gem;
+        }
+
+        // The player's next install (new persistent data, so a new device id) on the same Facebook account.
+        private static PCGEManager SyncedNewInstall()
+        {
+            World.Start();
+            return Pulled(LoggedInGame());
         }
 
         private static void SpendALife(PCGEManager gem)
@@ -101,6 +107,8 @@ namespace Game.Tests
                 SpendALife(gem);
 
                 Assert.True(World.RunUntil(() => sent));
+                // The device's own pull leaves out its own modifications: the life is not taken twice.
+                Assert.Equal(lives - 1, Lives(Pulled(gem)));
                 Assert.Equal(lives - 1, Lives(SyncedNewInstall()));
             }
             finally

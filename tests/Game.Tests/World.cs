@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using AssetBundles;
+using Assets.Modules.PopupManager;
+using Assets.modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.modules.ServerApi;
 using Assets.scripts.Controllers.UserProfileControllers;
@@ -108,6 +110,43 @@ namespace Game.Tests
             var go = new GameObject(name);
             if (parent != null) go.transform.SetParent(parent.transform);
             return go.AddComponent<T>();
+        }
+
+        // The popup prefabs, which are not here: built in code and kept inactive as prefabs are; the game's popup
+        // factory instantiates them instead of loading them from Resources.
+        public class PopupPrefabs : NGUIPopupFactory
+        {
+            public readonly System.Collections.Generic.Dictionary<string, GameObject> Prefabs = new System.Collections.Generic.Dictionary<string, GameObject>();
+
+            protected override System.Collections.IEnumerator LoadAsset(string name)
+            {
+                GameObject prefab;
+                Prefabs.TryGetValue(name, out prefab);
+                yield return prefab;
+            }
+        }
+
+        // The scene's popup manager with its factory, and the UI root popups open under.
+        public static PopupPrefabs Popups()
+        {
+            var go = new GameObject("Popups");
+            go.SetActive(false);
+            var popups = go.AddComponent<PopupPrefabs>();
+            Set(go.AddComponent<PopupManager>(), "_popupFactory", popups);
+            go.SetActive(true);
+            PopupManager.Instance.RegistratePopupParent(new GameObject("UI Root").transform);
+            return popups;
+        }
+
+        // A popup prefab of that full name (popup folder included): the popup and its window, the first child.
+        public static GameObject PopupPrefab<T>(PopupPrefabs popups, string name) where T : Popup
+        {
+            var root = new GameObject(name);
+            root.SetActive(false);
+            root.AddComponent<T>();
+            new GameObject("window").transform.SetParent(root.transform);
+            popups.Prefabs[name] = root;
+            return root;
         }
 
         // Above the test binaries, or above this source file when the binaries are built elsewhere (--artifacts-path).

@@ -56,7 +56,7 @@ namespace Match3Editor.ServerApi
                 
             foreach (JSONNode node in jarray.Childs)
             {
-                servers.Add(node.ToString());
+                servers.Add(node.Value);
             }
 
             cb(true, servers);

@@ -35,7 +35,7 @@ public abstract class UITweener : MonoBehaviour
 	/// <summary>
 	/// Shapes the eased factor further when set.
 	/// </summary>
-	public AnimationCurve animationCurve;
+	public AnimationCurve animationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 
 	public bool ignoreTimeScale = true;
 	public float delay = 0f;

@@ -1,0 +1,236 @@
+using System.Collections.Generic;
+using Assets.Modules.PopupManager;
+using Assets.Modules.utils.DeviceStatus;
+using Assets.Modules.utils.singletone;
+using Assets.scripts.JewelBay.lobby.Map;
+using Assets.scripts.JewelBay.popups.LevelTargets;
+using Assets.scripts.lobby.popups.winConditionsViewFactory;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
+using GEM;
+using InGame;
+using SceneLoader;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The lobby and its popups, built as the lobby scene and the popup prefabs hold them, on the loaded game data.
+    public class LobbyTests
+    {
+        private const string TargetsPopup = "popups/" + CatsLevelTargetsPopup.prefabName;
+        private const string EnergyPopup = "GetLifes/pc_GetLifesPopup";
+
+        private static LobbyTopPanelController TopPanel()
+        {
+            var top = new GameObject("Top panel");
+            top.SetActive(false);
+            var panel = top.AddComponent<LobbyTopPanelController>();
+            panel.TimeLabel = World.Add<UILabel>(top, "time");
+            panel.LifesAmountLabel = World.Add<UILabel>(top, "lives");
+            panel.CoinsAmountLabel = World.Add<UILabel>(top, "coins");
+            panel.GoldsAmountLabel = World.Add<UILabel>(top, "gold");
+            panel.InfiniteSprite = new GameObject("infinite");
+            top.SetActive(true);
+            return panel;
+        }
+
+        private static LvlModel LastLevel(PCGEManager gem)
+        {
+            return ((QUAVATRAUserDataManger)gem.getUserDataManager()).GetLastAvailableNotBonusLvl();
+        }
+
+        [Fact]
+        public void TheLobbyShowsThePlayersResourcesAndLevelFromTheUserData()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var panel = TopPanel();
+            var buttons = new GameObject("Play buttons");
+            buttons.SetActive(false);
+            var chest = buttons.AddComponent<ChestProgressController>();
+            var play = World.Add<BigPlayButton>(buttons, "play");
+            var level = World.Add<UILabel>(play.gameObject, "level");
+            World.Set(play, "levelLabel", level);
+            World.Set(chest, "buttonMain", play);
+            World.Set(chest, "buttonChest", World.Add<ChestPlayButton>(buttons, "chest"));
+            buttons.SetActive(true);
+
+            Assert.True(World.RunUntil(() => chest.Initialized && panel.CoinsAmountLabel.text != "", 5));
+            var models = (CommonGEModelManager)gem.getModelManager();
+            Assert.Equal(models.CoinResource.ResourceUserData.Value.ToString(), panel.CoinsAmountLabel.text);
+            Assert.Equal(models.GoldResource.ResourceUserData.Value.ToString(), panel.GoldsAmountLabel.text);
+            Assert.Equal(models.LifeResource.ResourceUserData.Value.ToString(), panel.LifesAmountLabel.text);
+            Assert.Equal(LastLevel(gem).Name, level.text);
+        }
+
+        [Fact]
+        public void TheTopPanelFollowsTheUserDataASpentLifeStartsTheTimerGoldIsCountedUpAndHeldWhileFrozen()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var panel = TopPanel();
+            Assert.True(World.RunUntil(() => panel.LifesAmountLabel.text != "", 5));
+            var models = (CommonGEModelManager)gem.getModelManager();
+            var udm = gem.getUserDataManager();
+            int lives = models.LifeResource.ResourceUserData.Value;
+            int gold = models.GoldResource.ResourceUserData.Value;
+
+            udm.applayUDModifications(models.LifeResource.ResourceUserData.CreateModificationByValue(-1));
+            Assert.True(World.RunUntil(() => panel.LifesAmountLabel.text == (lives - 1).ToString(), 1));
+            Assert.Matches("^[0-5][0-9]:[0-5][0-9]$", panel.TimeLabel.text);
+
+            udm.applayUDModifications(models.GoldResource.ResourceUserData.CreateModificationByValue(1000));
+            Engine.RunFrames(6);
+            Assert.InRange(int.Parse(panel.GoldsAmountLabel.text), gold, gold + 999);
+            Assert.True(World.RunUntil(() => panel.GoldsAmountLabel.text == (gold + 1000).ToString(), 3));
+
+            panel.FreezeGoldUpdates = true;
+            udm.applayUDModifications(models.GoldResource.ResourceUserData.CreateModificationByValue(10));
+            Engine.RunFrames(120);
+            Assert.Equal((gold + 1000).ToString(), panel.GoldsAmountLabel.text);
+            panel.FreezeGoldUpdates = false;
+            Assert.Equal((gold + 1010).ToString(), panel.GoldsAmountLabel.text);
+        }
+
+        // The level-targets popup prefab: its window (the tween target), the targets grid and view provider, three
+        // stars lit and three empty, the text label and the energy popup it sends a player without lives to.
+        private static CatsLevelTargetsPopup TargetsPopupPrefab(World.PopupPrefabs popups)
+        {
+            var root = World.PopupPrefab<CatsLevelTargetsPopup>(popups, TargetsPopup);
+            var popup = root.GetComponent<CatsLevelTargetsPopup>();
+            World.Set(popup, "_grid", World.Add<UIGrid>(root, "targets"));
+            World.Set(popup, "_winConditionViewProvider", root.AddComponent<LevelWinConditionViewFactory>());
+            var lit = new List<GameObject>();
+            var empty = new List<GameObject>();
+            for (int i = 0; i < 3; i++)
+            {
+                lit.Add(new GameObject("star"));
+                lit[i].transform.SetParent(root.transform);
+                lit[i].SetActive(false);
+                empty.Add(new GameObject("empty star"));
+                empty[i].transform.SetParent(root.transform);
+            }
+            World.Set(popup, "activeStars", lit);
+            World.Set(popup, "emptyStars", empty);
+            World.Set(popup, "textLabel", World.Add<UILabel>(root, "text"));
+            World.Set(popup, "ifLessEnergyPopup", EnergyPopup);
+            return popup;
+        }
+
+        // The services' scene loading: the manager, its factory and the loading screen prefab it makes, and the
+        // device status the loader registers.
+        private static void SceneLoading()
+        {
+            ((DeviceStatus)ComponentProvider.RegisterInSingleScope(typeof(DeviceStatus))).Init(DeviceStatus.DeviceStatusBlockMode.Landscape);
+            var go = new GameObject("Scene loading");
+            Object.DontDestroyOnLoad(go);
+            var prefabs = new GameObject("Prefabs");
+            prefabs.transform.SetParent(go.transform);
+            prefabs.SetActive(false);
+            var loader = World.Add<SceneLoader.SceneLoader>(prefabs, "SceneLoader");
+            World.Set(loader, "loadSceneAfterInit", true);
+            World.Set(loader, "destroyAfterLoadScene", true);
+            var factory = go.AddComponent<SceneLoaderFactory>();
+            factory.sceneLoaderPrefab = loader;
+            World.Set(go.AddComponent<SceneLoaderManager>(), "sceneLoaderFactory", factory);
+        }
+
+        [Fact]
+        public void ThePlayButtonOpensTheLevelTargetsPopupForTheLevelAndItsPlayButtonLoadsTheLevel()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var popups = World.Popups();
+            TargetsPopupPrefab(popups);
+            SceneLoading();
+            var lvl = LastLevel(gem);
+            var play = World.Add<BigPlayButton>(null, "play");
+            World.Set(play, "levelLabel", World.Add<UILabel>(play.gameObject, "level"));
+            play.SetUp(lvl, false);
+
+            play.HardClick();
+            Assert.True(World.RunUntil(() => PopupManager.Instance.ActivePopup is CatsLevelTargetsPopup, 5));
+            var popup = (CatsLevelTargetsPopup)PopupManager.Instance.ActivePopup;
+            Assert.True(World.RunUntil(() => popup.CurrentPopupState == Popup.PopupState.Resumed, 5));
+            Assert.True(PopupManager.Instance.IsPopupActive(CatsLevelTargetsPopup.prefabName));
+
+            popup.OnPlayButton();
+            var passer = LobbyToInGamePasser.getInstance();
+            Assert.True(passer.FromLobby);
+            string inGame = GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.InGame];
+            Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == inGame, 10));
+            Assert.Same(lvl, passer.Targetlvl);
+            Assert.NotNull(lvl.InGame);
+        }
+
+        [Fact]
+        public void WithoutLivesTheTargetsPopupsPlayButtonOpensTheEnergyPopupInsteadOfTheLevel()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var models = (CommonGEModelManager)gem.getModelManager();
+            var life = models.LifeResource.ResourceUserData;
+            gem.getUserDataManager().applayUDModifications(life.CreateModificationByValue(-life.Value));
+            var popups = World.Popups();
+            TargetsPopupPrefab(popups);
+            var opened = new List<string>();
+            PopupManager.Instance.OpenPopupStarted += name => opened.Add(name);
+            CatsLevelTargetsPopup popup = null;
+            PopupManager.Instance.OpenPopup(CatsLevelTargetsPopup.prefabName, p => ((CatsLevelTargetsPopup)p).Setup(LastLevel(gem)));
+            Assert.True(World.RunUntil(() => (popup = PopupManager.Instance.ActivePopup as CatsLevelTargetsPopup) != null, 5));
+            Engine.RunFrames(10);
+
+            popup.OnPlayButton();
+            Engine.RunFrames(10);
+            Assert.Equal(new[] { CatsLevelTargetsPopup.prefabName, EnergyPopup }, opened);
+            Assert.NotEqual(GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.InGame], SceneManager.GetActiveScene().name);
+        }
+
+        // The scene's win-condition view factories: the pre-lose factory makes a star-score view for each
+        // "winConditionScoresOnStars" condition.
+        private static void WinConditionViewFactories()
+        {
+            var go = new GameObject("Win condition views");
+            go.SetActive(false);
+            var prefab = World.Add<WinConditionViewScoresOnStar>(go, "scores on stars view");
+            prefab.countLabel = World.Add<UILabel>(prefab.gameObject, "count");
+            var factory = World.Add<WinConditionViewFactory>(go, "scores on stars");
+            factory.winConditionViewType = "winConditionScoresOnStars";
+            factory.winConditionViewPrefab = prefab.gameObject;
+            var controller = go.AddComponent<WinConditionViewFactoryController>();
+            controller._wcViewFactories = new List<WinConditionViewFactory> { factory };
+            go.AddComponent<WinConditionViewFactoryManager>().preloseFactory = controller;
+            go.SetActive(true);
+        }
+
+        [Fact]
+        public void AWinConditionsPopupShowsTheRequiredTargetsOfTheLevelAndClosesItself()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var lvl = LastLevel(gem);
+            bool loaded = false;
+            ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => loaded = true);
+            Assert.True(World.RunUntil(() => loaded, 5));
+            LobbyToInGamePasser.getInstance().Targetlvl = lvl;
+            WinConditionViewFactories();
+            var popups = World.Popups();
+            var prefab = World.PopupPrefab<JbWinConditionsPopup>(popups, "popups/LevelTargets/jb_WinConditionsPopup");
+            var grid = World.Add<UIGrid>(prefab, "targets");
+            World.Set(prefab.GetComponent<JbWinConditionsPopup>(), "_grid", grid);
+            World.Set(prefab.GetComponent<JbWinConditionsPopup>(), "_winConditionViewProvider", prefab.AddComponent<LevelWinConditionViewFactory>());
+
+            PopupManager.Instance.OpenPopup("LevelTargets/jb_WinConditionsPopup");
+            JbWinConditionsPopup popup = null;
+            Assert.True(World.RunUntil(() => (popup = PopupManager.Instance.ActivePopup as JbWinConditionsPopup) != null, 5));
+            Engine.RunFrames(2);
+
+            var views = popup.GetComponentsInChildren<WinConditionViewScoresOnStar>();
+            Assert.Equal(lvl.InGame.WinConditionModels.FindAll(m => m.Required), System.Array.ConvertAll(views, v => v.WinConditionModel));
+            Assert.True(World.RunUntil(() => popup == null, 3));
+            Assert.Equal(0, PopupManager.Instance.popupCount);
+        }
+    }
+}
