@@ -29,7 +29,9 @@ public class PCGEManager : CommonGEManager
 	/// </summary>
 	protected override AbstractModelProvider CreateAllModelProvider()
 	{
-		AbstractModelProvider gemsProvider = base.CreateAllModelProvider();
+		// The composite hands every provider each save; gems.txt is written only when game models are saved.
+		BaseModelProvider gems = (BaseModelProvider)base.CreateAllModelProvider();
+		AbstractModelProvider gemsProvider = new SaveFiltratingModelProvider(gems.storageDriver, gems.strategyWrapper, new List<Type>());
 		AbstractModelProvider deeplinksAndPrefsProvider = GEModulesFactory.CreateDeeplinksAndPrefsModelProvider();
 
 		Dictionary<Type, AbstractModelProvider> providers = new Dictionary<Type, AbstractModelProvider>();

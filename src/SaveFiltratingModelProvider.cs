@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// BaseModelProvider that loads every type but leaves the listed types out of saves, so their
-/// models are never written back.
+/// models are never written back; a save with nothing left writes nothing.
 /// </summary>
 public class SaveFiltratingModelProvider : BaseModelProvider
 {
@@ -24,6 +24,12 @@ public class SaveFiltratingModelProvider : BaseModelProvider
         foreach (Type type in notSavingTypes)
         {
             request.models.Remove(type);
+        }
+        // Nothing left to write: the stored data stays as it is.
+        if (request.models.Count == 0)
+        {
+            FinishSaveRequest(new ModelProvider_ModelsSavingEventArgs(request.models, request.requestId, ModelProvider_ModelsSavingEventArgs.SavingResult.success));
+            return;
         }
         base.ProcessSaveRequest(request);
     }

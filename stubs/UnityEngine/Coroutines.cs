@@ -162,9 +162,11 @@ namespace UnityEngine.StandIn
 			Step(c);
 		}
 
-		// Runs the coroutine up to its next yield; a nested IEnumerator runs inside it.
+		// Runs the coroutine up to its next yield; a nested IEnumerator runs inside it. A yield comes back on a
+		// later frame even when the nested one ends at once (so StartCoroutine returns before the caller ends).
 		static void Step(Coroutine c)
 		{
+			int nestedHere = 0;
 			while (c.m_Stack.Count > 0 && !c.m_Done)
 			{
 				IEnumerator top = c.m_Stack.Peek();
@@ -180,6 +182,11 @@ namespace UnityEngine.StandIn
 				if (!more)
 				{
 					c.m_Stack.Pop();
+					if (nestedHere > 0)
+					{
+						SetWait(c, null);
+						return;
+					}
 					continue;
 				}
 				object y = top.Current;
@@ -187,6 +194,7 @@ namespace UnityEngine.StandIn
 				if (nested != null)
 				{
 					c.m_Stack.Push(nested);
+					nestedHere++;
 					continue;
 				}
 				SetWait(c, y);
