@@ -138,7 +138,7 @@ namespace Game.Tests
                 server.Start(server.Port);
                 sent = null;
                 SpendALife(gem);
-                Assert.True(World.RunUntil(() => sent == true));
+                Assert.True(World.RunUntil(() => sent == true, 45));
                 Assert.Equal(lives - 2, Lives(SyncedNewInstall()));
             }
             finally

@@ -33,6 +33,10 @@ namespace Game.Tests
             // of this world's folder, not those of the test before.
             typeof(SQLite.SqliteDatabaseManager).GetField("instance", System.Reflection.BindingFlags.NonPublic
                 | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            // Nor does it wait for the level generator's search of the test before (a plain static flag, cleared by
+            // that search's callback, which went with that test's objects).
+            typeof(Assets.scripts.inGame.AdaptiveGameplay.Adaptivity).GetField("taskRunning", System.Reflection.BindingFlags.NonPublic
+                | System.Reflection.BindingFlags.Static).SetValue(null, false);
             return persistent;
         }
 

@@ -3,7 +3,8 @@ using System.Threading;
 
 /// <summary>
 /// Calls a delegate on the game thread: at once when already there, otherwise handed to
-/// InGThreadReturner for its next frame without waiting for it.
+/// InGThreadReturner for its next frame, and the calling thread waits for it (a grid search on a
+/// worker thread reads the sector state this call fills).
 /// </summary>
 public static class InGThreadInvoker
 {
@@ -15,6 +16,6 @@ public static class InGThreadInvoker
             method.DynamicInvoke(args);
             return;
         }
-        returner.addJumper(InGThreadReturner.ThreadJumperWrapper.GetJumper(() => true, () => method.DynamicInvoke(args)));
+        InGThreadReturner.GThreadSynchronizeInvoke.GetJumper(returner, true).Invoke(method, args);
     }
 }

@@ -1,0 +1,337 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.modules.utils.pool;
+using Assets.scripts.inGame;
+using Assets.scripts.inGame.blockGenerator;
+using Assets.scripts.inGame.blockOnFieldViews.winConditions;
+using Assets.scripts.inGame.boosts;
+using Assets.scripts.inGame.boosts.concreteBoosts;
+using Assets.scripts.inGame.grid.GridDataProviders;
+using Assets.scripts.inGame.grid.GridDataStrategies;
+using Assets.scripts.inGame.gridElement.blocks.view;
+using Assets.scripts.inGame.gridElement.cells.view;
+using Assets.scripts.inGame.Helpers;
+using Assets.scripts.inGame.InGameCycleController;
+using Assets.scripts.inGame.shuffle;
+using Assets.scripts.inGame.shuffle.shuffleCombo;
+using Assets.Scripts.inGame.grid;
+using Assets.Scripts.inGame.gridElement.blocks.behaviour;
+using Assets.Scripts.inGame.gridElement.blocks.view;
+using Assets.Scripts.inGame.gridElement.cells.behaviours;
+using Assets.Scripts.inGame.InputController;
+using Assets.Scripts.inGame.scoreManager;
+using Assets.Scripts.inGame.shuffle.shuffleCombo;
+using Assets.Scripts.inGame.winCondition.scoresOnStars;
+using GEM;
+using InGame;
+using Tweeners;
+using UnityEngine;
+using Xunit;
+using Result = Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult;
+
+namespace Game.Tests
+{
+    // A level: the board of level 1 as the game reads it (its adaptivity variant in adaptivity_levels.db), played in
+    // the level scene's objects through the game's cycle controller, grid, input and collapse solver.
+    public class LevelTests
+    {
+        // The level scene's objects, woken at once as a scene load wakes them; prefabs under an inactive holder.
+        private static PCInGameCycleController LevelScene(string[] blockViews)
+        {
+            var scene = new GameObject("pc_inGame");
+            scene.SetActive(false);
+            var prefabs = new GameObject("prefabs");
+            prefabs.SetActive(false);
+            Func<string, Type, GameObject> prefab = (name, type) =>
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(prefabs.transform);
+                go.AddComponent(type);
+                return go;
+            };
+            Func<GameObject, ObjectPoolWrapper> pool = p =>
+            {
+                var wrapper = World.Add<ObjectPoolWrapper>(scene, p.name + " pool");
+                World.Set(wrapper, "pool", new BaseObjectPool(0, a => UnityEngine.Object.Instantiate(p).GetComponent<PoolableMonoBehaviour>()));
+                return wrapper;
+            };
+
+            World.Add<Assets.Modules.utils.DeviceStatus.DeviceStatus>(scene, "deviceStatus");
+            var cam = World.Add<Camera>(scene, "Main Camera");
+            cam.tag = "MainCamera";
+            cam.transform.position = new Vector3(0, 0, -10);
+            var cameras = World.Add<InGameCameraManager>(scene, "cameras");
+            cameras.mainCamera = cameras.mainUICamera = cameras.inGameAccentCamera = cam;
+            World.Add<ExplosionsStorageParent>(scene, "explosions");
+            World.Add<PoolStorageParent>(scene, "pool");
+            var collapseTween = World.Add<CollapseTweenParams>(scene, "collapseTween");
+            collapseTween.fallingTime = 0.05f;
+            collapseTween.fallingStartWayTime = 1;
+            collapseTween.fallingStartCurve = collapseTween.fallingLinearCurve = AnimationCurve.Linear(0, 0, 1, 1);
+            var shuffleTween = World.Add<ShuffleTweenController>(scene, "shuffleTween");
+            shuffleTween.shuffleDuration = 0.2f;
+            shuffleTween.animationCurve = AnimationCurve.Linear(0, 0, 1, 1);
+            World.Add<CellPositionDamagingControllerParams>(scene, "dmgParams");
+            World.Add<BonusCellPositionDamagingControllerParams>(scene, "bonusDmgParams");
+            World.Add<BlockModelBankProvider>(scene, "blockBank");
+            World.Add<GenerationRulesModelBankProvider>(scene, "rulesBank");
+            var cellBank = World.Add<CellModelBankProvider>(scene, "cellBank");
+
+            var cellViews = World.Add<CellViewFactoryController>(scene, "cellViews");
+            cellViews._cellViewFactories = new List<CellViewFactory>();
+            var cellFactories = World.Add<CellFactoryController>(scene, "cellFactories");
+            cellFactories._cellFactories = new List<CellFactory>();
+            foreach (var cell in new[] { Tuple.Create("simpleCell", "simpleCell", typeof(SimpleCell)),
+                Tuple.Create("block generator cell", "blockGeneratorCell", typeof(BlockGeneratorCell)) })
+            {
+                var viewFactory = World.Add<CellViewFactory>(scene, "cellViewFactory " + cell.Item2);
+                viewFactory._cellViewType = cell.Item2;
+                viewFactory._cellViewPrefab = prefab(cell.Item2 + " view", typeof(CellView)).GetComponent<CellView>();
+                cellViews._cellViewFactories.Add(viewFactory);
+                var factory = World.Add<CellFactory>(scene, "cellFactory " + cell.Item1);
+                World.Set(factory, "_cellType", cell.Item1);
+                factory._cellViewFactoryController = cellViews;
+                factory._cellPrefab = (Cell)prefab(cell.Item1, cell.Item3).GetComponent(cell.Item3);
+                cellFactories._cellFactories.Add(factory);
+            }
+
+            var blockFactory = World.Add<BlockFactory>(scene, "blockFactory colorBlock");
+            blockFactory._blockType = "colorBlock";
+            blockFactory._pool = pool(prefab("colorBlock", typeof(Block)));
+            var blockFactories = World.Add<BlockFactoryController>(scene, "blockFactories");
+            blockFactories._blockFactories = new List<BlockFactory> { blockFactory };
+            var blockViewFactories = World.Add<BlockViewFactoryController>(scene, "blockViews");
+            blockViewFactories._blockViewFactories = new List<BlockViewFactory>();
+            foreach (string view in blockViews)
+            {
+                // A block view shows its picture, child 0.
+                var viewPrefab = prefab(view, typeof(BlockView));
+                var picture = new GameObject("picture");
+                picture.transform.SetParent(viewPrefab.transform);
+                viewPrefab.GetComponent<BlockView>().mainObject = picture.transform;
+                var viewFactory = World.Add<BlockViewFactory>(scene, "blockViewFactory " + view);
+                viewFactory._blockViewType = view;
+                viewFactory._pool = pool(viewPrefab);
+                blockViewFactories._blockViewFactories.Add(viewFactory);
+            }
+
+            var cellPosition = prefab("cellPosition", typeof(PollingGridInputReceiver)).AddComponent<CellPosition>();
+            cellPosition.inputReceiver = cellPosition.GetComponent<PollingGridInputReceiver>();
+            var grid = World.Add<InGameGrid>(scene, "grid");
+            var generator = grid.gameObject.AddComponent<BlockGeneratorCellStrategy>();
+            generator.blockGeneratorCellFactory = cellFactories._cellFactories[1];
+            generator.blockFactory = blockFactories;
+            generator.blockSetter = grid.gameObject.AddComponent<BaseBlockSetter>();
+            grid.cellPositionPrefab = cellPosition;
+            grid.cellWidth = grid.cellHeight = 1;
+            grid._cellModelBankProvider = cellBank;
+            grid._gridElementStrategies = new List<GridElementStrategy> { generator };
+            grid.builderExtensions = new GridBuilderExtension[0];
+            grid.blockFactory = blockFactories;
+            World.Add<LineRenderer>(scene, "moveHint").gameObject.AddComponent<CellPositionMoveHintManager>();
+
+            // The search for moves, and the shuffle of a board that has none, after each move.
+            var shuffles = World.Add<GridShuffleDataProvider>(scene, "shuffleData");
+            shuffles.shuffleSearchStrategies = new BaseShuffleSearchStrategy[] { shuffles.gameObject.AddComponent<ShuffleSearchStrategy>() };
+            shuffles.gridShuffleOperation = shuffles.gameObject.AddComponent<GridShuffleOperations>();
+            var shuffleData = World.Add<ShuffleGridDataBehaviourStrategy>(scene, "shuffleStrategy");
+            shuffleData.shuffleGridDataProvider = shuffles;
+            shuffleData.shuffleBoost = shuffleData.gameObject.AddComponent<ShuffleBoost>();
+            World.Add<GridDataManager>(scene, "gridData").gridDataStrategies.Add(shuffleData);
+
+            var collapse = World.Add<CollapseSolver>(scene, "collapse");
+            collapse.flyThroughBlockers = false;
+            World.Add<CellPositionDamagingControllerFactory>(scene, "dmgFactory");
+            World.Add<InGameGridCameraController>(scene, "gridCamera").gridCamera = cam;
+            var input = World.Add<ShufflePlayerGridInputController>(scene, "input");
+            var score = World.Add<ScoreManager>(scene, "score");
+
+            var winConditions = new GameObject("winConditions");
+            winConditions.transform.SetParent(scene.transform);
+            var wcFactory = World.Add<WinConditionFactory>(scene, "wcFactory scores");
+            World.Set(wcFactory, "_winConditionType", "winConditionScoresOnStars");
+            wcFactory._winConditionPrefab = prefab("star", typeof(WinConditionScoresOnStars));
+            wcFactory._winConditionParent = winConditions.transform;
+            var wcFactories = World.Add<WinConditionFactoryController>(scene, "wcFactories");
+            World.Set(wcFactories, "wcFactories", new List<WinConditionFactory> { wcFactory });
+            World.Set(wcFactories, "exceptWinConditions", new List<string>());
+
+            var resources = new GameObject("resources");
+            resources.transform.SetParent(scene.transform);
+            var resFactory = World.Add<InGameResourceFactory>(scene, "resFactory steps");
+            World.Set(resFactory, "_inGameResourceType", "inGameResourceStepType");
+            // A resource is shown (enabled) by the cycle controller once it is set up.
+            resFactory._inGameResourcePrefab = prefab("steps", typeof(InGameResourceStep));
+            resFactory._inGameResourcePrefab.SetActive(false);
+            resFactory._inGameResourceParent = resources.transform;
+            World.Add<InGameResourceFactoryController>(scene, "resFactories")._inGameResourceFactories = new List<InGameResourceFactory> { resFactory };
+
+            var combos = World.Add<BaseShuffleComboFactoryController>(scene, "combos");
+            combos.factorySelectors = new List<AbstractShuffleComboSelector>();
+            var boosts = World.Add<BoostSwitcher>(scene, "boosts");
+            boosts.boosts = new List<Boost>();
+            boosts.boostButtons = new List<UIButton>();
+
+            var cycle = World.Add<PCInGameCycleController>(scene, "inGameCycle");
+            World.Set(cycle, "collapseSolver", collapse);
+            World.Set(cycle, "scoreManager", score);
+            World.Set(cycle, "_cellModelBankProvider", cellBank);
+            World.Set(cycle, "_blockModelBankExtension", new List<Assets.modules.Match3InGameModels.Providers.GridElements.blocks.BlockModelProvider>());
+            World.Set(cycle, "_cellModelBankExtension", new List<CellModelProvider>());
+            World.Set(cycle, "_blockGenerationRuleModelBankExtension", new List<CellModelProvider>());
+            World.Set(cycle, "boostController", boosts);
+            cycle.shuffleInputController = input;
+            cycle._shuffleComboFactory = combos;
+            cycle._shuffleGridData = shuffleData;
+            World.Add<Damaging.DamagingManager>(scene, "damaging");
+            scene.SetActive(true);
+            return cycle;
+        }
+
+        // A new game with its data loaded; level 1, with the board the game reads for it, loaded in the level scene,
+        // started and resumed; with the board's moves or the given number.
+        private static PCInGameCycleController StartLevel(int steps = 0)
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), "1");
+            InGameSelectorModel variant = null;
+            ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => variant = selector);
+            Assert.True(World.RunUntil(() => variant != null, 5));
+            Assert.Equal("level_1_fg1", variant.Name);
+            if (steps > 0)
+                ((StepsInGameResourceModel)lvl.InGame.GameResourceModels[0]).StepCount = steps;
+
+            var cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray());
+            cycle.loadLvl(lvl);
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.loaded, 20));
+            cycle.startGame();
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.started, 20));
+            cycle.resume();
+            return cycle;
+        }
+
+        private static int TargetScore(PCInGameCycleController cycle)
+        {
+            return cycle.CurrentLvl.InGame.WinConditionModels.Where(m => m.Required).Cast<ScoreWinConditionModel>().Single().TargetScore;
+        }
+
+        // A swap that makes a match, as the game's own move search reports it for the calm board that waits for a move.
+        private static ShuffleDescription NextMove(PCInGameCycleController cycle)
+        {
+            ShuffleDescription move = null;
+            Action<List<ShuffleDescription>> found = shuffles =>
+            {
+                if (cycle.IsUserInterventionAwating && !cycle.IsSomethingHappening() && shuffles.Count > 0)
+                    move = shuffles[0];
+            };
+            var search = cycle.ShuffleGridData.shuffleGridDataProvider;
+            search.AvailableShufflesChanged += found;
+            bool ok = World.RunUntil(() => move != null, 20);
+            search.AvailableShufflesChanged -= found;
+            Assert.True(ok, "no move found");
+            return move;
+        }
+
+        // The player's taps on the two cells of the move, as the input controller receives them.
+        private static void Play(ShuffleDescription move)
+        {
+            foreach (var cell in new[] { move.SourceCellPosition, move.TargetCellPosition })
+            {
+                var touch = new PollingPlayerGridInputController.KnownTouch { isActive = true, currentWorldPosition = cell.transform.position };
+                cell.inputReceiver.ReceiveMouseDown(touch);
+                cell.inputReceiver.ReceiveMouseUp(touch);
+            }
+        }
+
+        // Until the move is played out: the board is calm and can change no more, and waits for the next move, or the
+        // result is decided.
+        private static void PlayOut(PCInGameCycleController cycle)
+        {
+            Assert.True(World.RunUntil(() => !cycle.IsSomethingHappening() && (cycle.CurrentGameResult != Result.unknown
+                || (cycle.IsUserInterventionAwating && !cycle.CanSomethingHappen)), 30), "the board did not settle");
+        }
+
+        private static Dictionary<Block, CellPosition> Blocks(PCInGameCycleController cycle)
+        {
+            return cycle.Grid.currentSector.allCellPositionList.Where(cp => cp.cell != null && cp.cell.block != null)
+                .ToDictionary(cp => cp.cell.block, cp => cp);
+        }
+
+        [Fact]
+        public void AMoveRemovesAMatchTheBlocksFallAndAreGeneratedAndTheScoreTargetWinsTheLevel()
+        {
+            var cycle = StartLevel();
+            var moves = (InGameResourceStep)cycle.CurrentInGameResources[0];
+            int target = TargetScore(cycle);
+            int stepCount = moves.Amount;
+            Assert.Equal(0, cycle.CurrentScore);
+
+            var move = NextMove(cycle);
+            var before = Blocks(cycle);
+            var swapped = new[] { move.SourceCellPosition.cell.block, move.TargetCellPosition.cell.block };
+            var destroyed = new HashSet<Block>();
+            foreach (var block in before.Keys)
+                block.destroyEventHandler += (b, silent) => destroyed.Add(b);
+            var generated = new List<Block>();
+            cycle.Grid.blockFactory.onCreateBlockEvent += generated.Add;
+            Play(move);
+            PlayOut(cycle);
+
+            // The match (one of the swapped blocks and at least two more) is gone, blocks above it fell, the generators
+            // made new ones (the board is full again if the level goes on), and the move was counted and scored.
+            Assert.True(destroyed.Count >= 3 && swapped.Any(destroyed.Contains), "destroyed " + destroyed.Count);
+            var after = Blocks(cycle);
+            Assert.Contains(after, b => before.ContainsKey(b.Key) && !destroyed.Contains(b.Key)
+                && b.Value.currentSectorLocalRow < before[b.Key].currentSectorLocalRow);
+            Assert.NotEmpty(generated);
+            if (cycle.CurrentGameResult == Result.unknown)
+                Assert.Equal(before.Count, after.Count);
+            Assert.Equal(stepCount - 1, moves.Amount);
+            Assert.True(cycle.CurrentScore > 0);
+
+            // Each move scores a match: the level goes on while the score is under the target, and ends with a win once
+            // it reaches it, before the moves run out.
+            int played = 1;
+            while (cycle.CurrentGameResult == Result.unknown)
+            {
+                Assert.True(cycle.CurrentScore < target);
+                int score = cycle.CurrentScore;
+                Play(NextMove(cycle));
+                PlayOut(cycle);
+                played++;
+                Assert.Equal(stepCount - played, moves.Amount);
+                Assert.True(cycle.CurrentScore > score);
+            }
+            Assert.True(cycle.CurrentScore >= target);
+            Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 30), "result " + cycle.CurrentGameResult);
+        }
+
+        [Fact]
+        public void OutOfMovesUnderTheTargetScoreTheLevelIsLost()
+        {
+            // One move. The generated blocks are random, and their matches may bring the score to the target with it:
+            // then the level is won, and played again; or not: then it is lost.
+            for (int attempt = 0; ; attempt++)
+            {
+                Assert.True(attempt < 20, "every one-move level was won");
+                var cycle = StartLevel(1);
+                Play(NextMove(cycle));
+                Assert.True(World.RunUntil(() => cycle.CurrentGameResult != Result.unknown && !cycle.IsSomethingHappening(), 30));
+                Assert.Equal(0, ((InGameResourceStep)cycle.CurrentInGameResources[0]).Amount);
+                if (cycle.CurrentScore >= TargetScore(cycle))
+                {
+                    Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 30), "result " + cycle.CurrentGameResult);
+                    continue;
+                }
+
+                // With no extra moves bought, the lose scenario finishes the game at the pre-loss.
+                Assert.Equal(Result.preLoss, cycle.CurrentGameResult);
+                cycle.finishGame();
+                Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.loss, 10), "result " + cycle.CurrentGameResult);
+                return;
+            }
+        }
+    }
+}
