@@ -92,12 +92,18 @@ namespace UnityEngine
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
+		readonly List<Type> m_Adding = new List<Type>();
+
 		public Component AddComponent(Type componentType)
 		{
 			if (componentType == typeof(Transform)) return m_Transform;
+			// A requirement met by a component being added (two components that require each other) adds nothing.
+			m_Adding.Add(componentType);
 			foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type required in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (required != null && !required.IsAbstract && GetComponent(required) == null) AddComponent(required);
+					if (required != null && !required.IsAbstract && GetComponent(required) == null
+						&& !m_Adding.Exists(required.IsAssignableFrom)) AddComponent(required);
+			m_Adding.Remove(componentType);
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			StandIn.Cloner.FillSerializedDefaults(c);
 			c.m_GameObject = this;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.modules.utils.pool;
 using Assets.scripts.inGame;
+using Assets.scripts.inGame.blob;
+using Assets.scripts.inGame.blob.concreteBlob;
 using Assets.scripts.inGame.blockGenerator;
 using Assets.scripts.inGame.blockOnFieldViews.winConditions;
 using Assets.scripts.inGame.boosts;
@@ -37,7 +39,7 @@ namespace Game.Tests
     public class LevelTests
     {
         // The level scene's objects, woken at once as a scene load wakes them; prefabs under an inactive holder.
-        private static PCInGameCycleController LevelScene(string[] blockViews)
+        private static PCInGameCycleController LevelScene(string[] blockViews, bool hints)
         {
             var scene = new GameObject("pc_inGame");
             scene.SetActive(false);
@@ -185,13 +187,25 @@ namespace Game.Tests
             cycle._shuffleComboFactory = combos;
             cycle._shuffleGridData = shuffleData;
             World.Add<Damaging.DamagingManager>(scene, "damaging");
+            if (hints)
+            {
+                // The level's tutorial hints: the blob manager, and the hint controller making its blob (a message label)
+                // from the prefab; the blob goes when it is hidden.
+                World.Add<BlobManager>(scene, "blobs");
+                var hintPrefab = prefab("hint", typeof(InGameHintBlob));
+                World.Set(hintPrefab.GetComponent<InGameHintBlob>(), "_hintMessageLabel", World.Add<UILabel>(hintPrefab, "message"));
+                World.Set(hintPrefab.GetComponent<InGameHintBlob>(), "destroyAfterHide", true);
+                var hintFactory = World.Add<BlobFactory>(scene, "hintFactory");
+                World.Set(hintFactory, "blobPrefab", hintPrefab.GetComponent<Blob>());
+                World.Set(hintFactory.gameObject.AddComponent<InGameHintBlobController>(), "blobFactory", hintFactory);
+            }
             scene.SetActive(true);
             return cycle;
         }
 
         // A new game with its data loaded; level 1, with the board the game reads for it, loaded in the level scene,
         // started and resumed; with the board's moves or the given number.
-        private static PCInGameCycleController StartLevel(int steps = 0)
+        private static PCInGameCycleController StartLevel(int steps = 0, bool hints = false)
         {
             World.Start();
             var gem = World.LoadGame();
@@ -203,7 +217,7 @@ namespace Game.Tests
             if (steps > 0)
                 ((StepsInGameResourceModel)lvl.InGame.GameResourceModels[0]).StepCount = steps;
 
-            var cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray());
+            var cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), hints);
             cycle.loadLvl(lvl);
             Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.loaded, 20));
             cycle.startGame();
@@ -332,6 +346,34 @@ namespace Game.Tests
                 Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.loss, 10), "result " + cycle.CurrentGameResult);
                 return;
             }
+        }
+
+        [Fact]
+        public void TheFirstLevelsTutorialHintShowsAtItsStartAndOnlyItsMoveCanBePlayedUntilItCloses()
+        {
+            var cycle = StartLevel(hints: true);
+            var hint = Assert.Single(cycle.CurrentLvl.InGame.Hints);
+            Assert.True(World.RunUntil(() => UnityEngine.Object.FindObjectOfType<InGameHintBlob>() != null
+                && UnityEngine.Object.FindObjectOfType<UILabel>().gameObject.activeInHierarchy, 20), "no hint shown");
+            var blob = UnityEngine.Object.FindObjectOfType<InGameHintBlob>();
+            Assert.Same(hint, blob.inGameHintModel);
+            Assert.Equal(Localization.Get("gs_hint1_1"), UnityEngine.Object.FindObjectOfType<UILabel>().text);
+            Assert.NotEqual("gs_hint1_1", UnityEngine.Object.FindObjectOfType<UILabel>().text);
+
+            // Only the hint's two cells take a tap; a move elsewhere is not played.
+            var input = cycle.GridInputController;
+            Func<int, int, CellPosition> cell = (column, row) => cycle.Grid.GlobalGetCellPositionForced(column, row);
+            Assert.False(input.isLock(cell(1, 1)) || input.isLock(cell(2, 1)));
+            Assert.True(input.isLock(cell(4, 1)) && input.isLock(cell(4, 2)));
+            Play(new ShuffleDescription(cell(4, 1), cell(4, 2), null));
+            World.RunUntil(() => false, 0.5);
+            Assert.Equal(0, cycle.CurrentStep);
+
+            // The hint's move is played; the hint closes and every cell takes a tap again.
+            Play(new ShuffleDescription(cell(1, 1), cell(2, 1), null));
+            Assert.True(World.RunUntil(() => blob == null, 20), "the hint did not close");
+            Assert.Equal(1, cycle.CurrentStep);
+            Assert.False(input.isLock(cell(4, 1)));
         }
     }
 }
