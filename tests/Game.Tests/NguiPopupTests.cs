@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityUtils.GameEventModule;
@@ -129,11 +130,15 @@ namespace Game.Tests
             Assert.Equal("new", observer.Hidden[0].GetArg("IsoObjectStateName"));
             Assert.False(ui.acceptButton.isEnabled);
             Assert.False(options[1].toggle.enabled);
-            // It slides out and the options shrink away. Its close, once the slide ends, turns the dialogue
-            // manager's bark UI back on, and no bark UI class is in the game yet: the test stops here.
+            // It slides out and the options shrink away; once the slide ends it closes and turns the dialogue manager's
+            // bark UI on.
             Engine.RunFrames(6);
             Assert.InRange(ui.acceptButton.transform.localPosition.y, -599f, -301f);
             Assert.InRange(options[1].transform.localScale.x, 0.1f, 0.9f);
+            var barks = DialogueManager.DisplaySettings.barkConversationUI.gameObject;
+            barks.SetActive(false);
+            Assert.True(World.RunUntil(() => !ui.gameObject.activeSelf, 5));
+            Assert.True(barks.activeSelf);
         }
     }
 }

@@ -64,7 +64,7 @@ namespace Game.Tests
         }
 
         // The loader scene's services as the game data loads, kept across scene loads: the event manager, the
-        // dialogue manager holding the game's dialogue database (the quest models link to its quests as they load),
+        // dialogue manager holding the game's dialogue database (the quest models link to its quests as they load) and its bark UI,
         // the GE manager, the user data binder and the user profile (loaded first); then the GE manager loads the
         // shipped data with the factories and server APIs the loader registers.
         public static PCGEManager LoadGame()
@@ -77,6 +77,7 @@ namespace Game.Tests
             dialogue.transform.SetParent(services.transform);
             dialogue.AddComponent<DialogueSystemController>().initialDatabase = (DialogueDatabase)Singleton<CommonAssetBundleManager>.Instance
                 .LoadAssetFromBundle("res", "Assets/_iso_common/DialogueDatabase/DialogueDatabase.asset", typeof(DialogueDatabase));
+            Add<PixelCrushers.DialogueSystem.NGUI.NGUIBarkConversationUI>(dialogue, "Bark UI");
             dialogue.SetActive(true);
             var factories = new ModelFactoryProvider();
             factories.AddFactory(typeof(ProductModel), new ProductModelFactory());
