@@ -9,17 +9,7 @@ public static class NGUITools
 	/// </summary>
 	public static GameObject AddChild(GameObject parent)
 	{
-		GameObject go = new GameObject();
-		if (parent != null)
-		{
-			Transform t = go.transform;
-			t.parent = parent.transform;
-			t.localPosition = Vector3.zero;
-			t.localRotation = Quaternion.identity;
-			t.localScale = Vector3.one;
-			go.layer = parent.layer;
-		}
-		return go;
+		return Attach(new GameObject(), parent);
 	}
 
 	/// <summary>
@@ -27,7 +17,12 @@ public static class NGUITools
 	/// </summary>
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
-		GameObject go = Object.Instantiate(prefab) as GameObject;
+		return Attach(Object.Instantiate(prefab) as GameObject, parent);
+	}
+
+	// Puts go under parent, on the parent's layer, at the parent's origin with scale one.
+	static GameObject Attach(GameObject go, GameObject parent)
+	{
 		if (go != null && parent != null)
 		{
 			Transform t = go.transform;

@@ -71,25 +71,5 @@ namespace Assets.scripts.inGame
 			GenerationRules = FromJsonArray(json[GENERATIONRULES_FIELD_NAME]);
 			SectorList = FromJsonArray(json[SECTORLIST_FIELD_NAME]);
 		}
-
-		private static JSONArray ToJsonArray(List<int> ids)
-		{
-			JSONArray array = new JSONArray();
-			foreach (int id in ids)
-			{
-				array[-1].AsInt = id;
-			}
-			return array;
-		}
-
-		private static List<int> FromJsonArray(JSONNode json)
-		{
-			List<int> ids = new List<int>();
-			for (int i = 0; i < json.Count; i++)
-			{
-				ids.Add(json[i].AsInt);
-			}
-			return ids;
-		}
 	}
 }

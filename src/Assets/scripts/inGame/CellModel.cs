@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Assets.modules.utils.Json;
 
 namespace Assets.scripts.inGame
 {
@@ -43,6 +45,32 @@ namespace Assets.scripts.inGame
         protected virtual int GetHashCode(string value)
         {
             return this.Type == null ? string.Empty.GetHashCode() : this.Type.GetHashCode();
+        }
+
+        /// <summary>
+        /// A list of ids as a JSON array, for the list fields of the cell models.
+        /// </summary>
+        protected static JSONArray ToJsonArray(List<int> ids)
+        {
+            JSONArray array = new JSONArray();
+            foreach (int id in ids)
+            {
+                array[-1].AsInt = id;
+            }
+            return array;
+        }
+
+        /// <summary>
+        /// A JSON array of ids as a list; a missing array reads as empty.
+        /// </summary>
+        protected static List<int> FromJsonArray(JSONNode json)
+        {
+            List<int> ids = new List<int>();
+            for (int i = 0; i < json.Count; i++)
+            {
+                ids.Add(json[i].AsInt);
+            }
+            return ids;
         }
     }
 }

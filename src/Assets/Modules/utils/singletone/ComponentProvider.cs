@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace Assets.Modules.utils.singletone
 {
@@ -29,15 +27,14 @@ namespace Assets.Modules.utils.singletone
     /// </summary>
     public class ComponentProvider : Singleton<ComponentProvider>
     {
-        private readonly Dictionary<Type, object> components = new Dictionary<Type, object>();
-        private readonly List<Type> registrationOrder = new List<Type>();
+        private readonly TypeRegistry registry = new TypeRegistry();
 
         /// <summary>
         /// Registers component under type, replacing an earlier one; null removes the entry.
         /// </summary>
         public static void RegisterComponent(Type type, object component)
         {
-            Instance.Register(type, component);
+            Instance.registry.Register(type, component);
         }
 
         public static object GetProviderComponent(Type type)
@@ -52,7 +49,7 @@ namespace Assets.Modules.utils.singletone
             if (component == null)
             {
                 component = provider.gameObject.AddComponent(type);
-                provider.Register(type, component);
+                provider.registry.Register(type, component);
             }
             return component;
         }
@@ -63,45 +60,14 @@ namespace Assets.Modules.utils.singletone
             DontDestroyOnLoad(transform.root.gameObject);
         }
 
-        private void Register(Type type, object component)
-        {
-            registrationOrder.Remove(type);
-            if (component == null)
-            {
-                components.Remove(type);
-                return;
-            }
-            components[type] = component;
-            registrationOrder.Add(type);
-        }
-
         private object Find(Type type)
         {
-            object component;
-            if (components.TryGetValue(type, out component))
+            object component = registry.Find(type);
+            if (component != null)
             {
-                if (IsAlive(component))
-                {
-                    return component;
-                }
-                Register(type, null);
+                return component;
             }
 
-            foreach (Type registeredType in registrationOrder.ToArray())
-            {
-                component = components[registeredType];
-                if (!IsAlive(component))
-                {
-                    Register(registeredType, null);
-                    continue;
-                }
-                if (type.IsInstanceOfType(component))
-                {
-                    return component;
-                }
-            }
-
-            component = null;
             if (type.IsInterface || typeof(Component).IsAssignableFrom(type))
             {
                 component = GetComponent(type);
@@ -114,17 +80,8 @@ namespace Assets.Modules.utils.singletone
             {
                 return null;
             }
-            Register(type, component);
+            registry.Register(type, component);
             return component;
-        }
-
-        /// <summary>
-        /// False for a Unity object that has been destroyed.
-        /// </summary>
-        private static bool IsAlive(object component)
-        {
-            Object unityObject = component as Object;
-            return ReferenceEquals(unityObject, null) || unityObject != null;
         }
     }
 }

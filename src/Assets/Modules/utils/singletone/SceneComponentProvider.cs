@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -22,8 +21,7 @@ namespace Assets.Modules.utils.singletone
     /// </summary>
     public static class SceneComponentProvider
     {
-        private static readonly Dictionary<Type, object> components = new Dictionary<Type, object>();
-        private static readonly List<Type> registrationOrder = new List<Type>();
+        private static readonly TypeRegistry registry = new TypeRegistry();
 
         /// <summary>
         /// Registers component under type, replacing an earlier one; null removes the entry.
@@ -31,41 +29,16 @@ namespace Assets.Modules.utils.singletone
         public static void RegisterComponent(Type type, object component)
         {
             ListenToSceneUnloads();
-            registrationOrder.Remove(type);
-            if (component == null)
-            {
-                components.Remove(type);
-                return;
-            }
-            components[type] = component;
-            registrationOrder.Add(type);
+            registry.Register(type, component);
         }
 
         public static object GetComponent(Type type)
         {
             ListenToSceneUnloads();
-            object component;
-            if (components.TryGetValue(type, out component))
+            object component = registry.Find(type);
+            if (component != null)
             {
-                if (IsAlive(component))
-                {
-                    return component;
-                }
-                RegisterComponent(type, null);
-            }
-
-            foreach (Type registeredType in registrationOrder.ToArray())
-            {
-                component = components[registeredType];
-                if (!IsAlive(component))
-                {
-                    RegisterComponent(registeredType, null);
-                    continue;
-                }
-                if (type.IsInstanceOfType(component))
-                {
-                    return component;
-                }
+                return component;
             }
 
             if (!typeof(Component).IsAssignableFrom(type))
@@ -86,8 +59,7 @@ namespace Assets.Modules.utils.singletone
         /// </summary>
         public static void NotifyOnSceneUnloading()
         {
-            components.Clear();
-            registrationOrder.Clear();
+            registry.Clear();
         }
 
         /// <summary>
@@ -102,22 +74,7 @@ namespace Assets.Modules.utils.singletone
 
         private static void OnSceneUnloaded(Scene scene)
         {
-            foreach (Type registeredType in registrationOrder.ToArray())
-            {
-                if (!IsAlive(components[registeredType]))
-                {
-                    RegisterComponent(registeredType, null);
-                }
-            }
-        }
-
-        /// <summary>
-        /// False for a Unity object that has been destroyed.
-        /// </summary>
-        private static bool IsAlive(object component)
-        {
-            Object unityObject = component as Object;
-            return ReferenceEquals(unityObject, null) || unityObject != null;
+            registry.DropDestroyed();
         }
     }
 }
