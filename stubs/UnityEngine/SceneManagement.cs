@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: UnityEngine.SceneManagement (Scene, SceneManager, LoadSceneMode).
 // No scene file is here, so a scene loads empty; a Single load destroys every object not kept by
 // DontDestroyOnLoad. Loads happen at the start of the next frame, as the engine does. Build indexes are
-// given to scene names in the order the game first names them (the first scene has index 0).
+// given to scene names in the order the game first names them (the first scene has index 0). A start builds a
+// loading scene's objects in SceneObjects.Build (UnityEngine.StandIn), called before activeSceneChanged and
+// sceneLoaded are raised, as the engine has a scene's objects awake before both.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.StandIn;
@@ -70,6 +72,7 @@ namespace UnityEngine.SceneManagement
 			sceneLoaded = null;
 			sceneUnloaded = null;
 			activeSceneChanged = null;
+			SceneObjects.Build = null;
 		}
 
 		public static int sceneCount { get { return World.Scenes.Count; } }
@@ -179,6 +182,7 @@ namespace UnityEngine.SceneManagement
 			if (mode == LoadSceneMode.Additive)
 			{
 				World.Scenes.Add(scene);
+				BuildObjects(scene);
 				Raise(sceneLoaded, h => h(new Scene(scene), mode));
 				return;
 			}
@@ -192,8 +196,18 @@ namespace UnityEngine.SceneManagement
 			}
 			World.Scenes.Add(scene);
 			World.ActiveScene = scene;
+			BuildObjects(scene);
 			RaiseActiveSceneChanged(old, new Scene(scene));
 			Raise(sceneLoaded, h => h(new Scene(scene), mode));
+		}
+
+		// The scene's objects, made in that scene (an additive load's scene is not the active one).
+		static void BuildObjects(SceneData scene)
+		{
+			SceneData active = World.ActiveScene;
+			World.ActiveScene = scene;
+			try { Raise(SceneObjects.Build, h => h(new Scene(scene))); }
+			finally { World.ActiveScene = active; }
 		}
 
 		// Each handler is called on its own; an exception is logged and the others still run.
@@ -211,5 +225,16 @@ namespace UnityEngine.SceneManagement
 		{
 			Raise(activeSceneChanged, h => h(old, current));
 		}
+	}
+}
+
+namespace UnityEngine.StandIn
+{
+	// The stand-in's hook into a scene load: no scene file is here, so a start (or a test) builds the objects of a
+	// loading scene in Build, which is called once the scene is loaded and before activeSceneChanged and sceneLoaded
+	// are raised. Cleared with the world (Engine.Init).
+	public static class SceneObjects
+	{
+		public static System.Action<SceneManagement.Scene> Build;
 	}
 }

@@ -4,7 +4,9 @@ using GEM;
 using PixelCrushers.DialogueSystem;
 using PixelCrushers.DialogueSystem.NGUI;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
+using UnityUtils.GameEventModule;
 using Xunit;
 
 namespace Game.Tests
@@ -85,6 +87,46 @@ namespace Game.Tests
             Assert.True(World.RunUntil(() => QuestLog.GetQuestState("quest_1") != QuestState.CanBeDone, 5));
             Assert.Equal(QuestState.ReadyToBeAbandoned, QuestLog.GetQuestState("quest_1"));
             Assert.Equal(QuestModelUserData.READY_TO_BE_ABANDONED_STATE_IND, SavedState(gem));
+        }
+
+        [Fact]
+        public void ReachingTheLobbyBuildsTheTriggersOfTheDialogueDatabaseAndTheLobbysSceneEventStartsTheFirstQuest()
+        {
+            var server = World.StartServer();
+            World.Start();
+            try
+            {
+                Program.LoadFirstScenes();
+                // The lobby scene as it loads: its iso field with the idle and save managers.
+                SceneObjects.Build += scene =>
+                {
+                    if (scene.name != "pc_levelSelectorMobile") return;
+                    new GameObject("Idle manager").AddComponent<IsoIdleManager>();
+                    new GameObject("Save manager").AddComponent<IsoSaveManager>();
+                    new GameObject("Iso field").AddComponent<IsoFieldController>();
+                };
+
+                Assert.True(World.RunUntil(() =>
+                {
+                    Program.TapPlayWhenShown();
+                    var factories = Object.FindObjectOfType<DialogueFactoriesController>();
+                    return factories != null && factories.Initialized;
+                }, 60), "the lobby's triggers were not built; active scene: " + SceneManager.GetActiveScene().name);
+                var triggers = Object.FindObjectOfType<DialogueEventManagerListener>().triggersList;
+                Assert.Contains(triggers, t => t is NotMonoBehaviourQuestTrigger q && q.questName == "quest_1");
+                Assert.Contains(triggers, t => t is NotMonoBehaviourConversationTrigger c && c.conversation == "conversation_1");
+
+                // The lobby's scene event, as its start scenario sends it once the lobby is ready.
+                var args = new GameEventsArgs(null);
+                args.SetArg("Type", "SceneInitializedEvent");
+                args.SetArg("arg1", "Lobby");
+                ((GameEventManager)ComponentProvider.GetProviderComponent(typeof(GameEventManager))).Notify("SceneInitializedEvent", args);
+                Assert.Equal(QuestState.Active, QuestLog.GetQuestState("quest_1"));
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         private static int SavedState(PCGEManager gem)

@@ -12,8 +12,8 @@ namespace Assets.modules.utils.Json
     public static class JSON
     {
         /// <summary>
-        /// Null for null or blank text; throws on broken structure (an unclosed string, object or
-        /// array, or text after the value).
+        /// Null for null or blank text, and for text that is not JSON (an unclosed string, object or
+        /// array, or text after the value): the callers test the result for null.
         /// </summary>
         public static JSONNode Parse(string json)
         {
@@ -23,11 +23,17 @@ namespace Assets.modules.utils.Json
             reader.SkipWhitespace();
             if (reader.AtEnd)
                 return null;
-            JSONNode result = reader.ReadValue();
+            JSONNode result;
+            try
+            {
+                result = reader.ReadValue();
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
             reader.SkipWhitespace();
-            if (!reader.AtEnd)
-                throw reader.Error("unexpected text after the value");
-            return result;
+            return reader.AtEnd ? result : null;
         }
 
         /// <summary>
