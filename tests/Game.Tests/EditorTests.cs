@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.scripts.Match3Editor.InGameEditor4;
 using Assets.scripts.Match3Editor.Loader;
@@ -10,7 +9,6 @@ using CrashReporterNS;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
-using UnityUtils.GameEventModule;
 using Xunit;
 
 namespace Game.Tests
@@ -68,11 +66,11 @@ namespace Game.Tests
             server.AddEditorUser("ed", "pw", "mobile release");
             try
             {
-                var first = new FirstScene();
-                Assert.False(first.LogIn("ed", "wrong"));
+                var first = FirstScene();
+                Assert.False(LogIn(first, "ed", "wrong"));
                 Assert.True(first.Form.activeSelf);
 
-                Assert.True(first.LogIn("ed", "pw"));
+                Assert.True(LogIn(first, "ed", "pw"));
                 Assert.False(first.Form.activeSelf);
                 Assert.Equal(new[] { "Tropical Forest", "Any" }, first.Games.items);
                 Assert.Equal(new[] { "mobile release (http://app.game-backend.example:5171)" }, first.Servers.items);
@@ -91,11 +89,11 @@ namespace Game.Tests
             server.AddEditorUser("ed", "pw");
             try
             {
-                var first = new FirstScene();
-                Assert.True(first.LogIn("ed", "pw"));
+                var first = FirstScene();
+                Assert.True(LogIn(first, "ed", "pw"));
                 server.Stop();
 
-                first.Load("mobile dev");
+                Program.TapEditorLoad(first, "mobile dev");
 
                 Assert.True(World.RunUntil(() => first.Logs.text == "loading complete! result: failed", 10), first.Logs.text);
                 Engine.RunFrames(2);
@@ -186,86 +184,27 @@ namespace Game.Tests
             }
         }
 
-        // The editor's first scene: the login form, the server selector, the loader and the editor manager that lives on.
-        private sealed class FirstScene
+        // The editor's first scene as the editor's start builds it, a frame run.
+        private static Program.EditorPreloader FirstScene()
         {
-            public GameObject Form;
-            public UIInput Login;
-            public UIInput Password;
-            public Authorize Authorize;
-            public ServerSelectorView Selector;
-            public UIPopupList Games;
-            public UIPopupList Servers;
-            public UIButton LoadButton;
-            public UILabel Logs;
-            public EditorGEManager Manager;
+            var first = Program.LoadEditorPreloader();
+            Engine.RunFrames(1);
+            return first;
+        }
 
-            public FirstScene()
-            {
-                new GameObject("settings").AddComponent<SimpleGameSettings>();
-                ComponentProvider.RegisterInSingleScope(typeof(GameEventManager));
-                var ge = new GameObject("ge");
-                Manager = ge.AddComponent<EditorGEManager>();
-                ge.AddComponent<Immortal>();
-
-                var loaderObject = new GameObject("loader");
-                loaderObject.SetActive(false);
-                var loader = loaderObject.AddComponent<EditorLoader>();
-                var scenes = World.Add<UIPopupList>(loaderObject, "scenes");
-                scenes.items.Add("InGameEditor4");
-                scenes.Set("InGameEditor4", false);
-                Logs = World.Add<UILabel>(loaderObject, "logs");
-                World.Set(loader, "geManager", Manager);
-                World.Set(loader, "sceneNamePopupList", scenes);
-                World.Set(loader, "logsLabel", Logs);
-                loaderObject.SetActive(true);
-
-                var selectorObject = new GameObject("selector");
-                selectorObject.SetActive(false);
-                Selector = selectorObject.AddComponent<ServerSelectorView>();
-                Games = World.Add<UIPopupList>(selectorObject, "games");
-                Games.Set("Tropical Forest", false);
-                Servers = World.Add<UIPopupList>(selectorObject, "servers");
-                LoadButton = World.Add<UIButton>(selectorObject, "load");
-                World.Set(Selector, "gameList", Games);
-                World.Set(Selector, "serverPopupList", Servers);
-                World.Set(Selector, "editorLoader", loader);
-                World.Set(Selector, "loadingBtn", LoadButton);
-
-                Form = new GameObject("auth");
-                Form.SetActive(false);
-                Authorize = Form.AddComponent<Authorize>();
-                Login = World.Add<UIInput>(Form, "login");
-                Password = World.Add<UIInput>(Form, "password");
-                World.Set(Authorize, "loginInput", Login);
-                World.Set(Authorize, "passwordInput", Password);
-                World.Set(Authorize, "serverSelectorView", Selector);
-                Form.SetActive(true);
-                Engine.RunFrames(1);
-            }
-
-            // True when the editor admin let the login in: the form gives way to the server selector.
-            public bool LogIn(string login, string password)
-            {
-                Login.value = login;
-                Password.value = password;
-                Authorize.OnLogIn();
-                return World.RunUntil(() => Selector.gameObject.activeSelf, 3);
-            }
-
-            public void Load(string server)
-            {
-                Servers.value = Servers.items.Find(s => s.StartsWith(server + " ("));
-                Selector.OnBtnClick();
-            }
+        // True when the editor admin let the login in: the form gives way to the server selector.
+        private static bool LogIn(Program.EditorPreloader first, string login, string password)
+        {
+            Program.TapEditorLogIn(first, login, password);
+            return World.RunUntil(() => first.Selector.gameObject.activeSelf, 3);
         }
 
         // Logs in, loads from the "mobile dev" server and waits for the editor scene. Its model manager.
         private static EditorJBGEModelManager OpenEditor(string login, string password)
         {
-            var first = new FirstScene();
-            Assert.True(first.LogIn(login, password));
-            first.Load("mobile dev");
+            var first = FirstScene();
+            Assert.True(LogIn(first, login, password));
+            Program.TapEditorLoad(first, "mobile dev");
             Assert.True(World.RunUntil(() => first.LoadButton.isEnabled && SceneManager.GetActiveScene().name == "InGameEditor4", 15));
             return (EditorJBGEModelManager)first.Manager.getModelManager();
         }
