@@ -29,7 +29,9 @@ namespace Game.Tests
                 var models = OpenEditor("ed", "pw");
                 var season = new SeasonModel(1, "main_season") { IsMain = true };
                 var episode = new EpisodeModel(1, "episode1") { Season = season };
-                var level = new LvlModel(1, "1") { Episode = episode, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 9, GridHeight = 9 } };
+                var inGame = new InGameModel { ApiVersion = "2.0", GridWidth = 9, GridHeight = 9 };
+                inGame.WinConditionModels.Add(new ScoreWinConditionModel { Type = "winConditionScoresOnStars", TargetScore = 100, MaxTargetProgress = new[] { 0.5f, 1f } });
+                var level = new LvlModel(1, "1") { Episode = episode, InGame = inGame };
                 models.AddModel(typeof(SeasonModel), season);
                 models.AddModel(typeof(EpisodeModel), episode);
                 models.AddModel(typeof(LvlModel), level);
@@ -50,7 +52,9 @@ namespace Game.Tests
                 World.Start(persistent);
                 models = OpenEditor("ed", "pw");
                 level = (LvlModel)Assert.Single(models.getModels(typeof(LvlModel)));
-                Assert.Equal(7, LoadInGame(models, level).GridWidth);
+                inGame = LoadInGame(models, level);
+                Assert.Equal(7, inGame.GridWidth);
+                Assert.Equal(new[] { 0.5f, 1f }, Assert.Single(inGame.WinConditionModels).MaxTargetProgress);
             }
             finally
             {

@@ -12,7 +12,7 @@ namespace Assets.modules.utils.Json
     {
         /// <summary>
         /// The node as a value of type: strings, numbers, bool, enums (by name or number), their
-        /// nullable forms (JSON null gives null), lists of those (from an array) and nodes. Any
+        /// nullable forms (JSON null gives null), arrays and lists of those (from an array) and nodes. Any
         /// other type throws NotImplementedException.
         /// </summary>
         public object As(Type type)
@@ -55,16 +55,20 @@ namespace Assets.modules.utils.Json
                     return Enum.ToObject(type, number);
                 return Enum.Parse(type, Value);
             }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            Type itemType = ItemType(type);
+            if (itemType != null)
             {
                 JSONArray array = AsArray;
                 if (array == null)
                     return null;
-                Type itemType = type.GetGenericArguments()[0];
-                IList list = (IList)Activator.CreateInstance(type);
+                IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(itemType));
                 foreach (JSONNode item in array.Childs)
                     list.Add(item.As(itemType));
-                return list;
+                if (!type.IsArray)
+                    return list;
+                Array items = Array.CreateInstance(itemType, list.Count);
+                list.CopyTo(items, 0);
+                return items;
             }
             throw new NotImplementedException("JSON value as " + type.FullName + " is not supported");
         }
@@ -84,19 +88,28 @@ namespace Assets.modules.utils.Json
             {
                 Replace(node);
             }
-            else if (value is IList && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            else if (value is IList && ItemType(type) != null)
             {
                 JSONArray array = AsArray;
                 if (array == null)
                     throw new NotImplementedException("JSON value of " + GetType().Name + " cannot hold a list");
-                Type itemType = type.GetGenericArguments()[0];
                 foreach (object item in (IList)value)
-                    array[-1].SetAs(itemType, item);
+                    array[-1].SetAs(ItemType(type), item);
             }
             else
             {
                 Assign(ValueData(Nullable.GetUnderlyingType(type) ?? type, value));
             }
+        }
+
+        /// <summary>
+        /// The item type of an array or a List&lt;&gt;, or null for any other type.
+        /// </summary>
+        private static Type ItemType(Type type)
+        {
+            if (type.IsArray)
+                return type.GetElementType();
+            return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
         }
 
         private static JSONData ValueData(Type type, object value)
