@@ -49,6 +49,8 @@ public static partial class Program
         }
         Directory.CreateDirectory(persistent);
         Engine.Init(Path.Combine(FindRoot(), "src", "Assets"), persistent);
+        // The editor runs in its project folder, the parent of Assets (the export finds its templates there).
+        Directory.SetCurrentDirectory(Path.GetDirectoryName(Application.dataPath));
         SceneManager.sceneLoaded += (scene, mode) => Debug.Log("Editor: scene " + scene.name + " loaded");
         EditorPreloader preloader = LoadEditorPreloader();
 

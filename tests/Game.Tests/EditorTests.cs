@@ -4,6 +4,7 @@ using System.Threading;
 using Assets.scripts.inGame;
 using Assets.scripts.Match3Editor.InGameEditor4;
 using Assets.scripts.Match3Editor.Loader;
+using Assets.Scripts.Match3Editor.Loader;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
 using CrashReporterNS;
 using UnityEngine;
@@ -58,6 +59,76 @@ namespace Game.Tests
             }
             finally
             {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheExportWritesTheGamesDatabasesAndTheGameLoadsALevelFromThem()
+        {
+            string project = ProjectCopy();
+            string assets = Path.Combine(project, "Assets");
+            string persistent = World.Start(null, assets);
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw");
+            string workingDirectory = Directory.GetCurrentDirectory();
+            try
+            {
+                // A level whose board for the default focus group is 7 wide.
+                var models = OpenEditor("ed", "pw");
+                var season = new SeasonModel(1, "main_season") { IsMain = true };
+                var episode = new EpisodeModel(1, "episode1") { Season = season };
+                var level = new LvlModel(1, "1") { Episode = episode };
+                var selector = new InGameSelectorModel(1, "fg1")
+                {
+                    Level = level, Condition = InGameSelectorModel.ConditionType.focusGroup, ConditionArgs = 1,
+                    InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 7, GridHeight = 9 }
+                };
+                models.AddModel(typeof(SeasonModel), season);
+                models.AddModel(typeof(EpisodeModel), episode);
+                models.AddModel(typeof(LvlModel), level);
+                models.AddModel(typeof(InGameSelectorModel), selector);
+                Assert.Equal("success", Save());
+
+                // The export scene, the editor run in its project folder: the first episode of the main season, no chest season.
+                World.Start(persistent, assets);
+                Directory.SetCurrentDirectory(project);
+                var first = FirstScene();
+                Assert.True(LogIn(first, "ed", "pw"));
+                first.Scenes.value = "ServerToMobile";
+                Program.TapEditorLoad(first, "mobile dev");
+                Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == "ServerToMobile", 15));
+                var scene = new GameObject("export");
+                scene.SetActive(false);
+                var export = scene.AddComponent<MobileSaverLoadingController>();
+                var labels = new UILabel[5];
+                for (int i = 0; i < labels.Length; i++)
+                    World.Set(export, i == 0 ? "logsLabel" : "logsLabel" + i, labels[i] = World.Add<UILabel>(scene, "logs" + i));
+                foreach (var (field, value) in new[] { ("episodeCountInput", "1"), ("chestSeasonNameInput", "chest"), ("chestEpisodeCountInput", "0") })
+                {
+                    var input = World.Add<UIInput>(scene, field);
+                    input.value = value;
+                    World.Set(export, field, input);
+                }
+                scene.SetActive(true);
+                export.saveModels();
+                Assert.True(World.RunUntil(() => labels[1].text != "" && labels[3].text != "", 15), labels[0].text);
+
+                // The exported files read as the local databases (game "Local"): the level and its board.
+                World.Start(null, assets);
+                first = FirstScene();
+                Assert.True(LogIn(first, "ed", "pw"));
+                Program.TapEditorLoad(first, "local");
+                Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == "InGameEditor4", 15), first.Logs.text);
+                models = (EditorJBGEModelManager)first.Manager.getModelManager();
+                InGameModel board = null;
+                models.LoadInGameModel((LvlModel)Assert.Single(models.getModels(typeof(LvlModel))), 1, loaded => board = loaded);
+                Assert.True(World.RunUntil(() => board != null, 10));
+                Assert.Equal(7, board.GridWidth);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(workingDirectory);
                 server.Stop();
             }
         }
@@ -201,6 +272,22 @@ namespace Game.Tests
         {
             Program.TapEditorLogIn(first, login, password);
             return World.RunUntil(() => first.Selector.gameObject.activeSelf, 3);
+        }
+
+        // The editor's project folder, into whose StreamingAssets the export writes: a copy of the shipped files
+        // (links to the bundles, the resources and the export's templates).
+        private static string ProjectCopy()
+        {
+            string project = Path.Combine(Path.GetTempPath(), "match3-tests", Guid.NewGuid().ToString("N"));
+            string source = Path.Combine(World.Root, "src");
+            string streaming = Path.Combine(project, "Assets", "StreamingAssets");
+            Directory.CreateDirectory(streaming);
+            foreach (string file in Directory.GetFiles(Path.Combine(source, "Assets", "StreamingAssets")))
+                File.Copy(file, Path.Combine(streaming, Path.GetFileName(file)));
+            Directory.CreateSymbolicLink(Path.Combine(streaming, "bundles"), Path.Combine(source, "Assets", "StreamingAssets", "bundles"));
+            Directory.CreateSymbolicLink(Path.Combine(project, "Assets", "Resources"), Path.Combine(source, "Assets", "Resources"));
+            Directory.CreateSymbolicLink(Path.Combine(project, "Stuff"), Path.Combine(source, "Stuff"));
+            return project;
         }
 
         // Logs in, loads from the "mobile dev" server and waits for the editor scene. Its model manager.

@@ -24,11 +24,11 @@ namespace Game.Tests
     {
         public static readonly string Root = FindRoot();
 
-        public static string Start(string persistent = null)
+        public static string Start(string persistent = null, string assets = null)
         {
             persistent = persistent ?? Path.Combine(Path.GetTempPath(), "match3-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(persistent);
-            Engine.Init(Path.Combine(Root, "src", "Assets"), persistent);
+            Engine.Init(assets ?? Path.Combine(Root, "src", "Assets"), persistent);
             // A start is a new process of the game: its process-wide database manager (a plain static) opens the files
             // of this world's folder, not those of the test before.
             typeof(SQLite.SqliteDatabaseManager).GetField("instance", System.Reflection.BindingFlags.NonPublic

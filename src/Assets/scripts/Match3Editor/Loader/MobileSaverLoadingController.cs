@@ -245,9 +245,7 @@ namespace Assets.Scripts.Match3Editor.Loader
         
         private void OnGetLastGemsMigrationTime(string answer, IServerError error)
         {
-            // This name has no "_" + DBFileNames prefix, unlike the other database names here. It
-            // is passed to GetDatabase exactly as written.
-            UpdateMigrationTime(answer, error, "_gems.sqlite");
+            UpdateMigrationTime(answer, error, "_" + DBFileNames.Gems);
         }
 
         private void OnAllModelsSecondSavingComplete(object sender, ModelProvider_ModelsSavingEventArgs eArgs)
