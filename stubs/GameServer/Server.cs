@@ -187,6 +187,8 @@ namespace GameServer
 			Add("post", "/editor-api/mobile-migration", false, Editor(SaveMigration));
 			Add("get", "/editor-api/mobile-migration/last-timestamp", false, Editor(LastMigrationTime));
 			Add("get|post|put|delete", "/editor-api/season(?:/.*)?", false, Editor(EditorTree));
+			// The game's default focus group (FocusGroupModel.DEFAULT_FOR_SERVER_ID), no products until given some.
+			focusGroups[1] = new FocusGroup { Name = "default", Products = new JsonArray() };
 		}
 
 		void Add(string verbs, string path, bool needsSession, Func<Request, Reply> handle)

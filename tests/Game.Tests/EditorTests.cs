@@ -1,10 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Assets.scripts.inGame;
 using Assets.scripts.Match3Editor.InGameEditor4;
 using Assets.scripts.Match3Editor.Loader;
 using Assets.Scripts.Match3Editor.Loader;
+using Assets.Scripts.Match3Editor.Popup;
+using Assets.Modules.PopupManager;
+using LevelCloning;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
 using CrashReporterNS;
 using UnityEngine;
@@ -129,6 +133,53 @@ namespace Game.Tests
             finally
             {
                 Directory.SetCurrentDirectory(workingDirectory);
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheBotRunnerStartsOnTwoTickedLevelsOfTheServersDefaultFocusGroup()
+        {
+            World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw");
+            try
+            {
+                var models = OpenEditor("ed", "pw");
+                var season = new SeasonModel(1, "main_season") { IsMain = true };
+                var episode = new EpisodeModel(1, "episode1") { Season = season };
+                var first = new LvlModel(1, "1") { Episode = episode, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 7, GridHeight = 9 } };
+                var second = new LvlModel(2, "2") { Episode = episode, PrevLvl = first, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 8, GridHeight = 9 } };
+                models.AddModel(typeof(SeasonModel), season);
+                models.AddModel(typeof(EpisodeModel), episode);
+                models.AddModel(typeof(LvlModel), first);
+                models.AddModel(typeof(LvlModel), second);
+                Assert.Equal("success", Save());
+
+                // The user opens the bot runner, ticks the season, its episode and both levels, and taps OK.
+                var popups = World.Popups();
+                BotRunnerPrefab(popups);
+                BotRunnerPopup popup = null;
+                PopupManager.Instance.OpenPopup("BotRunnerPopup", p => popup = (BotRunnerPopup)p);
+                Assert.True(World.RunUntil(() => popup != null, 5));
+                foreach (string grid in new[] { "seasons", "episodes", "levels" })
+                {
+                    Engine.RunFrames(1);
+                    foreach (Transform toggle in popup.transform.Find("window/" + grid).GetComponent<UIGrid>().GetChildList())
+                        UICamera.Click(toggle.gameObject);
+                }
+                Assert.Equal(2, popup.SelectedLevels.Count());
+                popup.OnOkButtonClick();
+
+                Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == "jb_inGame", 10));
+                var passer = LobbyToInGamePasser.getInstance();
+                Assert.True(passer.IsRunBot);
+                Assert.Equal(1, passer.BotState.FocusGroupID);
+                Assert.Equal(2, passer.BotState.LevelPassQueue.Count);
+                Assert.Equal(7, passer.Targetlvl.InGame.GridWidth);
+            }
+            finally
+            {
                 server.Stop();
             }
         }
@@ -272,6 +323,44 @@ namespace Game.Tests
         {
             Program.TapEditorLogIn(first, login, password);
             return World.RunUntil(() => first.Selector.gameObject.activeSelf, 3);
+        }
+
+        // The bot runner popup prefab: the level selector (the season, episode and level toggle prefabs and their
+        // grids), the pass settings (fixed passes) and the focus group list.
+        private static void BotRunnerPrefab(World.PopupPrefabs popups)
+        {
+            var root = World.PopupPrefab<BotRunnerPopup>(popups, "popups/BotRunnerPopup");
+            var window = root.transform.GetChild(0).gameObject;
+            var popup = root.GetComponent<BotRunnerPopup>();
+            var selector = World.Add<LevelSelectorWidget>(window, "selector");
+            var prefabs = new GameObject("toggle prefabs");
+            prefabs.SetActive(false);
+            World.Set(selector, "seasonTogglePrefab", TogglePrefab<SeasonToggle>(prefabs));
+            World.Set(selector, "episodeTogglePrefab", TogglePrefab<EpisodeToggle>(prefabs));
+            World.Set(selector, "lvlTogglePrefab", TogglePrefab<LevelToggle>(prefabs));
+            World.Set(selector, "seasonGrid", World.Add<UIGrid>(window, "seasons"));
+            World.Set(selector, "episodeGrid", World.Add<UIGrid>(window, "episodes"));
+            World.Set(selector, "lvlGrid", World.Add<UIGrid>(window, "levels"));
+            World.Set(popup, "levelSelector", selector);
+            var fixedPasses = World.Add<UIToggle>(window, "fixed passes");
+            fixedPasses.startsActive = true;
+            World.Set(popup, "isFixedPassesToggle", fixedPasses);
+            foreach (string input in new[] { "levelPassesInput", "stupidChanceInput", "playersCountInput", "maxPlayerPassesInput" })
+                World.Set(popup, input, World.Add<UIInput>(window, input));
+            World.Set(popup, "fgList", World.Add<UIPopupList>(window, "focus groups"));
+        }
+
+        // A toggle prefab of the level selector: its toggle tells the map toggle of a change.
+        private static T TogglePrefab<T>(GameObject holder) where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.transform.SetParent(holder.transform);
+            var mapToggle = go.AddComponent<T>();
+            var toggle = go.AddComponent<UIToggle>();
+            toggle.onChange.Add(new EventDelegate((EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mapToggle, "OnToggleValueChanged")));
+            World.Set(mapToggle, "toggle", toggle);
+            World.Set(mapToggle, "label", go.AddComponent<UILabel>());
+            return mapToggle;
         }
 
         // The editor's project folder, into whose StreamingAssets the export writes: a copy of the shipped files
