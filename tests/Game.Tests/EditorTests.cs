@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -138,9 +140,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheBotRunnerStartsOnTwoTickedLevelsOfTheServersDefaultFocusGroup()
+        public void TheEditorShowsABoardAndTheBotRunnerStartsOnTwoTickedLevelsOfTheServersDefaultFocusGroup()
         {
-            World.Start();
+            string persistent = World.Start();
             var server = World.StartServer();
             server.AddEditorUser("ed", "pw");
             try
@@ -149,12 +151,21 @@ namespace Game.Tests
                 var season = new SeasonModel(1, "main_season") { IsMain = true };
                 var episode = new EpisodeModel(1, "episode1") { Season = season };
                 var first = new LvlModel(1, "1") { Episode = episode, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 7, GridHeight = 9 } };
-                var second = new LvlModel(2, "2") { Episode = episode, PrevLvl = first, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 8, GridHeight = 9 } };
+                var second = new LvlModel(2, "2") { Episode = episode, PrevLvl = first, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 6, GridHeight = 9 } };
                 models.AddModel(typeof(SeasonModel), season);
                 models.AddModel(typeof(EpisodeModel), episode);
                 models.AddModel(typeof(LvlModel), first);
                 models.AddModel(typeof(LvlModel), second);
                 Assert.Equal("success", Save());
+
+                // The next run, on what the stand-in holds: the editor scene shows the second level's board.
+                World.Start(persistent);
+                models = OpenEditor("ed", "pw");
+                var editor = EditorScene();
+                Engine.RunFrames(1);
+                editor.LoadLevel((LvlModel)models.getModelByName(typeof(LvlModel), "2"));
+                Assert.True(World.RunUntil(() => !editor.IsLocked, 10));
+                Assert.Equal(6, editor.inGameEditor.grid.Width);
 
                 // The user opens the bot runner, ticks the season, its episode and both levels, and taps OK.
                 var popups = World.Popups();
@@ -323,6 +334,39 @@ namespace Game.Tests
         {
             Program.TapEditorLogIn(first, login, password);
             return World.RunUntil(() => first.Selector.gameObject.activeSelf, 3);
+        }
+
+        // The editor scene, InGameEditor4: the scene controller with its board editor (grid, brushes, settings,
+        // targets, hints, events, tunnel, bears, sectors, crabs) and widgets. Its scene file is not here: a script's
+        // unset reference to a component is a new object with that component (the board editor's parts one of each type).
+        private static InGameEditorScene EditorScene()
+        {
+            var root = new GameObject("InGameEditor4");
+            root.SetActive(false);
+            var scene = (InGameEditorScene)SceneObject(root, typeof(InGameEditorScene), new Dictionary<Type, Component>());
+            root.SetActive(true);
+            return scene;
+        }
+
+        private static UnityEngine.Object SceneObject(GameObject root, Type type, Dictionary<Type, Component> made)
+        {
+            Component component;
+            if (made.TryGetValue(type, out component)) return component;
+            var go = new GameObject(type.Name);
+            go.transform.SetParent(root.transform);
+            // An object the scene points at (a locker, a marker prefab) is off until the scene turns it on.
+            go.SetActive(type != typeof(GameObject));
+            if (type == typeof(GameObject)) return go;
+            if (type == typeof(Transform)) return go.transform;
+            component = go.AddComponent(type);
+            if (type.Namespace == typeof(InGameEditorScene).Namespace) made[type] = component;
+            for (Type t = type; t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+                foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((field.IsPublic || field.IsDefined(typeof(SerializeField))) && !field.FieldType.IsAbstract
+                        && (typeof(Component).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(GameObject))
+                        && field.GetValue(component) as UnityEngine.Object == null)
+                        field.SetValue(component, SceneObject(root, field.FieldType, made));
+            return component;
         }
 
         // The bot runner popup prefab: the level selector (the season, episode and level toggle prefabs and their
