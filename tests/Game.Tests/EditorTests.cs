@@ -1,16 +1,21 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.IO;
+using System.Linq;
 using System.Threading;
-using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.scripts.Match3Editor.InGameEditor4;
 using Assets.scripts.Match3Editor.Loader;
+using Assets.Scripts.Match3Editor.Loader;
+using Assets.Scripts.Match3Editor.Popup;
+using Assets.Modules.PopupManager;
+using LevelCloning;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
 using CrashReporterNS;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
-using UnityUtils.GameEventModule;
 using Xunit;
 
 namespace Game.Tests
@@ -31,7 +36,9 @@ namespace Game.Tests
                 var models = OpenEditor("ed", "pw");
                 var season = new SeasonModel(1, "main_season") { IsMain = true };
                 var episode = new EpisodeModel(1, "episode1") { Season = season };
-                var level = new LvlModel(1, "1") { Episode = episode, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 9, GridHeight = 9 } };
+                var inGame = new InGameModel { ApiVersion = "2.0", GridWidth = 9, GridHeight = 9 };
+                inGame.WinConditionModels.Add(new ScoreWinConditionModel { Type = "winConditionScoresOnStars", TargetScore = 100, MaxTargetProgress = new[] { 0.5f, 1f } });
+                var level = new LvlModel(1, "1") { Episode = episode, InGame = inGame };
                 models.AddModel(typeof(SeasonModel), season);
                 models.AddModel(typeof(EpisodeModel), episode);
                 models.AddModel(typeof(LvlModel), level);
@@ -52,7 +59,135 @@ namespace Game.Tests
                 World.Start(persistent);
                 models = OpenEditor("ed", "pw");
                 level = (LvlModel)Assert.Single(models.getModels(typeof(LvlModel)));
-                Assert.Equal(7, LoadInGame(models, level).GridWidth);
+                inGame = LoadInGame(models, level);
+                Assert.Equal(7, inGame.GridWidth);
+                Assert.Equal(new[] { 0.5f, 1f }, Assert.Single(inGame.WinConditionModels).MaxTargetProgress);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheExportWritesTheGamesDatabasesAndTheGameLoadsALevelFromThem()
+        {
+            string project = ProjectCopy();
+            string assets = Path.Combine(project, "Assets");
+            string persistent = World.Start(null, assets);
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw");
+            string workingDirectory = Directory.GetCurrentDirectory();
+            try
+            {
+                // A level whose board for the default focus group is 7 wide.
+                var models = OpenEditor("ed", "pw");
+                var season = new SeasonModel(1, "main_season") { IsMain = true };
+                var episode = new EpisodeModel(1, "episode1") { Season = season };
+                var level = new LvlModel(1, "1") { Episode = episode };
+                var selector = new InGameSelectorModel(1, "fg1")
+                {
+                    Level = level, Condition = InGameSelectorModel.ConditionType.focusGroup, ConditionArgs = 1,
+                    InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 7, GridHeight = 9 }
+                };
+                models.AddModel(typeof(SeasonModel), season);
+                models.AddModel(typeof(EpisodeModel), episode);
+                models.AddModel(typeof(LvlModel), level);
+                models.AddModel(typeof(InGameSelectorModel), selector);
+                Assert.Equal("success", Save());
+
+                // The export scene, the editor run in its project folder: the first episode of the main season, no chest season.
+                World.Start(persistent, assets);
+                Directory.SetCurrentDirectory(project);
+                var first = FirstScene();
+                Assert.True(LogIn(first, "ed", "pw"));
+                first.Scenes.value = "ServerToMobile";
+                Program.TapEditorLoad(first, "mobile dev");
+                Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == "ServerToMobile", 15));
+                var scene = new GameObject("export");
+                scene.SetActive(false);
+                var export = scene.AddComponent<MobileSaverLoadingController>();
+                var labels = new UILabel[5];
+                for (int i = 0; i < labels.Length; i++)
+                    World.Set(export, i == 0 ? "logsLabel" : "logsLabel" + i, labels[i] = World.Add<UILabel>(scene, "logs" + i));
+                foreach (var (field, value) in new[] { ("episodeCountInput", "1"), ("chestSeasonNameInput", "chest"), ("chestEpisodeCountInput", "0") })
+                {
+                    var input = World.Add<UIInput>(scene, field);
+                    input.value = value;
+                    World.Set(export, field, input);
+                }
+                scene.SetActive(true);
+                export.saveModels();
+                Assert.True(World.RunUntil(() => labels[1].text != "" && labels[3].text != "", 15), labels[0].text);
+
+                // The exported files read as the local databases (game "Local"): the level and its board.
+                World.Start(null, assets);
+                first = FirstScene();
+                Assert.True(LogIn(first, "ed", "pw"));
+                Program.TapEditorLoad(first, "local");
+                Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == "InGameEditor4", 15), first.Logs.text);
+                models = (EditorJBGEModelManager)first.Manager.getModelManager();
+                InGameModel board = null;
+                models.LoadInGameModel((LvlModel)Assert.Single(models.getModels(typeof(LvlModel))), 1, loaded => board = loaded);
+                Assert.True(World.RunUntil(() => board != null, 10));
+                Assert.Equal(7, board.GridWidth);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(workingDirectory);
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheEditorShowsABoardAndTheBotRunnerStartsOnTwoTickedLevelsOfTheServersDefaultFocusGroup()
+        {
+            string persistent = World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw");
+            try
+            {
+                var models = OpenEditor("ed", "pw");
+                var season = new SeasonModel(1, "main_season") { IsMain = true };
+                var episode = new EpisodeModel(1, "episode1") { Season = season };
+                var first = new LvlModel(1, "1") { Episode = episode, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 7, GridHeight = 9 } };
+                var second = new LvlModel(2, "2") { Episode = episode, PrevLvl = first, InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 6, GridHeight = 9 } };
+                models.AddModel(typeof(SeasonModel), season);
+                models.AddModel(typeof(EpisodeModel), episode);
+                models.AddModel(typeof(LvlModel), first);
+                models.AddModel(typeof(LvlModel), second);
+                Assert.Equal("success", Save());
+
+                // The next run, on what the stand-in holds: the editor scene shows the second level's board.
+                World.Start(persistent);
+                models = OpenEditor("ed", "pw");
+                var editor = EditorScene();
+                Engine.RunFrames(1);
+                editor.LoadLevel((LvlModel)models.getModelByName(typeof(LvlModel), "2"));
+                Assert.True(World.RunUntil(() => !editor.IsLocked, 10));
+                Assert.Equal(6, editor.inGameEditor.grid.Width);
+
+                // The user opens the bot runner, ticks the season, its episode and both levels, and taps OK.
+                var popups = World.Popups();
+                BotRunnerPrefab(popups);
+                BotRunnerPopup popup = null;
+                PopupManager.Instance.OpenPopup("BotRunnerPopup", p => popup = (BotRunnerPopup)p);
+                Assert.True(World.RunUntil(() => popup != null, 5));
+                foreach (string grid in new[] { "seasons", "episodes", "levels" })
+                {
+                    Engine.RunFrames(1);
+                    foreach (Transform toggle in popup.transform.Find("window/" + grid).GetComponent<UIGrid>().GetChildList())
+                        UICamera.Click(toggle.gameObject);
+                }
+                Assert.Equal(2, popup.SelectedLevels.Count());
+                popup.OnOkButtonClick();
+
+                Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == "jb_inGame", 10));
+                var passer = LobbyToInGamePasser.getInstance();
+                Assert.True(passer.IsRunBot);
+                Assert.Equal(1, passer.BotState.FocusGroupID);
+                Assert.Equal(2, passer.BotState.LevelPassQueue.Count);
+                Assert.Equal(7, passer.Targetlvl.InGame.GridWidth);
             }
             finally
             {
@@ -68,11 +203,11 @@ namespace Game.Tests
             server.AddEditorUser("ed", "pw", "mobile release");
             try
             {
-                var first = new FirstScene();
-                Assert.False(first.LogIn("ed", "wrong"));
+                var first = FirstScene();
+                Assert.False(LogIn(first, "ed", "wrong"));
                 Assert.True(first.Form.activeSelf);
 
-                Assert.True(first.LogIn("ed", "pw"));
+                Assert.True(LogIn(first, "ed", "pw"));
                 Assert.False(first.Form.activeSelf);
                 Assert.Equal(new[] { "Tropical Forest", "Any" }, first.Games.items);
                 Assert.Equal(new[] { "mobile release (http://app.game-backend.example:5171)" }, first.Servers.items);
@@ -91,11 +226,11 @@ namespace Game.Tests
             server.AddEditorUser("ed", "pw");
             try
             {
-                var first = new FirstScene();
-                Assert.True(first.LogIn("ed", "pw"));
+                var first = FirstScene();
+                Assert.True(LogIn(first, "ed", "pw"));
                 server.Stop();
 
-                first.Load("mobile dev");
+                Program.TapEditorLoad(first, "mobile dev");
 
                 Assert.True(World.RunUntil(() => first.Logs.text == "loading complete! result: failed", 10), first.Logs.text);
                 Engine.RunFrames(2);
@@ -186,86 +321,114 @@ namespace Game.Tests
             }
         }
 
-        // The editor's first scene: the login form, the server selector, the loader and the editor manager that lives on.
-        private sealed class FirstScene
+        // The editor's first scene as the editor's start builds it, a frame run.
+        private static Program.EditorPreloader FirstScene()
         {
-            public GameObject Form;
-            public UIInput Login;
-            public UIInput Password;
-            public Authorize Authorize;
-            public ServerSelectorView Selector;
-            public UIPopupList Games;
-            public UIPopupList Servers;
-            public UIButton LoadButton;
-            public UILabel Logs;
-            public EditorGEManager Manager;
+            var first = Program.LoadEditorPreloader();
+            Engine.RunFrames(1);
+            return first;
+        }
 
-            public FirstScene()
-            {
-                new GameObject("settings").AddComponent<SimpleGameSettings>();
-                ComponentProvider.RegisterInSingleScope(typeof(GameEventManager));
-                var ge = new GameObject("ge");
-                Manager = ge.AddComponent<EditorGEManager>();
-                ge.AddComponent<Immortal>();
+        // True when the editor admin let the login in: the form gives way to the server selector.
+        private static bool LogIn(Program.EditorPreloader first, string login, string password)
+        {
+            Program.TapEditorLogIn(first, login, password);
+            return World.RunUntil(() => first.Selector.gameObject.activeSelf, 3);
+        }
 
-                var loaderObject = new GameObject("loader");
-                loaderObject.SetActive(false);
-                var loader = loaderObject.AddComponent<EditorLoader>();
-                var scenes = World.Add<UIPopupList>(loaderObject, "scenes");
-                scenes.items.Add("InGameEditor4");
-                scenes.Set("InGameEditor4", false);
-                Logs = World.Add<UILabel>(loaderObject, "logs");
-                World.Set(loader, "geManager", Manager);
-                World.Set(loader, "sceneNamePopupList", scenes);
-                World.Set(loader, "logsLabel", Logs);
-                loaderObject.SetActive(true);
+        // The editor scene, InGameEditor4: the scene controller with its board editor (grid, brushes, settings,
+        // targets, hints, events, tunnel, bears, sectors, crabs) and widgets. Its scene file is not here: a script's
+        // unset reference to a component is a new object with that component (the board editor's parts one of each type).
+        private static InGameEditorScene EditorScene()
+        {
+            var root = new GameObject("InGameEditor4");
+            root.SetActive(false);
+            var scene = (InGameEditorScene)SceneObject(root, typeof(InGameEditorScene), new Dictionary<Type, Component>());
+            root.SetActive(true);
+            return scene;
+        }
 
-                var selectorObject = new GameObject("selector");
-                selectorObject.SetActive(false);
-                Selector = selectorObject.AddComponent<ServerSelectorView>();
-                Games = World.Add<UIPopupList>(selectorObject, "games");
-                Games.Set("Tropical Forest", false);
-                Servers = World.Add<UIPopupList>(selectorObject, "servers");
-                LoadButton = World.Add<UIButton>(selectorObject, "load");
-                World.Set(Selector, "gameList", Games);
-                World.Set(Selector, "serverPopupList", Servers);
-                World.Set(Selector, "editorLoader", loader);
-                World.Set(Selector, "loadingBtn", LoadButton);
+        private static UnityEngine.Object SceneObject(GameObject root, Type type, Dictionary<Type, Component> made)
+        {
+            Component component;
+            if (made.TryGetValue(type, out component)) return component;
+            var go = new GameObject(type.Name);
+            go.transform.SetParent(root.transform);
+            // An object the scene points at (a locker, a marker prefab) is off until the scene turns it on.
+            go.SetActive(type != typeof(GameObject));
+            if (type == typeof(GameObject)) return go;
+            if (type == typeof(Transform)) return go.transform;
+            component = go.AddComponent(type);
+            if (type.Namespace == typeof(InGameEditorScene).Namespace) made[type] = component;
+            for (Type t = type; t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+                foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((field.IsPublic || field.IsDefined(typeof(SerializeField))) && !field.FieldType.IsAbstract
+                        && (typeof(Component).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(GameObject))
+                        && field.GetValue(component) as UnityEngine.Object == null)
+                        field.SetValue(component, SceneObject(root, field.FieldType, made));
+            return component;
+        }
 
-                Form = new GameObject("auth");
-                Form.SetActive(false);
-                Authorize = Form.AddComponent<Authorize>();
-                Login = World.Add<UIInput>(Form, "login");
-                Password = World.Add<UIInput>(Form, "password");
-                World.Set(Authorize, "loginInput", Login);
-                World.Set(Authorize, "passwordInput", Password);
-                World.Set(Authorize, "serverSelectorView", Selector);
-                Form.SetActive(true);
-                Engine.RunFrames(1);
-            }
+        // The bot runner popup prefab: the level selector (the season, episode and level toggle prefabs and their
+        // grids), the pass settings (fixed passes) and the focus group list.
+        private static void BotRunnerPrefab(World.PopupPrefabs popups)
+        {
+            var root = World.PopupPrefab<BotRunnerPopup>(popups, "popups/BotRunnerPopup");
+            var window = root.transform.GetChild(0).gameObject;
+            var popup = root.GetComponent<BotRunnerPopup>();
+            var selector = World.Add<LevelSelectorWidget>(window, "selector");
+            var prefabs = new GameObject("toggle prefabs");
+            prefabs.SetActive(false);
+            World.Set(selector, "seasonTogglePrefab", TogglePrefab<SeasonToggle>(prefabs));
+            World.Set(selector, "episodeTogglePrefab", TogglePrefab<EpisodeToggle>(prefabs));
+            World.Set(selector, "lvlTogglePrefab", TogglePrefab<LevelToggle>(prefabs));
+            World.Set(selector, "seasonGrid", World.Add<UIGrid>(window, "seasons"));
+            World.Set(selector, "episodeGrid", World.Add<UIGrid>(window, "episodes"));
+            World.Set(selector, "lvlGrid", World.Add<UIGrid>(window, "levels"));
+            World.Set(popup, "levelSelector", selector);
+            var fixedPasses = World.Add<UIToggle>(window, "fixed passes");
+            fixedPasses.startsActive = true;
+            World.Set(popup, "isFixedPassesToggle", fixedPasses);
+            foreach (string input in new[] { "levelPassesInput", "stupidChanceInput", "playersCountInput", "maxPlayerPassesInput" })
+                World.Set(popup, input, World.Add<UIInput>(window, input));
+            World.Set(popup, "fgList", World.Add<UIPopupList>(window, "focus groups"));
+        }
 
-            // True when the editor admin let the login in: the form gives way to the server selector.
-            public bool LogIn(string login, string password)
-            {
-                Login.value = login;
-                Password.value = password;
-                Authorize.OnLogIn();
-                return World.RunUntil(() => Selector.gameObject.activeSelf, 3);
-            }
+        // A toggle prefab of the level selector: its toggle tells the map toggle of a change.
+        private static T TogglePrefab<T>(GameObject holder) where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.transform.SetParent(holder.transform);
+            var mapToggle = go.AddComponent<T>();
+            var toggle = go.AddComponent<UIToggle>();
+            toggle.onChange.Add(new EventDelegate((EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), mapToggle, "OnToggleValueChanged")));
+            World.Set(mapToggle, "toggle", toggle);
+            World.Set(mapToggle, "label", go.AddComponent<UILabel>());
+            return mapToggle;
+        }
 
-            public void Load(string server)
-            {
-                Servers.value = Servers.items.Find(s => s.StartsWith(server + " ("));
-                Selector.OnBtnClick();
-            }
+        // The editor's project folder, into whose StreamingAssets the export writes: a copy of the shipped files
+        // (links to the bundles, the resources and the export's templates).
+        private static string ProjectCopy()
+        {
+            string project = Path.Combine(Path.GetTempPath(), "match3-tests", Guid.NewGuid().ToString("N"));
+            string source = Path.Combine(World.Root, "src");
+            string streaming = Path.Combine(project, "Assets", "StreamingAssets");
+            Directory.CreateDirectory(streaming);
+            foreach (string file in Directory.GetFiles(Path.Combine(source, "Assets", "StreamingAssets")))
+                File.Copy(file, Path.Combine(streaming, Path.GetFileName(file)));
+            Directory.CreateSymbolicLink(Path.Combine(streaming, "bundles"), Path.Combine(source, "Assets", "StreamingAssets", "bundles"));
+            Directory.CreateSymbolicLink(Path.Combine(project, "Assets", "Resources"), Path.Combine(source, "Assets", "Resources"));
+            Directory.CreateSymbolicLink(Path.Combine(project, "Stuff"), Path.Combine(source, "Stuff"));
+            return project;
         }
 
         // Logs in, loads from the "mobile dev" server and waits for the editor scene. Its model manager.
         private static EditorJBGEModelManager OpenEditor(string login, string password)
         {
-            var first = new FirstScene();
-            Assert.True(first.LogIn(login, password));
-            first.Load("mobile dev");
+            var first = FirstScene();
+            Assert.True(LogIn(first, login, password));
+            Program.TapEditorLoad(first, "mobile dev");
             Assert.True(World.RunUntil(() => first.LoadButton.isEnabled && SceneManager.GetActiveScene().name == "InGameEditor4", 15));
             return (EditorJBGEModelManager)first.Manager.getModelManager();
         }
