@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using Assets.Modules.utils.singletone;
+using Assets.modules.ServerApi;
+using SocialClientModule;
+using UnityEngine;
+using UniversalAnalytics;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The shipped data that the game's social requests and posts, its event store and the level editor's local mode
+    // read: the social texts, events.sqlite, gems.db.
+    public class ShippedDataTests
+    {
+        // The player logged in to Facebook and to the game server, the game loaded, as the loader leaves them.
+        private static FacebookClientManager LoggedIn()
+        {
+            var facebook = new FacebookClientManager(false);
+            new GameObject("Services").AddComponent<FacebookProxy>();
+            facebook.Init();
+            facebook.LogIn();
+            Assert.True(World.RunUntil(() => facebook.IsLogIn));
+            ComponentProvider.RegisterComponent(typeof(ISocialNetworkService), facebook);
+            World.LoadGame();
+            var apis = (BaseServerApiManager)ComponentProvider.GetProviderComponent(typeof(BaseServerApiManager));
+            var auth = (IAuthorizationServerApi)apis.GetServerApi(typeof(IAuthorizationServerApi));
+            auth.Login();
+            Assert.True(World.RunUntil(() => auth.CurrentSessionState == SessionState.Opened));
+            return facebook;
+        }
+
+        [Fact]
+        public void ALifeAskedOfAFriendReachesTheServerAndALevelWinPostGoesToFacebook()
+        {
+            World.Start();
+            var server = World.StartServer();
+            try
+            {
+                var facebook = LoggedIn();
+                var requests = new GameObject("requests").AddComponent<SocialRequestController>();
+                requests.Init();
+                requests.LoadRequests();
+                Assert.True(World.RunUntil(() => requests.IsRequestsLoaded));
+
+                bool? sent = null;
+                requests.SendRequest("ask_life", new List<ISocialUser> { new FacebookUser("100000000000077") }, ok => sent = ok);
+                Assert.True(World.RunUntil(() => sent != null));
+                Assert.True(sent.Value);
+                var asked = Assert.Single(requests.OutgoingRequests);
+                Assert.Equal("ask_life", asked.requestType);
+
+                bool? posted = null;
+                facebook.PostToUserPageFinished += ok => posted = ok;
+                facebook.PostToUserPage(new LevelWinUserPost(500, 1, facebook.SocialNetworkTag));
+                Assert.True(World.RunUntil(() => posted != null));
+                Assert.True(posted.Value);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        // The rows of events.sqlite, as the game's database manager reads them.
+        private static int StoredEvents()
+        {
+            var count = SQLite.SqliteDatabaseManager.Instance.GetDatabase(UniversalAnalytics.ServerApiV2.EventStorage.DB_NAME)
+                .ExecuteQuery("SELECT COUNT(*) AS cnt FROM event_data");
+            return System.Convert.ToInt32(count.Rows[0]["cnt"]);
+        }
+
+        // The event tracker stores each event in events.sqlite and sends what it stored; the sender waits a minute
+        // between sends, so an event tracked after a send stays stored.
+        [Fact]
+        public void TrackedEventsReachTheEventServerAndThoseNotYetSentStayInTheEventStore()
+        {
+            World.Start();
+            var server = World.StartServer();
+            try
+            {
+                World.LoadGame();
+                var tracker = new GameObject("analytics").AddComponent<ServerApiV2AnalyticsTracker>();
+                World.Set(tracker, "debugUrl", "http://app.game-backend.example/events");
+                tracker.Initialize();
+                tracker.Track("Level Start", new Dictionary<string, string> { { "level", "1" } });
+
+                Assert.True(World.RunUntil(() => server.AnalyticsEventNames().Contains("Level Start")));
+                Assert.True(World.RunUntil(() => StoredEvents() == 0));
+                tracker.Track("Level Win", new Dictionary<string, string> { { "level", "1" } });
+                Assert.True(World.RunUntil(() => StoredEvents() == 1));
+                Assert.DoesNotContain("Level Win", server.AnalyticsEventNames());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
