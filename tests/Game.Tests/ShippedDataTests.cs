@@ -4,6 +4,10 @@ using Assets.modules.ServerApi;
 using SocialClientModule;
 using UnityEngine;
 using UniversalAnalytics;
+using Assets.scripts.Match3Editor.Loader;
+using GEM;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -94,6 +98,57 @@ namespace Game.Tests
             {
                 server.Stop();
             }
+        }
+    
+        // The editor's first scene as EditorTests builds it, with the game "Local" and its server "local" picked and
+        // loaded: the models come from gems.db.
+        [Fact]
+        public void TheEditorsLocalLoadShowsTheShippedLevels()
+        {
+            World.Start();
+            new GameObject("settings").AddComponent<SimpleGameSettings>();
+            ComponentProvider.RegisterInSingleScope(typeof(UnityUtils.GameEventModule.GameEventManager));
+            var ge = new GameObject("ge");
+            var manager = ge.AddComponent<EditorGEManager>();
+            ge.AddComponent<Immortal>();
+            var loaderObject = new GameObject("loader");
+            loaderObject.SetActive(false);
+            var loader = loaderObject.AddComponent<EditorLoader>();
+            var scenes = World.Add<UIPopupList>(loaderObject, "scenes");
+            scenes.items.Add("InGameEditor4");
+            scenes.Set("InGameEditor4", false);
+            var logs = World.Add<UILabel>(loaderObject, "logs");
+            World.Set(loader, "geManager", manager);
+            World.Set(loader, "sceneNamePopupList", scenes);
+            World.Set(loader, "logsLabel", logs);
+            loaderObject.SetActive(true);
+            var selectorObject = new GameObject("selector");
+            selectorObject.SetActive(false);
+            var selector = selectorObject.AddComponent<ServerSelectorView>();
+            var games = World.Add<UIPopupList>(selectorObject, "games");
+            games.Set("Local", false);
+            var servers = World.Add<UIPopupList>(selectorObject, "servers");
+            World.Set(selector, "gameList", games);
+            World.Set(selector, "serverPopupList", servers);
+            World.Set(selector, "editorLoader", loader);
+            World.Set(selector, "loadingBtn", World.Add<UIButton>(selectorObject, "load"));
+            selectorObject.SetActive(true);
+            Engine.RunFrames(1);
+
+            // The login's servers (the editor admin gives them) hold the local one; the user picks it and taps load.
+            selector.AllowedServers = new List<string> { "local" };
+            games.value = "Local";
+            servers.value = servers.items.Find(s => s.StartsWith("local ("));
+            selector.OnBtnClick();
+
+            Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == "InGameEditor4", 15), logs.text);
+            Assert.Equal("loading complete! result: complete", logs.text);
+            var models = (EditorJBGEModelManager)manager.getModelManager();
+            var levels = models.getModels(typeof(LvlModel)).ConvertAll(m => m.Name);
+            Assert.Equal(19, levels.Count);
+            Assert.Contains("16", levels);
+            Assert.Contains("fish1", levels);
+            Assert.Equal("season1", ((CommonGEModelManager)models).MainSeason.Name);
         }
     }
 }
