@@ -1,5 +1,18 @@
 using System.Collections.Generic;
+using System.Reflection;
+using Assets.Modules.PopupManager;
+using Assets.Modules.utils.singletone;
+using Assets.scripts.Controllers.UserProfileControllers;
+using Assets.scripts.JewelBay.lobby.Controls.Buttons;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
+using Assets.subProjects.PlushCrush;
+using Assets.subProjects.PlushCrush.Popups;
+using BillingModule;
+using Bonuses;
+using GEM;
+using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -15,6 +28,34 @@ namespace Game.Tests
         private static LvlModel Level(PCGEManager gem, string name)
         {
             return (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), name);
+        }
+
+        // A level won as the win scenario saves it: its win modifications, its score and three stars.
+        internal static void Win(PCGEManager gem, LvlModel level)
+        {
+            gem.getUserDataManager().applayUDModifications(new List<UDModification>(level.WinModifications)
+            {
+                LvlUserData.createModificationOnWinLvl_score(level.Id, 500),
+                LvlUserData.createModificationOnWinLvl_stars(level.Id, 3)
+            });
+        }
+
+        // The billing manager initialized as the loader does, with its provider of the prices in game currency.
+        private static void Billing()
+        {
+            var billing = (BillingManager)ComponentProvider.RegisterInSingleScope(typeof(BillingManager));
+            billing.Init(CustomBuildSettings.Instance.billingPlatform);
+            Assert.True(World.RunUntil(billing.IsInitializeProvider));
+            billing.RegisterBillingProvider(typeof(Dictionary<System.Type, int>), (BillingModule.BiilingProviders.IBillingProvider)System.Activator
+                .CreateInstance(typeof(BillingManager).Assembly.GetType("BillingModule.BiilingProviders.LocalCurrencyBillingProvider")));
+        }
+
+        // The popup of that prefab once it is open.
+        private static T Open<T>(string name, System.Action<Popup> opened = null, System.Action<Popup> closed = null) where T : Popup
+        {
+            PopupManager.Instance.OpenPopup(name, opened, closed);
+            Assert.True(World.RunUntil(() => Object.FindObjectOfType<T>() != null, 5));
+            return Object.FindObjectOfType<T>();
         }
 
         [Fact]
@@ -45,6 +86,149 @@ namespace Game.Tests
             Assert.Equal(gold + 10, Resource(gem, "gold").Value);
             Assert.Equal(500, Level(gem, "1").lvlUD.score);
             Assert.False(Level(gem, "2").lvlUD.isLock());
+        }
+
+        // The daily bonus as the loader makes it; its popup's take button on the first day.
+        [Fact]
+        public void TheDailyBonusFirstDayGrantsItsProduct()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            int gold = Resource(gem, "gold").Value;
+            var loader = new GameObject("loader");
+            loader.SetActive(false);
+            var bonuses = (BonusManager)typeof(PCMobileLoader).GetMethod("CreateBonusManager", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(loader.AddComponent<PCMobileLoader>(), null);
+            var daily = (DailyBonusUserData)bonuses.GetBonusModel("daily_bonus").userData;
+            Assert.Equal(0, daily.Day);
+
+            daily.OnBonusReceived();
+
+            Assert.Equal(1, daily.Day);
+            Assert.Equal(gold + 20, Resource(gem, "gold").Value);
+        }
+
+        [Fact]
+        public void TheWheelButtonShowsThePaidSpins()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            gem.getUserDataManager().applayUDModifications(Resource(gem, "wheel_spin").CreateModificationByValue(2));
+            var button = World.Add<WheelOfFortunePopupButton>(null, "wheel");
+            button._counterLabel = World.Add<UILabel>(button.gameObject, "counter");
+            Engine.RunFrames(1);
+            Assert.Equal("2", button.CounterLabel.text);
+        }
+
+        // The bonus level of the first episode opens with the episode won; a play spends its access, so the time lock
+        // popup (as the bonus lose scenario opens it for a replay) sells one for gold, and the level is played with it.
+        [Fact]
+        public void ABonusLevelIsPlayedWithTheAccessBoughtInItsLockPopup()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var bonus = Level(gem, "fish1");
+            Assert.True(bonus.IsBonus);
+            for (int i = 1; i <= 15; i++)
+                Win(gem, Level(gem, i.ToString()));
+            Assert.False(bonus.lvlUD.isLock(((QUAVATRAUserDataManger)gem.getUserDataManager()).GetStarCount()));
+            var access = ((CommonGEModelManager)gem.getModelManager()).BonusLvlAccessResource.ResourceUserData;
+            int gold = Resource(gem, "gold").Value;
+            Assert.Equal(1, access.Value);
+            gem.getUserDataManager().applayUDModifications(bonus.StartModifications);
+            Assert.Equal(0, access.Value);
+
+            Billing();
+            const string name = "BonusLevelPopups/BonusLevelTimeLock/jb_BonusLevelTimeLockPopup";
+            var prefab = World.PopupPrefab<PCBonusLevelTimeLockPopup>(World.Popups(), "popups/" + name);
+            World.Set(prefab.GetComponent<PCBonusLevelTimeLockPopup>(), "TimeLabel", World.Add<UILabel>(prefab, "time"));
+            var unlock = World.Add<InAppCurrencyProductController>(prefab, "unlock");
+            World.Set(unlock, "defaultProductName", "unlockBonusLevel");
+            prefab.GetComponent<PCBonusLevelTimeLockPopup>().bonusLvlUnlockProductController = unlock;
+            bool unlocked = false;
+            var popup = Open<PCBonusLevelTimeLockPopup>(name, p => ((PCBonusLevelTimeLockPopup)p).SetUp(access.TimeToRestore, bonus),
+                p => unlocked = ((PCBonusLevelTimeLockPopup)p).IsBonusLvlUnlocked);
+
+            popup.bonusLvlUnlockProductController.TryPurchseProduct();
+
+            Assert.True(World.RunUntil(() => unlocked, 5));
+            Assert.Equal(1, access.Value);
+            Assert.Equal(gold - 50, Resource(gem, "gold").Value);
+            gem.getUserDataManager().applayUDModifications(bonus.StartModifications);
+            Assert.Equal(0, access.Value);
+        }
+
+        // The lobby's play buttons as the lobby scene holds them, after the first chest level was won on its board.
+        [Fact]
+        public void AWonChestLevelMovesTheChestProgressAndTheChestButtonSchedulesItsNotification()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var chestLevel = Level(gem, "seasonChests_episode1_1");
+            Assert.Equal(ChestProgressController.chestSeasonName, chestLevel.Episode.Season.Name);
+            InGameSelectorModel board = null;
+            ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(chestLevel, (l, selector) => board = selector);
+            Assert.True(World.RunUntil(() => board != null, 5));
+            Win(gem, chestLevel);
+
+            var buttons = new GameObject("Play buttons");
+            buttons.SetActive(false);
+            var progress = buttons.AddComponent<ChestProgressController>();
+            var play = World.Add<BigPlayButton>(buttons, "play");
+            World.Set(play, "levelLabel", World.Add<UILabel>(play.gameObject, "level"));
+            var chest = World.Add<ChestPlayButton>(buttons, "chest");
+            var timer = new GameObject("timer");
+            timer.transform.SetParent(chest.transform);
+            World.Set(chest, "timerGameObject", timer);
+            World.Set(chest, "timerLabel", World.Add<UILabel>(timer, "time"));
+            World.Set(progress, "buttonMain", play);
+            World.Set(progress, "buttonChest", chest);
+            buttons.SetActive(true);
+
+            Assert.True(World.RunUntil(() => progress.Initialized, 5));
+            Assert.Equal(ChestProgressController.Mode.BOTH, progress.mode);
+            Assert.Equal(1, chest.levelsCompleteInEpisode);
+            Assert.True(chest.gameObject.activeSelf);
+            Assert.Contains(LocalNotification.Scheduled, n => n.Id == chest.chestAwaitingNotificationId && n.Title == "Chests");
+        }
+
+        // A paying player's gift, granted as its popup closes.
+        [Fact]
+        public void APayersGiftGrantsTheHornAndTheAmulets()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            Billing();
+            Singleton<UserProfileController>.Instance.UserProfile.AmountMoneySpend = 1;
+            var prefab = World.PopupPrefab<GiftForPlayerPopup>(World.Popups(), "popups/GiftForPlayer/GiftForPlayerPopup");
+            World.Set(prefab.GetComponent<GiftForPlayerPopup>(), "payerContent", World.Add<UIWidget>(prefab, "payer").gameObject);
+            World.Set(prefab.GetComponent<GiftForPlayerPopup>(), "nonPayerContent", World.Add<UIWidget>(prefab, "nonPayer").gameObject);
+            World.Set(prefab.GetComponent<GiftForPlayerPopup>(), "productController", World.Add<InAppCurrencyProductController>(prefab, "gift"));
+            var popup = Open<GiftForPlayerPopup>("GiftForPlayer/GiftForPlayerPopup");
+            Assert.True(World.RunUntil(() => popup.transform.Find("payer").gameObject.activeSelf, 5));
+
+            popup.onCloseButton();
+
+            Assert.True(World.RunUntil(() => Resource(gem, "horn").Value == 3, 5));
+            Assert.Equal(3, Resource(gem, "amuletMoves").Value);
+            Assert.Equal(3, Resource(gem, "amuletBomb").Value);
+        }
+
+        // The quest the weekend event shows from, and the announcement of an amulet after a won level of the main season.
+        [Fact]
+        public void TheQuestsAndTheMainSeasonTheLobbyNamesAreShipped()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var quests = new QuestController();
+            Assert.Equal(PixelCrushers.DialogueSystem.QuestState.Unassigned, quests.GetQuestState("call_builder"));
+
+            LobbyToInGamePasser.getInstance().LastRunnedLvl = Level(gem, "11");
+            Singleton<UserProfileController>.Instance.UserProfile.LevelModels.Add(
+                new Assets.scripts.Models.UserProfile.UserLevelModel { Level = "11", IsWin = true });
+            var announcer = new GameObject("announcer").AddComponent<AmuletAnnoncer>();
+            World.Set(announcer, "showAfterLvlNums", new[] { 11, 16, 21 });
+            Assert.True(announcer.CheckCondition());
         }
     }
 }
