@@ -6,6 +6,8 @@ using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.JewelBay.lobby.Controls.Buttons;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
+using Assets.scripts.inGame.InGameCycleController;
+using Assets.scripts.lobby.popups;
 using Assets.subProjects.PlushCrush;
 using Assets.subProjects.PlushCrush.Popups;
 using BillingModule;
@@ -229,6 +231,32 @@ namespace Game.Tests
             var announcer = new GameObject("announcer").AddComponent<AmuletAnnoncer>();
             World.Set(announcer, "showAfterLvlNums", new[] { 11, 16, 21 });
             Assert.True(announcer.CheckCondition());
+        }
+
+        // The chest level in the level scene as LevelTests builds it, with the scene's lose scenario; its moves run out.
+        [Fact]
+        public void OutOfMovesOnTheChestLevelThePreLosePopupOffersMoves()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var chestLevel = Level(gem, "seasonChests_episode1_1");
+            InGameSelectorModel board = null;
+            ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(chestLevel, (l, selector) => board = selector);
+            Assert.True(World.RunUntil(() => board != null, 5));
+            ((Assets.scripts.inGame.StepsInGameResourceModel)chestLevel.InGame.GameResourceModels[0]).StepCount = 0;
+            World.PopupPrefab<PreLosePopup>(World.Popups(), "popups/PrelosePopup/jb_PreLosePopup");
+            var views = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(chestLevel.InGame.BlockBank, b => b.View)));
+            var cycle = (PCInGameCycleController)typeof(LevelTests).GetMethod("LevelScene", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { views, false });
+            new GameObject("lose").AddComponent<Assets.subProjects.PlushCrush.Ingame.PCLoseScenario>();
+
+            cycle.loadLvl(chestLevel);
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.loaded, 20));
+            cycle.startGame();
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.started, 20));
+            cycle.resume();
+
+            Assert.True(World.RunUntil(() => Object.FindObjectOfType<PreLosePopup>() != null, 10));
         }
     }
 }

@@ -5,6 +5,7 @@ using SocialClientModule;
 using UnityEngine;
 using UniversalAnalytics;
 using Assets.scripts.Match3Editor.Loader;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using GEM;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -16,8 +17,8 @@ namespace Game.Tests
     // read: the social texts, events.sqlite, gems.db.
     public class ShippedDataTests
     {
-        // The player logged in to Facebook and to the game server, the game loaded, as the loader leaves them.
-        private static FacebookClientManager LoggedIn()
+        // The player logged in to Facebook, as the loader's social client leaves it.
+        private static FacebookClientManager Facebook()
         {
             var facebook = new FacebookClientManager(false);
             new GameObject("Services").AddComponent<FacebookProxy>();
@@ -25,6 +26,22 @@ namespace Game.Tests
             facebook.LogIn();
             Assert.True(World.RunUntil(() => facebook.IsLogIn));
             ComponentProvider.RegisterComponent(typeof(ISocialNetworkService), facebook);
+            return facebook;
+        }
+
+        private static bool Posted(FacebookClientManager facebook, UserPagePost post)
+        {
+            bool? posted = null;
+            facebook.PostToUserPageFinished += ok => posted = ok;
+            facebook.PostToUserPage(post);
+            Assert.True(World.RunUntil(() => posted != null));
+            return posted.Value;
+        }
+
+        // The player logged in to Facebook and to the game server, the game loaded, as the loader leaves them.
+        private static FacebookClientManager LoggedIn()
+        {
+            var facebook = Facebook();
             World.LoadGame();
             var apis = (BaseServerApiManager)ComponentProvider.GetProviderComponent(typeof(BaseServerApiManager));
             var auth = (IAuthorizationServerApi)apis.GetServerApi(typeof(IAuthorizationServerApi));
@@ -53,16 +70,34 @@ namespace Game.Tests
                 var asked = Assert.Single(requests.OutgoingRequests);
                 Assert.Equal("ask_life", asked.requestType);
 
-                bool? posted = null;
-                facebook.PostToUserPageFinished += ok => posted = ok;
-                facebook.PostToUserPage(new LevelWinUserPost(500, 1, facebook.SocialNetworkTag));
-                Assert.True(World.RunUntil(() => posted != null));
-                Assert.True(posted.Value);
+                Assert.True(Posted(facebook, new LevelWinUserPost(500, 1, facebook.SocialNetworkTag)));
             }
             finally
             {
                 server.Stop();
             }
+        }
+
+        // The win scenario (PCWinScenario) opens the next episode with the win of an episode's 15th level; the new episode's
+        // popup posts it.
+        [Fact]
+        public void WinningTheFirstEpisodesLastLevelOpensTheSecondAndItsPostGoesToFacebook()
+        {
+            World.Start();
+            var facebook = Facebook();
+            var gem = World.LoadGame();
+            var progress = (QUAVATRAUserDataManger)gem.getUserDataManager();
+            LvlModel last = null;
+            for (int i = 1; i <= 15; i++)
+                GameDataTests.Win(gem, last = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), i.ToString()));
+            Assert.Equal(15, progress.CalcLvlNumberInEpisode(last));
+            var next = progress.GetNextEpisode(last.Episode);
+            Assert.False(next.EpisodeUserData.IsOpened);
+            progress.applayUDModifications(next.EpisodeUserData.CreateModificationsOnUnlocking());
+
+            Assert.True(next.EpisodeUserData.IsOpened);
+            Assert.Equal("epizode2", progress.GetCurrentUseEpisode().Name);
+            Assert.True(Posted(facebook, new NewEpizodeOpenedUserPost(facebook.SocialNetworkTag)));
         }
 
         // The rows of events.sqlite, as the game's database manager reads them.
