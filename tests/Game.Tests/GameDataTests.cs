@@ -69,6 +69,9 @@ namespace Game.Tests
             int gold = Resource(gem, "gold").Value;
             LvlModel first = Level(gem, "1");
             Assert.True(lives > 0);
+            // One life maximum: the game model's is the one the user data keeps.
+            Assert.Equal(((ResourceModel)gem.getModelManager().getModelByName(typeof(ResourceModel), "life")).DefaultMaxValue,
+                Resource(gem, "life").MaxValue);
             Assert.True(Level(gem, "2").lvlUD.isLock());
 
             // As a level start (BaseStartScenario) spends a life and a win (BaseWinScenario) applies the level's

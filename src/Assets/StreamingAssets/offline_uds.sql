@@ -77,6 +77,6 @@ CREATE TABLE PersistentPrefsUD (
 
 -- A new player starts with full lives and some gold.
 INSERT INTO resources (modelName, count, max, increment_seconds, increment, incremental_max)
-    VALUES ('life', 5, 5, 1800, 1, 5);
+    VALUES ('life', 5, 6, 1800, 1, 5);
 INSERT INTO resources (modelName, count, max)
     VALUES ('gold', 100, 1000000);
