@@ -273,10 +273,15 @@ namespace Assets.Scripts.gameModules
         }
 
         public ModulesController _modulesController;
-        public MusicController _musicController = new MusicController();
+        public MusicController _musicController;
 
+        /// <summary>
+        /// The music setting mutes the audio manager's music controller, the one the scenes' playlists
+        /// are registered with.
+        /// </summary>
         protected virtual void InitMusicController()
         {
+            _musicController = Singleton<AudioManager>.Instance.MusicController;
             _musicController.Init(gameSettings);
             AfterInitMusciController();
         }
