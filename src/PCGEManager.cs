@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using Assets.Scripts.Controllers.UserProfileControllers.Migrations;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
 using DeepLinks;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
+using Controllers;
 using GEM;
 using Sales;
+using SomeCommonMigrations = Assets.Scripts.Controllers.UserProfileControllers.Migrations.MigrationConditionAction.SomeCommonMigrations;
 
 /// <summary>
 /// The game's GEManager, found by the loader as BaseGEManager: game models come from gems.txt
@@ -49,5 +52,32 @@ public class PCGEManager : CommonGEManager
 		providers.Add(typeof(PersistentPrefModel), deeplinksAndPrefsProvider);
 
 		return GEModulesFactory.CreateCompositeModelProvider(providers);
+	}
+
+	/// <summary>
+	/// The user-data migrations in the order of the file versions they lead to: the common ones to
+	/// version 0 (resources' incremental max, the quests table, the levels' state, the iso and
+	/// conversation tables), the conversations to 1, then the resources' restore start time, the
+	/// offers table and the chairs of the install_tables quest; last the sale updates the loader
+	/// queued for the user profile file.
+	/// </summary>
+	protected override List<IConditionAction> GetUDMigrations()
+	{
+		List<IConditionAction> migrations = new List<IConditionAction>
+		{
+			SomeCommonMigrations.GetIncrementalMaxMigration(),
+			SomeCommonMigrations.GetQuestMigration(),
+			SomeCommonMigrations.GetLvlStateMigration(),
+			SomeCommonMigrations.GetIsoMigration(),
+			SomeCommonMigrations.GetConversationMigration(),
+			new ResourceLastRestoreStartTimeMigrationAction(-1, 1, DBFileNames.FbOfflineUds, 2, true, true),
+			new OffersUDMigration(-1, 2, DBFileNames.FbOfflineUds, 3, true, true),
+			new IsoObjectsUDUpdateMigrations(-1, 3, DBFileNames.FbOfflineUds, 4, true, true)
+		};
+		foreach (SomeCommonMigrations.SaleMigrationUpdate update in SomeCommonMigrations.SaleUpdates)
+		{
+			migrations.Add(new SaleMigrationConditionAction(update));
+		}
+		return migrations;
 	}
 }
