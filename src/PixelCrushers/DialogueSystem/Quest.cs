@@ -28,9 +28,9 @@ namespace PixelCrushers.DialogueSystem
         public int baseRequiredStars;
 
         /// <summary>
-        /// The getter always returns -1, whatever was set; the setter writes baseRequiredStars.
+        /// The stars set: the getter reads and the setter writes baseRequiredStars.
         /// </summary>
-        public int RequiredStars { get => -1; set => baseRequiredStars = value; }
+        public int RequiredStars { get => baseRequiredStars; set => baseRequiredStars = value; }
         public int RequiredLevel;
         public string WaitTarget;
 
