@@ -37,10 +37,12 @@ namespace Assets.Scripts.inGame.scenarios.BotScenarios {
         void Awake() {
             passer = LobbyToInGamePasser.getInstance();
             modelManager = ((AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager))).getModelManager() as EditorJBGEModelManager;
+            Application.logMessageReceived += OnLog;
         }
 
         void OnDestroy()
         {
+            Application.logMessageReceived -= OnLog;
         }
 
         void OnGUI()
@@ -65,8 +67,8 @@ namespace Assets.Scripts.inGame.scenarios.BotScenarios {
         }
 
         /// <summary>
-        /// Log callback signature; it reacts only to errors and exceptions and only while
-        /// isLoadNextLevelOnException is set.
+        /// Joined to the log for the scene's life (Awake to OnDestroy); it reacts only to errors and
+        /// exceptions and only while isLoadNextLevelOnException is set.
         /// </summary>
         void OnLog(string msg, string stackTrace, LogType logType)
         {
