@@ -45,11 +45,18 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
             var previousCellPosition = cellPosition;
             base.ApplyMoving();
             var label = BlockFactoryController.createBlock(_generatedBlockModel);
-            // A block that is already a key would make Add throw, so every created block must be
-            // new.
+            // A left block destroyed by something else is forgotten, so the factory may hand the
+            // same block out again.
             _createdBlocks.Add(label, DestroyPeriod);
+            label.destroyEventHandler += OnCreatedBlockDestroyed;
             blockSetter.setBlocks(new List<Block> { label }, previousCellPosition);
             UpdateCreatedBlocks();
+        }
+
+        private void OnCreatedBlockDestroyed(Block block, bool isSilent)
+        {
+            block.destroyEventHandler -= OnCreatedBlockDestroyed;
+            _createdBlocks.Remove(block);
         }
 
         /// <summary>
