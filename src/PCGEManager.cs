@@ -55,10 +55,11 @@ public class PCGEManager : CommonGEManager
 	}
 
 	/// <summary>
-	/// The user-data migrations in the order of the file versions they lead to: the common ones to
-	/// version 0 (resources' incremental max, the quests table, the levels' state, the iso and
-	/// conversation tables), the conversations to 1, then the resources' restore start time, the
-	/// offers table and the chairs of the install_tables quest; last the sale updates the loader
+	/// The user-data migrations, in the order of the file versions they lead to: the common ones to
+	/// version 0 (resources' incremental max, the quests table, the levels' state, the iso objects and
+	/// conversations tables), the conversation one to 1 (after the quests one: its quests table lacks
+	/// the later columns), then, up to the deep links' version 4, the resources' restore start time,
+	/// the offers table and the chairs of the install_tables quest; last the sale updates the loader
 	/// queued for the user profile file.
 	/// </summary>
 	protected override List<IConditionAction> GetUDMigrations()
