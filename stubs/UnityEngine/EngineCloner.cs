@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: Instantiate's copy of an object. A GameObject is copied with its
 // children and components; a script's serialized fields (public or [SerializeField]) are copied, and
-// references into the copied hierarchy point at the copies, as the engine's serializer does.
+// references into the copied hierarchy point at the copies, as the engine's serializer does (also inside
+// [Serializable] objects and structs). A script on Vexe's BetterBehaviour is serialized by Vexe, which also keeps
+// the public auto-properties of the objects it holds.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -143,13 +145,30 @@ namespace UnityEngine.StandIn
 
 		static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
+			bool vexe = false;
+			for (Type t = src.GetType(); t != null && !vexe; t = t.BaseType) vexe = t.FullName == "Vexe.Runtime.Types.BetterBehaviour";
 			foreach (FieldInfo f in Fields(src.GetType()))
-				f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
+				f.SetValue(dst, CopyValue(f.GetValue(src), map, 0, vexe));
 		}
 
-		static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
+		// A field of a [Serializable] object or struct that the serializer keeps: public or [SerializeField]; with
+		// Vexe also the backing field of an auto-property whose getter is public.
+		static bool Serialized(FieldInfo f, bool vexe)
 		{
-			if (value == null || value is string || value.GetType().IsValueType || value is Delegate) return value;
+			if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly) return false;
+			if (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) return true;
+			if (!vexe || !f.Name.StartsWith("<") || !f.Name.EndsWith(">k__BackingField")) return false;
+			PropertyInfo p = f.DeclaringType.GetProperty(f.Name.Substring(1, f.Name.IndexOf('>') - 1),
+				BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			return p != null && p.GetGetMethod() != null && p.CanWrite;
+		}
+
+		static object CopyValue(object value, Dictionary<Object, Object> map, int depth, bool vexe)
+		{
+			if (value == null || value is string || value is Delegate) return value;
+			Type vt = value.GetType();
+			if (vt.IsValueType && (vt.IsPrimitive || vt.IsEnum || vt.Assembly == typeof(object).Assembly || vt.Assembly == typeof(Object).Assembly))
+				return value;
 			Object uo = value as Object;
 			if (uo != null)
 			{
@@ -163,14 +182,14 @@ namespace UnityEngine.StandIn
 			{
 				Array copy = (Array)array.Clone();
 				if (array.Rank == 1)
-					for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map, depth + 1), i);
+					for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map, depth + 1, vexe), i);
 				return copy;
 			}
 			IList list = value as IList;
 			if (list != null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				IList copy = (IList)Activator.CreateInstance(type);
-				foreach (object item in list) copy.Add(CopyValue(item, map, depth + 1));
+				foreach (object item in list) copy.Add(CopyValue(item, map, depth + 1, vexe));
 				return copy;
 			}
 			if (type.IsGenericType && type.Namespace == "System.Collections.Generic")
@@ -183,10 +202,10 @@ namespace UnityEngine.StandIn
 				object copy;
 				ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
 				copy = ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
-				for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+				for (Type t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
-							f.SetValue(copy, CopyValue(f.GetValue(value), map, depth + 1));
+						if (Serialized(f, vexe))
+							f.SetValue(copy, CopyValue(f.GetValue(value), map, depth + 1, vexe));
 				return copy;
 			}
 			return value;
