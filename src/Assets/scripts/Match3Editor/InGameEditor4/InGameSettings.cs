@@ -857,8 +857,17 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
             return probs;
         }
 
+        /// <summary>
+        /// Takes one value per generator in the order of AllGeneratorSettings, as GetChances gives
+        /// them.
+        /// </summary>
         public void SetChances(string view, List<float> values)
         {
+            var all = AllGeneratorSettings;
+            for (int i = 0; i < all.Count && i < values.Count; i++)
+            {
+                all[i].probs[view] = values[i];
+            }
         }
 
         /// <summary>

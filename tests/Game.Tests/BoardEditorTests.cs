@@ -1,0 +1,403 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Assets.modules.utils.Json;
+using Assets.scripts.inGame;
+using Assets.scripts.inGame.blockGenerator;
+using Assets.scripts.Match3Editor.InGameEditor4;
+using Assets.Scripts.Utils.MVVMUtils;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The level editor's board scene (InGameEditor4) after the editor's login and load, built as the scene holds it.
+    public class BoardEditorTests
+    {
+        private const int CellLayer = 10;
+        private const int BlockLayer = 20;
+
+        // The editor's login and load from "mobile dev" (EditorTests drives them) against a server with one login.
+        private static GameServer.Server OpenEditor()
+        {
+            World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw");
+            typeof(EditorTests).GetMethod("OpenEditor", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "ed", "pw" });
+            return server;
+        }
+
+        // The board editor's objects: the grid, the brush palette and its controller, the settings, target, hint, event,
+        // tunnel, bear and multi-grid editors, the model builder with its prototype models, and the facade over them.
+        private sealed class Board
+        {
+            public readonly EditorGrid Grid;
+            public readonly ActiveBrushProvider Brushes;
+            public readonly Brush Cell, Red, Blue;
+            public readonly InGameSettings Settings;
+            public readonly UIToggle SelectGenerators;
+            public readonly TargetSelector Targets;
+            public readonly HintSelector Hints;
+            public readonly HintSettings HintSettings;
+            public readonly UIInput HintMoves, HintMessage;
+            public readonly InGameEditorFacade Facade;
+            public readonly GameObject Root;
+            private readonly GridResetWidget reset;
+            private readonly UIInput resetWidth, resetHeight;
+
+            public Board()
+            {
+                Root = new GameObject("InGameEditor4");
+                Root.SetActive(false);
+                var prefabs = Child(Root, "prefabs");
+                prefabs.SetActive(false);
+
+                Grid = World.Add<EditorGrid>(Root, "grid");
+                Grid.uiGrid = World.Add<UIGrid>(Grid.gameObject, "cells");
+                Grid.scrollView = Grid.gameObject.AddComponent<UIScrollView>();
+                var cell = World.Add<CellPositionLayout>(prefabs, "cell");
+                cell.widget = cell.gameObject.AddComponent<UIWidget>();
+                cell.label = World.Add<UILabel>(cell.gameObject, "label");
+                cell.stripesContainer = World.Add<UIGrid>(cell.gameObject, "stripes");
+                cell.stripe = World.Add<UIWidget>(cell.gameObject, "stripe");
+                Grid.cellPositionLayoutPrefab = cell;
+
+                // The palette: a brush a toggle, each with the element it paints.
+                var palette = Child(Root, "brushes");
+                Brushes = palette.AddComponent<ActiveBrushProvider>();
+                Cell = PaintBrush(palette, "simple cell", CellLayer, new SimpleCellModel { Type = "simpleCell", View = "simple cell" });
+                Red = PaintBrush(palette, "red", BlockLayer, new BlockModel { Type = "colorBlock", View = "redBlock" });
+                Blue = PaintBrush(palette, "blue", BlockLayer, new BlockModel { Type = "colorBlock", View = "blueBlock" });
+                var selector = palette.AddComponent<BrushSelector>();
+                World.Set(selector, "brushes", new[] { Cell, Red, Blue }.Select(b => new BrushSelector.BrushPair
+                {
+                    elementView = ((GridObjectModel)Provider(b)._baseModel).View, brush = b, MBMP = Provider(b)
+                }).ToArray());
+                var controller = palette.AddComponent<BrushController>();
+                World.Set(controller, "activeBrushProvider", Brushes);
+                World.Set(controller, "grid", Grid);
+
+                Settings = World.Add<InGameSettings>(Root, "settings");
+                foreach (string input in new[] { "tntMovesInput", "scoreOn1StarInput", "scoreOn2StarInput", "scoreOn3StarInput",
+                    "resourceAmountInput", "amuletAmountInput", "difficultLevelInput" })
+                    World.Set(Settings, input, Input(Settings.gameObject, input, "0"));
+                foreach (string toggle in new[] { "isBossToggle", "isAdaptivityEnabled", "isTimesToggle", "disableFlyThroughHoles",
+                    "nightToggle", "selectGeneratorCellPositions", "selectCatchCellPositions", "selectSpawnCellPositions" })
+                    World.Set(Settings, toggle, World.Add<UIToggle>(Settings.gameObject, toggle));
+                SelectGenerators = Settings.transform.Find("selectGeneratorCellPositions").GetComponent<UIToggle>();
+                var wind = World.Add<UIPopupList>(Settings.gameObject, "wind");
+                wind.items.AddRange(new[] { "No Animation", "Wait Turn 1", "Full Animation", "Wait Turn 2" });
+                wind.value = "No Animation";
+                World.Set(Settings, "windAnimationList", wind);
+                World.Set(Settings, "grid", Grid);
+                World.Set(Settings, "generatorCellPosMarkerPrefab", Child(prefabs, "generator marker"));
+                World.Set(Settings, "generatorSettingsHoverWindow", World.Add<Match3Editor.GeneratorSettingsHoverWindow>(prefabs, "hover"));
+                World.Set(Settings, "allowedViews", new[] { "redBlock", "blueBlock" });
+
+                // The targets: a preview of each element that can be a target, and the target template.
+                Targets = World.Add<TargetSelector>(Root, "targets");
+                var preview = World.Add<TargetPreview>(prefabs, "target preview");
+                World.Set(preview, "elementLayoutParent", Child(preview.gameObject, "element").transform);
+                var target = World.Add<Target>(prefabs, "target");
+                World.Set(target, "editingToggle", target.gameObject.AddComponent<UIToggle>());
+                World.Set(target, "blocksGrid", World.Add<UIGrid>(target.gameObject, "elements"));
+                World.Set(target, "elementLayoutParent", target.transform.Find("elements"));
+                World.Set(target, "amountInput", Input(target.gameObject, "amount", "0"));
+                World.Set(target, "grid", Grid);
+                World.Set(Targets, "targetGrid", World.Add<UIGrid>(Targets.gameObject, "targets"));
+                World.Set(Targets, "targetPrefab", target);
+                World.Set(Targets, "targetPreviewGrid", World.Add<UIGrid>(Targets.gameObject, "previews"));
+                World.Set(Targets, "targetPreviewPrefab", preview);
+                World.Set(Targets, "elementLayoutPrefabs", new[] { Red.GetLayout(), Blue.GetLayout() });
+
+                Hints = World.Add<HintSelector>(Root, "hints");
+                var hint = World.Add<Hint>(prefabs, "hint");
+                World.Set(hint, "movesLabel", World.Add<UILabel>(hint.gameObject, "moves"));
+                World.Set(hint, "editingToggle", hint.gameObject.AddComponent<UIToggle>());
+                HintSettings = World.Add<HintSettings>(Root, "hint settings");
+                HintSettings.gameObject.SetActive(false);
+                World.Set(HintSettings, "grid", Grid);
+                World.Set(HintSettings, "movesInput", HintMoves = Input(HintSettings.gameObject, "moves", ""));
+                World.Set(HintSettings, "messageInput", HintMessage = Input(HintSettings.gameObject, "message", ""));
+                World.Set(HintSettings, "showNextButton", World.Add<UIToggle>(HintSettings.gameObject, "show next"));
+                World.Set(HintSettings, "selectVisibleCellPositions", World.Add<UIToggle>(HintSettings.gameObject, "visible"));
+                World.Set(HintSettings, "selectUnlockedCellPositions", World.Add<UIToggle>(HintSettings.gameObject, "unlocked"));
+                World.Set(Hints, "hintPrefab", hint);
+                World.Set(Hints, "hintGrid", World.Add<UIGrid>(Hints.gameObject, "hints"));
+                World.Set(Hints, "hintSettings", HintSettings);
+
+                var events = World.Add<EventSelector>(Root, "events");
+                World.Set(events, "grid", World.Add<UIGrid>(events.gameObject, "events"));
+                World.Set(events, "cellGrid", Grid);
+
+                // The tabs not open: the tunnel, bear and multi-grid editors and the crab settings.
+                var tabs = Child(Root, "tabs");
+                tabs.SetActive(false);
+                var tunnel = World.Add<TunnelEditor>(tabs, "tunnel");
+                World.Set(tunnel, "grid", Grid);
+                World.Set(tunnel, "tunnelTargetToggle", World.Add<UIToggle>(tunnel.gameObject, "target"));
+                World.Set(tunnel, "forbidFallToggle", World.Add<UIToggle>(tunnel.gameObject, "forbid fall"));
+                var bears = World.Add<BearsEditor>(tabs, "bears");
+                bears.validateLabel = World.Add<UILabel>(bears.gameObject, "validate");
+                var sectors = World.Add<MultiGridEditor>(tabs, "multi grid");
+                sectors.thresholdInput = Input(sectors.gameObject, "threshold", "0");
+                var crabs = World.Add<CrabsSettings>(tabs, "crabs");
+                World.Set(crabs, "movesInput", Input(crabs.gameObject, "moves", "0"));
+
+                var builder = World.Add<InGameModelBuilder>(Root, "builder");
+                foreach (var editor in new object[] { Grid, Settings, Targets, Hints, events, tunnel, bears, sectors, crabs })
+                    foreach (var f in typeof(InGameModelBuilder).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                        if (f.FieldType == editor.GetType()) f.SetValue(builder, editor);
+                Prototypes(builder, prefabs);
+
+                Facade = World.Add<InGameEditorFacade>(Root, "facade");
+                Facade.grid = Grid;
+                Facade.brushSelector = selector;
+                Facade.inGameSettings = Settings;
+                foreach (var editor in new object[] { Targets, builder, Hints, events, tunnel, bears, sectors, crabs })
+                    foreach (var f in typeof(InGameEditorFacade).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                        if (f.FieldType == editor.GetType()) f.SetValue(Facade, editor);
+
+                reset = World.Add<GridResetWidget>(Root, "reset");
+                World.Set(reset, "widthInput", resetWidth = Input(reset.gameObject, "width", ""));
+                World.Set(reset, "heightInput", resetHeight = Input(reset.gameObject, "height", ""));
+                World.Set(reset, "editor", Facade);
+                Root.SetActive(true);
+                Engine.RunFrames(4);
+            }
+
+            // The model builder's prototypes of the elements it adds on its own (specials, composites' parts, generators):
+            // the colours are the palette's, every other a block or cell model of its own view.
+            private void Prototypes(InGameModelBuilder builder, GameObject parent)
+            {
+                var models = new Dictionary<string, BaseModel>
+                {
+                    ["red"] = Provider(Red)._baseModel, ["blue"] = Provider(Blue)._baseModel,
+                    ["horizontalStrip"] = new StripBlockModel { Type = "stripBlock", View = "hStripBlock" },
+                    ["verticalStrip"] = new StripBlockModel { Type = "stripBlock", View = "vStripBlock" },
+                    ["cross"] = new CrossBlockModel { Type = "crossBlock", View = "crossBlock" },
+                    ["multicolor"] = new MulticolorBlockModel { Type = "multicolorBlock", View = "multicolorBlock" },
+                    ["green"] = new BlockModel { Type = "colorBlock", View = "greenBlock" },
+                    ["yellow"] = new BlockModel { Type = "colorBlock", View = "yellowBlock" },
+                    ["cayn"] = new BlockModel { Type = "colorBlock", View = "cyanBlock" },
+                    ["purple"] = new BlockModel { Type = "colorBlock", View = "purpleBlock" },
+                    ["black"] = new BlockModel { Type = "colorBlock", View = "blackBlock" },
+                    ["generator"] = new BlockGeneratorCellModel { Type = "block generator cell", View = "generator" },
+                };
+                var cells = new[] { "ice1", "ice2", "plagueGenerator", "catchCell", "IvyCell" };
+                foreach (var f in typeof(InGameModelBuilder).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Where(f => f.FieldType == typeof(MonoBehavioursModelProvider)))
+                {
+                    BaseModel model;
+                    if (!models.TryGetValue(f.Name, out model))
+                        model = cells.Contains(f.Name) ? new CellModel { Type = "dummy cell", View = f.Name }
+                            : (BaseModel)new BlockModel { Type = "colorBlock", View = f.Name };
+                    var provider = f.Name == "red" || f.Name == "blue" ? Provider(f.Name == "red" ? Red : Blue)
+                        : World.Add<MonoBehavioursModelProvider>(parent, f.Name);
+                    provider._baseModel = model;
+                    f.SetValue(builder, provider);
+                }
+            }
+
+            private static GameObject Child(GameObject parent, string name)
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(parent.transform);
+                return go;
+            }
+
+            private static UIInput Input(GameObject parent, string name, string value)
+            {
+                var input = World.Add<UIInput>(parent, name);
+                input.value = value;
+                return input;
+            }
+
+            private static MonoBehavioursModelProvider Provider(Brush brush)
+            {
+                return brush.GetLayout().GetComponent<MonoBehavioursModelProvider>();
+            }
+
+            // A palette brush with its toggle and the element it paints on the layer: a sprite of that depth and the model.
+            private static Brush PaintBrush(GameObject palette, string name, int layer, BaseModel model)
+            {
+                var brush = World.Add<ElementLayoutSetterBrush>(palette, name);
+                brush.gameObject.AddComponent<UIToggle>();
+                var element = World.Add<UISprite>(brush.gameObject, name + " element");
+                element.depth = layer;
+                element.gameObject.AddComponent<MonoBehavioursModelProvider>()._baseModel = model;
+                brush.elementLayout = element.gameObject.AddComponent<ElementLayout>();
+                return brush;
+            }
+
+            // The reset button with the size typed in: a new empty board.
+            public void Reset(int width, int height)
+            {
+                resetWidth.value = width.ToString();
+                resetHeight.value = height.ToString();
+                reset._OnResetBtnClick();
+                Assert.True(World.RunUntil(() => Grid.IsCreated, 3));
+            }
+
+            // The brush's toggle turned on.
+            public void Pick(Brush brush)
+            {
+                var toggle = brush.GetComponent<UIToggle>();
+                toggle.value = true;
+                Brushes._OnToggleValueChange(toggle);
+            }
+
+            // A click on the cell, with the left mouse button (the brush paints) or with none.
+            public void Touch(int column, int row, bool paint = true)
+            {
+                InputState.SetMouseButton(0, paint);
+                var cell = Grid[column, row].gameObject;
+                UICamera.Notify(cell, "OnPress", true);
+                UICamera.Notify(cell, "OnPress", false);
+                InputState.SetMouseButton(0, false);
+            }
+
+            // The board as the editor builds it, in its JSON form.
+            public string Json()
+            {
+                return new InGameModelJsonStrategy().PrepareModels(typeof(InGameModel), new List<object> { Facade.GetCurrentInGame() },
+                    new JSONClass(), false)[0].ToString();
+            }
+
+            // A board JSON loaded into the editor.
+            public void Load(string json)
+            {
+                Facade.LoadInGame((InGameModel)new InGameModelJsonStrategy().LoadModels(typeof(InGameModel), JSON.Parse(json), null)[0]);
+                Assert.True(World.RunUntil(() => Grid.IsCreated, 3));
+            }
+        }
+
+        // The generation settings popup as its prefab holds it: the templates of a chance row (its chance fields in a
+        // grid) and of an element preview, the grids they go to, the max-in-a-row input and the target toggle.
+        private static void GenerationSettingsPrefab(World.PopupPrefabs popups)
+        {
+            var root = World.PopupPrefab<Assets.scripts.Match3Editor.Popup.GenerationSettingsPopup>(popups, "popups/GenerationSettings");
+            var popup = root.GetComponent<Assets.scripts.Match3Editor.Popup.GenerationSettingsPopup>();
+            popup.allowedViews = new[] { "redBlock", "blueBlock" };
+            World.Set(popup, "availableGrid", World.Add<UIGrid>(root, "available"));
+            World.Set(popup, "rowsGrid", World.Add<UIGrid>(root, "rows"));
+            var row = World.Add<Assets.scripts.Match3Editor.Popup.GenerationSettingsRow>(root, "row");
+            row.gameObject.SetActive(false);
+            World.Set(row, "chanceFieldPrefab", World.Add<UIInput>(row.gameObject, "chance"));
+            World.Set(row, "MaxOnGrid", World.Add<UIInput>(row.gameObject, "max on grid"));
+            World.Set(row, "grid", World.Add<UIGrid>(row.gameObject, "chances"));
+            World.Set(popup, "row", row);
+            var preview = World.Add<GeneratedElementPreview>(root, "preview");
+            preview.gameObject.SetActive(false);
+            World.Set(popup, "preview", preview);
+            World.Set(popup, "maxSameInColumn", World.Add<UIInput>(root, "max same"));
+            World.Set(popup, "limitTargetGeneration", World.Add<UIToggle>(root, "limit targets"));
+        }
+
+        [Fact]
+        public void ChancesSetInTheGenerationSettingsPopupAreInTheBuiltBoardsGeneratorRules()
+        {
+            var server = OpenEditor();
+            try
+            {
+                var popups = World.Popups();
+                GenerationSettingsPrefab(popups);
+                var board = new Board();
+                board.Facade.LoadLevel(new LvlModel(1, "1") { InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 5, GridHeight = 6 } });
+                Assert.True(World.RunUntil(() => board.Grid.IsCreated, 3));
+                board.Pick(board.Cell);
+                for (int c = 0; c < 5; c++)
+                    board.Touch(c, 5);
+                // Two generators on the top row.
+                board.SelectGenerators.value = true;
+                board.Touch(0, 5, false);
+                board.Touch(1, 5, false);
+
+                Assets.Modules.PopupManager.PopupManager.Instance.OpenPopup("GenerationSettings");
+                Assets.scripts.Match3Editor.Popup.GenerationSettingsPopup popup = null;
+                Assert.True(World.RunUntil(() => (popup = Assets.Modules.PopupManager.PopupManager.Instance.ActivePopup
+                    as Assets.scripts.Match3Editor.Popup.GenerationSettingsPopup) != null, 5));
+                Engine.RunFrames(2);
+                var chances = new Dictionary<string, string[]> { ["redBlock"] = new[] { "0.3", "0.6" }, ["blueBlock"] = new[] { "0.7", "0.4" } };
+                foreach (var preview in popup.GetComponentsInChildren<GeneratedElementPreview>())
+                    preview.OnClick();
+                foreach (var row in popup.GetComponentsInChildren<Assets.scripts.Match3Editor.Popup.GenerationSettingsRow>())
+                {
+                    var fields = row.transform.Find("chances").GetComponentsInChildren<UIInput>();
+                    var view = ((BlockModel)row.GetComponentInChildren<MonoBehavioursModelProvider>()._baseModel).View;
+                    for (int i = 0; i < fields.Length; i++)
+                        fields[i].value = chances[view][i];
+                }
+                popup.OnOK();
+
+                var inGame = board.Facade.GetCurrentInGame();
+                for (int c = 0; c < 2; c++)
+                {
+                    var generator = inGame.GetCellPositionByCoordinates(c, 5).CellStack.Select(id => inGame.GetModelById<CellModel>(id))
+                        .OfType<BlockGeneratorCellModel>().Single();
+                    var rules = generator.GenerationRules.Select(id => inGame.GetModelById<GenerationRulesModel>(id))
+                        .ToDictionary(r => inGame.GetModelById<BlockModel>(r.Blocks[0]).View, r => r.Chance);
+                    Assert.Equal(2, rules.Count);
+                    Assert.Equal(float.Parse(chances["redBlock"][c]), rules["redBlock"], 3);
+                    Assert.Equal(float.Parse(chances["blueBlock"][c]), rules["blueBlock"], 3);
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void APaintedBoardWithATargetAndAHintBuildsToItsJsonAndLoadsBackTheSame()
+        {
+            var server = OpenEditor();
+            try
+            {
+                var board = new Board();
+                board.Reset(5, 6);
+                board.Pick(board.Cell);
+                for (int c = 0; c < 5; c++)
+                    for (int r = 0; r < 6; r++)
+                        board.Touch(c, r);
+                board.Pick(board.Red);
+                for (int c = 0; c < 5; c++)
+                    board.Touch(c, 0);
+                board.Pick(board.Blue);
+                for (int c = 0; c < 3; c++)
+                    board.Touch(c, 1);
+                // The red preview makes a target of the reds on the board.
+                board.Targets.GetComponentsInChildren<TargetPreview>(true)
+                    .First(p => ((BlockModel)p.ElementLayout.GetModel()).View == "redBlock")._OnClick();
+                board.Hints.AddEmptyHint();
+                board.HintMoves.value = "2";
+                board.HintMessage.value = "Match the reds";
+                Engine.RunFrames(3);
+
+                string json = board.Json();
+                var inGame = (InGameModel)new InGameModelJsonStrategy().LoadModels(typeof(InGameModel), JSON.Parse(json), null)[0];
+                var red = inGame.GetBlockModel("redBlock");
+                var blue = inGame.GetBlockModel("blueBlock");
+                Assert.Equal(30, inGame.CellPositionModels.Count(p => p.CellStack.Count == 1
+                    && inGame.GetModelById<CellModel>(p.CellStack[0]).View == "simple cell"));
+                Assert.Equal(5, inGame.CellPositionModels.Count(p => p.Row == 0 && p.BlockStack.SequenceEqual(new[] { red.Id })));
+                Assert.Equal(3, inGame.CellPositionModels.Count(p => p.Row == 1 && p.BlockStack.SequenceEqual(new[] { blue.Id })));
+                var collect = Assert.Single(inGame.WinConditionModels.OfType<BlockWinConditionModel>());
+                Assert.Equal(new[] { red.Id }, collect.TargetBlocks);
+                Assert.Equal(5, collect.TargetBlockCount);
+                var hint = Assert.Single(inGame.Hints);
+                Assert.Equal(2, hint.MoveNumber);
+                Assert.Equal("Match the reds", hint.HintMessage);
+
+                board.Load(json);
+                Engine.RunFrames(4);
+                Assert.Equal(json, board.Json());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
