@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.modules.utils.Json;
@@ -43,6 +45,7 @@ namespace Game.Tests
             public readonly UIInput HintMoves, HintMessage;
             public readonly InGameEditorFacade Facade;
             public readonly GameObject Root;
+            public readonly Dictionary<string, MonoBehavioursModelProvider> Models = new Dictionary<string, MonoBehavioursModelProvider>();
             private readonly GridResetWidget reset;
             private readonly UIInput resetWidth, resetHeight;
 
@@ -184,8 +187,9 @@ namespace Game.Tests
                     ["purple"] = new BlockModel { Type = "colorBlock", View = "purpleBlock" },
                     ["black"] = new BlockModel { Type = "colorBlock", View = "blackBlock" },
                     ["generator"] = new BlockGeneratorCellModel { Type = "block generator cell", View = "generator" },
+                    ["catchCell"] = new BlockCatchCellModel { Type = "block catch cell", View = "catchCell" },
                 };
-                var cells = new[] { "ice1", "ice2", "plagueGenerator", "catchCell", "IvyCell" };
+                var cells = new[] { "ice1", "ice2", "plagueGenerator", "IvyCell" };
                 foreach (var f in typeof(InGameModelBuilder).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
                     .Where(f => f.FieldType == typeof(MonoBehavioursModelProvider)))
                 {
@@ -197,6 +201,7 @@ namespace Game.Tests
                         : World.Add<MonoBehavioursModelProvider>(parent, f.Name);
                     provider._baseModel = model;
                     f.SetValue(builder, provider);
+                    Models[f.Name] = provider;
                 }
             }
 
@@ -214,7 +219,7 @@ namespace Game.Tests
                 return input;
             }
 
-            private static MonoBehavioursModelProvider Provider(Brush brush)
+            public static MonoBehavioursModelProvider Provider(Brush brush)
             {
                 return brush.GetLayout().GetComponent<MonoBehavioursModelProvider>();
             }
@@ -342,6 +347,57 @@ namespace Game.Tests
                     Assert.Equal(float.Parse(chances["redBlock"][c]), rules["redBlock"], 3);
                     Assert.Equal(float.Parse(chances["blueBlock"][c]), rules["blueBlock"], 3);
                 }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ALevelXmlIsImportedIntoTheBoardEditorWithTheMovesOfTheShippedBalance()
+        {
+            var server = OpenEditor();
+            try
+            {
+                var board = new Board();
+                // Level 1 of the balance file: a line of red, blue, red over one of blue, red, blue; red and blue chips
+                // fall; 10 reds to collect.
+                string folder = Path.Combine(Path.GetTempPath(), "m3-import-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "st001.xml"), "<root><Level>"
+                    + "<Line><Cell exists=\"true\" color=\"0\"/><Cell exists=\"true\" color=\"2\"/><Cell exists=\"true\" color=\"0\"/></Line>"
+                    + "<Line><Cell exists=\"true\" color=\"2\"/><Cell exists=\"true\" color=\"0\"/><Cell exists=\"true\" color=\"2\"/></Line>"
+                    + "<ChipSet><chip number=\"0\"/><chip number=\"2\"/></ChipSet>"
+                    + "<CollectChip1 CollectChipColor1=\"0\" CollectChipCount1=\"10\"/></Level></root>");
+
+                // The importer with its file browser and the elements it knows: the palette's and the builder's.
+                var go = new GameObject("importer");
+                go.SetActive(false);
+                var importer = go.AddComponent<TORVORIOImporter>();
+                var browser = World.Add<FileBrowserObject>(go, "browser");
+                World.Set(browser, "directory", folder);
+                World.Set(importer, "browser", browser);
+                var thing = World.Add<MonoBehavioursModelProvider>(go, "chip plus");
+                thing._baseModel = new BlockModel { Type = "colorBlock", View = "jb_thing1" };
+                World.Set(importer, "blocks", new[] { Board.Provider(board.Red), Board.Provider(board.Blue), thing });
+                World.Set(importer, "cells", new[] { Board.Provider(board.Cell), board.Models["generator"] });
+                World.Set(importer, "catchCell", board.Models["catchCell"]);
+                go.SetActive(true);
+
+                importer.Import();
+                browser.ChooseFile(browser.Files.Single());
+                Assert.True(World.RunUntil(() => board.Grid.IsCreated && board.Targets.Targets.Any(), 3));
+
+                var inGame = board.Facade.GetCurrentInGame();
+                Assert.Equal(3, inGame.GridWidth);
+                Assert.Equal(2, inGame.GridHeight);
+                Assert.Equal(20, inGame.GameResourceModels.OfType<StepsInGameResourceModel>().Single().StepCount);
+                Assert.Equal(new[] { "redBlock", "blueBlock", "redBlock" }, Enumerable.Range(0, 3)
+                    .Select(c => inGame.GetModelById<BlockModel>(inGame.GetCellPositionByCoordinates(c, 1).BlockStack.Single()).View));
+                var collect = inGame.WinConditionModels.OfType<BlockWinConditionModel>().Single();
+                Assert.Equal("redBlock", inGame.GetModelById<BlockModel>(collect.TargetBlock).View);
+                Assert.Equal(10, collect.TargetBlockCount);
             }
             finally
             {
