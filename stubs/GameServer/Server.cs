@@ -1083,8 +1083,11 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Cloning levels to another editor server: every server of the editor is this one, so the
-		/// named levels are already there and none changes.
+		/// Cloning levels to another editor server: the named levels with their boards go to the server the request
+		/// names, under the season and episode of the same names there (made when it has none), their links to the
+		/// previous level or episode pointing at the models of the same names there. Another server is reached over
+		/// HTTP through the hosts map (UNITY_HOSTS); one the map points here or does not name is this one, where the
+		/// levels already are. The answer names the levels that changed.
 		/// </summary>
 		Reply CloneLevels(Request r)
 		{
@@ -1098,7 +1101,120 @@ namespace GameServer
 			{
 				return Text(404, "no levels " + string.Join(", ", missing));
 			}
-			return Json(new JsonObject { ["server"] = Str(r.Data["server"]), ["changedLevels"] = new JsonArray() });
+			JsonArray changed = new JsonArray();
+			string target = OtherEditorServer(Str(r.Data["server"]));
+			if (target != null)
+			{
+				string auth = "?login=" + Uri.EscapeDataString(r.Query["login"]) + "&password=" + Uri.EscapeDataString(r.Query["password"]);
+				using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+				{
+					JsonObject there = (JsonObject)ParseJson(Call(http, "get", target + "/editor-api/models" + auth, null));
+					foreach (string name in names.Select(Str))
+					{
+						JsonObject level = editorTree[2].Values.First(l => Str(l["name"]) == name);
+						JsonObject episode = editorTree[1][(int)Num(level["episode_id"])];
+						JsonObject[] models = { editorTree[0][(int)Num(episode["season_id"])], episode, level };
+						string path = target + "/editor-api";
+						long parent = 0;
+						bool levelChanged = false;
+						for (int kind = 0; kind < models.Length; kind++)
+						{
+							path += "/" + EditorKinds[kind];
+							JsonObject copy = (JsonObject)models[kind].DeepClone();
+							copy.Remove("id");
+							if (kind > 0)
+							{
+								copy.Remove(EditorLinks[kind]);
+							}
+							// The links to models of other kinds: a season's first episode, the previous episode or level.
+							string link = new[] { "episode_id", "prev_episode_id", "prev_level_id" }[kind];
+							int linked = kind == 0 ? 1 : kind;
+							JsonObject source;
+							string linkedName = copy[link] != null && editorTree[linked].TryGetValue((int)Num(copy[link]), out source) ? Str(source["name"]) : null;
+							JsonObject linkedThere = ((JsonArray)there[EditorLists[linked]]).OfType<JsonObject>().FirstOrDefault(m => Str(m["name"]) == linkedName);
+							copy.Remove(link);
+							if (linkedThere != null)
+							{
+								copy[link] = Num(linkedThere["id"]);
+							}
+							JsonArray list = (JsonArray)there[EditorLists[kind]];
+							JsonObject same = list.OfType<JsonObject>().FirstOrDefault(m => Str(m["name"]) == Str(copy["name"])
+								&& (kind == 0 || Num(m[EditorLinks[kind]]) == parent));
+							if (same == null)
+							{
+								same = (JsonObject)ParseJson(Call(http, "post", path + auth, copy));
+								list.Add(same.DeepClone());
+								levelChanged = true;
+							}
+							else if (kind == 2)
+							{
+								JsonObject stored = (JsonObject)ParseJson(Call(http, "get", path + "/" + Num(same["id"]) + auth + "&withIngameData=1", null));
+								if (copy.Any(field => !JsonNode.DeepEquals(field.Value, stored[field.Key])))
+								{
+									Call(http, "put", path + "/" + Num(same["id"]) + auth, copy);
+									levelChanged = true;
+								}
+							}
+							parent = Num(same["id"]);
+							path += "/" + parent;
+						}
+						if (levelChanged)
+						{
+							changed.Add(name);
+						}
+					}
+				}
+			}
+			return Json(new JsonObject { ["server"] = Str(r.Data["server"]), ["changedLevels"] = changed });
+		}
+
+		/// <summary>
+		/// The address of the editor server at url when the hosts map points its host (with its port, or without) at
+		/// another server on this machine; null when it is this one.
+		/// </summary>
+		string OtherEditorServer(string url)
+		{
+			Uri uri;
+			if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
+			{
+				return null;
+			}
+			string[][] entries = (Environment.GetEnvironmentVariable("UNITY_HOSTS") ?? "").Split(';').Select(e => e.Split('=')).Where(e => e.Length == 2).ToArray();
+			string mapped = entries.Where(e => e[0].Trim() == uri.Host + ":" + uri.Port).Concat(entries.Where(e => e[0].Trim() == uri.Host))
+				.Select(e => e[1].Trim()).FirstOrDefault();
+			Uri local;
+			if (mapped == null || !Uri.TryCreate("http://" + (mapped.Contains(":") ? mapped : mapped + ":" + uri.Port), UriKind.Absolute, out local))
+			{
+				return null;
+			}
+			if (!local.IsLoopback)
+			{
+				throw new InvalidOperationException(url + " is not on this machine");
+			}
+			return local.Port == Port ? null : "http://" + local.Authority;
+		}
+
+		/// <summary>
+		/// A request to another editor server, sent as the editor sends it; its answer, or an error when it refuses.
+		/// </summary>
+		static string Call(System.Net.Http.HttpClient http, string verb, string url, JsonNode data)
+		{
+			Dictionary<string, string> form = new Dictionary<string, string> { ["_method"] = verb };
+			if (data != null)
+			{
+				form["data"] = data.ToJsonString(JsonOptions);
+			}
+			using (System.Net.Http.HttpResponseMessage answer = http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, url)
+				{ Content = new System.Net.Http.FormUrlEncodedContent(form) }))
+			using (StreamReader reader = new StreamReader(answer.Content.ReadAsStream()))
+			{
+				string body = reader.ReadToEnd();
+				if (!answer.IsSuccessStatusCode)
+				{
+					throw new InvalidOperationException(url + " answers " + (int)answer.StatusCode + ": " + body);
+				}
+				return body;
+			}
 		}
 
 		/// <summary>

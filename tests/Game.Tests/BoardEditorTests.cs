@@ -3,12 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Assets.Modules.PopupManager;
 using Assets.modules.utils.Json;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.blockGenerator;
 using Assets.scripts.Match3Editor.InGameEditor4;
+using Assets.scripts.Match3Editor.Popup;
 using Assets.Scripts.Utils.MVVMUtils;
+using Assets.Scripts.GEManagerImpl.geModelManager.models;
+using LevelCloning;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -20,13 +25,26 @@ namespace Game.Tests
         private const int CellLayer = 10;
         private const int BlockLayer = 20;
 
-        // The editor's login and load from "mobile dev" (EditorTests drives them) against a server with one login.
+        // The editor's login and load from the server of that name, as EditorTests drives them with its first scene: the
+        // editor's model manager.
+        private static EditorJBGEModelManager Load(string server)
+        {
+            var type = typeof(EditorTests).GetNestedType("FirstScene", BindingFlags.NonPublic);
+            object first = Activator.CreateInstance(type);
+            Assert.True((bool)type.GetMethod("LogIn").Invoke(first, new object[] { "ed", "pw" }));
+            type.GetMethod("Load").Invoke(first, new object[] { server });
+            Assert.True(World.RunUntil(() => ((UIButton)type.GetField("LoadButton").GetValue(first)).isEnabled
+                && SceneManager.GetActiveScene().name == "InGameEditor4", 15));
+            return (EditorJBGEModelManager)((EditorGEManager)type.GetField("Manager").GetValue(first)).getModelManager();
+        }
+
+        // A server with the editor's login, and the editor loaded from it as "mobile dev".
         private static GameServer.Server OpenEditor()
         {
             World.Start();
             var server = World.StartServer();
             server.AddEditorUser("ed", "pw");
-            typeof(EditorTests).GetMethod("OpenEditor", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { "ed", "pw" });
+            Load("mobile dev");
             return server;
         }
 
@@ -35,28 +53,25 @@ namespace Game.Tests
         private sealed class Board
         {
             public readonly EditorGrid Grid;
-            public readonly ActiveBrushProvider Brushes;
+            private readonly ActiveBrushProvider brushes;
             public readonly Brush Cell, Red, Blue;
-            public readonly InGameSettings Settings;
             public readonly UIToggle SelectGenerators;
             public readonly TargetSelector Targets;
             public readonly HintSelector Hints;
-            public readonly HintSettings HintSettings;
             public readonly UIInput HintMoves, HintMessage;
             public readonly InGameEditorFacade Facade;
-            public readonly GameObject Root;
             public readonly Dictionary<string, MonoBehavioursModelProvider> Models = new Dictionary<string, MonoBehavioursModelProvider>();
             private readonly GridResetWidget reset;
             private readonly UIInput resetWidth, resetHeight;
 
             public Board()
             {
-                Root = new GameObject("InGameEditor4");
-                Root.SetActive(false);
-                var prefabs = Child(Root, "prefabs");
+                var root = new GameObject("InGameEditor4");
+                root.SetActive(false);
+                var prefabs = Child(root, "prefabs");
                 prefabs.SetActive(false);
 
-                Grid = World.Add<EditorGrid>(Root, "grid");
+                Grid = World.Add<EditorGrid>(root, "grid");
                 Grid.uiGrid = World.Add<UIGrid>(Grid.gameObject, "cells");
                 Grid.scrollView = Grid.gameObject.AddComponent<UIScrollView>();
                 var cell = World.Add<CellPositionLayout>(prefabs, "cell");
@@ -67,8 +82,8 @@ namespace Game.Tests
                 Grid.cellPositionLayoutPrefab = cell;
 
                 // The palette: a brush a toggle, each with the element it paints.
-                var palette = Child(Root, "brushes");
-                Brushes = palette.AddComponent<ActiveBrushProvider>();
+                var palette = Child(root, "brushes");
+                brushes = palette.AddComponent<ActiveBrushProvider>();
                 Cell = PaintBrush(palette, "simple cell", CellLayer, new SimpleCellModel { Type = "simpleCell", View = "simple cell" });
                 Red = PaintBrush(palette, "red", BlockLayer, new BlockModel { Type = "colorBlock", View = "redBlock" });
                 Blue = PaintBrush(palette, "blue", BlockLayer, new BlockModel { Type = "colorBlock", View = "blueBlock" });
@@ -78,28 +93,28 @@ namespace Game.Tests
                     elementView = ((GridObjectModel)Provider(b)._baseModel).View, brush = b, MBMP = Provider(b)
                 }).ToArray());
                 var controller = palette.AddComponent<BrushController>();
-                World.Set(controller, "activeBrushProvider", Brushes);
+                World.Set(controller, "activeBrushProvider", brushes);
                 World.Set(controller, "grid", Grid);
 
-                Settings = World.Add<InGameSettings>(Root, "settings");
+                var settings = World.Add<InGameSettings>(root, "settings");
                 foreach (string input in new[] { "tntMovesInput", "scoreOn1StarInput", "scoreOn2StarInput", "scoreOn3StarInput",
                     "resourceAmountInput", "amuletAmountInput", "difficultLevelInput" })
-                    World.Set(Settings, input, Input(Settings.gameObject, input, "0"));
+                    World.Set(settings, input, Input(settings.gameObject, input, "0"));
                 foreach (string toggle in new[] { "isBossToggle", "isAdaptivityEnabled", "isTimesToggle", "disableFlyThroughHoles",
                     "nightToggle", "selectGeneratorCellPositions", "selectCatchCellPositions", "selectSpawnCellPositions" })
-                    World.Set(Settings, toggle, World.Add<UIToggle>(Settings.gameObject, toggle));
-                SelectGenerators = Settings.transform.Find("selectGeneratorCellPositions").GetComponent<UIToggle>();
-                var wind = World.Add<UIPopupList>(Settings.gameObject, "wind");
+                    World.Set(settings, toggle, World.Add<UIToggle>(settings.gameObject, toggle));
+                SelectGenerators = settings.transform.Find("selectGeneratorCellPositions").GetComponent<UIToggle>();
+                var wind = World.Add<UIPopupList>(settings.gameObject, "wind");
                 wind.items.AddRange(new[] { "No Animation", "Wait Turn 1", "Full Animation", "Wait Turn 2" });
                 wind.value = "No Animation";
-                World.Set(Settings, "windAnimationList", wind);
-                World.Set(Settings, "grid", Grid);
-                World.Set(Settings, "generatorCellPosMarkerPrefab", Child(prefabs, "generator marker"));
-                World.Set(Settings, "generatorSettingsHoverWindow", World.Add<Match3Editor.GeneratorSettingsHoverWindow>(prefabs, "hover"));
-                World.Set(Settings, "allowedViews", new[] { "redBlock", "blueBlock" });
+                World.Set(settings, "windAnimationList", wind);
+                World.Set(settings, "grid", Grid);
+                World.Set(settings, "generatorCellPosMarkerPrefab", Child(prefabs, "generator marker"));
+                World.Set(settings, "generatorSettingsHoverWindow", World.Add<Match3Editor.GeneratorSettingsHoverWindow>(prefabs, "hover"));
+                World.Set(settings, "allowedViews", new[] { "redBlock", "blueBlock" });
 
                 // The targets: a preview of each element that can be a target, and the target template.
-                Targets = World.Add<TargetSelector>(Root, "targets");
+                Targets = World.Add<TargetSelector>(root, "targets");
                 var preview = World.Add<TargetPreview>(prefabs, "target preview");
                 World.Set(preview, "elementLayoutParent", Child(preview.gameObject, "element").transform);
                 var target = World.Add<Target>(prefabs, "target");
@@ -114,28 +129,28 @@ namespace Game.Tests
                 World.Set(Targets, "targetPreviewPrefab", preview);
                 World.Set(Targets, "elementLayoutPrefabs", new[] { Red.GetLayout(), Blue.GetLayout() });
 
-                Hints = World.Add<HintSelector>(Root, "hints");
+                Hints = World.Add<HintSelector>(root, "hints");
                 var hint = World.Add<Hint>(prefabs, "hint");
                 World.Set(hint, "movesLabel", World.Add<UILabel>(hint.gameObject, "moves"));
                 World.Set(hint, "editingToggle", hint.gameObject.AddComponent<UIToggle>());
-                HintSettings = World.Add<HintSettings>(Root, "hint settings");
-                HintSettings.gameObject.SetActive(false);
-                World.Set(HintSettings, "grid", Grid);
-                World.Set(HintSettings, "movesInput", HintMoves = Input(HintSettings.gameObject, "moves", ""));
-                World.Set(HintSettings, "messageInput", HintMessage = Input(HintSettings.gameObject, "message", ""));
-                World.Set(HintSettings, "showNextButton", World.Add<UIToggle>(HintSettings.gameObject, "show next"));
-                World.Set(HintSettings, "selectVisibleCellPositions", World.Add<UIToggle>(HintSettings.gameObject, "visible"));
-                World.Set(HintSettings, "selectUnlockedCellPositions", World.Add<UIToggle>(HintSettings.gameObject, "unlocked"));
+                var hintSettings = World.Add<HintSettings>(root, "hint settings");
+                hintSettings.gameObject.SetActive(false);
+                World.Set(hintSettings, "grid", Grid);
+                World.Set(hintSettings, "movesInput", HintMoves = Input(hintSettings.gameObject, "moves", ""));
+                World.Set(hintSettings, "messageInput", HintMessage = Input(hintSettings.gameObject, "message", ""));
+                World.Set(hintSettings, "showNextButton", World.Add<UIToggle>(hintSettings.gameObject, "show next"));
+                World.Set(hintSettings, "selectVisibleCellPositions", World.Add<UIToggle>(hintSettings.gameObject, "visible"));
+                World.Set(hintSettings, "selectUnlockedCellPositions", World.Add<UIToggle>(hintSettings.gameObject, "unlocked"));
                 World.Set(Hints, "hintPrefab", hint);
                 World.Set(Hints, "hintGrid", World.Add<UIGrid>(Hints.gameObject, "hints"));
-                World.Set(Hints, "hintSettings", HintSettings);
+                World.Set(Hints, "hintSettings", hintSettings);
 
-                var events = World.Add<EventSelector>(Root, "events");
+                var events = World.Add<EventSelector>(root, "events");
                 World.Set(events, "grid", World.Add<UIGrid>(events.gameObject, "events"));
                 World.Set(events, "cellGrid", Grid);
 
                 // The tabs not open: the tunnel, bear and multi-grid editors and the crab settings.
-                var tabs = Child(Root, "tabs");
+                var tabs = Child(root, "tabs");
                 tabs.SetActive(false);
                 var tunnel = World.Add<TunnelEditor>(tabs, "tunnel");
                 World.Set(tunnel, "grid", Grid);
@@ -148,25 +163,25 @@ namespace Game.Tests
                 var crabs = World.Add<CrabsSettings>(tabs, "crabs");
                 World.Set(crabs, "movesInput", Input(crabs.gameObject, "moves", "0"));
 
-                var builder = World.Add<InGameModelBuilder>(Root, "builder");
-                foreach (var editor in new object[] { Grid, Settings, Targets, Hints, events, tunnel, bears, sectors, crabs })
+                var builder = World.Add<InGameModelBuilder>(root, "builder");
+                foreach (var editor in new object[] { Grid, settings, Targets, Hints, events, tunnel, bears, sectors, crabs })
                     foreach (var f in typeof(InGameModelBuilder).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                         if (f.FieldType == editor.GetType()) f.SetValue(builder, editor);
                 Prototypes(builder, prefabs);
 
-                Facade = World.Add<InGameEditorFacade>(Root, "facade");
+                Facade = World.Add<InGameEditorFacade>(root, "facade");
                 Facade.grid = Grid;
                 Facade.brushSelector = selector;
-                Facade.inGameSettings = Settings;
+                Facade.inGameSettings = settings;
                 foreach (var editor in new object[] { Targets, builder, Hints, events, tunnel, bears, sectors, crabs })
                     foreach (var f in typeof(InGameEditorFacade).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                         if (f.FieldType == editor.GetType()) f.SetValue(Facade, editor);
 
-                reset = World.Add<GridResetWidget>(Root, "reset");
+                reset = World.Add<GridResetWidget>(root, "reset");
                 World.Set(reset, "widthInput", resetWidth = Input(reset.gameObject, "width", ""));
                 World.Set(reset, "heightInput", resetHeight = Input(reset.gameObject, "height", ""));
                 World.Set(reset, "editor", Facade);
-                Root.SetActive(true);
+                root.SetActive(true);
                 Engine.RunFrames(4);
             }
 
@@ -250,7 +265,7 @@ namespace Game.Tests
             {
                 var toggle = brush.GetComponent<UIToggle>();
                 toggle.value = true;
-                Brushes._OnToggleValueChange(toggle);
+                brushes._OnToggleValueChange(toggle);
             }
 
             // A click on the cell, with the left mouse button (the brush paints) or with none.
@@ -282,12 +297,12 @@ namespace Game.Tests
         // grid) and of an element preview, the grids they go to, the max-in-a-row input and the target toggle.
         private static void GenerationSettingsPrefab(World.PopupPrefabs popups)
         {
-            var root = World.PopupPrefab<Assets.scripts.Match3Editor.Popup.GenerationSettingsPopup>(popups, "popups/GenerationSettings");
-            var popup = root.GetComponent<Assets.scripts.Match3Editor.Popup.GenerationSettingsPopup>();
+            var root = World.PopupPrefab<GenerationSettingsPopup>(popups, "popups/GenerationSettings");
+            var popup = root.GetComponent<GenerationSettingsPopup>();
             popup.allowedViews = new[] { "redBlock", "blueBlock" };
             World.Set(popup, "availableGrid", World.Add<UIGrid>(root, "available"));
             World.Set(popup, "rowsGrid", World.Add<UIGrid>(root, "rows"));
-            var row = World.Add<Assets.scripts.Match3Editor.Popup.GenerationSettingsRow>(root, "row");
+            var row = World.Add<GenerationSettingsRow>(root, "row");
             row.gameObject.SetActive(false);
             World.Set(row, "chanceFieldPrefab", World.Add<UIInput>(row.gameObject, "chance"));
             World.Set(row, "MaxOnGrid", World.Add<UIInput>(row.gameObject, "max on grid"));
@@ -319,15 +334,15 @@ namespace Game.Tests
                 board.Touch(0, 5, false);
                 board.Touch(1, 5, false);
 
-                Assets.Modules.PopupManager.PopupManager.Instance.OpenPopup("GenerationSettings");
-                Assets.scripts.Match3Editor.Popup.GenerationSettingsPopup popup = null;
-                Assert.True(World.RunUntil(() => (popup = Assets.Modules.PopupManager.PopupManager.Instance.ActivePopup
-                    as Assets.scripts.Match3Editor.Popup.GenerationSettingsPopup) != null, 5));
+                PopupManager.Instance.OpenPopup("GenerationSettings");
+                GenerationSettingsPopup popup = null;
+                Assert.True(World.RunUntil(() => (popup = PopupManager.Instance.ActivePopup
+                    as GenerationSettingsPopup) != null, 5));
                 Engine.RunFrames(2);
                 var chances = new Dictionary<string, string[]> { ["redBlock"] = new[] { "0.3", "0.6" }, ["blueBlock"] = new[] { "0.7", "0.4" } };
                 foreach (var preview in popup.GetComponentsInChildren<GeneratedElementPreview>())
                     preview.OnClick();
-                foreach (var row in popup.GetComponentsInChildren<Assets.scripts.Match3Editor.Popup.GenerationSettingsRow>())
+                foreach (var row in popup.GetComponentsInChildren<GenerationSettingsRow>())
                 {
                     var fields = row.transform.Find("chances").GetComponentsInChildren<UIInput>();
                     var view = ((BlockModel)row.GetComponentInChildren<MonoBehavioursModelProvider>()._baseModel).View;
@@ -453,6 +468,103 @@ namespace Game.Tests
             finally
             {
                 server.Stop();
+            }
+        }
+    
+        // A toggle of the level selector's lists, as its prefab holds it: the toggle tells its script of each change.
+        private static T MapToggle<T, TModel>(GameObject parent, string name) where T : MapToggle<TModel>
+        {
+            var mapToggle = World.Add<T>(parent, name);
+            var toggle = mapToggle.gameObject.AddComponent<UIToggle>();
+            toggle.onChange.Add(new EventDelegate(mapToggle.OnToggleValueChanged));
+            World.Set(mapToggle, "toggle", toggle);
+            World.Set(mapToggle, "label", World.Add<UILabel>(mapToggle.gameObject, "label"));
+            return mapToggle;
+        }
+
+        [Fact]
+        public void TwoLevelsClonedToTheReleaseServerLoadFromItWithTheirBoards()
+        {
+            World.Start();
+            var dev = World.StartServer();
+            var release = new GameServer.Server();
+            release.Start(0);
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", "app.game-backend.example=127.0.0.1:" + release.Port + ";" + dev.UnityHosts);
+            dev.AddEditorUser("ed", "pw");
+            release.AddEditorUser("ed", "pw");
+            try
+            {
+                // Two levels saved on "mobile dev", the second after the first.
+                var models = Load("mobile dev");
+                var season = new SeasonModel(1, "main_season") { IsMain = true };
+                var episode = new EpisodeModel(1, "episode1") { Season = season };
+                models.AddModel(typeof(SeasonModel), season);
+                models.AddModel(typeof(EpisodeModel), episode);
+                LvlModel previous = null;
+                for (int i = 1; i <= 3; i++)
+                {
+                    var level = new LvlModel(i, i.ToString()) { Episode = episode, PrevLvl = previous,
+                        InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 5 + i, GridHeight = 9 } };
+                    models.AddModel(typeof(LvlModel), level);
+                    previous = level;
+                }
+                Assert.Equal("success", typeof(EditorTests).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+
+                // The cloning window: the level selector's lists and templates, the source and destination servers.
+                var go = new GameObject("level cloning");
+                go.SetActive(false);
+                var templates = new GameObject("templates");
+                templates.transform.SetParent(go.transform);
+                templates.SetActive(false);
+                var selector = World.Add<LevelSelectorWidget>(go, "selector");
+                World.Set(selector, "seasonTogglePrefab", MapToggle<SeasonToggle, SeasonModel>(templates, "season"));
+                World.Set(selector, "episodeTogglePrefab", MapToggle<EpisodeToggle, EpisodeModel>(templates, "episode"));
+                World.Set(selector, "lvlTogglePrefab", MapToggle<LevelToggle, LvlModel>(templates, "level"));
+                foreach (string grid in new[] { "seasonGrid", "episodeGrid", "lvlGrid" })
+                    World.Set(selector, grid, World.Add<UIGrid>(selector.gameObject, grid));
+                var cloning = go.AddComponent<LevelModelCloningController>();
+                World.Set(cloning, "lvlSelector", selector);
+                World.Set(cloning, "srcHostLabel", World.Add<UILabel>(go, "source"));
+                var destinations = World.Add<UIPopupList>(go, "destination");
+                World.Set(cloning, "dstHostPopupList", destinations);
+                World.Set(cloning, "selectedLevelCount", World.Add<UILabel>(go, "selected"));
+                var progress = World.Add<UILabel>(go, "progress");
+                World.Set(cloning, "cloningProgressLabel", progress);
+                World.Set(cloning, "popup", new GameObject("popup"));
+                go.SetActive(true);
+                Engine.RunFrames(2);
+
+                // The season, its episode and the first two levels ticked, to "mobile release".
+                selector.GetComponentInChildren<SeasonToggle>().Toggle.value = true;
+                Engine.RunFrames(1);
+                selector.GetComponentInChildren<EpisodeToggle>().Toggle.value = true;
+                Engine.RunFrames(1);
+                foreach (var level in selector.GetComponentsInChildren<LevelToggle>().Where(t => t.Model.Name != "3"))
+                    level.Toggle.value = true;
+                destinations.value = destinations.items.Single(s => s.StartsWith("mobile release ("));
+                cloning.OnOpenPopupButtonClick();
+                cloning.OnUploadButtonClick();
+                Assert.True(World.RunUntil(() => progress.text != "cloning...", 10));
+                Assert.StartsWith("success", progress.text);
+
+                World.Start();
+                models = Load("mobile release");
+                var cloned = models.getModels(typeof(LvlModel)).Cast<LvlModel>().OrderBy(l => l.Name).ToList();
+                Assert.Equal(new[] { "1", "2" }, cloned.Select(l => l.Name));
+                Assert.Equal("main_season", cloned[1].Episode.Season.Name);
+                Assert.Same(cloned[0], cloned[1].PrevLvl);
+                foreach (var level in cloned)
+                {
+                    InGameModel inGame = null;
+                    models.LoadInGameModel(level, loaded => inGame = loaded);
+                    Assert.True(World.RunUntil(() => inGame != null, 10));
+                    Assert.Equal(5 + int.Parse(level.Name), inGame.GridWidth);
+                }
+            }
+            finally
+            {
+                dev.Stop();
+                release.Stop();
             }
         }
     }
