@@ -166,8 +166,8 @@ namespace UnityEngine.StandIn
 		static object CopyValue(object value, Dictionary<Object, Object> map, int depth, bool vexe)
 		{
 			if (value == null || value is string || value is Delegate) return value;
-			Type vt = value.GetType();
-			if (vt.IsValueType && (vt.IsPrimitive || vt.IsEnum || vt.Assembly == typeof(object).Assembly || vt.Assembly == typeof(Object).Assembly))
+			Type type = value.GetType();
+			if (type.IsValueType && (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(object).Assembly || type.Assembly == typeof(Object).Assembly))
 				return value;
 			Object uo = value as Object;
 			if (uo != null)
@@ -176,7 +176,6 @@ namespace UnityEngine.StandIn
 				return map.TryGetValue(uo, out mapped) ? mapped : value;
 			}
 			if (depth > 7) return value;
-			Type type = value.GetType();
 			Array array = value as Array;
 			if (array != null)
 			{
