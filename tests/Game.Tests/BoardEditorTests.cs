@@ -25,26 +25,13 @@ namespace Game.Tests
         private const int CellLayer = 10;
         private const int BlockLayer = 20;
 
-        // The editor's login and load from the server of that name, as EditorTests drives them with its first scene: the
-        // editor's model manager.
-        private static EditorJBGEModelManager Load(string server)
-        {
-            var type = typeof(EditorTests).GetNestedType("FirstScene", BindingFlags.NonPublic);
-            object first = Activator.CreateInstance(type);
-            Assert.True((bool)type.GetMethod("LogIn").Invoke(first, new object[] { "ed", "pw" }));
-            type.GetMethod("Load").Invoke(first, new object[] { server });
-            Assert.True(World.RunUntil(() => ((UIButton)type.GetField("LoadButton").GetValue(first)).isEnabled
-                && SceneManager.GetActiveScene().name == "InGameEditor4", 15));
-            return (EditorJBGEModelManager)((EditorGEManager)type.GetField("Manager").GetValue(first)).getModelManager();
-        }
-
         // A server with the editor's login, and the editor loaded from it as "mobile dev".
         private static GameServer.Server OpenEditor()
         {
             World.Start();
             var server = World.StartServer();
             server.AddEditorUser("ed", "pw");
-            Load("mobile dev");
+            EditorTests.OpenEditor("ed", "pw", "mobile dev");
             return server;
         }
 
@@ -495,7 +482,7 @@ namespace Game.Tests
             try
             {
                 // Two levels saved on "mobile dev", the second after the first.
-                var models = Load("mobile dev");
+                var models = EditorTests.OpenEditor("ed", "pw", "mobile dev");
                 var season = new SeasonModel(1, "main_season") { IsMain = true };
                 var episode = new EpisodeModel(1, "episode1") { Season = season };
                 models.AddModel(typeof(SeasonModel), season);
@@ -508,7 +495,7 @@ namespace Game.Tests
                     models.AddModel(typeof(LvlModel), level);
                     previous = level;
                 }
-                Assert.Equal("success", typeof(EditorTests).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+                Assert.Equal("success", EditorTests.Save());
 
                 // The cloning window: the level selector's lists and templates, the source and destination servers.
                 var go = new GameObject("level cloning");
@@ -548,7 +535,7 @@ namespace Game.Tests
                 Assert.StartsWith("success", progress.text);
 
                 World.Start();
-                models = Load("mobile release");
+                models = EditorTests.OpenEditor("ed", "pw", "mobile release");
                 var cloned = models.getModels(typeof(LvlModel)).Cast<LvlModel>().OrderBy(l => l.Name).ToList();
                 Assert.Equal(new[] { "1", "2" }, cloned.Select(l => l.Name));
                 Assert.Equal("main_season", cloned[1].Episode.Season.Name);

@@ -423,18 +423,18 @@ namespace Game.Tests
             return project;
         }
 
-        // Logs in, loads from the "mobile dev" server and waits for the editor scene. Its model manager.
-        private static EditorJBGEModelManager OpenEditor(string login, string password)
+        // Logs in, loads from the server of that name and waits for the editor scene. Its model manager.
+        internal static EditorJBGEModelManager OpenEditor(string login, string password, string server = "mobile dev")
         {
             var first = FirstScene();
             Assert.True(LogIn(first, login, password));
-            Program.TapEditorLoad(first, "mobile dev");
+            Program.TapEditorLoad(first, server);
             Assert.True(World.RunUntil(() => first.LoadButton.isEnabled && SceneManager.GetActiveScene().name == "InGameEditor4", 15));
             return (EditorJBGEModelManager)first.Manager.getModelManager();
         }
 
         // The editor scene's save button; the result its label shows.
-        private static string Save()
+        internal static string Save()
         {
             var saverObject = new GameObject("saver");
             var saver = saverObject.AddComponent<ModelsSaverWidget>();
