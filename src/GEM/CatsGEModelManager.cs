@@ -8,9 +8,9 @@ using System;
 namespace GEM
 {
 	/// <summary>
-	/// Adds quest linking on top of the base model linking, done under the same lock as the models.
+	/// Adds quest linking on top of the level-order linking, done under the same lock as the models.
 	/// </summary>
-	public class CatsGEModelManager : CommonGEModelManager
+	public class CatsGEModelManager : QUAVATRAModelManager
 	{
         override public void LinkModels() {
             lock (models)

@@ -166,6 +166,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BackInTheLobbyAfterAWonLevelTheNextLevelsTargetsPopupOpens()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var popups = World.Popups();
+            TargetsPopupPrefab(popups);
+            var models = gem.getModelManager();
+            // As the level leaves the passer: the level played (the start scenario) and the next level, whose targets
+            // the lobby shows (the win scenario).
+            var passer = LobbyToInGamePasser.getInstance();
+            passer.LastRunnedLvl = (LvlModel)models.getModelByName(typeof(LvlModel), "1");
+            var next = (LvlModel)models.getModelByName(typeof(LvlModel), "2");
+            passer.TargetPopupLvlModel = next;
+
+            World.Add<Assets.scripts.JewelBay.lobby.LobbyController>(null, "Lobby controller");
+            CatsLevelTargetsPopup popup = null;
+            Assert.True(World.RunUntil(() => (popup = PopupManager.Instance.ActivePopup as CatsLevelTargetsPopup) != null, 5));
+            Assert.Same(next, popup.GetComponent<LevelWinConditionViewFactory>().CurrentLevel);
+            Assert.True(World.RunUntil(() => popup.CurrentPopupState == Popup.PopupState.Resumed, 5));
+            Assert.Null(passer.TargetPopupLvlModel);
+        }
+
+        [Fact]
         public void WithoutLivesTheTargetsPopupsPlayButtonOpensTheEnergyPopupInsteadOfTheLevel()
         {
             World.Start();
