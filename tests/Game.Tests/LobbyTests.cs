@@ -3,8 +3,11 @@ using Assets.Modules.PopupManager;
 using Assets.Modules.utils.DeviceStatus;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.JewelBay.lobby.Map;
+using Assets.scripts.JewelBay.popups.wheelOfFortunePopup;
+using Assets.scripts.JewelBay.popups.wheelOfFortunePopup.Controls;
 using Assets.scripts.JewelBay.popups.LevelTargets;
 using Assets.scripts.lobby.popups.winConditionsViewFactory;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using GEM;
 using InGame;
@@ -254,6 +257,77 @@ namespace Game.Tests
             Assert.Equal(lvl.InGame.WinConditionModels.FindAll(m => m.Required), System.Array.ConvertAll(views, v => v.WinConditionModel));
             Assert.True(World.RunUntil(() => popup == null, 3));
             Assert.Equal(0, PopupManager.Instance.popupCount);
+        }
+
+        private static ResourceUserData Resource(PCGEManager gem, string name)
+        {
+            return ((ResourceModel)gem.getModelManager().getModelByName(typeof(ResourceModel), name)).ResourceUserData;
+        }
+
+        // The wheel-of-fortune popup prefab: the wheel and its control, the free and paid spin buttons, the blocker
+        // and the reward view; two sectors, a miss that never comes up and the gold pack.
+        private static WheelOfFortune WheelPopupPrefab(World.PopupPrefabs popups)
+        {
+            var root = World.PopupPrefab<BaseNGUIPopup>(popups, "popups/WheelOfFortune");
+            var wheel = root.AddComponent<WheelOfFortune>();
+            wheel._wheelControl = World.Add<WheelOfFortuneControl>(root, "wheel control");
+            World.Set(wheel._wheelControl, "wheel", new GameObject("wheel"));
+            World.Set(wheel._wheelControl, "spinDuration", 1f);
+            wheel._freeSpinButton = World.Add<UIButton>(root, "free spin");
+            wheel._paySpinButton = World.Add<UIButton>(root, "paid spin");
+            new GameObject("price").transform.SetParent(wheel._paySpinButton.transform);
+            wheel.blocker = new GameObject("blocker");
+            wheel.blocker.transform.SetParent(root.transform);
+            wheel._rewardView = World.Add<WheelOfFortuneRewardView>(root, "reward view");
+            wheel._rewardView._winLabel = World.Add<UILocalize>(wheel._rewardView.gameObject, "win");
+            wheel._rewardView._rewardLabel = World.Add<UILocalize>(wheel._rewardView.gameObject, "reward");
+            wheel._rewardView._currencyKey = "currency";
+            wheel._wheelRewards = new[]
+            {
+                new WheelReward { product = "FAIL", probabilty = 0, rewardString = "" },
+                new WheelReward { product = "gold_pack_1", probabilty = 1, rewardString = "gold_pack_1" }
+            };
+            return wheel;
+        }
+
+        [Fact]
+        public void AWheelSpinWhileItsPopupHoldsTheGameStillStopsOnASectorUsesTheSpinAndSavesItsPrize()
+        {
+            string persistent = World.Start();
+            var gem = World.LoadGame();
+            var popups = World.Popups();
+            WheelPopupPrefab(popups);
+            // The push notifications the game schedules, with the free-spin reminder a free spin sets.
+            var notifications = new GameObject("PushNotificationManager");
+            notifications.SetActive(false);
+            World.Set(notifications.AddComponent<Assets.scripts.Controllers.PushNotifications.PushNotificationManager>(), "_notificationServiceFactory",
+                notifications.AddComponent<Assets.modules.NotificationManager.NotificationServiceFactory>());
+            World.Add<Assets.modules.NotificationManager.PushNotification>(notifications, "FreeSpinNotification");
+            notifications.SetActive(true);
+            int gold = Resource(gem, "gold").Value;
+            gem.getUserDataManager().applayUDModifications(Resource(gem, "wheelSpin").CreateModificationByValue(1));
+            PopupManager.Instance.OpenPopup("WheelOfFortune");
+            WheelOfFortune wheel = null;
+            Assert.True(World.RunUntil(() => (wheel = Object.FindObjectOfType<WheelOfFortune>()) != null, 5));
+            Engine.RunFrames(2);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(wheel._freeSpinButton.gameObject.activeSelf);
+
+            var stopped = -2;
+            wheel._wheelControl.SpinCompleted += sector => stopped = sector;
+            wheel.StartWheel();
+            Assert.True(World.RunUntil(() => stopped != -2, 5), "the wheel did not stop");
+            Assert.Equal(1, stopped);
+            Assert.Equal(180f, Mathf.Repeat(wheel._wheelControl.Wheel.transform.localEulerAngles.z, 360f), 1);
+            Assert.Equal(0, Resource(gem, "wheelSpin").Value);
+            Assert.Equal(gold + 100, Resource(gem, "gold").Value);
+            Assert.True(wheel._rewardView._rewardLabel.gameObject.activeSelf);
+            World.RunUntil(() => false, 1);
+
+            World.Start(persistent);
+            gem = World.LoadGame();
+            Assert.Equal(0, Resource(gem, "wheelSpin").Value);
+            Assert.Equal(gold + 100, Resource(gem, "gold").Value);
         }
     }
 }

@@ -8,6 +8,7 @@ namespace Assets.scripts.JewelBay.popups.wheelOfFortunePopup.Controls
     /// The wheel is split into one equal segment per reward, segment i at i * 360 / count degrees,
     /// and the pointer stands at 0. A spin picks the winner by the rewards' weights, turns the
     /// wheel clockwise through fullTurns turns onto that segment along spinCurve, then reports it.
+    /// The spin runs on unscaled time: the popup manager stops game time while the wheel's popup is up.
     /// </summary>
     public class WheelOfFortuneControl : MonoBehaviour, IWheelOfFortuneControl
     {
@@ -118,7 +119,7 @@ namespace Assets.scripts.JewelBay.popups.wheelOfFortunePopup.Controls
             float elapsed = 0f;
             while (elapsed < spinDuration)
             {
-                elapsed += Time.deltaTime;
+                elapsed += Time.unscaledDeltaTime;
                 float progress = spinCurve.Evaluate(Mathf.Clamp01(elapsed / spinDuration));
                 wheel.transform.localEulerAngles = new Vector3(0f, 0f, start - turn * progress);
                 yield return null;
