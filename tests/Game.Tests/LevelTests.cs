@@ -25,6 +25,12 @@ using Assets.Scripts.inGame.InputController;
 using Assets.Scripts.inGame.scoreManager;
 using Assets.Scripts.inGame.shuffle.shuffleCombo;
 using Assets.Scripts.inGame.winCondition.scoresOnStars;
+using Assets.subProjects.PlushCrush.Ingame;
+using Assets.Modules.PopupManager;
+using Assets.Scripts.lobby.popups;
+using Assets.scripts.JewelBay.popups.preExitPopup;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
 using GEM;
 using InGame;
 using Tweeners;
@@ -59,7 +65,6 @@ namespace Game.Tests
                 return wrapper;
             };
 
-            World.Add<Assets.Modules.utils.DeviceStatus.DeviceStatus>(scene, "deviceStatus");
             var cam = World.Add<Camera>(scene, "Main Camera");
             cam.tag = "MainCamera";
             cam.transform.position = new Vector3(0, 0, -10);
@@ -187,6 +192,10 @@ namespace Game.Tests
             cycle._shuffleComboFactory = combos;
             cycle._shuffleGridData = shuffleData;
             World.Add<Damaging.DamagingManager>(scene, "damaging");
+            // The level's scenarios: its start (the passer's level), its loss and its win.
+            World.Add<CatsStartScenario>(scene, "start");
+            World.Add<PCLoseScenario>(scene, "lose");
+            World.Set(World.Add<PCWinScenario>(scene, "win"), "preWinPopupAnimations", World.Add<BasePreWinAnimation>(scene, "preWin"));
             if (hints)
             {
                 // The level's tutorial hints: the blob manager, and the hint controller making its blob (a message label)
@@ -203,26 +212,26 @@ namespace Game.Tests
             return cycle;
         }
 
-        // A new game with its data loaded; level 1, with the board the game reads for it, loaded in the level scene,
-        // started and resumed; with the board's moves or the given number.
-        private static PCInGameCycleController StartLevel(int steps = 0, bool hints = false)
+        // A new game with its data loaded; the level (1 unless given), with the board the game reads for it, in the
+        // level scene, whose start scenario loads, starts and resumes it as the lobby passed it; with the board's moves
+        // or the given number.
+        private static PCInGameCycleController StartLevel(int steps = 0, bool hints = false, string level = "1")
         {
             World.Start();
             var gem = World.LoadGame();
-            var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), "1");
+            var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), level);
             InGameSelectorModel variant = null;
             ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => variant = selector);
             Assert.True(World.RunUntil(() => variant != null, 5));
-            Assert.Equal("level_1_fg1", variant.Name);
+            Assert.Equal("level_" + level + "_fg1", variant.Name);
             if (steps > 0)
                 ((StepsInGameResourceModel)lvl.InGame.GameResourceModels[0]).StepCount = steps;
 
+            LobbyTests.SceneLoading();
+            World.Popups();
+            LobbyToInGamePasser.getInstance().Targetlvl = lvl;
             var cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), hints);
-            cycle.loadLvl(lvl);
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.loaded, 20));
-            cycle.startGame();
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.started, 20));
-            cycle.resume();
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed, 20));
             return cycle;
         }
 
@@ -322,30 +331,46 @@ namespace Game.Tests
             Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 30), "result " + cycle.CurrentGameResult);
         }
 
-        [Fact]
-        public void OutOfMovesUnderTheTargetScoreTheLevelIsLost()
+        // The lose and pre-exit popup prefabs of the level scene's popup manager.
+        private static void LosePopups(World.PopupPrefabs popups)
         {
-            // One move. The generated blocks are random, and their matches may bring the score to the target with it:
-            // then the level is won, and played again; or not: then it is lost.
-            for (int attempt = 0; ; attempt++)
-            {
-                Assert.True(attempt < 20, "every one-move level was won");
-                var cycle = StartLevel(1);
-                Play(NextMove(cycle));
-                Assert.True(World.RunUntil(() => cycle.CurrentGameResult != Result.unknown && !cycle.IsSomethingHappening(), 30));
-                Assert.Equal(0, ((InGameResourceStep)cycle.CurrentInGameResources[0]).Amount);
-                if (cycle.CurrentScore >= TargetScore(cycle))
-                {
-                    Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 30), "result " + cycle.CurrentGameResult);
-                    continue;
-                }
+            World.PopupPrefab<LosePopup>(popups, "popups/PrelosePopup/LosePopup");
+            World.PopupPrefab<JbPreExitPopup>(popups, "popups/ExitPopup/jb_exitPopup");
+        }
 
-                // With no extra moves bought, the lose scenario finishes the game at the pre-loss.
-                Assert.Equal(Result.preLoss, cycle.CurrentGameResult);
-                cycle.finishGame();
-                Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.loss, 10), "result " + cycle.CurrentGameResult);
-                return;
-            }
+        [Fact]
+        public void OutOfMovesTheLosePopupsReplayLoadsTheLevelAgainAndThePreExitPopupsExitGoesToTheLobby()
+        {
+            // One move and a score no move reaches.
+            var cycle = StartLevel(1);
+            LosePopups(UnityEngine.Object.FindObjectOfType<World.PopupPrefabs>());
+            var lvl = cycle.CurrentLvl;
+            lvl.InGame.WinConditionModels.OfType<ScoreWinConditionModel>().Single(m => m.Required).TargetScore = 1000000;
+            Play(NextMove(cycle));
+            LosePopup lose = null;
+            Assert.True(World.RunUntil(() => (lose = PopupManager.Instance.ActivePopup as LosePopup) != null, 30), "result " + cycle.CurrentGameResult);
+            Assert.Equal(Result.loss, cycle.CurrentGameResult);
+            Assert.Equal(0, ((InGameResourceStep)cycle.CurrentInGameResources[0]).Amount);
+
+            // Replay: the level scene loads again for the same level.
+            Engine.RunFrames(2);
+            lose.onReplayButton();
+            string inGame = GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.InGame];
+            Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == inGame, 10));
+            Assert.Same(lvl, LobbyToInGamePasser.getInstance().Targetlvl);
+
+            // In the level played again, the player leaves it through the pre-exit popup: a forced loss, to the lobby.
+            new GameObject("UI Root").AddComponent<PopupParentRegistrator>();
+            cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed, 20));
+            UnityEngine.Object.FindObjectOfType<LoseScenario>().displayPreExitPopup();
+            JbPreExitPopup exit = null;
+            Assert.True(World.RunUntil(() => (exit = PopupManager.Instance.ActivePopup as JbPreExitPopup) != null, 5));
+            Engine.RunFrames(2);
+            exit.onExitButton();
+            Assert.True(cycle.ForcedInGameResult && cycle.CurrentGameResult == Result.loss);
+            string lobby = GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.Lobby];
+            Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == lobby, 10));
         }
 
         [Fact]

@@ -124,7 +124,7 @@ namespace Game.Tests
 
         // The services' scene loading: the manager, its factory and the loading screen prefab it makes, and the
         // device status the loader registers.
-        private static void SceneLoading()
+        internal static void SceneLoading()
         {
             ((DeviceStatus)ComponentProvider.RegisterInSingleScope(typeof(DeviceStatus))).Init(DeviceStatus.DeviceStatusBlockMode.Landscape);
             var go = new GameObject("Scene loading");

@@ -131,22 +131,26 @@ namespace Game.Tests
             }
         }
 
-        // The scene's popup manager with its factory, and the UI root popups open under.
+        // The popup manager with its factory, kept across scene loads as the services are, and the scene's UI root
+        // popups open under (each scene registers its own).
         public static PopupPrefabs Popups()
         {
             var go = new GameObject("Popups");
+            UnityEngine.Object.DontDestroyOnLoad(go);
             go.SetActive(false);
             var popups = go.AddComponent<PopupPrefabs>();
             Set(go.AddComponent<PopupManager>(), "_popupFactory", popups);
             go.SetActive(true);
-            PopupManager.Instance.RegistratePopupParent(new GameObject("UI Root").transform);
+            new GameObject("UI Root").AddComponent<PopupParentRegistrator>();
             return popups;
         }
 
-        // A popup prefab of that full name (popup folder included): the popup and its window, the first child.
+        // A popup prefab of that full name (popup folder included): the popup and its window, the first child; an asset,
+        // not an object of a scene.
         public static GameObject PopupPrefab<T>(PopupPrefabs popups, string name) where T : Popup
         {
             var root = new GameObject(name);
+            UnityEngine.Object.DontDestroyOnLoad(root);
             root.SetActive(false);
             root.AddComponent<T>();
             new GameObject("window").transform.SetParent(root.transform);

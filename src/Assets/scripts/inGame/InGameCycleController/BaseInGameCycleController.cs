@@ -729,10 +729,10 @@ namespace Assets.scripts.inGame.InGameCycleController
         protected virtual void onFinishGame()
         {
             updateGameResult();
-            if (CurrentGameResult != GameResult.win && CurrentGameResult != GameResult.loss)
+            if (CurrentGameResult != GameResult.win && CurrentGameResult != GameResult.loss && CurrentGameResult != GameResult.preLoss)
             {
-                // A result that was not already win or loss when finishing counts as forced.
-                // Unknown and preLoss end as a loss, and preWin ends as a win.
+                // A level left before its result counts as forced: unknown ends as a loss and preWin
+                // as a win. A pre-loss (a resource ran out) ends as an ordinary loss.
                 forcedInGameResult = true;
             }
             switch (CurrentGameResult)
