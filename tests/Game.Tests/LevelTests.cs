@@ -26,6 +26,10 @@ using Assets.Scripts.inGame.scoreManager;
 using Assets.Scripts.inGame.shuffle.shuffleCombo;
 using Assets.Scripts.inGame.winCondition.scoresOnStars;
 using Assets.subProjects.PlushCrush.Ingame;
+using Assets.scripts.inGame.scenarios;
+using Assets.scripts.JewelBay.lobby;
+using Assets.scripts.JewelBay.popups.LevelTargets;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.Modules.PopupManager;
 using Assets.Scripts.lobby.popups;
 using Assets.scripts.JewelBay.popups.preExitPopup;
@@ -192,8 +196,14 @@ namespace Game.Tests
             cycle._shuffleComboFactory = combos;
             cycle._shuffleGridData = shuffleData;
             World.Add<Damaging.DamagingManager>(scene, "damaging");
-            // The level's scenarios: its start (the passer's level), its loss and its win.
-            World.Add<CatsStartScenario>(scene, "start");
+            // The level's scenarios: its start (the passer's level, with the boost of the targets popup that adds five
+            // moves), its loss and its win.
+            var extraMoves = World.Add<BoostAddStep>(boosts.gameObject, "extra moves");
+            extraMoves.skillModelName = "additionalMoves";
+            extraMoves.addAmount = 5;
+            boosts.boosts.Add(extraMoves);
+            World.Set(World.Add<CatsStartScenario>(scene, "start"), "targetPopupBoosters",
+                new List<BaseStartScenario.BoostUsingSettings> { new BaseStartScenario.BoostUsingSettings { Boost = extraMoves, UseAmount = 1 } });
             World.Add<PCLoseScenario>(scene, "lose");
             World.Set(World.Add<PCWinScenario>(scene, "win"), "preWinPopupAnimations", World.Add<BasePreWinAnimation>(scene, "preWin"));
             if (hints)
@@ -371,6 +381,50 @@ namespace Game.Tests
             Assert.True(cycle.ForcedInGameResult && cycle.CurrentGameResult == Result.loss);
             string lobby = GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.Lobby];
             Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == lobby, 10));
+        }
+
+        [Fact]
+        public void ALevelPlayedFromTheTargetsPopupWithABoostOnStartsWithTheBoostAndResumesWithTimeRunning()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var models = (CommonGEModelManager)gem.getModelManager();
+            var extraMoves = (ResourceModel)models.getModelByName(typeof(ResourceModel), "additionalMoves");
+            gem.getUserDataManager().applayUDModifications(extraMoves.ResourceUserData.CreateModificationByValue(1));
+            var lvl = (LvlModel)models.getModelByName(typeof(LvlModel), "1");
+            LobbyTests.SceneLoading();
+            var popups = World.Popups();
+            // The targets popup with its extra-moves toggle (its count and button).
+            var prefab = LobbyTests.TargetsPopupPrefab(popups);
+            var toggle = World.Add<PreingameBoostController>(prefab.gameObject, "extra moves");
+            toggle._resourceName = "additionalMoves";
+            var count = World.Add<NGUIResourceView>(toggle.gameObject, "count");
+            World.Set(count, "countLabel", World.Add<UILabel>(count.gameObject, "label"));
+            World.Set(toggle, "_resourceView", count);
+            World.Set(toggle, "_resourceBackground", toggle.gameObject.AddComponent<UIButton>());
+            World.Set(prefab, "preingameBoosts", new List<PreingameBoostController> { toggle });
+            // The level's own targets popup, which closes itself.
+            var targets = World.PopupPrefab<JbWinConditionsPopup>(popups, "popups/LevelTargets/jb_WinConditionsPopup");
+            World.Set(targets.GetComponent<JbWinConditionsPopup>(), "_grid", World.Add<UIGrid>(targets, "targets"));
+            World.Set(targets.GetComponent<JbWinConditionsPopup>(), "_winConditionViewProvider", targets.AddComponent<LevelWinConditionViewFactory>());
+
+            CatsLevelTargetsPopup popup = null;
+            PopupManager.Instance.OpenPopup(CatsLevelTargetsPopup.prefabName, p => ((CatsLevelTargetsPopup)p).Setup(lvl));
+            Assert.True(World.RunUntil(() => (popup = PopupManager.Instance.ActivePopup as CatsLevelTargetsPopup) != null
+                && popup.CurrentPopupState == Popup.PopupState.Resumed, 5));
+            popup.GetComponentInChildren<PreingameBoostController>().OnEnableClick();
+            popup.OnPlayButton();
+            string inGame = GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.InGame];
+            Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == inGame, 10));
+
+            // The level scene, whose start scenario uses the boost switched on: five more moves.
+            new GameObject("UI Root").AddComponent<PopupParentRegistrator>();
+            var cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
+            World.Set(UnityEngine.Object.FindObjectOfType<CatsStartScenario>(), "targetsPopupResource", "LevelTargets/jb_WinConditionsPopup");
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed, 20),
+                "state " + cycle.CurrentInGameState + ", time scale " + Time.timeScale);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(((StepsInGameResourceModel)lvl.InGame.GameResourceModels[0]).StepCount + 5, ((InGameResourceStep)cycle.CurrentInGameResources[0]).Amount);
         }
 
         [Fact]

@@ -99,7 +99,7 @@ namespace Game.Tests
 
         // The level-targets popup prefab: its window (the tween target), the targets grid and view provider, three
         // stars lit and three empty, the text label and the energy popup it sends a player without lives to.
-        private static CatsLevelTargetsPopup TargetsPopupPrefab(World.PopupPrefabs popups)
+        internal static CatsLevelTargetsPopup TargetsPopupPrefab(World.PopupPrefabs popups)
         {
             var root = World.PopupPrefab<CatsLevelTargetsPopup>(popups, TargetsPopup);
             var popup = root.GetComponent<CatsLevelTargetsPopup>();

@@ -140,5 +140,44 @@ namespace Game.Tests
             Assert.True(World.RunUntil(() => !ui.gameObject.activeSelf, 5));
             Assert.True(barks.activeSelf);
         }
+
+        [Fact]
+        public void APopupClosedOrFailingToOpenOverAnotherShowsTheOneBelowAgainAndTimeRunsOnceNoneIsLeft()
+        {
+            World.Start();
+            World.LoadGame();
+            LobbyTests.SceneLoading();
+            var popups = World.Popups();
+            const string log = "QuestLog/cats_questLogPopup", stars = "NotEnoughStars/pca_notEnoughStarsPopup";
+            World.PopupPrefab<Assets.Modules.PopupManager.BaseNGUIPopup>(popups, "popups/" + log);
+            World.PopupPrefab<Assets.Modules.PopupManager.BaseNGUIPopup>(popups, "popups/" + stars);
+            var manager = Assets.Modules.PopupManager.PopupManager.Instance;
+            manager.OpenPopup(log);
+            Assert.True(World.RunUntil(() => manager.popupCount == 1, 5));
+            var questLog = manager.ActivePopup;
+
+            // The not-enough-stars popup over the quest log, closed: the log is shown again, time still stopped.
+            manager.OpenPopup(stars);
+            Assert.True(World.RunUntil(() => manager.popupCount == 2, 5));
+            manager.ActivePopup.onCloseButton();
+            Assert.True(World.RunUntil(() => questLog.CurrentPopupState == Popup.PopupState.Resumed, 5));
+            Assert.True(manager.IsPopupActive(log));
+            Assert.Equal(0f, Time.timeScale);
+
+            // A popup with no prefab over it: the open fails and the log is shown again.
+            manager.OpenPopup("CrashReporter/crashReportPopup");
+            World.RunUntil(() => false, 1);
+            Assert.True(manager.IsPopupActive(log));
+            Assert.Equal(Popup.PopupState.Resumed, questLog.CurrentPopupState);
+
+            // A scene load while a popup is opening over the log: the log closes, the open is given up, and time runs.
+            manager.OpenPopup(stars);
+            Engine.RunFrames(2);
+            GameSceneLoader.GetInstance().LoadScene(GameSettingsModule.GameScenes.Lobby);
+            Assert.True(World.RunUntil(() => !manager.IsPopupOpenedOrOpening && questLog == null, 5));
+            World.RunUntil(() => false, 1);
+            Assert.Equal(0, manager.popupCount);
+            Assert.Equal(1f, Time.timeScale);
+        }
     }
 }

@@ -352,9 +352,16 @@ namespace Assets.Modules.PopupManager
                 (string popupName) => {
 
                     // Removes the first matching name; the duplicate check above leaves only this
-                    // pending entry under that name.
+                    // pending entry under that name. A failed open ends as a close does: the popup
+                    // it was to cover is shown again, and with none left time runs again.
                     _resNameStack.Remove(fullPopupPrefabName);
                     UnlockGui(true);
+                    if (isSmoothChangePopup && _popupStack.Count > 0)
+                    {
+                        LockGui(true);
+                        StartCoroutine(WaitAndResumePrevPopup());
+                    }
+                    RestoreTimeScale();
 
                     if (OpenPopupFailed != null) OpenPopupFailed(popupPrefabName);
 
@@ -599,7 +606,11 @@ namespace Assets.Modules.PopupManager
 
             if (PopupClosed != null) PopupClosed(sender);
 
+            RestoreTimeScale();
+        }
 
+        private void RestoreTimeScale()
+        {
             // Game time is restored only when no popup is open or still opening.
             if (_resNameStack.Count == 0)
                 Time.timeScale = prevTimeScale;
