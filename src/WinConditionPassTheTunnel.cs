@@ -53,8 +53,9 @@ public class WinConditionPassTheTunnel : WinCondition
 
 	override public bool checkOnWin()
 	{
-		// Exact equality, true once the remaining distance reaches 0 or less.
-		return CurrentValue == RequiredValue;
+		// Won once the character has reached the finish. The distance read at Init comes before the
+		// grid is built and the tunnel measured, so it cannot tell on its own.
+		return isComplete;
 	}
 
 	public void OnCharacterMove(CharacterBlock cb)
@@ -64,7 +65,8 @@ public class WinConditionPassTheTunnel : WinCondition
 		UpdateView();
 		OnProgressChanged(prevDist);
 		
-		if(checkOnWin())
+		// The whole distance covered: the character is at the finish.
+		if(CurrentValue == RequiredValue)
 		{
 			onComplete();
 		}

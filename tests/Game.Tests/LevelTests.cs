@@ -110,14 +110,18 @@ namespace Game.Tests
             var blockFactory = World.Add<BlockFactory>(scene, "blockFactory colorBlock");
             blockFactory._blockType = "colorBlock";
             blockFactory._pool = pool(prefab("colorBlock", typeof(Block)));
+            // The tunnel's character, made by the tunnel with its view.
+            var characterFactory = World.Add<BlockFactory>(scene, "blockFactory characterBlock");
+            characterFactory._blockType = "characterBlock";
+            characterFactory._pool = pool(prefab("characterBlock", typeof(CharacterBlock)));
             var blockFactories = World.Add<BlockFactoryController>(scene, "blockFactories");
-            blockFactories._blockFactories = new List<BlockFactory> { blockFactory };
+            blockFactories._blockFactories = new List<BlockFactory> { blockFactory, characterFactory };
             var blockViewFactories = World.Add<BlockViewFactoryController>(scene, "blockViews");
             blockViewFactories._blockViewFactories = new List<BlockViewFactory>();
-            foreach (string view in blockViews)
+            foreach (string view in blockViews.Append("characterBlockView"))
             {
                 // A block view shows its picture, child 0.
-                var viewPrefab = prefab(view, typeof(BlockView));
+                var viewPrefab = prefab(view, view == "characterBlockView" ? typeof(CharacterBlockView) : typeof(BlockView));
                 var picture = new GameObject("picture");
                 picture.transform.SetParent(viewPrefab.transform);
                 viewPrefab.GetComponent<BlockView>().mainObject = picture.transform;
@@ -164,8 +168,29 @@ namespace Game.Tests
             World.Set(wcFactory, "_winConditionType", "winConditionScoresOnStars");
             wcFactory._winConditionPrefab = prefab("star", typeof(WinConditionScoresOnStars));
             wcFactory._winConditionParent = winConditions.transform;
+            // Blocks to collect: the count, the anchor showing the block, the complete tick, the block views.
+            var collectFactory = World.Add<WinConditionFactory>(scene, "wcFactory blocks");
+            World.Set(collectFactory, "_winConditionType", "get some block");
+            collectFactory._winConditionPrefab = prefab("blocks", typeof(WinConditionGetSomeBlock));
+            collectFactory._winConditionParent = winConditions.transform;
+            var collect = collectFactory._winConditionPrefab.GetComponent<WinConditionGetSomeBlock>();
+            collect.counter = World.Add<UILabel>(collect.gameObject, "count");
+            collect.blockAnchor = new GameObject("anchor").transform;
+            collect.blockAnchor.SetParent(collect.transform);
+            collect.isCompleteToggle = World.Add<UIToggle>(collect.gameObject, "complete");
+            collect.blockViewFactory = blockViewFactories;
+            // The tunnel to pass: the distance left, the complete tick, the anchor showing the character.
+            var tunnelFactory = World.Add<WinConditionFactory>(scene, "wcFactory tunnel");
+            World.Set(tunnelFactory, "_winConditionType", "passTheTunnel");
+            tunnelFactory._winConditionPrefab = prefab("tunnel", typeof(WinConditionPassTheTunnel));
+            tunnelFactory._winConditionParent = winConditions.transform;
+            var tunnel = tunnelFactory._winConditionPrefab.GetComponent<WinConditionPassTheTunnel>();
+            tunnel.distanceLabel = World.Add<UILabel>(tunnel.gameObject, "distance");
+            tunnel.completeToggle = World.Add<UIToggle>(tunnel.gameObject, "complete");
+            tunnel.blockAnchor = tunnel.transform;
+            tunnel.blockViewFactory = blockViewFactories;
             var wcFactories = World.Add<WinConditionFactoryController>(scene, "wcFactories");
-            World.Set(wcFactories, "wcFactories", new List<WinConditionFactory> { wcFactory });
+            World.Set(wcFactories, "wcFactories", new List<WinConditionFactory> { wcFactory, collectFactory, tunnelFactory });
             World.Set(wcFactories, "exceptWinConditions", new List<string>());
 
             var resources = new GameObject("resources");
@@ -224,8 +249,8 @@ namespace Game.Tests
 
         // A new game with its data loaded; the level (1 unless given), with the board the game reads for it, in the
         // level scene, whose start scenario loads, starts and resumes it as the lobby passed it; with the board's moves
-        // or the given number.
-        private static PCInGameCycleController StartLevel(int steps = 0, bool hints = false, string level = "1")
+        // or the given number, and the board changed as given.
+        private static PCInGameCycleController StartLevel(int steps = 0, bool hints = false, string level = "1", Action<InGameModel> board = null)
         {
             World.Start();
             var gem = World.LoadGame();
@@ -236,6 +261,8 @@ namespace Game.Tests
             Assert.Equal("level_" + level + "_fg1", variant.Name);
             if (steps > 0)
                 ((StepsInGameResourceModel)lvl.InGame.GameResourceModels[0]).StepCount = steps;
+            if (board != null)
+                board(lvl.InGame);
 
             LobbyTests.SceneLoading();
             World.Popups();
@@ -339,6 +366,63 @@ namespace Game.Tests
             }
             Assert.True(cycle.CurrentScore >= target);
             Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 30), "result " + cycle.CurrentGameResult);
+        }
+
+        [Fact]
+        public void CollectingTheLevelsBlocksWinsItAndTheWinIsSaved()
+        {
+            var cycle = StartLevel(level: "2");
+            string persistent = Application.persistentDataPath;
+            var collect = (WinConditionGetSomeBlock)cycle.CurrentWinConditions.Single(c => c.winConditionModel.Required);
+            Assert.Equal(10, collect.RequiredValue);
+            while (!collect.isComplete)
+            {
+                Assert.Equal(Result.unknown, cycle.CurrentGameResult);
+                Play(NextMove(cycle));
+                PlayOut(cycle);
+            }
+            Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 20), "result " + cycle.CurrentGameResult);
+            Assert.True(collect.isComplete);
+            World.RunUntil(() => false, 1);
+
+            World.Start(persistent);
+            var lvl = (LvlModel)World.LoadGame().getModelManager().getModelByName(typeof(LvlModel), "2");
+            Assert.True(lvl.lvlUD.isComplete);
+        }
+
+        [Fact]
+        public void ATunnelLevelIsWonOnlyOnceTheCharacterHasPassedTheTunnel()
+        {
+            // Level 1's board with a tunnel along its bottom row, start (0, 0), path (1, 0) and (2, 0), finish (3, 0):
+            // start and finish empty, no block falls into it, and passing it is the level's target.
+            var cycle = StartLevel(board: inGame =>
+            {
+                inGame.Tunnel = new InGameTunnelModel { StartCol = 0, StartRow = 0, FinishCol = 3, FinishRow = 0,
+                    PathCols = new List<int> { 1, 2 }, PathRows = new List<int> { 0, 0 }, ForbidFallIntoTunnel = true };
+                inGame.GetCellPositionByCoordinates(0, 0).BlockStack.Clear();
+                inGame.GetCellPositionByCoordinates(3, 0).BlockStack.Clear();
+                inGame.WinConditionModels = new List<WinConditionModel> { new TunnelWinConditionModel { Type = "passTheTunnel", Required = true } };
+            });
+            var tunnel = cycle.ActualTunnelController;
+            var passed = new List<int>();
+            tunnel.CharacterMoved += character => passed.Add(tunnel.GetCharacterDistance());
+
+            // The character appears at the start and waits while blocks fill the path: the level goes on.
+            World.RunUntil(() => false, 2);
+            Assert.Equal(Result.unknown, cycle.CurrentGameResult);
+            Assert.Same(tunnel.StartCellPosition, UnityEngine.Object.FindObjectOfType<CharacterBlock>().CurrentCellPosition);
+
+            // The path's blocks go: the character walks the tunnel to the finish, and only then is the level won.
+            int distanceAtResult = -1;
+            cycle.CurrentGameResultChangeEventHandler += (before, now) =>
+            {
+                if (distanceAtResult < 0) distanceAtResult = tunnel.GetCharacterDistance();
+            };
+            foreach (var cell in tunnel.PathCellPositions)
+                cell.cell.block.destroySelf();
+            Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 20), "result " + cycle.CurrentGameResult);
+            Assert.Equal(new[] { 2, 1, 0 }, passed);
+            Assert.Equal(0, distanceAtResult);
         }
 
         // The lose and pre-exit popup prefabs of the level scene's popup manager.
