@@ -44,8 +44,8 @@ using Result = Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleCo
 
 namespace Game.Tests
 {
-    // A level: the board of level 1 as the game reads it (its adaptivity variant in adaptivity_levels.db), played in
-    // the level scene's objects through the game's cycle controller, grid, input and collapse solver.
+    // A level: the board of level 1 or 2 as the game reads it (its adaptivity variant in adaptivity_levels.db), played
+    // in the level scene's objects through the game's scenarios, cycle controller, grid, input and collapse solver.
     public class LevelTests
     {
         // The level scene's objects, woken at once as a scene load wakes them; prefabs under an inactive holder.
