@@ -25,6 +25,16 @@ using Assets.Scripts.inGame.InputController;
 using Assets.Scripts.inGame.scoreManager;
 using Assets.Scripts.inGame.shuffle.shuffleCombo;
 using Assets.Scripts.inGame.winCondition.scoresOnStars;
+using Assets.subProjects.PlushCrush.Ingame;
+using Assets.scripts.inGame.scenarios;
+using Assets.scripts.JewelBay.lobby;
+using Assets.scripts.JewelBay.popups.LevelTargets;
+using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
+using Assets.Modules.PopupManager;
+using Assets.Scripts.lobby.popups;
+using Assets.scripts.JewelBay.popups.preExitPopup;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
 using GEM;
 using InGame;
 using Tweeners;
@@ -34,8 +44,8 @@ using Result = Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleCo
 
 namespace Game.Tests
 {
-    // A level: the board of level 1 as the game reads it (its adaptivity variant in adaptivity_levels.db), played in
-    // the level scene's objects through the game's cycle controller, grid, input and collapse solver.
+    // A level: the board of level 1 or 2 as the game reads it (its adaptivity variant in adaptivity_levels.db), played
+    // in the level scene's objects through the game's scenarios, cycle controller, grid, input and collapse solver.
     public class LevelTests
     {
         // The level scene's objects, woken at once as a scene load wakes them; prefabs under an inactive holder.
@@ -59,7 +69,6 @@ namespace Game.Tests
                 return wrapper;
             };
 
-            World.Add<Assets.Modules.utils.DeviceStatus.DeviceStatus>(scene, "deviceStatus");
             var cam = World.Add<Camera>(scene, "Main Camera");
             cam.tag = "MainCamera";
             cam.transform.position = new Vector3(0, 0, -10);
@@ -101,14 +110,18 @@ namespace Game.Tests
             var blockFactory = World.Add<BlockFactory>(scene, "blockFactory colorBlock");
             blockFactory._blockType = "colorBlock";
             blockFactory._pool = pool(prefab("colorBlock", typeof(Block)));
+            // The tunnel's character, made by the tunnel with its view.
+            var characterFactory = World.Add<BlockFactory>(scene, "blockFactory characterBlock");
+            characterFactory._blockType = "characterBlock";
+            characterFactory._pool = pool(prefab("characterBlock", typeof(CharacterBlock)));
             var blockFactories = World.Add<BlockFactoryController>(scene, "blockFactories");
-            blockFactories._blockFactories = new List<BlockFactory> { blockFactory };
+            blockFactories._blockFactories = new List<BlockFactory> { blockFactory, characterFactory };
             var blockViewFactories = World.Add<BlockViewFactoryController>(scene, "blockViews");
             blockViewFactories._blockViewFactories = new List<BlockViewFactory>();
-            foreach (string view in blockViews)
+            foreach (string view in blockViews.Append("characterBlockView"))
             {
                 // A block view shows its picture, child 0.
-                var viewPrefab = prefab(view, typeof(BlockView));
+                var viewPrefab = prefab(view, view == "characterBlockView" ? typeof(CharacterBlockView) : typeof(BlockView));
                 var picture = new GameObject("picture");
                 picture.transform.SetParent(viewPrefab.transform);
                 viewPrefab.GetComponent<BlockView>().mainObject = picture.transform;
@@ -155,8 +168,29 @@ namespace Game.Tests
             World.Set(wcFactory, "_winConditionType", "winConditionScoresOnStars");
             wcFactory._winConditionPrefab = prefab("star", typeof(WinConditionScoresOnStars));
             wcFactory._winConditionParent = winConditions.transform;
+            // Blocks to collect: the count, the anchor showing the block, the complete tick, the block views.
+            var collectFactory = World.Add<WinConditionFactory>(scene, "wcFactory blocks");
+            World.Set(collectFactory, "_winConditionType", "get some block");
+            collectFactory._winConditionPrefab = prefab("blocks", typeof(WinConditionGetSomeBlock));
+            collectFactory._winConditionParent = winConditions.transform;
+            var collect = collectFactory._winConditionPrefab.GetComponent<WinConditionGetSomeBlock>();
+            collect.counter = World.Add<UILabel>(collect.gameObject, "count");
+            collect.blockAnchor = new GameObject("anchor").transform;
+            collect.blockAnchor.SetParent(collect.transform);
+            collect.isCompleteToggle = World.Add<UIToggle>(collect.gameObject, "complete");
+            collect.blockViewFactory = blockViewFactories;
+            // The tunnel to pass: the distance left, the complete tick, the anchor showing the character.
+            var tunnelFactory = World.Add<WinConditionFactory>(scene, "wcFactory tunnel");
+            World.Set(tunnelFactory, "_winConditionType", "passTheTunnel");
+            tunnelFactory._winConditionPrefab = prefab("tunnel", typeof(WinConditionPassTheTunnel));
+            tunnelFactory._winConditionParent = winConditions.transform;
+            var tunnel = tunnelFactory._winConditionPrefab.GetComponent<WinConditionPassTheTunnel>();
+            tunnel.distanceLabel = World.Add<UILabel>(tunnel.gameObject, "distance");
+            tunnel.completeToggle = World.Add<UIToggle>(tunnel.gameObject, "complete");
+            tunnel.blockAnchor = tunnel.transform;
+            tunnel.blockViewFactory = blockViewFactories;
             var wcFactories = World.Add<WinConditionFactoryController>(scene, "wcFactories");
-            World.Set(wcFactories, "wcFactories", new List<WinConditionFactory> { wcFactory });
+            World.Set(wcFactories, "wcFactories", new List<WinConditionFactory> { wcFactory, collectFactory, tunnelFactory });
             World.Set(wcFactories, "exceptWinConditions", new List<string>());
 
             var resources = new GameObject("resources");
@@ -187,6 +221,16 @@ namespace Game.Tests
             cycle._shuffleComboFactory = combos;
             cycle._shuffleGridData = shuffleData;
             World.Add<Damaging.DamagingManager>(scene, "damaging");
+            // The level's scenarios: its start (the passer's level, with the boost of the targets popup that adds five
+            // moves), its loss and its win.
+            var extraMoves = World.Add<BoostAddStep>(boosts.gameObject, "extra moves");
+            extraMoves.skillModelName = "additionalMoves";
+            extraMoves.addAmount = 5;
+            boosts.boosts.Add(extraMoves);
+            World.Set(World.Add<CatsStartScenario>(scene, "start"), "targetPopupBoosters",
+                new List<BaseStartScenario.BoostUsingSettings> { new BaseStartScenario.BoostUsingSettings { Boost = extraMoves, UseAmount = 1 } });
+            World.Add<PCLoseScenario>(scene, "lose");
+            World.Set(World.Add<PCWinScenario>(scene, "win"), "preWinPopupAnimations", World.Add<BasePreWinAnimation>(scene, "preWin"));
             if (hints)
             {
                 // The level's tutorial hints: the blob manager, and the hint controller making its blob (a message label)
@@ -203,26 +247,28 @@ namespace Game.Tests
             return cycle;
         }
 
-        // A new game with its data loaded; level 1, with the board the game reads for it, loaded in the level scene,
-        // started and resumed; with the board's moves or the given number.
-        private static PCInGameCycleController StartLevel(int steps = 0, bool hints = false)
+        // A new game with its data loaded; the level (1 unless given), with the board the game reads for it, in the
+        // level scene, whose start scenario loads, starts and resumes it as the lobby passed it; with the board's moves
+        // or the given number, and the board changed as given.
+        private static PCInGameCycleController StartLevel(int steps = 0, bool hints = false, string level = "1", Action<InGameModel> board = null)
         {
             World.Start();
             var gem = World.LoadGame();
-            var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), "1");
+            var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), level);
             InGameSelectorModel variant = null;
             ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => variant = selector);
             Assert.True(World.RunUntil(() => variant != null, 5));
-            Assert.Equal("level_1_fg1", variant.Name);
+            Assert.Equal("level_" + level + "_fg1", variant.Name);
             if (steps > 0)
                 ((StepsInGameResourceModel)lvl.InGame.GameResourceModels[0]).StepCount = steps;
+            if (board != null)
+                board(lvl.InGame);
 
+            LobbyTests.SceneLoading();
+            World.Popups();
+            LobbyToInGamePasser.getInstance().Targetlvl = lvl;
             var cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), hints);
-            cycle.loadLvl(lvl);
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.loaded, 20));
-            cycle.startGame();
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.started, 20));
-            cycle.resume();
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed, 20));
             return cycle;
         }
 
@@ -323,29 +369,146 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OutOfMovesUnderTheTargetScoreTheLevelIsLost()
+        public void CollectingTheLevelsBlocksWinsItAndTheWinIsSaved()
         {
-            // One move. The generated blocks are random, and their matches may bring the score to the target with it:
-            // then the level is won, and played again; or not: then it is lost.
-            for (int attempt = 0; ; attempt++)
+            var cycle = StartLevel(level: "2");
+            string persistent = Application.persistentDataPath;
+            var collect = (WinConditionGetSomeBlock)cycle.CurrentWinConditions.Single(c => c.winConditionModel.Required);
+            Assert.Equal(10, collect.RequiredValue);
+            while (!collect.isComplete)
             {
-                Assert.True(attempt < 20, "every one-move level was won");
-                var cycle = StartLevel(1);
+                Assert.Equal(Result.unknown, cycle.CurrentGameResult);
                 Play(NextMove(cycle));
-                Assert.True(World.RunUntil(() => cycle.CurrentGameResult != Result.unknown && !cycle.IsSomethingHappening(), 30));
-                Assert.Equal(0, ((InGameResourceStep)cycle.CurrentInGameResources[0]).Amount);
-                if (cycle.CurrentScore >= TargetScore(cycle))
-                {
-                    Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 30), "result " + cycle.CurrentGameResult);
-                    continue;
-                }
-
-                // With no extra moves bought, the lose scenario finishes the game at the pre-loss.
-                Assert.Equal(Result.preLoss, cycle.CurrentGameResult);
-                cycle.finishGame();
-                Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.loss, 10), "result " + cycle.CurrentGameResult);
-                return;
+                PlayOut(cycle);
             }
+            Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 20), "result " + cycle.CurrentGameResult);
+            Assert.True(collect.isComplete);
+            World.RunUntil(() => false, 1);
+
+            World.Start(persistent);
+            var lvl = (LvlModel)World.LoadGame().getModelManager().getModelByName(typeof(LvlModel), "2");
+            Assert.True(lvl.lvlUD.isComplete);
+        }
+
+        [Fact]
+        public void ATunnelLevelIsWonOnlyOnceTheCharacterHasPassedTheTunnel()
+        {
+            // Level 1's board with a tunnel along its bottom row, start (0, 0), path (1, 0) and (2, 0), finish (3, 0):
+            // start and finish empty, no block falls into it, and passing it is the level's target.
+            var cycle = StartLevel(board: inGame =>
+            {
+                inGame.Tunnel = new InGameTunnelModel { StartCol = 0, StartRow = 0, FinishCol = 3, FinishRow = 0,
+                    PathCols = new List<int> { 1, 2 }, PathRows = new List<int> { 0, 0 }, ForbidFallIntoTunnel = true };
+                inGame.GetCellPositionByCoordinates(0, 0).BlockStack.Clear();
+                inGame.GetCellPositionByCoordinates(3, 0).BlockStack.Clear();
+                inGame.WinConditionModels = new List<WinConditionModel> { new TunnelWinConditionModel { Type = "passTheTunnel", Required = true } };
+            });
+            var tunnel = cycle.ActualTunnelController;
+            var passed = new List<int>();
+            tunnel.CharacterMoved += character => passed.Add(tunnel.GetCharacterDistance());
+
+            // The character appears at the start and waits while blocks fill the path: the level goes on.
+            World.RunUntil(() => false, 2);
+            Assert.Equal(Result.unknown, cycle.CurrentGameResult);
+            Assert.Same(tunnel.StartCellPosition, UnityEngine.Object.FindObjectOfType<CharacterBlock>().CurrentCellPosition);
+
+            // The path's blocks go: the character walks the tunnel to the finish, and only then is the level won.
+            int distanceAtResult = -1;
+            cycle.CurrentGameResultChangeEventHandler += (before, now) =>
+            {
+                if (distanceAtResult < 0) distanceAtResult = tunnel.GetCharacterDistance();
+            };
+            foreach (var cell in tunnel.PathCellPositions)
+                cell.cell.block.destroySelf();
+            Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 20), "result " + cycle.CurrentGameResult);
+            Assert.Equal(new[] { 2, 1, 0 }, passed);
+            Assert.Equal(0, distanceAtResult);
+        }
+
+        // The lose and pre-exit popup prefabs of the level scene's popup manager.
+        private static void LosePopups(World.PopupPrefabs popups)
+        {
+            World.PopupPrefab<LosePopup>(popups, "popups/PrelosePopup/LosePopup");
+            World.PopupPrefab<JbPreExitPopup>(popups, "popups/ExitPopup/jb_exitPopup");
+        }
+
+        [Fact]
+        public void OutOfMovesTheLosePopupsReplayLoadsTheLevelAgainAndThePreExitPopupsExitGoesToTheLobby()
+        {
+            // One move and a score no move reaches.
+            var cycle = StartLevel(1);
+            LosePopups(UnityEngine.Object.FindObjectOfType<World.PopupPrefabs>());
+            var lvl = cycle.CurrentLvl;
+            lvl.InGame.WinConditionModels.OfType<ScoreWinConditionModel>().Single(m => m.Required).TargetScore = 1000000;
+            Play(NextMove(cycle));
+            LosePopup lose = null;
+            Assert.True(World.RunUntil(() => (lose = PopupManager.Instance.ActivePopup as LosePopup) != null, 30), "result " + cycle.CurrentGameResult);
+            Assert.Equal(Result.loss, cycle.CurrentGameResult);
+            Assert.Equal(0, ((InGameResourceStep)cycle.CurrentInGameResources[0]).Amount);
+
+            // Replay: the level scene loads again for the same level.
+            Engine.RunFrames(2);
+            lose.onReplayButton();
+            string inGame = GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.InGame];
+            Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == inGame, 10));
+            Assert.Same(lvl, LobbyToInGamePasser.getInstance().Targetlvl);
+
+            // In the level played again, the player leaves it through the pre-exit popup: a forced loss, to the lobby.
+            new GameObject("UI Root").AddComponent<PopupParentRegistrator>();
+            cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed, 20));
+            UnityEngine.Object.FindObjectOfType<LoseScenario>().displayPreExitPopup();
+            JbPreExitPopup exit = null;
+            Assert.True(World.RunUntil(() => (exit = PopupManager.Instance.ActivePopup as JbPreExitPopup) != null, 5));
+            Engine.RunFrames(2);
+            exit.onExitButton();
+            Assert.True(cycle.ForcedInGameResult && cycle.CurrentGameResult == Result.loss);
+            string lobby = GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.Lobby];
+            Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == lobby, 10));
+        }
+
+        [Fact]
+        public void ALevelPlayedFromTheTargetsPopupWithABoostOnStartsWithTheBoostAndResumesWithTimeRunning()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var models = (CommonGEModelManager)gem.getModelManager();
+            var extraMoves = (ResourceModel)models.getModelByName(typeof(ResourceModel), "additionalMoves");
+            gem.getUserDataManager().applayUDModifications(extraMoves.ResourceUserData.CreateModificationByValue(1));
+            var lvl = (LvlModel)models.getModelByName(typeof(LvlModel), "1");
+            LobbyTests.SceneLoading();
+            var popups = World.Popups();
+            // The targets popup with its extra-moves toggle (its count and button).
+            var prefab = LobbyTests.TargetsPopupPrefab(popups);
+            var toggle = World.Add<PreingameBoostController>(prefab.gameObject, "extra moves");
+            toggle._resourceName = "additionalMoves";
+            var count = World.Add<NGUIResourceView>(toggle.gameObject, "count");
+            World.Set(count, "countLabel", World.Add<UILabel>(count.gameObject, "label"));
+            World.Set(toggle, "_resourceView", count);
+            World.Set(toggle, "_resourceBackground", toggle.gameObject.AddComponent<UIButton>());
+            World.Set(prefab, "preingameBoosts", new List<PreingameBoostController> { toggle });
+            // The level's own targets popup, which closes itself.
+            var targets = World.PopupPrefab<JbWinConditionsPopup>(popups, "popups/LevelTargets/jb_WinConditionsPopup");
+            World.Set(targets.GetComponent<JbWinConditionsPopup>(), "_grid", World.Add<UIGrid>(targets, "targets"));
+            World.Set(targets.GetComponent<JbWinConditionsPopup>(), "_winConditionViewProvider", targets.AddComponent<LevelWinConditionViewFactory>());
+
+            CatsLevelTargetsPopup popup = null;
+            PopupManager.Instance.OpenPopup(CatsLevelTargetsPopup.prefabName, p => ((CatsLevelTargetsPopup)p).Setup(lvl));
+            Assert.True(World.RunUntil(() => (popup = PopupManager.Instance.ActivePopup as CatsLevelTargetsPopup) != null
+                && popup.CurrentPopupState == Popup.PopupState.Resumed, 5));
+            popup.GetComponentInChildren<PreingameBoostController>().OnEnableClick();
+            popup.OnPlayButton();
+            string inGame = GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.InGame];
+            Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == inGame, 10));
+
+            // The level scene, whose start scenario uses the boost switched on: five more moves.
+            new GameObject("UI Root").AddComponent<PopupParentRegistrator>();
+            var cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
+            World.Set(UnityEngine.Object.FindObjectOfType<CatsStartScenario>(), "targetsPopupResource", "LevelTargets/jb_WinConditionsPopup");
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed, 20),
+                "state " + cycle.CurrentInGameState + ", time scale " + Time.timeScale);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(((StepsInGameResourceModel)lvl.InGame.GameResourceModels[0]).StepCount + 5, ((InGameResourceStep)cycle.CurrentInGameResources[0]).Amount);
         }
 
         [Fact]
