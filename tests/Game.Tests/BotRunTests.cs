@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.inGame.scenarios.BotScenarios;
 using Assets.scripts.inGame.InGameCycleController;
@@ -13,17 +12,10 @@ namespace Game.Tests
     // A bot run: the level scene's bot finish scenario records each level played and goes on to the next.
     public class BotRunTests
     {
-        // Level 1 played in the level scene as LevelTests starts it.
-        private static PCInGameCycleController StartLevel()
-        {
-            return (PCInGameCycleController)typeof(LevelTests).GetMethod("StartLevel", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { 0, false });
-        }
-
         [Fact]
         public void AnExceptionInABotRunsLevelRecordsThatLevelAndTheRunGoesOnToTheNext()
         {
-            var cycle = StartLevel();
+            var cycle = LevelTests.StartLevel();
             var gem = (AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
             var second = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), "2");
             var passer = LobbyToInGamePasser.getInstance();

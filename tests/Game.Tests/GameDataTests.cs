@@ -249,8 +249,7 @@ namespace Game.Tests
             ((Assets.scripts.inGame.StepsInGameResourceModel)chestLevel.InGame.GameResourceModels[0]).StepCount = 0;
             World.PopupPrefab<PreLosePopup>(World.Popups(), "popups/PrelosePopup/jb_PreLosePopup");
             var views = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(chestLevel.InGame.BlockBank, b => b.View)));
-            var cycle = (PCInGameCycleController)typeof(LevelTests).GetMethod("LevelScene", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { views, false });
+            var cycle = LevelTests.LevelScene(views, false);
             new GameObject("lose").AddComponent<Assets.subProjects.PlushCrush.Ingame.PCLoseScenario>();
 
             cycle.loadLvl(chestLevel);

@@ -49,7 +49,7 @@ namespace Game.Tests
     public class LevelTests
     {
         // The level scene's objects, woken at once as a scene load wakes them; prefabs under an inactive holder.
-        private static PCInGameCycleController LevelScene(string[] blockViews, bool hints)
+        internal static PCInGameCycleController LevelScene(string[] blockViews, bool hints)
         {
             var scene = new GameObject("pc_inGame");
             scene.SetActive(false);
@@ -250,7 +250,7 @@ namespace Game.Tests
         // A new game with its data loaded; the level (1 unless given), with the board the game reads for it, in the
         // level scene, whose start scenario loads, starts and resumes it as the lobby passed it; with the board's moves
         // or the given number, and the board changed as given.
-        private static PCInGameCycleController StartLevel(int steps = 0, bool hints = false, string level = "1", Action<InGameModel> board = null)
+        internal static PCInGameCycleController StartLevel(int steps = 0, bool hints = false, string level = "1", Action<InGameModel> board = null)
         {
             World.Start();
             var gem = World.LoadGame();
@@ -278,7 +278,7 @@ namespace Game.Tests
         }
 
         // A swap that makes a match, as the game's own move search reports it for the calm board that waits for a move.
-        private static ShuffleDescription NextMove(PCInGameCycleController cycle)
+        internal static ShuffleDescription NextMove(PCInGameCycleController cycle)
         {
             ShuffleDescription move = null;
             Action<List<ShuffleDescription>> found = shuffles =>
@@ -295,7 +295,7 @@ namespace Game.Tests
         }
 
         // The player's taps on the two cells of the move, as the input controller receives them.
-        private static void Play(ShuffleDescription move)
+        internal static void Play(ShuffleDescription move)
         {
             foreach (var cell in new[] { move.SourceCellPosition, move.TargetCellPosition })
             {
@@ -307,7 +307,7 @@ namespace Game.Tests
 
         // Until the move is played out: the board is calm and can change no more, and waits for the next move, or the
         // result is decided.
-        private static void PlayOut(PCInGameCycleController cycle)
+        internal static void PlayOut(PCInGameCycleController cycle)
         {
             Assert.True(World.RunUntil(() => !cycle.IsSomethingHappening() && (cycle.CurrentGameResult != Result.unknown
                 || (cycle.IsUserInterventionAwating && !cycle.CanSomethingHappen)), 30), "the board did not settle");

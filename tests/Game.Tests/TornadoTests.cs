@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Assets.modules.Match3InGameModels.Providers.GridElements.blocks;
 using Assets.modules.utils.Json;
 using Assets.modules.utils.pool;
@@ -21,11 +20,6 @@ namespace Game.Tests
     // on a board written into the level data and played in the level scene as LevelTests builds it.
     public class TornadoTests
     {
-        private static object Level(string method, params object[] args)
-        {
-            return typeof(LevelTests).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
-        }
-
         // Level 1's board with a tornado on its middle cell, leaving leaves that live two more moves; a match takes the
         // leaves under its blocks with them; a score target out of reach.
         private static void WriteBoard(string persistent)
@@ -80,7 +74,7 @@ namespace Game.Tests
 
             // The scene's tornado and leaf blocks: the tornado moves onto the colour blocks and leaves the leaf of the
             // level's bank under the blocks of the cell it left.
-            var cycle = (PCInGameCycleController)Level("LevelScene", lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
+            var cycle = LevelTests.LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
             var prefabs = new GameObject("tornado prefabs");
             prefabs.SetActive(false);
             var tornadoPrefab = World.Add<TornadoBlock>(prefabs, "tornadoBlock");
@@ -123,12 +117,12 @@ namespace Game.Tests
 
             for (int move = 0; move < 10; move++)
             {
-                var shuffle = (ShuffleDescription)Level("NextMove", cycle);
+                var shuffle = LevelTests.NextMove(cycle);
                 left = null;
                 made = null;
                 leafLeft = false;
-                Level("Play", shuffle);
-                Level("PlayOut", cycle);
+                LevelTests.Play(shuffle);
+                LevelTests.PlayOut(cycle);
                 Assert.True(leafLeft, "move " + move);
             }
             Assert.True(matchedLeaves > 0);
