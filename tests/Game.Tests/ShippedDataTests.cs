@@ -4,6 +4,7 @@ using Assets.modules.ServerApi;
 using SocialClientModule;
 using UnityEngine;
 using UniversalAnalytics;
+using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.Match3Editor.Loader;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using GEM;
@@ -78,25 +79,23 @@ namespace Game.Tests
             }
         }
 
-        // The win scenario (PCWinScenario) opens the next episode with the win of an episode's 15th level; the new episode's
-        // popup posts it.
+        // The win scenario (PCWinScenario) opens the next episode with the win of an episode's 15th level, played in the
+        // level scene; the new episode's popup posts it.
         [Fact]
         public void WinningTheFirstEpisodesLastLevelOpensTheSecondAndItsPostGoesToFacebook()
         {
-            World.Start();
+            var cycle = LevelTests.StartLevel(level: "15");
             var facebook = Facebook();
-            var gem = World.LoadGame();
-            var progress = (QUAVATRAUserDataManger)gem.getUserDataManager();
-            LvlModel last = null;
-            for (int i = 1; i <= 15; i++)
-                GameDataTests.Win(gem, last = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), i.ToString()));
-            Assert.Equal(15, progress.CalcLvlNumberInEpisode(last));
-            var next = progress.GetNextEpisode(last.Episode);
+            var gem = (AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
+            var next = ((QUAVATRAUserDataManger)gem.getUserDataManager()).GetNextEpisode(cycle.CurrentLvl.Episode);
+            Assert.Equal("epizode2", next.Name);
             Assert.False(next.EpisodeUserData.IsOpened);
-            progress.applayUDModifications(next.EpisodeUserData.CreateModificationsOnUnlocking());
-
-            Assert.True(next.EpisodeUserData.IsOpened);
-            Assert.Equal("epizode2", progress.GetCurrentUseEpisode().Name);
+            while (cycle.CurrentGameResult == AbstractInGameCycleController.GameResult.unknown)
+            {
+                LevelTests.Play(LevelTests.NextMove(cycle));
+                LevelTests.PlayOut(cycle);
+            }
+            Assert.True(World.RunUntil(() => next.EpisodeUserData.IsOpened, 20), "result " + cycle.CurrentGameResult);
             Assert.True(Posted(facebook, new NewEpizodeOpenedUserPost(facebook.SocialNetworkTag)));
         }
 
