@@ -39,12 +39,21 @@ public class NewQuestGrid : MonoBehaviour, IGameEventObserver
 
     public QuestGridState GridState { get; private set; }
 
+    private GameEventManager GameEventManager
+    {
+        get { return (GameEventManager)ComponentProvider.GetProviderComponent(typeof(GameEventManager)); }
+    }
+
     private void Start()
     {
+        GameEventManager.Subscribe(this, "QuestStateEvent");
     }
 
     private void OnDestroy()
     {
+        var eventManager = GameEventManager;
+        if (eventManager != null)
+            eventManager.Unsubscribe(this, "QuestStateEvent");
     }
 
     public void OnCompleted(string eventId)

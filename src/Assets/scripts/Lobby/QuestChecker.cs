@@ -73,6 +73,7 @@ namespace Assets.Scripts.Lobby
         {
             var manager = UDManager;
             if (manager == null) yield break;
+            yield return new WaitWhile(() => manager.IsServerSyncInProgress);
             // Cleared before recounting so that later events can schedule another update.
             currentCoroutine = null;
             UpdateQuestCounter();
