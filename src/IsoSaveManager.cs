@@ -71,6 +71,10 @@ public class IsoSaveManager : MonoBehaviour
         pendingSync |= sync;
     }
 
+    /// <summary>
+    /// Applies the modifications at once, together with the pending batch, so that a value written
+    /// reads back at once; while SaveLocked is set they wait with the batch.
+    /// </summary>
     public void RequestAddModifications(List<UDModification> modifications)
     {
         if (modifications == null)
@@ -79,6 +83,10 @@ public class IsoSaveManager : MonoBehaviour
         }
         pendingModifications.AddRange(modifications);
         pendingSync = true;
+        if (!saveLocked)
+        {
+            ApplyPending();
+        }
     }
 
     /// <summary>

@@ -1,15 +1,63 @@
+using System;
 using System.Collections.Generic;
+using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
 using PixelCrushers.DialogueSystem;
+using Sales;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
 {
-    // The lobby's quest widgets on the game's quest data (quest_1), following the quest states as the quest log sends them.
+    // The lobby's widgets on the loaded game data: the quest badge and grid on the game's quest (quest_1), following the
+    // quest states as the quest log sends them; the offers on the player's prefs.
     public class QuestTests
     {
+        [Fact]
+        public void APrefWrittenInTheLobbyReadsBackAtOnceTheFirstPurchaseOfferAndTheSpecialOfferButtonFollowIt()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var services = GameObject.Find("Services");
+            ComponentProvider.RegisterComponent(typeof(AppStateListener), services.AddComponent<AppStateListener>());
+            SceneManager.LoadScene(GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.Lobby]);
+            Engine.RunFrames(2);
+            new GameObject("Iso save manager").AddComponent<IsoSaveManager>();
+            var prefs = UserDataBinder.Instance;
+            prefs.SetInt("some pref", 7);
+            Assert.Equal(7, prefs.GetInt("some pref"));
+
+            // A player at level 19 (the user data manager's count of unlocked levels) who has spent nothing: the
+            // first-purchase offer shows on the first check, not again on the next.
+            World.Set(gem.getUserDataManager(), "cachedUserLevel", 19);
+            var offer = new GameObject("Offers").AddComponent<OffersController>();
+            Assert.True(offer.CheckCondition());
+            Assert.False(offer.CheckCondition());
+
+            // A special offer running today: its button shows once its timer starts, and goes when the last product is bought.
+            var specialOffers = new SpecialOfferManager();
+            ComponentProvider.RegisterComponent(typeof(SpecialOfferManager), specialOffers);
+            var model = new SpecialOfferModel("test_offer", "OfferNewYear/OfferNewYear1", new[] { Tuple.Create("offer_a", (string)null),
+                Tuple.Create("offer_b", (string)null) }, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1), 3600, 0);
+            specialOffers.AddSpecialOffer(model);
+            var go = new GameObject("Special offer button");
+            go.SetActive(false);
+            var button = go.AddComponent<SpecialOfferButton>();
+            button.offerName = model.name;
+            button.timerView = World.Add<NGUITimerView>(go, "timer");
+            button.timerView.label = World.Add<UILabel>(button.timerView.gameObject, "time");
+            go.SetActive(true);
+            Assert.False(go.activeSelf);
+            model.userData.MarkTimerAsStarted();
+            Assert.True(go.activeSelf);
+            model.userData.MarkProductAsBought(0);
+            Assert.True(go.activeSelf);
+            model.userData.MarkProductAsBought(1);
+            Assert.False(go.activeSelf);
+        }
+
         [Fact]
         public void TheQuestBadgeCountsTheQuestsThatCanBeDoneAsTheyBecomeDoableAndDone()
         {
