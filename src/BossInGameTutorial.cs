@@ -6,10 +6,24 @@ public class BossInGameTutorial: InGameTutorial
     int lastLayer;
     Transform lastParent;
 
+    /// <summary>
+    /// Lifts the boss (the board's "cats_octopus" block, the boss the cycle controller names) out of
+    /// the board onto the tutorial, keeping its parent and layer for AnimationEnd.
+    /// </summary>
     protected override void Start()
     {
         base.Start();
-
+        foreach (CellPosition cellPos in inGameCycleController.Grid.currentSector.allCellPositionList)
+        {
+            if (cellPos.cell != null && cellPos.cell.block != null && cellPos.cell.block.blockModel.View == "cats_octopus")
+            {
+                bossContainer = cellPos.cell.block.gameObject;
+            }
+        }
+        lastParent = bossContainer.transform.parent;
+        lastLayer = bossContainer.layer;
+        bossContainer.transform.parent = transform;
+        ChangeLayer(bossContainer, gameObject.layer);
     }
 
     /// <summary>
