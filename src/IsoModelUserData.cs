@@ -141,7 +141,7 @@ public class IsoModelUserData : GEUserData
 
 	public UDModification CreateModification(string data)
 	{
-		return UDModification.createStringUDModification(Model.thisModelType, null, Model.Name, dataFieldName, data);
+		return UDModification.createStringUDModification(Model.GetType(), null, Model.Name, dataFieldName, data);
 	}
 
 	private JSONNode SceneData

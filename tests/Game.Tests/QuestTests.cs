@@ -58,6 +58,55 @@ namespace Game.Tests
             Assert.False(go.activeSelf);
         }
 
+        // The iso model "house" as the iso-object collection holds it (read from its asset as the engine reads it).
+        private static void HouseModel()
+        {
+            JsonUtility.FromJsonOverwrite("{\"locationCollections\": [{\"locationName\": \"harbour\", \"models\": [{\"name\": \"house\", "
+                + "\"type\": \"iso_static\"}]}]}", IsoObjectsModelCollection.Instance);
+        }
+
+        // A look of an iso object: its picture is a prefab of an asset bundle (not here: it stays unloaded).
+        private static StateOfISO Look(string name, int cost = 0)
+        {
+            return new StateOfISO { name = name, cost = cost, isSelectableByPlayer = true, assetBundleName = "res", statePrefabPath = "Assets/_iso_common/" + name + ".prefab" };
+        }
+
+        // The lobby's iso field as the lobby scene holds it: its save manager and field controller, and the object of the
+        // model "house" with its looks (the first is the one it starts with).
+        private static IsoStaticObject IsoField(params StateOfISO[] looks)
+        {
+            ComponentProvider.RegisterComponent(typeof(QuestController), new QuestController());
+            var field = new GameObject("Iso field");
+            field.SetActive(false);
+            field.AddComponent<IsoSaveManager>();
+            field.AddComponent<IsoFieldController>();
+            var house = World.Add<IsoStaticObject>(field, "house");
+            house.Name = "house";
+            house.isoObject = house.gameObject.AddComponent<IsoTools.IsoObject>();
+            World.Set(house, "stateList", new List<StateOfISO>(looks));
+            field.SetActive(true);
+            Assert.True(World.RunUntil(() => IsoFieldController.Instance.Initialized, 10), "the iso field did not start");
+            return house;
+        }
+
+        [Fact]
+        public void AFinishedBuildingsStateIsSavedAndReadBackAfterARestart()
+        {
+            string persistent = World.Start();
+            HouseModel();
+            World.LoadGame();
+            var house = IsoField(Look("ruins"), Look("built"));
+            Assert.True(IsoFieldController.BuildIsoStaticState(house, "built", -1, o => { }));
+            Assert.Equal("built", house.CurrentState.name);
+            World.RunUntil(() => false, 1);
+
+            World.Start(persistent);
+            HouseModel();
+            var gem = World.LoadGame();
+            var model = (IsoModel)gem.getModelManager().getModelByName(typeof(IsoModel), "house");
+            Assert.Equal("built", ((IsoModelUserData)model.UserData).StateName);
+        }
+
         [Fact]
         public void TheQuestBadgeCountsTheQuestsThatCanBeDoneAsTheyBecomeDoableAndDone()
         {
