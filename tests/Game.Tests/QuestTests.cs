@@ -107,6 +107,73 @@ namespace Game.Tests
             Assert.Equal("built", ((IsoModelUserData)model.UserData).StateName);
         }
 
+        // The lobby's look chooser as the scene holds it (inactive until shown): the option template (a toggle, its pop tween and
+        // price), the grid the options are added to, accept and decline, the anchors its tweens run between; the object
+        // clicker that opens it on a hold and the idle manager it pauses.
+        private static ImageSelectUI LookChooser()
+        {
+            new GameObject("Object clicker").AddComponent<ObjectClicker>();
+            new GameObject("Idle manager").AddComponent<IsoIdleManager>();
+            var go = new GameObject("Image select UI");
+            go.SetActive(false);
+            var ui = go.AddComponent<ImageSelectUI>();
+            ui.targetGrid = World.Add<UIGrid>(go, "grid");
+            ui.gridBackground = ui.targetGrid.transform;
+            var template = new GameObject("option");
+            template.SetActive(false);
+            ui.optView = template.AddComponent<OptionView>();
+            ui.optView.toggle = World.Add<UIToggle>(template, "toggle");
+            ui.optView.toggle.group = 1;
+            ui.optView.blob = template.AddComponent<TweenScale>();
+            ui.optView.priceLabel = World.Add<UILabel>(template, "price");
+            ui.acceptButton = World.Add<UIButton>(go, "accept");
+            EventDelegate.Add(ui.acceptButton.onClick, ui.OnAcceptButtonClick);
+            ui.declineButton = World.Add<UIButton>(go, "decline");
+            foreach (string anchor in new[] { "container", "acceptFrom", "acceptTo", "declineFrom", "declineTo", "gridFrom", "gridTo" })
+                World.Set(ui, anchor, World.Add<UIWidget>(go, anchor));
+            ui.buttonsCurve = ui.gridCurve = ui.dependableAlphaCurve = AnimationCurve.Linear(0, 0, 1, 1);
+            ui.buttonsTime = ui.gridTime = 0.2f;
+            return ui;
+        }
+
+        [Fact]
+        public void ALookIsChosenInTheLookChooserWithEnoughGoldAndRefusedWithTooLittle()
+        {
+            World.Start();
+            HouseModel();
+            var gem = World.LoadGame();
+            var plain = Look("plain");
+            var blue = Look("blue", 100);
+            plain.customizeType = blue.customizeType = IsoBuildingObjectFactory.BuildType.fall;
+            var house = IsoField(plain, blue);
+            var ui = LookChooser();
+            var gold = ((GEM.CommonGEModelManager)gem.getModelManager()).GoldResource.ResourceUserData;
+            gem.getUserDataManager().applayUDModifications(gold.CreateModificationByValue(50 - gold.Value));
+
+            // A hold on the house opens the chooser with its two looks; the player taps the blue one and accepts.
+            house.OnHold();
+            Assert.True(World.RunUntil(() => ui.gameObject.activeSelf && ui.targetGrid.transform.childCount == 2, 5), "the chooser did not open");
+            var options = ui.targetGrid.GetComponentsInChildren<OptionView>();
+            Engine.RunFrames(1);
+            UICamera.Click(options[1].toggle.gameObject);
+            Assert.Same(options[1], ui.currentSelection);
+            Assert.True(options[1].toggle.value && !options[0].toggle.value);
+
+            // Too little gold: the purchase is refused, the house keeps its look and the chooser stays.
+            UICamera.Click(ui.acceptButton.gameObject);
+            Engine.RunFrames(2);
+            Assert.Equal(50, gold.Value);
+            Assert.Equal("plain", house.CurrentState.name);
+            Assert.True(ui.gameObject.activeSelf);
+
+            // Enough gold: the look is bought and taken, and the chooser closes.
+            gem.getUserDataManager().applayUDModifications(gold.CreateModificationByValue(100));
+            UICamera.Click(ui.acceptButton.gameObject);
+            Assert.True(World.RunUntil(() => !ui.gameObject.activeSelf, 5), "the chooser did not close");
+            Assert.Equal(50, gold.Value);
+            Assert.Equal("blue", house.CurrentState.name);
+        }
+
         [Fact]
         public void TheQuestBadgeCountsTheQuestsThatCanBeDoneAsTheyBecomeDoableAndDone()
         {
