@@ -4,29 +4,35 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Assets.modules.utils.pool;
+using Assets.scripts.inGame;
+using Assets.scripts.inGame.boosts;
 using Assets.scripts.inGame.boosts.concreteBoosts;
 using Assets.scripts.inGame.InGameCycleController;
+using Assets.scripts.inGame.shuffle;
+using Assets.Scripts.inGame.gridElement.blocks.behaviour;
+using Assets.Scripts.inGame.inGameResource;
 using InGame;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using Result = Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult;
 
 namespace Game.Tests
 {
-    // Boosts and cascades on a board played in the level scene that LevelTests builds (the game's cycle controller,
-    // grid, input, damaging and collapse solver).
+    // Boosts, tutorials and specials on boards of the test's own level data, played in the level scene that LevelTests
+    // builds (the game's cycle controller, grid, input, damaging and collapse solver).
     public class BoardTests
     {
-        // LevelTests' level 1, loaded, started and resumed in its level scene.
-        private static PCInGameCycleController StartLevel()
+        // A private helper of LevelTests (its level scene, its move search, the player's swap).
+        private static T LevelTest<T>(string method, params object[] args)
         {
-            var start = typeof(LevelTests).GetMethod("StartLevel", BindingFlags.NonPublic | BindingFlags.Static);
-            return (PCInGameCycleController)start.Invoke(null, new object[] { 0, false });
+            return (T)typeof(LevelTests).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
         }
 
         // A new game whose level 1 has the board (the test's own level data: the row of its variant in the persistent
-        // adaptivity_levels.db), loaded in LevelTests' level scene, started and resumed.
-        private static PCInGameCycleController StartLevel(string board)
+        // adaptivity_levels.db), loaded in LevelTests' level scene with the extra scene objects, started and resumed.
+        private static PCInGameCycleController StartLevel(string board, Action<PCInGameCycleController> extras = null)
         {
             World.Start();
             var gem = World.LoadGame();
@@ -42,8 +48,8 @@ namespace Game.Tests
             bool loaded = false;
             ((GEM.CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => loaded = true);
             Assert.True(World.RunUntil(() => loaded, 5));
-            var scene = typeof(LevelTests).GetMethod("LevelScene", BindingFlags.NonPublic | BindingFlags.Static);
-            var cycle = (PCInGameCycleController)scene.Invoke(null, new object[] { lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false });
+            var cycle = LevelTest<PCInGameCycleController>("LevelScene", lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
+            if (extras != null) extras(cycle);
             cycle.loadLvl(lvl);
             Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.loaded, 20));
             cycle.startGame();
@@ -75,6 +81,28 @@ namespace Game.Tests
                 + "], \"winConditions\": [" + winConditions + "]}";
         }
 
+        private const string Moves = "{\"id\": 1, \"type\": \"inGameResourceStepType\", \"stepCount\": 20}";
+        private const string Score = "{\"id\": 1, \"type\": \"winConditionScoresOnStars\", \"required\": true, \"udModifications\": [], \"targetScore\": 100000}";
+
+        // The three colours in diagonal stripes: no match and no move (the game shuffles it).
+        private static int Stripes(int column, int row)
+        {
+            return (column + 2 * row) % 3 + 1;
+        }
+
+        // A block factory of the level scene for another block type, its blocks pooled from a prefab with the block class.
+        private static void BlockFactory<T>(string type) where T : Block
+        {
+            var prefab = new GameObject(type);
+            prefab.SetActive(false);
+            var block = prefab.AddComponent<T>();
+            var factory = World.Add<BlockFactory>(null, "blockFactory " + type);
+            factory._blockType = type;
+            factory._pool = World.Add<ObjectPoolWrapper>(null, type + " pool");
+            World.Set(factory._pool, "pool", new BaseObjectPool(0, a => UnityEngine.Object.Instantiate(block.gameObject).GetComponent<PoolableMonoBehaviour>()));
+            UnityEngine.Object.FindObjectOfType<BlockFactoryController>()._blockFactories.Add(factory);
+        }
+
         // Still: a move is awaited, nothing moves or can, no cell is locked or empty.
         private static bool Still(PCInGameCycleController cycle)
         {
@@ -101,9 +129,7 @@ namespace Game.Tests
             // A 5x5 board of the three colours in diagonal stripes, the boss in its middle (shuffled, as it has no move).
             string boss = ", {\"id\": 4, \"type\": \"colorBlock\", \"view\": \"cats_octopus\", \"lifeCount\": 1, \"linkBit\": 8, "
                 + "\"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3}";
-            var cycle = StartLevel(Board(5, (column, row) => column == 2 && row == 2 ? 4 : (column + 2 * row) % 3 + 1, boss,
-                "{\"id\": 1, \"type\": \"inGameResourceStepType\", \"stepCount\": 20}",
-                "{\"id\": 1, \"type\": \"winConditionScoresOnStars\", \"required\": true, \"udModifications\": [], \"targetScore\": 300}"));
+            var cycle = StartLevel(Board(5, (column, row) => column == 2 && row == 2 ? 4 : Stripes(column, row), boss, Moves, Score));
             Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
             var bossBlock = cycle.Grid.currentSector.allCellPositionList.Select(cp => cp.cell.block).Single(b => b.blockModel.View == "cats_octopus");
             var board = bossBlock.transform.parent;
@@ -132,15 +158,22 @@ namespace Game.Tests
         [Fact]
         public void AGunShotOnAStillBoardClearsTheTappedCellAndItsFourNeighbours()
         {
-            var cycle = StartLevel();
+            // The level's boost panel: the gun on the boost switcher of the cycle controller, held once more.
+            BoostGun gun = null;
+            var cycle = StartLevel(Board(5, Stripes, "", Moves, Score), c =>
+            {
+                var panel = new GameObject("boosts");
+                panel.SetActive(false);
+                gun = World.Add<BoostGun>(panel, "boostGun");
+                gun.skillModelName = "boostGun";
+                gun.grid = c.Grid;
+                var switcher = panel.AddComponent<BoostSwitcher>();
+                switcher.boosts = new List<Boost> { gun };
+                switcher.boostButtons = new List<UIButton>();
+                panel.SetActive(true);
+                World.Set(c, "boostController", switcher);
+            });
             LobbyToInGamePasser.getInstance().LastRunnedLvl = cycle.CurrentLvl;
-            // The gun on the scene's boost switcher (which takes up its boosts when it wakes), held once more.
-            var gun = World.Add<BoostGun>(null, "boostGun");
-            gun.skillModelName = "boostGun";
-            gun.grid = cycle.Grid;
-            var switcher = cycle.BoostController;
-            switcher.boosts.Add(gun);
-            typeof(Assets.scripts.inGame.boosts.BoostSwitcher).GetMethod("Awake", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(switcher, null);
             var held = gun.skill.ResourceUserData;
             UnityEngine.Object.FindObjectOfType<PCGEManager>().getUserDataManager().applayUDModifications(held.CreateModificationByValue(1));
             int count = held.Value;
@@ -151,11 +184,67 @@ namespace Game.Tests
             var destroyed = new HashSet<Block>();
             foreach (var block in hit)
                 block.destroyEventHandler += (b, silent) => destroyed.Add(b);
-            switcher.activateBoost(gun);
+            cycle.BoostController.activateBoost(gun);
             Assert.True(gun.isActive);
             Tap(cell(2, 2));
             Assert.True(World.RunUntil(() => hit.All(destroyed.Contains), 10), "destroyed " + hit.Count(destroyed.Contains));
             Assert.Equal(count - 1, held.Value);
+        }
+
+        [Fact]
+        public void An8x8BoardWithTntOfThreeAndFiveMovesAndStripedSpecialsPlaysOnToAResult()
+        {
+            // TNT of 3 and 5 moves in the bottom corners, its block factory and the TNT resource that ends the level when one
+            // explodes; a match of four makes a striped block of its colour (bank ids 6-11).
+            string blocks = ", {\"id\": 4, \"type\": \"tntBlock\", \"view\": \"tntBlockView\", \"lifeCount\": 1, \"linkBit\": 0, \"dynamic\": true, "
+                + "\"damageBypass\": false, \"minBlockInBlockChain\": 3, \"stepCount\": 3}, {\"id\": 5, \"type\": \"tntBlock\", \"view\": \"tntBlockView\", "
+                + "\"lifeCount\": 1, \"linkBit\": 0, \"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3, \"stepCount\": 5}";
+            int id = 6;
+            foreach (var kind in new[] { "HStrip", "VStrip" })
+                foreach (var colour in new[] { Tuple.Create("red", 1), Tuple.Create("blue", 2), Tuple.Create("green", 4) })
+                    blocks += ", {\"id\": " + id++ + ", \"type\": \"stripBlock\", \"view\": \"" + colour.Item1 + kind + "\", \"lifeCount\": 1, \"linkBit\": "
+                        + colour.Item2 + ", \"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3, \"stripWidth\": 1, \"isVertical\": "
+                        + (kind == "VStrip") .ToString().ToLower() + "}";
+            var cycle = StartLevel(Board(8, (column, row) => row == 0 && column == 0 ? 4 : row == 0 && column == 7 ? 5 : (column / 2 + row) % 3 + 1, blocks,
+                Moves + ", {\"id\": 2, \"type\": \"tntInGameResource\", \"stepCount\": 0}", Score), c =>
+            {
+                BlockFactory<TNTBlock>("tntBlock");
+                BlockFactory<StripMagicCandyBlock>("stripBlock");
+                var prefabs = new GameObject("tnt resource");
+                prefabs.SetActive(false);
+                var tnt = World.Add<TNTInGameResource>(prefabs, "tnt");
+                tnt._blockFactory = UnityEngine.Object.FindObjectOfType<BlockFactoryController>();
+                tnt._grid = c.Grid;
+                tnt.gameObject.SetActive(false);
+                var tntFactory = World.Add<InGameResourceFactory>(null, "resFactory tnt");
+                World.Set(tntFactory, "_inGameResourceType", "tntInGameResource");
+                tntFactory._inGameResourcePrefab = tnt.gameObject;
+                tntFactory._inGameResourceParent = new GameObject("tnt resources").transform;
+                UnityEngine.Object.FindObjectOfType<InGameResourceFactoryController>()._inGameResourceFactories.Add(tntFactory);
+                var rules = new GameObject("special rules");
+                Func<string, BaseBlockGenerationRule> rule = kind =>
+                {
+                    var byColour = rules.AddComponent<BlockGenerationRuleOnLinkBit>();
+                    byColour.blockViews = new List<string> { "red" + kind, "blue" + kind, "green" + kind };
+                    var striped = rules.AddComponent<BaseBlockGenerationRule>();
+                    striped.blockGeneratorRuleDecorated = byColour;
+                    return striped;
+                };
+                c.hBlockGenerationRule = rule("HStrip");
+                c.vBlockGenerationRule = rule("VStrip");
+                c.insertBlockSetter = rules.AddComponent<BaseBlockSetter>();
+            });
+
+            // The player plays the moves the game finds until the level is decided: each move settles, and the TNT or the
+            // moves run out (or the score is reached).
+            for (int move = 0; move < 20 && cycle.CurrentGameResult == Result.unknown; move++)
+            {
+                LevelTest<object>("Play", LevelTest<ShuffleDescription>("NextMove", cycle));
+                Assert.True(World.RunUntil(() => !cycle.IsSomethingHappening() && (cycle.CurrentGameResult != Result.unknown
+                    || (cycle.IsUserInterventionAwating && !cycle.CanSomethingHappen)), 30), "move " + move + " did not settle");
+            }
+            Assert.True(World.RunUntil(() => cycle.CurrentGameResult != Result.unknown, 30), "result " + cycle.CurrentGameResult);
+            Assert.True(cycle.Grid.isAllCellPositionsUnlocked);
         }
     }
 }
