@@ -24,40 +24,6 @@ namespace Game.Tests
     // builds (the game's cycle controller, grid, input, damaging and collapse solver).
     public class BoardTests
     {
-        // A private helper of LevelTests (its level scene, its move search, the player's swap).
-        private static T LevelTest<T>(string method, params object[] args)
-        {
-            return (T)typeof(LevelTests).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
-        }
-
-        // A new game whose level 1 has the board (the test's own level data: the row of its variant in the persistent
-        // adaptivity_levels.db), loaded in LevelTests' level scene with the extra scene objects, started and resumed.
-        private static PCInGameCycleController StartLevel(string board, Action<PCInGameCycleController> extras = null)
-        {
-            World.Start();
-            var gem = World.LoadGame();
-            using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(Application.persistentDataPath, DBFileNames.AdaptivityLevels)))
-            {
-                db.Open();
-                var update = db.CreateCommand();
-                update.CommandText = "UPDATE inGameModels SET data = $data WHERE name = 'level_1_fg1'";
-                update.Parameters.AddWithValue("$data", board);
-                Assert.Equal(1, update.ExecuteNonQuery());
-            }
-            var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), "1");
-            bool loaded = false;
-            ((GEM.CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => loaded = true);
-            Assert.True(World.RunUntil(() => loaded, 5));
-            var cycle = LevelTest<PCInGameCycleController>("LevelScene", lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
-            if (extras != null) extras(cycle);
-            cycle.loadLvl(lvl);
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.loaded, 20));
-            cycle.startGame();
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.started, 20));
-            cycle.resume();
-            return cycle;
-        }
-
         // A square board of simple cells with generators on the top row, three colours (bank ids 1-3, generated) and the
         // extra blocks of the bank; block(column, row) is the bank id of each cell's block.
         private static string Board(int size, Func<int, int, int> block, string extraBlocks, string resources, string winConditions)
@@ -129,7 +95,7 @@ namespace Game.Tests
             // A 5x5 board of the three colours in diagonal stripes, the boss in its middle (shuffled, as it has no move).
             string boss = ", {\"id\": 4, \"type\": \"colorBlock\", \"view\": \"cats_octopus\", \"lifeCount\": 1, \"linkBit\": 8, "
                 + "\"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3}";
-            var cycle = StartLevel(Board(5, (column, row) => column == 2 && row == 2 ? 4 : Stripes(column, row), boss, Moves, Score));
+            var cycle = LevelTests.StartLevel(boardData: Board(5, (column, row) => column == 2 && row == 2 ? 4 : Stripes(column, row), boss, Moves, Score));
             Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
             var bossBlock = cycle.Grid.currentSector.allCellPositionList.Select(cp => cp.cell.block).Single(b => b.blockModel.View == "cats_octopus");
             var board = bossBlock.transform.parent;
@@ -158,21 +124,9 @@ namespace Game.Tests
         [Fact]
         public void AGunShotOnAStillBoardClearsTheTappedCellAndItsFourNeighbours()
         {
-            // The level's boost panel: the gun on the boost switcher of the cycle controller, held once more.
-            BoostGun gun = null;
-            var cycle = StartLevel(Board(5, Stripes, "", Moves, Score), c =>
-            {
-                var panel = new GameObject("boosts");
-                panel.SetActive(false);
-                gun = World.Add<BoostGun>(panel, "boostGun");
-                gun.skillModelName = "boostGun";
-                gun.grid = c.Grid;
-                var switcher = panel.AddComponent<BoostSwitcher>();
-                switcher.boosts = new List<Boost> { gun };
-                switcher.boostButtons = new List<UIButton>();
-                panel.SetActive(true);
-                World.Set(c, "boostController", switcher);
-            });
+            // The gun of the level's boost panel, held once more.
+            var cycle = LevelTests.StartLevel(boardData: Board(5, Stripes, "", Moves, Score));
+            var gun = cycle.BoostController.boosts.OfType<BoostGun>().Single();
             LobbyToInGamePasser.getInstance().LastRunnedLvl = cycle.CurrentLvl;
             var held = gun.skill.ResourceUserData;
             UnityEngine.Object.FindObjectOfType<PCGEManager>().getUserDataManager().applayUDModifications(held.CreateModificationByValue(1));
@@ -205,8 +159,8 @@ namespace Game.Tests
                     blocks += ", {\"id\": " + id++ + ", \"type\": \"stripBlock\", \"view\": \"" + colour.Item1 + kind + "\", \"lifeCount\": 1, \"linkBit\": "
                         + colour.Item2 + ", \"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3, \"stripWidth\": 1, \"isVertical\": "
                         + (kind == "VStrip") .ToString().ToLower() + "}";
-            var cycle = StartLevel(Board(8, (column, row) => row == 0 && column == 0 ? 4 : row == 0 && column == 7 ? 5 : (column / 2 + row) % 3 + 1, blocks,
-                Moves + ", {\"id\": 2, \"type\": \"tntInGameResource\", \"stepCount\": 0}", Score), c =>
+            var cycle = LevelTests.StartLevel(boardData: Board(8, (column, row) => row == 0 && column == 0 ? 4 : row == 0 && column == 7 ? 5 : (column / 2 + row) % 3 + 1, blocks,
+                Moves + ", {\"id\": 2, \"type\": \"tntInGameResource\", \"stepCount\": 0}", Score), extras: c =>
             {
                 BlockFactory<TNTBlock>("tntBlock");
                 BlockFactory<StripMagicCandyBlock>("stripBlock");
@@ -239,9 +193,8 @@ namespace Game.Tests
             // moves run out (or the score is reached).
             for (int move = 0; move < 20 && cycle.CurrentGameResult == Result.unknown; move++)
             {
-                LevelTest<object>("Play", LevelTest<ShuffleDescription>("NextMove", cycle));
-                Assert.True(World.RunUntil(() => !cycle.IsSomethingHappening() && (cycle.CurrentGameResult != Result.unknown
-                    || (cycle.IsUserInterventionAwating && !cycle.CanSomethingHappen)), 30), "move " + move + " did not settle");
+                LevelTests.Play(LevelTests.NextMove(cycle));
+                LevelTests.PlayOut(cycle);
             }
             Assert.True(World.RunUntil(() => cycle.CurrentGameResult != Result.unknown, 30), "result " + cycle.CurrentGameResult);
             Assert.True(cycle.Grid.isAllCellPositionsUnlocked);

@@ -227,6 +227,11 @@ namespace Game.Tests
             extraMoves.skillModelName = "additionalMoves";
             extraMoves.addAmount = 5;
             boosts.boosts.Add(extraMoves);
+            // The level's boost panel: the gun, which hits a cell and its neighbours.
+            var gun = World.Add<BoostGun>(boosts.gameObject, "boostGun");
+            gun.skillModelName = "boostGun";
+            gun.grid = grid;
+            boosts.boosts.Add(gun);
             World.Set(World.Add<CatsStartScenario>(scene, "start"), "targetPopupBoosters",
                 new List<BaseStartScenario.BoostUsingSettings> { new BaseStartScenario.BoostUsingSettings { Boost = extraMoves, UseAmount = 1 } });
             World.Add<PCLoseScenario>(scene, "lose");
@@ -247,13 +252,25 @@ namespace Game.Tests
             return cycle;
         }
 
-        // A new game with its data loaded; the level (1 unless given), with the board the game reads for it, in the
-        // level scene, whose start scenario loads, starts and resumes it as the lobby passed it; with the board's moves
-        // or the given number, and the board changed as given.
-        internal static PCInGameCycleController StartLevel(int steps = 0, bool hints = false, string level = "1", Action<InGameModel> board = null)
+        // A new game with its data loaded; the level (1 unless given), with the board the game reads for it (or the given
+        // board data, written into the test's own level data: the row of its variant in the persistent
+        // adaptivity_levels.db), in the level scene, whose start scenario loads, starts and resumes it as the lobby passed
+        // it; with the board's moves or the given number, the board changed as given, and the extra scene objects.
+        internal static PCInGameCycleController StartLevel(int steps = 0, bool hints = false, string level = "1", Action<InGameModel> board = null,
+            string boardData = null, Action<PCInGameCycleController> extras = null)
         {
             World.Start();
             var gem = World.LoadGame();
+            if (boardData != null)
+                using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + System.IO.Path.Combine(Application.persistentDataPath, DBFileNames.AdaptivityLevels)))
+                {
+                    db.Open();
+                    var update = db.CreateCommand();
+                    update.CommandText = "UPDATE inGameModels SET data = $data WHERE name = $name";
+                    update.Parameters.AddWithValue("$data", boardData);
+                    update.Parameters.AddWithValue("$name", "level_" + level + "_fg1");
+                    Assert.Equal(1, update.ExecuteNonQuery());
+                }
             var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), level);
             InGameSelectorModel variant = null;
             ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => variant = selector);
@@ -268,6 +285,8 @@ namespace Game.Tests
             World.Popups();
             LobbyToInGamePasser.getInstance().Targetlvl = lvl;
             var cycle = LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), hints);
+            if (extras != null)
+                extras(cycle);
             Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed, 20));
             return cycle;
         }
