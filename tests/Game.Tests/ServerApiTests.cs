@@ -45,15 +45,9 @@ namespace Game.Tests
 
         // The player logged in to Facebook (the local user of the SDK stand-in), the game loaded, its session opened on
         // the server and the first start's modifications sent, as the loader leaves them.
-        private static PCGEManager LoggedInGame()
+        internal static PCGEManager LoggedInGame()
         {
-            var facebook = new FacebookClientManager(false);
-            new GameObject("Services").AddComponent<FacebookProxy>();
-            facebook.Init();
-            facebook.LogIn();
-            Assert.True(World.RunUntil(() => facebook.IsLogIn));
-            ComponentProvider.RegisterComponent(typeof(ISocialNetworkService), facebook);
-
+            ShippedDataTests.Facebook();
             var gem = World.LoadGame();
             bool sent = false;
             gem.getUserDataManager().ModificationsSyncCompleted += ok => sent = sent || ok;

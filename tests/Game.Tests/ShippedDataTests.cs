@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Modules.utils.singletone;
-using Assets.modules.ServerApi;
 using SocialClientModule;
 using UnityEngine;
 using UniversalAnalytics;
@@ -19,7 +18,7 @@ namespace Game.Tests
     public class ShippedDataTests
     {
         // The player logged in to Facebook, as the loader's social client leaves it.
-        private static FacebookClientManager Facebook()
+        internal static FacebookClientManager Facebook()
         {
             var facebook = new FacebookClientManager(false);
             new GameObject("Services").AddComponent<FacebookProxy>();
@@ -42,13 +41,8 @@ namespace Game.Tests
         // The player logged in to Facebook and to the game server, the game loaded, as the loader leaves them.
         private static FacebookClientManager LoggedIn()
         {
-            var facebook = Facebook();
-            World.LoadGame();
-            var apis = (BaseServerApiManager)ComponentProvider.GetProviderComponent(typeof(BaseServerApiManager));
-            var auth = (IAuthorizationServerApi)apis.GetServerApi(typeof(IAuthorizationServerApi));
-            auth.Login();
-            Assert.True(World.RunUntil(() => auth.CurrentSessionState == SessionState.Opened));
-            return facebook;
+            ServerApiTests.LoggedInGame();
+            return (FacebookClientManager)ComponentProvider.GetProviderComponent(typeof(ISocialNetworkService));
         }
 
         [Fact]
