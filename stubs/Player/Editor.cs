@@ -4,7 +4,6 @@
 // Usage: dotnet run --project stubs/Player -- --editor LOGIN PASSWORD [SERVER] [--data DIR] [--frames N] [--hosts MAP]
 using System;
 using System.IO;
-using System.Threading;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.Match3Editor.Loader;
 using UnityEngine;
@@ -35,54 +34,37 @@ public static partial class Program
 
     private static int RunEditor(string[] args)
     {
-        string persistent = Path.Combine(Path.GetTempPath(), "match3-editor");
-        int frames = 3600;
         int options = args.Length > 3 && !args[3].StartsWith("--") ? 4 : 3;
-        for (int i = options; i + 1 < args.Length; i += 2)
-        {
-            switch (args[i])
-            {
-                case "--data": persistent = args[i + 1]; break;
-                case "--frames": frames = int.Parse(args[i + 1]); break;
-                case "--hosts": Environment.SetEnvironmentVariable("UNITY_HOSTS", args[i + 1]); break;
-            }
-        }
-        Directory.CreateDirectory(persistent);
-        Engine.Init(Path.Combine(FindRoot(), "src", "Assets"), persistent);
+        int frames = InitEngine(args, options, "match3-editor");
         // The editor runs in its project folder, the parent of Assets (the export finds its templates there).
         Directory.SetCurrentDirectory(Path.GetDirectoryName(Application.dataPath));
         SceneManager.sceneLoaded += (scene, mode) => Debug.Log("Editor: scene " + scene.name + " loaded");
         EditorPreloader preloader = LoadEditorPreloader();
 
-        int ran = 0;
         int loginTapped = -1;
         bool loadTapped = false;
         string shown = preloader.Logs.text;
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (ran < frames && !Engine.QuitRequested && SceneManager.GetActiveScene().name != EditorScene)
+        int ran = RunFrames(frames, frame =>
         {
-            Engine.Frame(FrameTime);
-            ran++;
             if (preloader.Logs.text != shown)
                 Debug.Log("Editor: the loader shows: " + (shown = preloader.Logs.text));
             if (loginTapped < 0)
             {
                 TapEditorLogIn(preloader, args[1], args[2]);
-                loginTapped = ran;
+                loginTapped = frame;
             }
             else if (!loadTapped && preloader.Selector.gameObject.activeSelf)
             {
                 TapEditorLoad(preloader, options == 4 ? args[3] : null);
                 loadTapped = true;
             }
-            else if (!loadTapped && ran - loginTapped > 5 / FrameTime)
+            else if (!loadTapped && frame - loginTapped > 5 / FrameTime)
             {
                 Debug.Log("Editor: the login form is still up");
-                break;
+                return false;
             }
-            int ahead = (int)(ran * FrameTime * 1000 - clock.ElapsedMilliseconds);
-            if (ahead > 0) Thread.Sleep(ahead);
-        }
+            return SceneManager.GetActiveScene().name != EditorScene;
+        });
         string active = SceneManager.GetActiveScene().name;
         Debug.Log($"Editor: {ran} frames run, active scene: {active}, quit requested: {Engine.QuitRequested}");
         return active == EditorScene ? 0 : 1;
