@@ -6,7 +6,6 @@ using PixelCrushers.DialogueSystem.NGUI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
-using UnityUtils.GameEventModule;
 using Xunit;
 
 namespace Game.Tests
@@ -89,38 +88,74 @@ namespace Game.Tests
             Assert.Equal(QuestModelUserData.READY_TO_BE_ABANDONED_STATE_IND, SavedState(gem));
         }
 
+        // The lobby's main character as the lobby scene holds it on its iso field: the captain, its rig spawned from its
+        // rig settings (the rig prefab of bundle res, not here: made in code, with its low and high detail meshes).
+        private static void Captain(GameObject field)
+        {
+            var captain = World.Add<IsoAlive>(field, "captain");
+            captain.Name = "captain";
+            captain.isoObject = captain.gameObject.AddComponent<IsoTools.IsoObject>();
+            captain.rigContainer = captain.transform;
+            var rig = new GameObject("captain rig");
+            rig.SetActive(false);
+            rig.AddComponent<Animator>();
+            World.Add<SkinnedMeshRenderer>(rig, "low");
+            World.Add<SkinnedMeshRenderer>(rig, "high");
+            new GameObject("root").transform.SetParent(rig.transform);
+            var settings = ScriptableObject.CreateInstance<Lobby.IsoAliveRigSettings>();
+            settings.name = "captain";
+            settings.shadowFollowTargetName = "root";
+            settings.rigObject = new AssetReference(rig);
+            World.Set(settings.rigObject, "pathToAsset", new PathAndBundleNamePair("captain", IsoAlive.RIGS_FOLDER + "captain.prefab", "res"));
+            settings.animatorController = new AssetReference();
+            World.Set(settings.animatorController, "pathToAsset", new PathAndBundleNamePair("captain", IsoAlive.RIGS_FOLDER + "captain.controller", "res"));
+            settings.additionalGameObjects = new Lobby.IsoAliveRigSettings.AdditionalGameObject[0];
+            settings.materials = new Lobby.IsoAliveRigSettings.MaterialsAndTarget[0];
+            settings.switchableObjectsNames = new string[0];
+            settings.lodsObjectsNames = new[] { new Lobby.IsoAliveRigSettings.LodsObjectNames { lowPolyName = "low", highPolyName = "high" } };
+            settings.viewStates = new IsoAliveViewStateDescription[0];
+            captain.rigsSettings = new[] { settings };
+        }
+
         [Fact]
-        public void ReachingTheLobbyBuildsTheTriggersOfTheDialogueDatabaseAndTheLobbysSceneEventStartsTheFirstQuest()
+        public void ReachingTheLobbyBuildsTheTriggersOfTheDialogueDatabaseAndTheLobbysStartScenarioStartsTheFirstQuest()
         {
             var server = World.StartServer();
             World.Start();
             try
             {
                 Program.LoadFirstScenes();
-                // The lobby scene as it loads: its iso field with the idle and save managers.
+                // The lobby scene as it loads: its iso field with the captain, the idle and save managers, the map and its
+                // camera, and the lobby's start scenario.
+                bool completed = false;
                 SceneObjects.Build += scene =>
                 {
                     if (scene.name != "pc_levelSelectorMobile") return;
                     new GameObject("Idle manager").AddComponent<IsoIdleManager>();
                     new GameObject("Save manager").AddComponent<IsoSaveManager>();
-                    new GameObject("Iso field").AddComponent<IsoFieldController>();
+                    var field = new GameObject("Iso field");
+                    field.SetActive(false);
+                    field.AddComponent<IsoFieldController>();
+                    Captain(field);
+                    field.SetActive(true);
+                    new GameObject("Map").AddComponent<LobbyMapController>();
+                    var camera = World.Add<CameraController>(null, "Camera").gameObject;
+                    camera.AddComponent<Camera>();
+                    camera.tag = "MainCamera";
+                    var scenario = new GameObject("Start scenario").AddComponent<IsoLobbyStartScenario>();
+                    scenario.crunchItems = scenario.idleItems = new AbstractScenarioItem[0];
+                    scenario.ScenarioCompleted += s => completed = true;
                 };
 
                 Assert.True(World.RunUntil(() =>
                 {
                     Program.TapPlayWhenShown();
-                    var factories = Object.FindObjectOfType<DialogueFactoriesController>();
-                    return factories != null && factories.Initialized;
-                }, 60), "the lobby's triggers were not built; active scene: " + SceneManager.GetActiveScene().name);
+                    return completed;
+                }, 60), "the lobby's start scenario did not complete; active scene: " + SceneManager.GetActiveScene().name);
+                Assert.True(World.RunUntil(() => Object.FindObjectOfType<SceneLoader.SceneLoader>() == null, 5), "the loader was not released");
                 var triggers = Object.FindObjectOfType<DialogueEventManagerListener>().triggersList;
                 Assert.Contains(triggers, t => t is NotMonoBehaviourQuestTrigger q && q.questName == "quest_1");
                 Assert.Contains(triggers, t => t is NotMonoBehaviourConversationTrigger c && c.conversation == "conversation_1");
-
-                // The lobby's scene event, as its start scenario sends it once the lobby is ready.
-                var args = new GameEventsArgs(null);
-                args.SetArg("Type", "SceneInitializedEvent");
-                args.SetArg("arg1", "Lobby");
-                ((GameEventManager)ComponentProvider.GetProviderComponent(typeof(GameEventManager))).Notify("SceneInitializedEvent", args);
                 Assert.Equal(QuestState.Active, QuestLog.GetQuestState("quest_1"));
             }
             finally
