@@ -89,6 +89,7 @@ public class DayController : MonoBehaviour, IGameEventObserver {
         AbstractGEUserDataManager UDManager;
         if ((UDManager = this.UDManager) == null)
             yield break;        
+        yield return new WaitWhile(() => UDManager.IsServerSyncInProgress);
         if (currentBlocker != null)
             Destroy(currentBlocker.gameObject);
         currentCoroutine = null;

@@ -2,6 +2,7 @@ using System;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
+using Assets.Scripts.inGame.grid;
 using UnityEngine;
 
 public class WinConditionPassTheTunnel : WinCondition
@@ -14,6 +15,7 @@ public class WinConditionPassTheTunnel : WinCondition
 	public BlockViewFactoryController blockViewFactory;
 	protected int currentDistance;
 	public TunnelController tunnelController;
+	protected InGameGrid grid;
 
     /// <summary>
     /// The distance covered: the start mark minus the distance left, clamped at 0 so it never goes
@@ -53,9 +55,8 @@ public class WinConditionPassTheTunnel : WinCondition
 
 	override public bool checkOnWin()
 	{
-		// Won once the character has reached the finish. The distance read at Init comes before the
-		// grid is built and the tunnel measured, so it cannot tell on its own.
-		return isComplete;
+		// Exact equality, true once the remaining distance reaches 0 or less.
+		return CurrentValue == RequiredValue;
 	}
 
 	public void OnCharacterMove(CharacterBlock cb)
@@ -65,8 +66,7 @@ public class WinConditionPassTheTunnel : WinCondition
 		UpdateView();
 		OnProgressChanged(prevDist);
 		
-		// The whole distance covered: the character is at the finish.
-		if(CurrentValue == RequiredValue)
+		if(checkOnWin())
 		{
 			onComplete();
 		}
@@ -74,7 +74,8 @@ public class WinConditionPassTheTunnel : WinCondition
 
 	protected void Init()
 	{
-		tunnelController = ((BaseInGameCycleController)SceneComponentProvider.GetComponent(typeof(BaseInGameCycleController))).ActualTunnelController;
+		var cycleController = (BaseInGameCycleController)SceneComponentProvider.GetComponent(typeof(BaseInGameCycleController));
+		tunnelController = cycleController.ActualTunnelController;
 
 		// Without a tunnel controller the goal is never subscribed and never updates.
 		if (tunnelController == null)
@@ -94,10 +95,22 @@ public class WinConditionPassTheTunnel : WinCondition
 		blockView.transform.parent = blockAnchor;
 		blockView.transform.localPosition = Vector3.zero;
 		blockView.transform.localScale = Vector3.one;
-		currentDistance = tunnelController.ActualStartMark;
-		UpdateView();
+		// The tunnel is measured once the grid is built (its own handler, subscribed first, runs
+		// first): the distance from the start is read then.
+		grid = cycleController.Grid;
+		if (grid.isBuildComplete)
+			OnGridBuildComplete();
+		else
+			grid.BuildComplete += OnGridBuildComplete;
 
 		tunnelController.CharacterMoved += OnCharacterMove;
+	}
+
+	protected void OnGridBuildComplete()
+	{
+		grid.BuildComplete -= OnGridBuildComplete;
+		currentDistance = tunnelController.ActualStartMark;
+		UpdateView();
 	}
 
 	protected override void onComplete()
@@ -118,6 +131,8 @@ public class WinConditionPassTheTunnel : WinCondition
 
 	protected override void OnDestroy()
 	{
+		if (grid != null)
+			grid.BuildComplete -= OnGridBuildComplete;
 		if (tunnelController != null)
 		{
 			tunnelController.CharacterMoved -= OnCharacterMove;

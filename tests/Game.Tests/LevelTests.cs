@@ -423,12 +423,16 @@ namespace Game.Tests
                 inGame.WinConditionModels = new List<WinConditionModel> { new TunnelWinConditionModel { Type = "passTheTunnel", Required = true } };
             });
             var tunnel = cycle.ActualTunnelController;
-            var passed = new List<int>();
-            tunnel.CharacterMoved += character => passed.Add(tunnel.GetCharacterDistance());
+            var goal = (WinConditionPassTheTunnel)cycle.CurrentWinConditions.Single();
+            var passed = new List<string>();
+            tunnel.CharacterMoved += character => passed.Add(goal.CurrentValue + "/" + goal.RequiredValue);
 
-            // The character appears at the start and waits while blocks fill the path: the level goes on.
+            // The character appears at the start and waits while blocks fill the path: the level goes on, the goal
+            // showing the whole distance still to go.
             World.RunUntil(() => false, 2);
             Assert.Equal(Result.unknown, cycle.CurrentGameResult);
+            Assert.Equal("0/3", goal.CurrentValue + "/" + goal.RequiredValue);
+            Assert.Equal("3", goal.distanceLabel.text);
             Assert.Same(tunnel.StartCellPosition, UnityEngine.Object.FindObjectOfType<CharacterBlock>().CurrentCellPosition);
 
             // The path's blocks go: the character walks the tunnel to the finish, and only then is the level won.
@@ -440,7 +444,7 @@ namespace Game.Tests
             foreach (var cell in tunnel.PathCellPositions)
                 cell.cell.block.destroySelf();
             Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 20), "result " + cycle.CurrentGameResult);
-            Assert.Equal(new[] { 2, 1, 0 }, passed);
+            Assert.Equal(new[] { "1/3", "2/3", "3/3" }, passed);
             Assert.Equal(0, distanceAtResult);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
 using PixelCrushers.DialogueSystem;
@@ -192,6 +193,38 @@ namespace Game.Tests
             Assert.True(World.RunUntil(() => label.text == "1" && badge.activeSelf, 5));
             QuestLog.SetQuestState("quest_1", QuestState.ReadyToBeAbandoned);
             Assert.True(World.RunUntil(() => label.text == "0" && !badge.activeSelf, 5), "badge " + label.text);
+        }
+
+        [Fact]
+        public void EachQuestOfTheFirstLocationReadyToBeHandedInOpensTheDailyJournalOnceTheSyncIsOver()
+        {
+            World.Start();
+            var server = World.StartServer();
+            try
+            {
+                var userData = ServerApiTests.LoggedInGame().getUserDataManager();
+                World.PopupPrefab<BaseNGUIPopup>(World.Popups(), "popups/journal");
+                var syncingAtOpen = new List<bool>();
+                PopupManager.Instance.OpenPopupStarted += name => syncingAtOpen.Add(userData.IsServerSyncInProgress);
+                var day = new GameObject("Day controller").AddComponent<DayController>();
+                World.Set(day, "questPopup", "journal");
+                day.Init();
+
+                // Both quests are of location 1: each opens the journal after the pull from the server, which the user closes.
+                foreach (var quest in new[] { "call_builder", "quest_1" })
+                {
+                    userData.DoModificationsSyncFromServer();
+                    QuestLog.SetQuestState(quest, QuestState.ReadyToBeAbandoned);
+                    Assert.True(World.RunUntil(() => PopupManager.Instance.ActivePopup != null, 10), quest + ": no journal");
+                    PopupManager.Instance.closePopup(PopupManager.Instance.ActivePopup);
+                    Assert.True(World.RunUntil(() => PopupManager.Instance.ActivePopup == null, 5));
+                }
+                Assert.Equal(new[] { false, false }, syncingAtOpen);
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         [Fact]
