@@ -13,7 +13,8 @@ using Xunit;
 namespace Game.Tests
 {
     // The lobby on the loaded game data: the quest badge and grid on the game's quest (quest_1), following the quest states
-    // as the quest log sends them; the offers on the player's prefs; the iso field's saves and its look chooser.
+    // as the quest log sends them, and the daily journal; the offers on the player's prefs; the iso field's saves and its
+    // look chooser.
     public class QuestTests
     {
         [Fact]
