@@ -14,6 +14,8 @@ public class JsonModelProviderStrategyWrapper : BaseModelProviderStrategyWrapper
 
     private Dictionary<Type, string[]> _jsonPathesMap = null;
     private Dictionary<Type, bool> _jsonIsArrayMap = null;
+    // The document last read or written: a save starts from it, so the models a save does not hold stay.
+    private JSONClass storedRoot = null;
 
     /// <summary>
     /// Built once on first use from the parallel start arrays; only the shorter length is used, so
@@ -104,6 +106,7 @@ public class JsonModelProviderStrategyWrapper : BaseModelProviderStrategyWrapper
             return null;
         }
         JSONNode colJson = (JSONNode)data;
+        storedRoot = colJson as JSONClass;
 
         Dictionary<Type, object> result = new Dictionary<Type, object>();
         // The root is stored under a private marker type so postProcessData can serialize the
@@ -162,7 +165,7 @@ public class JsonModelProviderStrategyWrapper : BaseModelProviderStrategyWrapper
     }
 
     protected override Dictionary<Type, object> getEmptyDataPointers(List<Type> modelTypes) {
-        JSONClass cRoot = new JSONClass();
+        JSONClass cRoot = storedRoot == null ? new JSONClass() : (JSONClass)JSON.Parse(storedRoot.ToString());
 
         Dictionary<Type, object> result = new Dictionary<Type, object>();
         result.Add(typeof(RootJsonDataPointerKey), cRoot);
@@ -239,6 +242,18 @@ public class JsonModelProviderStrategyWrapper : BaseModelProviderStrategyWrapper
             DebugConsole.Log("rootJson is not JSONClass!", LogType.Error);
             return null;
         }
+
+        // Each saved model, added at the end of its array, takes the place of the stored one of its id.
+        string idField = GEModelJsonModelProviderStrategy.geModelIdFieldName;
+        foreach (KeyValuePair<Type, List<object>> pair in preparedModels) {
+            JSONArray array = dataPointers[pair.Key] as JSONArray;
+            for (int index = (array == null ? 0 : array.Count - pair.Value.Count) - 1; index >= 0; index--) {
+                if (pair.Value.Exists(saved => ((JSONNode)saved)[idField].Value == array[index][idField].Value)) {
+                    array.Remove(index);
+                }
+            }
+        }
+        storedRoot = (JSONClass)data;
 
         // Produces the JSON text of the full root, including every model written through the data
         // pointers.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
+using Assets.modules.ServerApi;
 using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.JewelBay.lobby.Controls.Buttons;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
@@ -91,6 +92,40 @@ namespace Game.Tests
             Assert.Equal(gold + 10, Resource(gem, "gold").Value);
             Assert.Equal(500, Level(gem, "1").lvlUD.score);
             Assert.False(Level(gem, "2").lvlUD.isLock());
+        }
+
+        // A switch to the server's focus group 2 (its products: a new one and a changed shipped one), as the loader's
+        // controller makes it after a login, saves them with the game models: a restart reads every game model back once,
+        // the group's products included, and a level starts.
+        [Fact]
+        public void AfterASwitchToAFocusGroupWithProductsARestartLoadsEveryGameModel()
+        {
+            string persistent = World.Start();
+            var server = World.StartServer();
+            int products;
+            try
+            {
+                server.SetFocusGroup(2, "two", "{\"QuestsFocusGroup\":1}",
+                    "[{\"id\":1,\"name\":\"gold_pack_1\",\"title\":\"group pack\"},{\"id\":90,\"name\":\"fg_pack\"}]");
+                products = ServerApiTests.LoggedInGame().getModelManager().getModels(typeof(ProductModel)).Count;
+                var groups = new FocusGroups.FocusGroupController(() => { });
+                ((IAuthorizationServerApi)((BaseServerApiManager)ComponentProvider.GetProviderComponent(typeof(BaseServerApiManager)))
+                    .GetServerApi(typeof(IAuthorizationServerApi))).Login();
+                Assert.True(World.RunUntil(() => groups.IsLoaded));
+                groups.SwitchFocusGroup("2");
+                Assert.True(World.RunUntil(() => groups.IsLoaded && Singleton<UserProfileController>.Instance.UserProfile.FocusGroupId == "2"));
+            }
+            finally
+            {
+                server.Stop();
+            }
+
+            LevelTests.StartLevel(persistent: persistent);
+            var gem = (PCGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
+            Assert.True(Resource(gem, "gold").Value > 0);
+            Assert.Equal(products + 1, gem.getModelManager().getModels(typeof(ProductModel)).Count);
+            Assert.Equal("group pack", ((ProductModel)gem.getModelManager().getModelByName(typeof(ProductModel), "gold_pack_1")).title);
+            Assert.NotNull(gem.getModelManager().getModelByName(typeof(ProductModel), "fg_pack"));
         }
 
         // The daily bonus as the loader makes it; its popup's take button on the first day.

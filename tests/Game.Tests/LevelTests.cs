@@ -252,14 +252,15 @@ namespace Game.Tests
             return cycle;
         }
 
-        // A new game with its data loaded; the level (1 unless given), with the board the game reads for it (or the given
-        // board data, written into the test's own level data: the row of its variant in the persistent
-        // adaptivity_levels.db), in the level scene, whose start scenario loads, starts and resumes it as the lobby passed
-        // it; with the board's moves or the given number, the board changed as given, and the extra scene objects.
+        // A new game (or a restart on the given persistent folder) with its data loaded; the level (1 unless given), with
+        // the board the game reads for it (or the given board data, written into the test's own level data: the row of its
+        // variant in the persistent adaptivity_levels.db), in the level scene, whose start scenario loads, starts and
+        // resumes it as the lobby passed it; with the board's moves or the given number, the board changed as given, and
+        // the extra scene objects.
         internal static PCInGameCycleController StartLevel(int steps = 0, bool hints = false, string level = "1", Action<InGameModel> board = null,
-            string boardData = null, Action<PCInGameCycleController> extras = null)
+            string boardData = null, Action<PCInGameCycleController> extras = null, string persistent = null)
         {
-            World.Start();
+            World.Start(persistent);
             var gem = World.LoadGame();
             if (boardData != null)
                 using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + System.IO.Path.Combine(Application.persistentDataPath, DBFileNames.AdaptivityLevels)))
