@@ -193,12 +193,15 @@ namespace Match3Editor {
 
             var winConditionModels = new List<WinConditionModel>();
             var one = new ScoreWinConditionModel();
+            one.Type = EditorMaps.WinConditionModelTypesInverted[typeof(ScoreWinConditionModel)];
             one.TargetScore = 50000;
             winConditionModels.Add(one);
             var two = new ScoreWinConditionModel();
+            two.Type = EditorMaps.WinConditionModelTypesInverted[typeof(ScoreWinConditionModel)];
             two.TargetScore = 100000;
             winConditionModels.Add(two);
             var three = new ScoreWinConditionModel();
+            three.Type = EditorMaps.WinConditionModelTypesInverted[typeof(ScoreWinConditionModel)];
             three.TargetScore = 150000;
             winConditionModels.Add(three);
 

@@ -1,9 +1,12 @@
 // The level editor's start: the engine's part of running the editor, and the user at its first scene. It creates
 // the objects that EditorPreloader holds, runs frames in real time and does what the user does: types the login and
-// password, taps Log in, picks the server (or the first one listed), taps Load, until the editor scene opens.
+// password, taps Log in, picks the server (or the first one listed), taps Load, until the editor scene opens; a server
+// the editor does not list ends the start there.
 // Usage: dotnet run --project stubs/Player -- --editor LOGIN PASSWORD [SERVER] [--data DIR] [--frames N] [--hosts MAP]
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.Match3Editor.Loader;
 using UnityEngine;
@@ -55,7 +58,7 @@ public static partial class Program
             }
             else if (!loadTapped && preloader.Selector.gameObject.activeSelf)
             {
-                TapEditorLoad(preloader, options == 4 ? args[3] : null);
+                if (!TapEditorLoad(preloader, options == 4 ? args[3] : null)) return false;
                 loadTapped = true;
             }
             else if (!loadTapped && frame - loginTapped > 5 / FrameTime)
@@ -131,17 +134,27 @@ public static partial class Program
     }
 
     // The user picks the server of that name (looked for under each game, the chosen one first), or the first one
-    // listed, and taps Load.
-    public static void TapEditorLoad(EditorPreloader preloader, string server)
+    // listed, and taps Load (true). When no game lists a server of that name, the start says so, naming those listed,
+    // and taps nothing (false).
+    public static bool TapEditorLoad(EditorPreloader preloader, string server)
     {
         Predicate<string> named = s => server == null || s.StartsWith(server + " (");
+        var listed = new List<string>(preloader.Servers.items);
         foreach (string game in preloader.Games.items.ToArray())
         {
             if (preloader.Servers.items.Exists(named)) break;
             preloader.Games.value = game;
+            listed.AddRange(preloader.Servers.items);
+        }
+        if (!preloader.Servers.items.Exists(named))
+        {
+            Debug.Log("Editor: the editor lists no server " + server + "; it lists: "
+                + string.Join(", ", listed.Select(s => s.Remove(s.LastIndexOf(" ("))).Distinct()));
+            return false;
         }
         preloader.Servers.value = preloader.Servers.items.Find(named);
         Debug.Log("Editor: the user picks server " + preloader.Servers.value + " and taps Load");
         UICamera.Click(preloader.LoadButton.gameObject);
+        return true;
     }
 }

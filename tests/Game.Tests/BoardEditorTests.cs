@@ -8,6 +8,7 @@ using Assets.modules.utils.Json;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.blockGenerator;
 using Assets.scripts.Match3Editor.InGameEditor4;
+using Assets.scripts.Match3Editor.Map;
 using Assets.scripts.Match3Editor.Popup;
 using Assets.Scripts.Utils.MVVMUtils;
 using Assets.Scripts.GEManagerImpl.geModelManager.models;
@@ -451,6 +452,56 @@ namespace Game.Tests
                 board.Load(json);
                 Engine.RunFrames(4);
                 Assert.Equal(json, board.Json());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ALevelMadeWithTheMapEditorsButtonsKeepsItsBoardAndScoreTargetsInTheNextStart()
+        {
+            var server = OpenEditor();
+            try
+            {
+                // The map editor's lists: the user taps New season, then New episode (made with its levels).
+                var map = new GameObject("map");
+                map.SetActive(false);
+                var controller = map.AddComponent<MapController>();
+                controller._seasonContainerView = World.Add<SeasonViewModelContainerView>(map, "seasons");
+                controller._episodeContainerView = World.Add<EpisodeViewModelContainerView>(map, "episodes");
+                controller._lvlContainerView = World.Add<LvlViewModelContainerView>(map, "levels");
+                foreach (var list in map.GetComponentsInChildren<ViewModelContainerView>(true))
+                    list._popupList = list.gameObject.AddComponent<UIPopupList>();
+                map.SetActive(true);
+                Engine.RunFrames(2);
+                controller._seasonContainerView.onCreateNewSeasonButton();
+                controller._episodeContainerView.onCreateNewSeasonButton();
+                var levels = ((EditorJBGEModelManager)Assets.Modules.utils.singletone.ComponentProvider.GetProviderComponent(
+                    typeof(EditorJBGEModelManager))).getModels(typeof(LvlModel)).Cast<LvlModel>().ToList();
+                Assert.Equal(15, levels.Count);
+
+                // The first level painted in the board editor, the second left as made; all saved.
+                var board = new Board();
+                board.Facade.LoadLevel(levels[0]);
+                Assert.True(World.RunUntil(() => board.Grid.IsCreated, 3));
+                board.Pick(board.Cell);
+                board.Touch(2, 3);
+                board.Facade.ExportLevel(levels[0]);
+                Assert.Equal("success", EditorTests.Save());
+
+                World.Start();
+                var models = EditorTests.OpenEditor("ed", "pw");
+                foreach (var level in levels.Take(2))
+                {
+                    InGameModel inGame = null;
+                    models.LoadInGameModel((LvlModel)models.getModelByName(typeof(LvlModel), level.Name), loaded => inGame = loaded);
+                    Assert.True(World.RunUntil(() => inGame != null, 10));
+                    Assert.Equal(new[] { 8, 8 }, new[] { inGame.GridWidth, inGame.GridHeight });
+                    Assert.Equal(level == levels[0] ? 1 : 0, inGame.CellPositionModels.Count(p => p.CellStack.Count > 0));
+                    Assert.Equal(new[] { 50000, 100000, 150000 }, inGame.WinConditionModels.OfType<ScoreWinConditionModel>().Select(w => w.TargetScore));
+                }
             }
             finally
             {

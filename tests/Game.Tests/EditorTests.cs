@@ -219,6 +219,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheEditorsStartWithAServerItDoesNotListSaysSoAndExitsWithoutLoading()
+        {
+            string persistent = World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw", "mobile release");
+            var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            Application.LogCallback keep = (message, stack, type) => log.Enqueue(message);
+            Application.logMessageReceived += keep;
+            string workingDirectory = Directory.GetCurrentDirectory();
+            try
+            {
+                Assert.Equal(1, Program.Main(new[] { "--editor", "ed", "pw", "nosuch", "--data", persistent }));
+                Assert.Contains("Editor: the editor lists no server nosuch; it lists: mobile release", log);
+                Assert.DoesNotContain(log, m => m.Contains("taps Load"));
+            }
+            finally
+            {
+                Application.logMessageReceived -= keep;
+                Directory.SetCurrentDirectory(workingDirectory);
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void ALoadTheServerDoesNotAnswerIsReportedAndStaysOnTheFirstScene()
         {
             World.Start();
