@@ -43,7 +43,7 @@ namespace Game.Tests
         }
 
         // The billing manager initialized as the loader does, with its provider of the prices in game currency.
-        private static void Billing()
+        internal static void Billing()
         {
             var billing = (BillingManager)ComponentProvider.RegisterInSingleScope(typeof(BillingManager));
             billing.Init(CustomBuildSettings.Instance.billingPlatform);
@@ -163,19 +163,10 @@ namespace Game.Tests
             Assert.Equal(0, access.Value);
         }
 
-        // The lobby's play buttons as the lobby scene holds them, after the first chest level was won on its board.
-        [Fact]
-        public void AWonChestLevelMovesTheChestProgressAndTheChestButtonSchedulesItsNotification()
+        // The lobby's play buttons as the lobby scene holds them: the chest progress (an item of the lobby's start
+        // scenario) with the main and the chest play buttons, once it has chosen which to show.
+        private static ChestProgressController ChestProgress()
         {
-            World.Start();
-            var gem = World.LoadGame();
-            var chestLevel = Level(gem, "seasonChests_episode1_1");
-            Assert.Equal(ChestProgressController.chestSeasonName, chestLevel.Episode.Season.Name);
-            InGameSelectorModel board = null;
-            ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(chestLevel, (l, selector) => board = selector);
-            Assert.True(World.RunUntil(() => board != null, 5));
-            Win(gem, chestLevel);
-
             var buttons = new GameObject("Play buttons");
             buttons.SetActive(false);
             var progress = buttons.AddComponent<ChestProgressController>();
@@ -189,12 +180,76 @@ namespace Game.Tests
             World.Set(progress, "buttonMain", play);
             World.Set(progress, "buttonChest", chest);
             buttons.SetActive(true);
-
             Assert.True(World.RunUntil(() => progress.Initialized, 5));
+            return progress;
+        }
+
+        // The lobby's play buttons, after the first chest level was won on its board.
+        [Fact]
+        public void AWonChestLevelMovesTheChestProgressAndTheChestButtonSchedulesItsNotification()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var chestLevel = Level(gem, "seasonChests_episode1_1");
+            Assert.Equal(ChestProgressController.chestSeasonName, chestLevel.Episode.Season.Name);
+            InGameSelectorModel board = null;
+            ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(chestLevel, (l, selector) => board = selector);
+            Assert.True(World.RunUntil(() => board != null, 5));
+            Win(gem, chestLevel);
+
+            var progress = ChestProgress();
+            var chest = progress.transform.Find("chest").GetComponent<ChestPlayButton>();
             Assert.Equal(ChestProgressController.Mode.BOTH, progress.mode);
             Assert.Equal(1, chest.levelsCompleteInEpisode);
             Assert.True(chest.gameObject.activeSelf);
             Assert.Contains(LocalNotification.Scheduled, n => n.Id == chest.chestAwaitingNotificationId && n.Title == "Chests");
+        }
+
+        // With the main season won the lobby shows the chest season alone. After each won chest level its start scenario
+        // tries the chest progress; a due award opens the award popup on its product's tab, and its button takes it. The
+        // third comes as the fifteenth level opens the season's next episode.
+        [Fact]
+        public void ChestLevelsWonGiveTheFirstAwardAtTheThirdTheSecondAtTheEighthAndTheThirdAtTheFifteenthEachOnce()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            Billing();
+            for (int i = 1; i <= 16; i++)
+                Win(gem, Level(gem, i.ToString()));
+            var prefab = World.PopupPrefab<ChestsAwardPopup>(World.Popups(), "popups/" + ChestsAwardPopup.prefabName);
+            var products = new InAppCurrencyProductController[3];
+            var tabs = new GameObject[3];
+            for (int i = 0; i < 3; i++)
+            {
+                products[i] = World.Add<InAppCurrencyProductController>(prefab, "award " + i);
+                World.Set(products[i], "defaultProductName", ChestProgressController.awardProductNames[i]);
+                tabs[i] = new GameObject(ChestProgressController.awardProductNames[i]);
+                tabs[i].transform.SetParent(prefab.transform);
+                tabs[i].SetActive(false);
+            }
+            World.Set(prefab.GetComponent<ChestsAwardPopup>(), "products", products);
+            World.Set(prefab.GetComponent<ChestsAwardPopup>(), "productTabs", tabs);
+            var progress = ChestProgress();
+            Assert.Equal(ChestProgressController.Mode.CHEST, progress.mode);
+            int gold = Resource(gem, "gold").Value, hammers = Resource(gem, "boostHammer").Value;
+
+            var awards = new List<string>();
+            for (int won = 1; won <= 15; won++)
+            {
+                Win(gem, Level(gem, "seasonChests_episode1_" + won));
+                if (!progress.TryExecute())
+                    continue;
+                ChestsAwardPopup popup = null;
+                Assert.True(World.RunUntil(() => (popup = Object.FindObjectOfType<ChestsAwardPopup>()) != null, 5));
+                awards.Add(won + " " + System.Array.Find(ChestProgressController.awardProductNames, n => popup.transform.Find(n).gameObject.activeSelf));
+                popup.Click();
+                Assert.True(World.RunUntil(() => Object.FindObjectOfType<ChestsAwardPopup>() == null, 5));
+                Assert.False(progress.CheckCondition());
+            }
+
+            Assert.Equal(new[] { "3 chestSeasonAward1", "8 chestSeasonAward2", "15 chestSeasonAward3" }, awards);
+            Assert.Equal(gold + 15 * 10 + 50 + 200, Resource(gem, "gold").Value);
+            Assert.Equal(hammers + 3, Resource(gem, "boostHammer").Value);
         }
 
         // A paying player's gift, granted as its popup closes.

@@ -329,5 +329,43 @@ namespace Game.Tests
             Assert.Equal(0, Resource(gem, "wheelSpin").Value);
             Assert.Equal(gold + 100, Resource(gem, "gold").Value);
         }
+
+        // With no free spin the popup shows its paid button, which buys its spin product (wheel_spin, 50 gold).
+        [Fact]
+        public void WithNoFreeSpinThePaidSpinIsRefusedWithTooLittleGoldAndWithEnoughTakesThePriceSpinsAndSavesThePrize()
+        {
+            string persistent = World.Start();
+            var gem = World.LoadGame();
+            GameDataTests.Billing();
+            var prefab = WheelPopupPrefab(World.Popups());
+            prefab.SpinProductController = World.Add<BillingModule.InAppCurrencyProductController>(prefab.gameObject, "spin product");
+            World.Set(prefab.SpinProductController, "defaultProductName", "wheel_spin");
+            var gold = Resource(gem, "gold");
+            gem.getUserDataManager().applayUDModifications(gold.CreateModificationByValue(49 - gold.Value));
+            PopupManager.Instance.OpenPopup("WheelOfFortune");
+            WheelOfFortune wheel = null;
+            Assert.True(World.RunUntil(() => (wheel = Object.FindObjectOfType<WheelOfFortune>()) != null, 5));
+            Engine.RunFrames(2);
+            Assert.True(wheel._paySpinButton.gameObject.activeSelf);
+            var stopped = -2;
+            wheel._wheelControl.SpinCompleted += sector => stopped = sector;
+
+            wheel.SpinProductController.TryPurchseProduct();
+            Engine.RunFrames(120);
+            Assert.Equal(-2, stopped);
+            Assert.Equal(49, gold.Value);
+
+            gem.getUserDataManager().applayUDModifications(gold.CreateModificationByValue(1));
+            wheel.SpinProductController.TryPurchseProduct();
+            Assert.True(World.RunUntil(() => stopped != -2, 5), "the wheel did not stop");
+            Assert.Equal(100, gold.Value);
+            Assert.Equal(0, Resource(gem, "wheelSpin").Value);
+            World.RunUntil(() => false, 1);
+
+            World.Start(persistent);
+            gem = World.LoadGame();
+            Assert.Equal(100, Resource(gem, "gold").Value);
+            Assert.Equal(0, Resource(gem, "wheelSpin").Value);
+        }
     }
 }

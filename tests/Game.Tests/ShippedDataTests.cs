@@ -173,7 +173,7 @@ namespace Game.Tests
             Assert.Equal("loading complete! result: complete", logs.text);
             var models = (EditorJBGEModelManager)manager.getModelManager();
             var levels = models.getModels(typeof(LvlModel)).ConvertAll(m => m.Name);
-            Assert.Equal(19, levels.Count);
+            Assert.Equal(33, levels.Count);
             Assert.Contains("16", levels);
             Assert.Contains("fish1", levels);
             Assert.Equal("season1", ((CommonGEModelManager)models).MainSeason.Name);

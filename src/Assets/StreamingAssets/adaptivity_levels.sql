@@ -4,8 +4,9 @@
 --   rm -f adaptivity_levels.db && sqlite3 adaptivity_levels.db < adaptivity_levels.sql
 -- Each board: 5x5 simple cells, generator cells on the top row (row 4), three colour blocks
 -- generated with equal chance, 20 moves. The first board carries the tutorial hint of level 1; the
--- boards of the other levels (3 to 16 of the main season, the bonus level fish1 and the two levels
--- of the chest season, by their level ids) are the first one without its hint.
+-- boards of the other levels (3 to 16 of the main season, the bonus level fish1 and the chest
+-- season's fifteen of its first episode and first of its second, by their level ids) are the first
+-- one without its hint.
 
 CREATE TABLE inGameModels (
     id INTEGER PRIMARY KEY,
@@ -132,7 +133,7 @@ INSERT INTO inGameModels (id, name, data) VALUES (2, 'level_2_fg1', '{
 
 
 INSERT INTO inGameModels (id, name, data)
-    WITH RECURSIVE level(id) AS (SELECT 3 UNION ALL SELECT id + 1 FROM level WHERE id < 19)
+    WITH RECURSIVE level(id) AS (SELECT 3 UNION ALL SELECT id + 1 FROM level WHERE id < 33)
     SELECT level.id, 'level_' || level.id || '_fg1',
         json_remove(json_set(first.data, '$.name', 'level_' || level.id || '_fg1'), '$.hints')
     FROM level, inGameModels AS first WHERE first.name = 'level_1_fg1';
