@@ -69,11 +69,13 @@ namespace Game.Tests
             UnityEngine.Object.FindObjectOfType<BlockFactoryController>()._blockFactories.Add(factory);
         }
 
-        // Still: a move is awaited, nothing moves or can, no cell is locked or empty.
+        // Still: a move is awaited, nothing moves or can, no cell is locked or empty, and the game's move search (run on
+        // another thread once the board is calm; a board it finds no move on is shuffled) is over and found moves.
         private static bool Still(PCInGameCycleController cycle)
         {
             return cycle.IsUserInterventionAwating && !cycle.IsSomethingHappening() && !cycle.CanSomethingHappen
-                && !cycle.CollapseSolver.IsCollapsing && cycle.Grid.currentSector.allCellPositionList.All(cp => !cp.IsLock && cp.cell.block != null);
+                && !cycle.CollapseSolver.IsCollapsing && cycle.Grid.currentSector.allCellPositionList.All(cp => !cp.IsLock && cp.cell.block != null)
+                && !cycle.GridDataManager.IsExecuting && cycle.ShuffleGridData.ExistsShuffles.Count > 0;
         }
 
         // The player's tap on a cell while a boost is active: the pointer enters the cell, presses and lifts.

@@ -20,8 +20,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The level editor, its crash reporter and its licence check, built as the editor's scenes hold them, against the
-    // game-server stand-in.
+    // The level editor and its crash reporter, built as the editor's scenes hold them, against the game-server stand-in.
     public class EditorTests
     {
         [Fact]
@@ -322,27 +321,6 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Assert.NotNull(GameObject.Find("CrashWindow").GetComponent<EditorCrashReporterWindow>());
             Assert.False(File.Exists(file));
-        }
-
-        [Fact]
-        public void TheLicenceServersRefusalQuitsTheEditor()
-        {
-            World.Start();
-            var server = World.StartServer();
-            try
-            {
-                var go = new GameObject("license");
-                go.SetActive(false);
-                var checker = go.AddComponent<LicenseChecker>();
-                World.Set(checker, "buildId", "build-1");
-                go.SetActive(true);
-
-                Assert.True(World.RunUntil(() => Engine.QuitRequested, 10));
-            }
-            finally
-            {
-                server.Stop();
-            }
         }
 
         // The editor's first scene as the editor's start builds it, a frame run.

@@ -7,7 +7,6 @@ using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.JewelBay.lobby.Controls.Buttons;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
-using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.lobby.popups;
 using Assets.subProjects.PlushCrush;
 using Assets.subProjects.PlushCrush.Popups;
@@ -271,27 +270,14 @@ namespace Game.Tests
             Assert.True(announcer.CheckCondition());
         }
 
-        // The chest level in the level scene as LevelTests builds it, with the scene's lose scenario; its moves run out.
+        // The chest level started in the level scene as LevelTests starts a level, with no moves: the scene's lose scenario
+        // opens the pre-lose popup.
         [Fact]
         public void OutOfMovesOnTheChestLevelThePreLosePopupOffersMoves()
         {
-            World.Start();
-            var gem = World.LoadGame();
-            var chestLevel = Level(gem, "seasonChests_episode1_1");
-            InGameSelectorModel board = null;
-            ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(chestLevel, (l, selector) => board = selector);
-            Assert.True(World.RunUntil(() => board != null, 5));
-            ((Assets.scripts.inGame.StepsInGameResourceModel)chestLevel.InGame.GameResourceModels[0]).StepCount = 0;
-            World.PopupPrefab<PreLosePopup>(World.Popups(), "popups/PrelosePopup/jb_PreLosePopup");
-            var views = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(chestLevel.InGame.BlockBank, b => b.View)));
-            var cycle = LevelTests.LevelScene(views, false);
-            new GameObject("lose").AddComponent<Assets.subProjects.PlushCrush.Ingame.PCLoseScenario>();
-
-            cycle.loadLvl(chestLevel);
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.loaded, 20));
-            cycle.startGame();
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.started, 20));
-            cycle.resume();
+            LevelTests.StartLevel(level: "seasonChests_episode1_1",
+                board: inGame => ((Assets.scripts.inGame.StepsInGameResourceModel)inGame.GameResourceModels[0]).StepCount = 0,
+                extras: cycle => World.PopupPrefab<PreLosePopup>(Object.FindObjectOfType<World.PopupPrefabs>(), "popups/PrelosePopup/jb_PreLosePopup"));
 
             Assert.True(World.RunUntil(() => Object.FindObjectOfType<PreLosePopup>() != null, 10));
         }

@@ -262,6 +262,7 @@ namespace Game.Tests
         {
             World.Start(persistent);
             var gem = World.LoadGame();
+            var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), level);
             if (boardData != null)
                 using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + System.IO.Path.Combine(Application.persistentDataPath, DBFileNames.AdaptivityLevels)))
                 {
@@ -269,14 +270,13 @@ namespace Game.Tests
                     var update = db.CreateCommand();
                     update.CommandText = "UPDATE inGameModels SET data = $data WHERE name = $name";
                     update.Parameters.AddWithValue("$data", boardData);
-                    update.Parameters.AddWithValue("$name", "level_" + level + "_fg1");
+                    update.Parameters.AddWithValue("$name", "level_" + lvl.Id + "_fg1");
                     Assert.Equal(1, update.ExecuteNonQuery());
                 }
-            var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), level);
             InGameSelectorModel variant = null;
             ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => variant = selector);
             Assert.True(World.RunUntil(() => variant != null, 5));
-            Assert.Equal("level_" + level + "_fg1", variant.Name);
+            Assert.Equal("level_" + lvl.Id + "_fg1", variant.Name);
             if (steps > 0)
                 ((StepsInGameResourceModel)lvl.InGame.GameResourceModels[0]).StepCount = steps;
             if (board != null)

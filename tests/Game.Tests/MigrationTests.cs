@@ -8,13 +8,15 @@ namespace Game.Tests
     // The user data file of an older version, migrated by the game's GE manager as the game loads it.
     public class MigrationTests
     {
-        private static object Scalar(string file, string query)
+        private static object Scalar(string file, string query, string name = null)
         {
             using (var db = new SqliteConnection("Data Source=" + file))
             {
                 db.Open();
                 var command = db.CreateCommand();
                 command.CommandText = query;
+                if (name != null)
+                    command.Parameters.AddWithValue("$name", name);
                 return command.ExecuteScalar();
             }
         }
@@ -47,8 +49,8 @@ namespace Game.Tests
             Assert.Equal(777, gold.Value);
             Assert.Equal(1234, gold.LastRestoreStartTime);
             foreach (string table in new[] { "quests", "isoObjects", "conversations", "offers" })
-                Assert.Equal(1L, Scalar(file, "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = '" + table + "'"));
-            Assert.Equal(0L, Scalar(file, "SELECT incremental_max FROM resources WHERE modelName = 'gold'"));
+                Assert.Equal(1L, Scalar(file, "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = $name", table));
+            Assert.Equal(0L, Scalar(file, "SELECT incremental_max FROM resources WHERE modelName = $name", "gold"));
             Assert.Equal(0L, Scalar(file, "SELECT count(*) FROM lvls WHERE state <> 0"));
         }
     }

@@ -9,7 +9,6 @@ using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.inGame.shuffle;
 using Assets.Scripts.JewelBay.inGame.gridElement.blocks;
-using GEM;
 using Microsoft.Data.Sqlite;
 using UnityEngine;
 using Xunit;
@@ -20,15 +19,17 @@ namespace Game.Tests
     // on a board written into the level data and played in the level scene as LevelTests builds it.
     public class TornadoTests
     {
-        // Level 1's board with a tornado on its middle cell, leaving leaves that live two more moves; a match takes the
-        // leaves under its blocks with them; a score target out of reach.
-        private static void WriteBoard(string persistent)
+        // Level 1's board as the game ships it, with a tornado on its middle cell, leaving leaves that live two more moves;
+        // a match takes the leaves under its blocks with them; a score target out of reach.
+        private static string Board()
         {
-            using (var db = new SqliteConnection("Data Source=" + Path.Combine(persistent, DBFileNames.AdaptivityLevels)))
+            using (var db = new SqliteConnection("Data Source=" + Path.Combine(World.Root, "src", "Assets", "StreamingAssets",
+                DBFileNames.AdaptivityLevels) + ";Mode=ReadOnly"))
             {
                 db.Open();
                 var read = db.CreateCommand();
-                read.CommandText = "SELECT data FROM inGameModels WHERE name = 'level_1_fg1'";
+                read.CommandText = "SELECT data FROM inGameModels WHERE name = $name";
+                read.Parameters.AddWithValue("$name", "level_1_fg1");
                 var board = JSON.Parse((string)read.ExecuteScalar());
                 foreach (JSONNode block in board["blockBank"].Childs)
                     block["damageBypass"].AsBool = true;
@@ -38,10 +39,7 @@ namespace Game.Tests
                     + " \"linkBit\": 0, \"dynamic\": true, \"damageBypass\": true}"));
                 board["cellPositions"][12]["blockStack"].Add(new JSONData(4));
                 board["winConditions"][0]["targetScore"].AsInt = 1000000;
-                var write = db.CreateCommand();
-                write.CommandText = "UPDATE inGameModels SET data = $data WHERE name = 'level_1_fg1'";
-                write.Parameters.AddWithValue("$data", board.ToString());
-                Assert.Equal(1, write.ExecuteNonQuery());
+                return board.ToString();
             }
         }
 
@@ -61,32 +59,28 @@ namespace Game.Tests
                 yield return block;
         }
 
-        [Fact]
-        public void OverTenMovesWithMatchesThatDestroyLeavesTheTornadoLeavesALeafAfterEachOfItsMoves()
+        // The scene's tornado and leaf blocks: the tornado moves onto the colour blocks and leaves the leaf of the level's
+        // bank under the blocks of the cell it left.
+        private static void AddTornado(PCInGameCycleController cycle)
         {
-            string persistent = World.Start();
-            var gem = World.LoadGame();
-            WriteBoard(persistent);
-            var lvl = (LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), "1");
-            InGameSelectorModel variant = null;
-            ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => variant = selector);
-            Assert.True(World.RunUntil(() => variant != null, 5));
-
-            // The scene's tornado and leaf blocks: the tornado moves onto the colour blocks and leaves the leaf of the
-            // level's bank under the blocks of the cell it left.
-            var cycle = LevelTests.LevelScene(lvl.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
             var prefabs = new GameObject("tornado prefabs");
             prefabs.SetActive(false);
             var tornadoPrefab = World.Add<TornadoBlock>(prefabs, "tornadoBlock");
             World.Set(tornadoPrefab, "supportedMovableBlocksViews", new List<string> { "redBlock", "blueBlock", "greenBlock" });
             World.Set(tornadoPrefab, "BlockFactoryController", cycle.Grid.blockFactory);
             var leafModel = World.Add<BlockModelProvider>(null, "leaf model");
-            leafModel._baseModel = lvl.InGame.BlockBank.Single(b => b.Type == "unShufflableBlock");
+            leafModel._baseModel = LobbyToInGamePasser.getInstance().Targetlvl.InGame.BlockBank.Single(b => b.Type == "unShufflableBlock");
             World.Set(tornadoPrefab, "_generatedBlockModelProvider", leafModel);
             World.Set(tornadoPrefab, "DestroyPeriod", 2);
             World.Set(tornadoPrefab, "blockSetter", tornadoPrefab.gameObject.AddComponent<BaseBlockSetter>());
             AddBlockFactory(cycle, "tornadoBlock", tornadoPrefab.gameObject);
             AddBlockFactory(cycle, "unShufflableBlock", World.Add<Block>(prefabs, "unShufflableBlock").gameObject);
+        }
+
+        [Fact]
+        public void OverTenMovesWithMatchesThatDestroyLeavesTheTornadoLeavesALeafAfterEachOfItsMoves()
+        {
+            var cycle = LevelTests.StartLevel(boardData: Board(), extras: AddTornado);
 
             // Each leaf made, and those that something other than the tornado destroyed (it destroys its own silently).
             CellPosition left = null;
@@ -105,11 +99,6 @@ namespace Game.Tests
                 block.destroyEventHandler += gone;
             };
 
-            cycle.loadLvl(lvl);
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.loaded, 20));
-            cycle.startGame();
-            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.started, 20));
-            cycle.resume();
             // Once the tornado has made its move after the player's: the leaf it made on the cell it left.
             bool leafLeft = false;
             UnityEngine.Object.FindObjectOfType<TornadoBlock>().MoveAction += (tornado, from, to) => left = from;

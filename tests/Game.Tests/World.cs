@@ -37,6 +37,12 @@ namespace Game.Tests
             // that search's callback, which went with that test's objects).
             typeof(Assets.scripts.inGame.AdaptiveGameplay.Adaptivity).GetField("taskRunning", System.Reflection.BindingFlags.NonPublic
                 | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            // Nor do the log's listeners of the test before (plain static events: a loader's crash reporter, which opens its
+            // report popup through whatever popup manager it finds) hear this world's log.
+            var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(Application).GetField("logMessageReceived", statics).SetValue(null, null);
+            typeof(Application).GetField("logMessageReceivedThreaded", statics).SetValue(null, null);
+            typeof(DebugConsole).GetField("LogMessageReceivedThreaded", statics).SetValue(null, null);
             return persistent;
         }
 

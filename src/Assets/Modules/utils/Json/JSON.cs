@@ -12,8 +12,8 @@ namespace Assets.modules.utils.Json
     public static class JSON
     {
         /// <summary>
-        /// Null for null or blank text, and for text that is not JSON (an unclosed string, object or
-        /// array, or text after the value): the callers test the result for null.
+        /// The node of the value the text holds; null for null or blank text, and for text that is
+        /// not JSON (an unclosed string, object or array, or text after the value).
         /// </summary>
         public static JSONNode Parse(string json)
         {
