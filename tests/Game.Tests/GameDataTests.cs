@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
@@ -7,16 +8,22 @@ using Assets.scripts.Controllers.UserProfileControllers;
 using Assets.scripts.JewelBay.lobby.Controls.Buttons;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
+using Assets.scripts.inGame;
 using Assets.scripts.inGame.InGameCycleController;
+using Assets.scripts.inGame.inGameResource;
 using Assets.scripts.lobby.popups;
+using Assets.Scripts.lobby.popups;
 using Assets.subProjects.PlushCrush;
 using Assets.subProjects.PlushCrush.Popups;
+using Assets.Scripts.inGame.winCondition.scoresOnStars;
 using BillingModule;
 using Bonuses;
 using GEM;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
+using Result = Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleController.GameResult;
 
 namespace Game.Tests
 {
@@ -160,42 +167,118 @@ namespace Game.Tests
             Assert.Equal("2", button.CounterLabel.text);
         }
 
-        // The bonus level of the first episode opens with the episode won; a play spends its access, so the time lock
-        // popup (as the bonus lose scenario opens it for a replay) sells one for gold, and the level is played with it.
+        // The level scene's pre-lose popup prefab, with its schema restoring moves: the moves product's buy button.
+        private static void PreLosePopupPrefab(World.PopupPrefabs popups)
+        {
+            var prefab = World.PopupPrefab<PreLosePopup>(popups, "popups/PrelosePopup/jb_PreLosePopup");
+            var moves = World.Add<InGameResourceRestoringSchema>(prefab, "moves");
+            World.Set(moves, "_inGameResourcesTypeName", "inGameResourceStepType");
+            World.Set(moves, "_resourceView", new GameObject("view"));
+            moves.ResourceView.transform.SetParent(moves.transform);
+            var buy = World.Add<InAppCurrencyProductController>(moves.gameObject, "buy");
+            World.Set(buy, "defaultProductName", "add_moves_5");
+            moves.SkillProducts.Add(buy);
+            prefab.GetComponent<PreLosePopup>().resourceRestoringSchemas = new List<InGameResourceRestoringSchema> { moves };
+        }
+
+        // The level played with a score no move reaches, each move played out, until its moves run out and the pre-lose
+        // popup opens.
+        private static PreLosePopup OutOfMoves(PCInGameCycleController cycle)
+        {
+            cycle.CurrentLvl.InGame.WinConditionModels.OfType<ScoreWinConditionModel>().Single(m => m.Required).TargetScore = 1000000;
+            var moves = (InGameResourceStep)cycle.CurrentInGameResources[0];
+            while (moves.Amount > 0)
+            {
+                LevelTests.Play(LevelTests.NextMove(cycle));
+                Assert.True(World.RunUntil(() => moves.Amount == 0 || (!cycle.IsSomethingHappening() && cycle.IsUserInterventionAwating), 30));
+            }
+            PreLosePopup popup = null;
+            Assert.True(World.RunUntil(() => (popup = PopupManager.Instance.ActivePopup as PreLosePopup) != null, 30), "result " + cycle.CurrentGameResult);
+            Engine.RunFrames(2);
+            return popup;
+        }
+
+        // The bonus level of the first episode in the level scene, whose selector switches on the bonus scenarios: its
+        // start spends its access (with the first move, as the life), so out of moves the replay opens the time lock
+        // popup, which sells one for gold, and the level loaded again spends it at its start.
         [Fact]
         public void ABonusLevelIsPlayedWithTheAccessBoughtInItsLockPopup()
         {
-            World.Start();
-            var gem = World.LoadGame();
-            var bonus = Level(gem, "fish1");
+            var cycle = LevelTests.StartLevel(1, level: "fish1");
+            var gem = (PCGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
+            var bonus = cycle.CurrentLvl;
             Assert.True(bonus.IsBonus);
-            for (int i = 1; i <= 15; i++)
-                Win(gem, Level(gem, i.ToString()));
-            Assert.False(bonus.lvlUD.isLock(((QUAVATRAUserDataManger)gem.getUserDataManager()).GetStarCount()));
             var access = ((CommonGEModelManager)gem.getModelManager()).BonusLvlAccessResource.ResourceUserData;
-            int gold = Resource(gem, "gold").Value;
+            int gold = Resource(gem, "gold").Value, lives = Resource(gem, "life").Value;
             Assert.Equal(1, access.Value);
-            gem.getUserDataManager().applayUDModifications(bonus.StartModifications);
-            Assert.Equal(0, access.Value);
-
             Billing();
+            var popups = Object.FindObjectOfType<World.PopupPrefabs>();
+            LevelTests.LosePopups(popups);
+            PreLosePopupPrefab(popups);
             const string name = "BonusLevelPopups/BonusLevelTimeLock/jb_BonusLevelTimeLockPopup";
-            var prefab = World.PopupPrefab<PCBonusLevelTimeLockPopup>(World.Popups(), "popups/" + name);
+            var prefab = World.PopupPrefab<PCBonusLevelTimeLockPopup>(popups, "popups/" + name);
             World.Set(prefab.GetComponent<PCBonusLevelTimeLockPopup>(), "TimeLabel", World.Add<UILabel>(prefab, "time"));
             var unlock = World.Add<InAppCurrencyProductController>(prefab, "unlock");
             World.Set(unlock, "defaultProductName", "unlockBonusLevel");
             prefab.GetComponent<PCBonusLevelTimeLockPopup>().bonusLvlUnlockProductController = unlock;
-            bool unlocked = false;
-            var popup = Open<PCBonusLevelTimeLockPopup>(name, p => ((PCBonusLevelTimeLockPopup)p).SetUp(access.TimeToRestore, bonus),
-                p => unlocked = ((PCBonusLevelTimeLockPopup)p).IsBonusLvlUnlocked);
 
-            popup.bonusLvlUnlockProductController.TryPurchseProduct();
+            OutOfMoves(cycle).onCloseButton();
+            LosePopup lose = null;
+            Assert.True(World.RunUntil(() => (lose = PopupManager.Instance.ActivePopup as LosePopup) != null, 10));
+            Assert.Equal(0, access.Value);
+            Assert.Equal(lives - 1, Resource(gem, "life").Value);
+            Engine.RunFrames(2);
+            lose.onReplayButton();
+            PCBonusLevelTimeLockPopup timeLock = null;
+            Assert.True(World.RunUntil(() => (timeLock = PopupManager.Instance.ActivePopup as PCBonusLevelTimeLockPopup) != null, 10));
 
-            Assert.True(World.RunUntil(() => unlocked, 5));
+            timeLock.bonusLvlUnlockProductController.TryPurchseProduct();
+
+            string inGame = GameSettingsModule.SceneGameSettings.Instance[GameSettingsModule.GameScenes.InGame];
+            Assert.True(World.RunUntil(() => SceneManager.GetActiveScene().name == inGame, 10));
             Assert.Equal(1, access.Value);
             Assert.Equal(gold - 50, Resource(gem, "gold").Value);
-            gem.getUserDataManager().applayUDModifications(bonus.StartModifications);
-            Assert.Equal(0, access.Value);
+            new GameObject("UI Root").AddComponent<PopupParentRegistrator>();
+            cycle = LevelTests.LevelScene(bonus.InGame.BlockBank.Select(b => b.View).Distinct().ToArray(), false);
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed, 20));
+            LevelTests.Play(LevelTests.NextMove(cycle));
+            Assert.True(World.RunUntil(() => access.Value == 0, 10));
+        }
+
+        // Level 16 out of moves: its pre-lose popup sells five moves for 50 gold, refused with less; play goes on with
+        // them, and given up at the next pre-lose the level ends in the lose popup with the one life its start took.
+        [Fact]
+        public void OutOfMovesThePreLosePopupSellsMovesForGoldAndGivingUpEndsInTheLosePopup()
+        {
+            var cycle = LevelTests.StartLevel(1, level: "16");
+            var gem = (PCGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
+            int lives = Resource(gem, "life").Value;
+            var gold = Resource(gem, "gold");
+            gem.getUserDataManager().applayUDModifications(gold.CreateModificationByValue(40 - gold.Value));
+            Billing();
+            var popups = Object.FindObjectOfType<World.PopupPrefabs>();
+            LevelTests.LosePopups(popups);
+            PreLosePopupPrefab(popups);
+            var moves = (InGameResourceStep)cycle.CurrentInGameResources[0];
+
+            var preLose = OutOfMoves(cycle);
+            var buy = preLose.resourceRestoringSchemas[0].SkillProducts[0];
+            buy.TryPurchseProduct();
+            Engine.RunFrames(5);
+            Assert.Same(preLose, PopupManager.Instance.ActivePopup);
+            Assert.Equal(40, gold.Value);
+            Assert.Equal(0, moves.Amount);
+
+            gem.getUserDataManager().applayUDModifications(gold.CreateModificationByValue(10));
+            buy.TryPurchseProduct();
+            Assert.True(World.RunUntil(() => cycle.CurrentInGameState == AbstractInGameCycleController.InGameState.resumed, 10));
+            Assert.Equal(0, gold.Value);
+            Assert.Equal(5, moves.Amount);
+
+            OutOfMoves(cycle).onCloseButton();
+            Assert.True(World.RunUntil(() => PopupManager.Instance.ActivePopup is LosePopup, 10));
+            Assert.Equal(Result.loss, cycle.CurrentGameResult);
+            Assert.Equal(lives - 1, Resource(gem, "life").Value);
         }
 
         // The lobby's play buttons as the lobby scene holds them: the chest progress (an item of the lobby's start

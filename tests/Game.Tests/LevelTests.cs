@@ -28,6 +28,7 @@ using Assets.Scripts.inGame.winCondition.scoresOnStars;
 using Assets.subProjects.PlushCrush.Ingame;
 using Assets.scripts.inGame.scenarios;
 using Assets.scripts.JewelBay.lobby;
+using Assets.scripts.JewelBay.inGame.Scenarios;
 using Assets.scripts.JewelBay.popups.LevelTargets;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.Modules.PopupManager;
@@ -232,10 +233,22 @@ namespace Game.Tests
             gun.skillModelName = "boostGun";
             gun.grid = grid;
             boosts.boosts.Add(gun);
-            World.Set(World.Add<CatsStartScenario>(scene, "start"), "targetPopupBoosters",
-                new List<BaseStartScenario.BoostUsingSettings> { new BaseStartScenario.BoostUsingSettings { Boost = extraMoves, UseAmount = 1 } });
-            World.Add<PCLoseScenario>(scene, "lose");
-            World.Set(World.Add<PCWinScenario>(scene, "win"), "preWinPopupAnimations", World.Add<BasePreWinAnimation>(scene, "preWin"));
+            // The regular and the bonus level's scenarios, one set switched on by the scene's selector.
+            Func<string, Type, Type, Type, GameObject> scenarios = (name, start, lose, win) =>
+            {
+                var go = new GameObject(name);
+                go.SetActive(false);
+                go.transform.SetParent(scene.transform);
+                World.Set(go.AddComponent(start), "targetPopupBoosters",
+                    new List<BaseStartScenario.BoostUsingSettings> { new BaseStartScenario.BoostUsingSettings { Boost = extraMoves, UseAmount = 1 } });
+                go.AddComponent(lose);
+                go.AddComponent(win);
+                return go;
+            };
+            var selector = World.Add<ScenariosSelector>(scene, "scenarios");
+            selector.RegularScenarioObject = scenarios("regular", typeof(CatsStartScenario), typeof(PCLoseScenario), typeof(PCWinScenario));
+            World.Set(selector.RegularScenarioObject.GetComponent<PCWinScenario>(), "preWinPopupAnimations", World.Add<BasePreWinAnimation>(scene, "preWin"));
+            selector.BonusScenarioObject = scenarios("bonus", typeof(PCStartBonusScenario), typeof(PCLoseBonusScenario), typeof(PCWinBonusScenario));
             if (hints)
             {
                 // The level's tutorial hints: the blob manager, and the hint controller making its blob (a message label)
@@ -276,7 +289,7 @@ namespace Game.Tests
             InGameSelectorModel variant = null;
             ((CommonGEModelManager)gem.getModelManager()).loadLvlInGameData(lvl, (l, selector) => variant = selector);
             Assert.True(World.RunUntil(() => variant != null, 5));
-            Assert.Equal("level_" + level + "_fg1", variant.Name);
+            Assert.Equal("level_" + lvl.Id + "_fg1", variant.Name);
             if (steps > 0)
                 ((StepsInGameResourceModel)lvl.InGame.GameResourceModels[0]).StepCount = steps;
             if (board != null)
@@ -450,7 +463,7 @@ namespace Game.Tests
         }
 
         // The lose and pre-exit popup prefabs of the level scene's popup manager.
-        private static void LosePopups(World.PopupPrefabs popups)
+        internal static void LosePopups(World.PopupPrefabs popups)
         {
             World.PopupPrefab<LosePopup>(popups, "popups/PrelosePopup/LosePopup");
             World.PopupPrefab<JbPreExitPopup>(popups, "popups/ExitPopup/jb_exitPopup");

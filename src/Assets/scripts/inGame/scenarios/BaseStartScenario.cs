@@ -95,6 +95,12 @@ namespace Assets.scripts.inGame.scenarios
 
             ResourceModel lifeResource = this.geModelManager.getModelByName(typeof(ResourceModel), "life") as ResourceModel;
             modifications.AddRange(lifeResource.ResourceUserData.CreateeModificationsOnSkillUsing());
+            // The level's own start modifications (a bonus level's access), as the win scenario adds the level's win
+            // modifications.
+            if (this.InGameCycleController.CurrentLvl.StartModifications != null)
+            {
+                modifications.AddRange(this.InGameCycleController.CurrentLvl.StartModifications);
+            }
 
             return modifications;
         }
