@@ -76,9 +76,9 @@ public class FireflyJarBlock : Block
             cellPosition
         };
 
-        // After placement the cell's block is taken to be the new firefly, which is moved and then
+        // Set on top of the jar, the new firefly is the cell's block, which is moved and then
         // damaged at once.
-        StaticBlockSetter.SetBlocks(list, cellPosition);
+        StaticBlockSetter.SetBlocks(list, cellPosition, setOnTop: true);
 
         var grid = cellPosition;
         if (grid != null && grid.cell != null && grid.cell.block != null)

@@ -93,7 +93,8 @@ namespace UnityEngine.StandIn
 		static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
 
 		// The engine's own components keep their state in private fields: all of them are copied.
-		// A game class keeps what the serializer keeps: public or [SerializeField] fields, not [NonSerialized].
+		// A game class keeps what the serializer keeps: public or [SerializeField] fields, not [NonSerialized], nor an
+		// array of more than one dimension (such a field keeps its initializer).
 		static FieldInfo[] Fields(Type type)
 		{
 			FieldInfo[] result;
@@ -110,7 +111,7 @@ namespace UnityEngine.StandIn
 				}
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly && !engine) continue;
+					if (f.IsDefined(typeof(NonSerializedAttribute), false) || (f.IsInitOnly || f.FieldType.IsArray && f.FieldType.GetArrayRank() > 1) && !engine) continue;
 					if (engine || f.IsPublic || f.IsDefined(typeof(SerializeField), true)) list.Add(f);
 				}
 			}

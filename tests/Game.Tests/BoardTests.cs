@@ -20,8 +20,8 @@ using Result = Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleCo
 
 namespace Game.Tests
 {
-    // Boosts, tutorials and specials on boards of the test's own level data, played in the level scene that LevelTests
-    // builds (the game's cycle controller, grid, input, damaging and collapse solver).
+    // Boosts, tutorials, specials, a firefly jar and a conveyor belt on boards of the test's own level data, played in the
+    // level scene that LevelTests builds (the game's cycle controller, grid, input, damaging and collapse solver).
     public class BoardTests
     {
         // A square board of simple cells with generators on the top row, three colours (bank ids 1-3, generated) and the
@@ -198,6 +198,75 @@ namespace Game.Tests
             }
             Assert.True(World.RunUntil(() => cycle.CurrentGameResult != Result.unknown, 30), "result " + cycle.CurrentGameResult);
             Assert.True(cycle.Grid.isAllCellPositionsUnlocked);
+        }
+
+        [Fact]
+        public void EachMatchBesideAFireflyJarTakesOneLifeAndMakesOneFireflyAndTheJarGoesAtItsLast()
+        {
+            // A red jar of three lives in the middle of the bottom row, the firefly it makes and their block factories;
+            // moves enough for three matches beside it, the board's draw fixed.
+            string blocks = ", {\"id\": 4, \"type\": \"fireflyJarBlock\", \"view\": \"fireflyJar\", \"lifeCount\": 3, \"linkBit\": 1, "
+                + "\"dynamic\": false, \"damageBypass\": false, \"minBlockInBlockChain\": 3}, {\"id\": 5, \"type\": \"fireflyBlock\", "
+                + "\"view\": \"fireflyBlockView\", \"lifeCount\": 1, \"linkBit\": 0, \"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3}";
+            var cycle = LevelTests.StartLevel(60, boardData: Board(5, (column, row) => row == 0 && column == 2 ? 4 : (column / 2 + row) % 3 + 1,
+                blocks, Moves, Score), extras: c =>
+            {
+                UnityEngine.Random.InitState(1);
+                BlockFactory<FireflyJarBlock>("fireflyJarBlock");
+                BlockFactory<FireflyBlock>("fireflyBlock");
+            });
+            var jar = cycle.Grid.GlobalGetCellPositionForced(2, 0).cell.block;
+
+            // The jar's life at each hit, each firefly it makes and that firefly's end (it is damaged at once), the jar's end.
+            var seen = new List<string>();
+            jar.damageEventHandler += b => seen.Add("life " + b.lifeCount);
+            jar.destroyEventHandler += (b, silent) => seen.Add("jar gone");
+            cycle.Grid.blockFactory.onCreateBlockEvent += block =>
+            {
+                if (!(block is FireflyBlock)) return;
+                seen.Add("firefly");
+                Action<Block, bool> gone = null;
+                gone = (firefly, silent) =>
+                {
+                    firefly.destroyEventHandler -= gone;
+                    seen.Add("firefly gone");
+                };
+                block.destroyEventHandler += gone;
+            };
+            for (int move = 0; move < 60 && !jar.Destroyed; move++)
+            {
+                LevelTests.Play(LevelTests.NextMove(cycle));
+                LevelTests.PlayOut(cycle);
+            }
+            Assert.Equal(new[] { "life 2", "firefly", "firefly gone", "life 1", "firefly", "firefly gone", "jar gone" }, seen);
+        }
+
+        [Fact]
+        public void AConveyorBeltCarriesTheBlocksOnItOneCellOnAfterEachMove()
+        {
+            // The bottom row is a belt from left to right, its last cell carried round to the first.
+            string board = Board(8, (column, row) => (column / 2 + row) % 3 + 1, "", Moves, Score);
+            board = board.Insert(board.Length - 1, ", \"conveyers\": [{\"conveyerName\": \"belt\", \"conveyerColor\": 0, \"conveyerNodes\": ["
+                + string.Join(", ", Enumerable.Range(0, 8).Select(column => "{\"nodeRow\": 0, \"nodeCol\": " + column + "}")) + "]}]");
+            var cycle = LevelTests.StartLevel(boardData: board, extras: c =>
+                c.Grid.builderExtensions = new GridBuilderExtension[] { World.Add<ConveyerController>(null, "conveyers") });
+            var belt = Enumerable.Range(0, 8).Select(column => cycle.Grid.GlobalGetCellPositionForced(column, 0)).ToList();
+
+            // The belt's cells at the end of a move: once the belt has moved its last cell, each is on the next one with
+            // the block it holds.
+            List<Cell> carried = null;
+            bool moved = false;
+            cycle.FinishStepEvent += intervention => carried = belt.Select(cp => cp.cell).ToList();
+            belt[0].CellChanged += (cp, old) => moved = true;
+            for (int move = 0; move < 2; move++)
+            {
+                moved = false;
+                LevelTests.Play(LevelTests.NextMove(cycle));
+                Assert.True(World.RunUntil(() => moved, 10), "move " + move);
+                Assert.Equal(carried, belt.Skip(1).Append(belt[0]).Select(cp => cp.cell));
+                Assert.All(carried.Where(cell => cell.block != null), cell => Assert.Same(cell.cellPosition, cell.block.cellPosition));
+                LevelTests.PlayOut(cycle);
+            }
         }
     }
 }
