@@ -119,6 +119,7 @@ public class CellPositionDamagingControllerFactory : MonoBehaviour
   public CellPositionDamagingController CreateCompositeCellPositionDamagingController(List<CellPositionDamagingController> controllers)
   {
     var compositeController = compositePool.GetController();
+    compositeController.Init(DamageType.Match3, null, 0);
     compositeController.Init(controllers);
     return compositeController;
   }

@@ -4,12 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Assets.modules.utils.Json;
 using Assets.modules.utils.pool;
 using Assets.scripts.inGame;
 using Assets.scripts.inGame.boosts;
 using Assets.scripts.inGame.boosts.concreteBoosts;
 using Assets.scripts.inGame.InGameCycleController;
 using Assets.scripts.inGame.shuffle;
+using Assets.scripts.JewelBay.inGame.gridElement.cells;
 using Assets.Scripts.inGame.gridElement.blocks.behaviour;
 using Assets.Scripts.inGame.inGameResource;
 using InGame;
@@ -57,7 +59,7 @@ namespace Game.Tests
         }
 
         // A block factory of the level scene for another block type, its blocks pooled from a prefab with the block class.
-        private static void BlockFactory<T>(string type) where T : Block
+        private static T BlockFactory<T>(string type) where T : Block
         {
             var prefab = new GameObject(type);
             prefab.SetActive(false);
@@ -67,6 +69,7 @@ namespace Game.Tests
             factory._pool = World.Add<ObjectPoolWrapper>(null, type + " pool");
             World.Set(factory._pool, "pool", new BaseObjectPool(0, a => UnityEngine.Object.Instantiate(block.gameObject).GetComponent<PoolableMonoBehaviour>()));
             UnityEngine.Object.FindObjectOfType<BlockFactoryController>()._blockFactories.Add(factory);
+            return block;
         }
 
         // Still: a move is awaited, nothing moves or can, no cell is locked or empty.
@@ -121,15 +124,21 @@ namespace Game.Tests
             Assert.False(cycle.GridInputController.LockControl);
         }
 
+        // The gun of the level's boost panel, held once more.
+        private static BoostGun Gun(PCInGameCycleController cycle)
+        {
+            var gun = cycle.BoostController.boosts.OfType<BoostGun>().Single();
+            LobbyToInGamePasser.getInstance().LastRunnedLvl = cycle.CurrentLvl;
+            UnityEngine.Object.FindObjectOfType<PCGEManager>().getUserDataManager().applayUDModifications(gun.skill.ResourceUserData.CreateModificationByValue(1));
+            return gun;
+        }
+
         [Fact]
         public void AGunShotOnAStillBoardClearsTheTappedCellAndItsFourNeighbours()
         {
-            // The gun of the level's boost panel, held once more.
             var cycle = LevelTests.StartLevel(boardData: Board(5, Stripes, "", Moves, Score));
-            var gun = cycle.BoostController.boosts.OfType<BoostGun>().Single();
-            LobbyToInGamePasser.getInstance().LastRunnedLvl = cycle.CurrentLvl;
+            var gun = Gun(cycle);
             var held = gun.skill.ResourceUserData;
-            UnityEngine.Object.FindObjectOfType<PCGEManager>().getUserDataManager().applayUDModifications(held.CreateModificationByValue(1));
             int count = held.Value;
             Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
 
@@ -145,25 +154,35 @@ namespace Game.Tests
             Assert.Equal(count - 1, held.Value);
         }
 
-        [Fact]
-        public void An8x8BoardWithTntOfThreeAndFiveMovesAndStripedSpecialsPlaysOnToAResult()
+        // A dozen draws of the board.
+        public static readonly IEnumerable<object[]> Seeds = Enumerable.Range(1, 12).Select(seed => new object[] { seed }).ToList();
+
+        [Theory]
+        [MemberData(nameof(Seeds))]
+        public void An8x8BoardWithTntOfThreeAndFiveMovesAndStripedAndBombSpecialsPlaysOnToAResultWithNoCellLocked(int seed)
         {
-            // TNT of 3 and 5 moves in the bottom corners, its block factory and the TNT resource that ends the level when one
-            // explodes; a match of four makes a striped block of its colour (bank ids 6-11).
+            // TNT of 3 and 5 moves at (3,5) and (5,2), its block factory and the TNT resource that ends the level when one
+            // explodes; a match of five in a cross makes a round bomb of radius 1 of its colour (bank ids 6-8), a match of four
+            // a striped block (9-14); the board's draw from the seed.
+            UnityEngine.Random.InitState(seed);
             string blocks = ", {\"id\": 4, \"type\": \"tntBlock\", \"view\": \"tntBlockView\", \"lifeCount\": 1, \"linkBit\": 0, \"dynamic\": true, "
                 + "\"damageBypass\": false, \"minBlockInBlockChain\": 3, \"stepCount\": 3}, {\"id\": 5, \"type\": \"tntBlock\", \"view\": \"tntBlockView\", "
                 + "\"lifeCount\": 1, \"linkBit\": 0, \"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3, \"stepCount\": 5}";
             int id = 6;
-            foreach (var kind in new[] { "HStrip", "VStrip" })
+            foreach (var kind in new[] { "Bomb", "HStrip", "VStrip" })
                 foreach (var colour in new[] { Tuple.Create("red", 1), Tuple.Create("blue", 2), Tuple.Create("green", 4) })
-                    blocks += ", {\"id\": " + id++ + ", \"type\": \"stripBlock\", \"view\": \"" + colour.Item1 + kind + "\", \"lifeCount\": 1, \"linkBit\": "
-                        + colour.Item2 + ", \"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3, \"stripWidth\": 1, \"isVertical\": "
-                        + (kind == "VStrip") .ToString().ToLower() + "}";
-            var cycle = LevelTests.StartLevel(boardData: Board(8, (column, row) => row == 0 && column == 0 ? 4 : row == 0 && column == 7 ? 5 : (column / 2 + row) % 3 + 1, blocks,
+                    blocks += ", {\"id\": " + id++ + ", \"type\": \"" + (kind == "Bomb" ? "bombBlock" : "stripBlock") + "\", \"view\": \"" + colour.Item1 + kind
+                        + "\", \"lifeCount\": 1, \"linkBit\": " + colour.Item2 + ", \"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3, "
+                        + "\"radius\": 1, \"stripWidth\": 1, \"isVertical\": " + (kind == "VStrip").ToString().ToLower() + "}";
+            var cycle = LevelTests.StartLevel(boardData: Board(8, (column, row) => column == 3 && row == 5 ? 4 : column == 5 && row == 2 ? 5 : (column / 2 + row) % 3 + 1, blocks,
                 Moves + ", {\"id\": 2, \"type\": \"tntInGameResource\", \"stepCount\": 0}", Score), extras: c =>
             {
                 BlockFactory<TNTBlock>("tntBlock");
                 BlockFactory<StripMagicCandyBlock>("stripBlock");
+                var bomb = BlockFactory<BombBlock>("bombBlock");
+                bomb.radius = bomb.startingLifeCount = 1;
+                bomb.delays = new[] { 0.1f };
+                bomb.isRadiusRound = true;
                 var prefabs = new GameObject("tnt resource");
                 prefabs.SetActive(false);
                 var tnt = World.Add<TNTInGameResource>(prefabs, "tnt");
@@ -180,17 +199,19 @@ namespace Game.Tests
                 {
                     var byColour = rules.AddComponent<BlockGenerationRuleOnLinkBit>();
                     byColour.blockViews = new List<string> { "red" + kind, "blue" + kind, "green" + kind };
-                    var striped = rules.AddComponent<BaseBlockGenerationRule>();
-                    striped.blockGeneratorRuleDecorated = byColour;
-                    return striped;
+                    var special = rules.AddComponent<BaseBlockGenerationRule>();
+                    special.blockGeneratorRuleDecorated = byColour;
+                    return special;
                 };
                 c.hBlockGenerationRule = rule("HStrip");
                 c.vBlockGenerationRule = rule("VStrip");
+                c.crossBlockGenerationRule = rule("Bomb");
                 c.insertBlockSetter = rules.AddComponent<BaseBlockSetter>();
             });
 
-            // The player plays the moves the game finds until the level is decided: each move settles, and the TNT or the
-            // moves run out (or the score is reached).
+            // The player plays the moves the game finds until the level is decided: each move settles (a bomb's damage taken
+            // again from its pool finishes as a new one does), and the TNT or the moves run out (or the score is reached), with
+            // no cell left locked.
             for (int move = 0; move < 20 && cycle.CurrentGameResult == Result.unknown; move++)
             {
                 LevelTests.Play(LevelTests.NextMove(cycle));
@@ -198,6 +219,55 @@ namespace Game.Tests
             }
             Assert.True(World.RunUntil(() => cycle.CurrentGameResult != Result.unknown, 30), "result " + cycle.CurrentGameResult);
             Assert.True(cycle.Grid.isAllCellPositionsUnlocked);
+            // The tests after this one draw as a new start does, not on from the seed.
+            UnityEngine.Random.InitState(Environment.TickCount);
+        }
+
+        [Fact]
+        public void PlagueSpreadsBesideItsBlocksAfterEachMoveAndNotAfterAStepThatHitIt()
+        {
+            // A 6x6 board with plague blocks (bank id 4: they stay put and link with no colour) at (1,1) and (4,2), and the
+            // plague generator cell (cell bank id 3) over the simple cell at (3,3), spreading the plague over the colours.
+            var data = JSON.Parse(Board(6, (column, row) => column == 1 && row == 1 || column == 4 && row == 2 ? 4 : (column / 2 + row) % 3 + 1,
+                ", {\"id\": 4, \"type\": \"colorBlock\", \"view\": \"plague\", \"lifeCount\": 1, \"linkBit\": 0, \"dynamic\": false, "
+                + "\"damageBypass\": false, \"minBlockInBlockChain\": 3}", Moves, Score));
+            data["cellBank"].Add(JSON.Parse("{\"id\": 3, \"type\": \"plagueGeneratorCell\", \"view\": \"simpleCell\", \"lifeCount\": 0, "
+                + "\"lockBit\": 0, \"staticTriggerBlocks\": [], \"dynamicTriggerBlocks\": [4], \"plagueBlockStack\": [4]}"));
+            data["cellPositions"][3 * 6 + 3]["cellStack"].Add(new JSONData(3));
+            var cycle = LevelTests.StartLevel(boardData: data.ToString(), extras: c =>
+            {
+                var prefabs = new GameObject("plague prefabs");
+                prefabs.SetActive(false);
+                var plagueCell = World.Add<PlagueGeneratorCell>(prefabs, "plagueGeneratorCell");
+                World.Set(plagueCell, "supportedBlocksViews", new List<string> { "redBlock", "blueBlock", "greenBlock" });
+                var factory = World.Add<CellFactory>(null, "cellFactory plagueGeneratorCell");
+                World.Set(factory, "_cellType", "plagueGeneratorCell");
+                factory._cellViewFactoryController = UnityEngine.Object.FindObjectOfType<CellViewFactoryController>();
+                factory._cellPrefab = plagueCell;
+                UnityEngine.Object.FindObjectOfType<CellFactoryController>()._cellFactories.Add(factory);
+            });
+            Func<int> plague = () => cycle.Grid.currentSector.allCellPositionList.Count(cp => cp.cell.block != null && cp.cell.block.blockModel.Id == 4);
+            Assert.Equal(2, plague());
+
+            // Each move that leaves the plague unhurt covers one more colour block beside it.
+            foreach (int expected in new[] { 3, 4 })
+            {
+                LevelTests.Play(LevelTests.NextMove(cycle));
+                LevelTests.PlayOut(cycle);
+                Assert.Equal(expected, plague());
+            }
+
+            // The gun hits a plague block: the move after that spreads nothing.
+            var gun = Gun(cycle);
+            Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
+            cycle.BoostController.activateBoost(gun);
+            Tap(cycle.Grid.GlobalGetCellPositionForced(1, 1));
+            Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
+            int left = plague();
+            Assert.True(left < 4, "plague " + left);
+            LevelTests.Play(LevelTests.NextMove(cycle));
+            LevelTests.PlayOut(cycle);
+            Assert.Equal(left, plague());
         }
     }
 }

@@ -44,8 +44,8 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.cells {
 
 
     /// <summary>
-    /// The supported models must be filled before the ids are computed. Data is built here only if
-    /// the bank is already loaded; otherwise Start waits for the bank change event.
+    /// The supported models must be filled before the ids are computed. The grid holds no block yet
+    /// here: Start tracks its plague blocks once the grid is built.
     /// </summary>
     public override void SetCellModel(CellModel cellModel) {
       base.SetCellModel(cellModel);
@@ -74,17 +74,22 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.cells {
 
     protected void Start() {
       _inGameCycleController.FinishStepEvent += OnFinishStepEvent;
-      // With no bank loaded yet, setup waits for modelBankChangedEvent.
-      if (_blocksModelBankProvider.modelBank == null) {
-        _blocksModelBankProvider.modelBankChangedEvent += InitializeGeneratorData;
+      // The plague blocks are tracked once the grid is filled with its blocks (and the bank loaded).
+      if (_grid.isBuildComplete) {
+        OnGridBuildComplete();
       } else {
-        InitializeGeneratorData(_blocksModelBankProvider, null);
+        _grid.BuildComplete += OnGridBuildComplete;
       }
     }
 
+    private void OnGridBuildComplete() {
+      _grid.BuildComplete -= OnGridBuildComplete;
+      InitializeGeneratorData(_blocksModelBankProvider, null);
+    }
+
     protected void OnDestroy() {
-      if (_blocksModelBankProvider != null) {
-        _blocksModelBankProvider.modelBankChangedEvent -= InitializeGeneratorData;
+      if (_grid != null) {
+        _grid.BuildComplete -= OnGridBuildComplete;
       }
       if (_inGameCycleController != null) {
         _inGameCycleController.FinishStepEvent -= OnFinishStepEvent;
