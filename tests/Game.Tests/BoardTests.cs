@@ -97,11 +97,14 @@ namespace Game.Tests
         [Fact]
         public void TheBossTutorialLiftsTheBossOntoItsLayerLocksTheBoardAndPutsTheBossBackWhenItEnds()
         {
-            // A 5x5 board of the three colours in diagonal stripes, the boss in its middle (shuffled, as it has no move).
+            // A 5x5 board of the three colours in diagonal stripes, the boss in its middle (shuffled, as it has no move); the
+            // draw fixed, one whose mix leaves a match: its holes are filled before the board is searched and shuffled again.
+            UnityEngine.Random.InitState(20);
             string boss = ", {\"id\": 4, \"type\": \"colorBlock\", \"view\": \"cats_octopus\", \"lifeCount\": 1, \"linkBit\": 8, "
                 + "\"dynamic\": true, \"damageBypass\": false, \"minBlockInBlockChain\": 3}";
             var cycle = LevelTests.StartLevel(boardData: Board(5, (column, row) => column == 2 && row == 2 ? 4 : Stripes(column, row), boss, Moves, Score));
             Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
+            UnityEngine.Random.InitState(Environment.TickCount);
             var bossBlock = cycle.Grid.currentSector.allCellPositionList.Select(cp => cp.cell.block).Single(b => b.blockModel.View == "cats_octopus");
             var board = bossBlock.transform.parent;
             int layer = bossBlock.gameObject.layer;

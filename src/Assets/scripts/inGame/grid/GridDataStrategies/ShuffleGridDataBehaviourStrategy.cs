@@ -100,11 +100,13 @@ namespace Assets.scripts.inGame.grid.GridDataStrategies
             }
 
             // A shuffle is used only when no moves exist, the game is waiting for the player,
-            // nothing is animating, no magic candy is on the board and the wind animation has not
-            // played; in any other case it completes with no change.
+            // nothing is animating or can still happen (no hole left to fill), no magic candy is
+            // on the board and the wind animation has not played; in any other case it completes
+            // with no change.
             if (ExistsShuffles.Count > 0 ||
                 !IngameCycleController.IsUserInterventionAwating ||
                 IngameCycleController.IsSomethingHappening() ||
+                IngameCycleController.CanSomethingHappen ||
                 IsThereAnyMagicCandyBlock() ||
                 IngameCycleController.isWindAnimationPlayed)
             {
