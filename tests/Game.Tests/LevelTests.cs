@@ -316,7 +316,7 @@ namespace Game.Tests
             ShuffleDescription move = null;
             Action<List<ShuffleDescription>> found = shuffles =>
             {
-                if (cycle.IsUserInterventionAwating && !cycle.IsSomethingHappening() && shuffles.Count > 0)
+                if (cycle.IsUserInterventionAwating && !cycle.IsSomethingHappening() && !cycle.CanSomethingHappen && shuffles.Count > 0)
                     move = shuffles[0];
             };
             var search = cycle.ShuffleGridData.shuffleGridDataProvider;
@@ -404,7 +404,8 @@ namespace Game.Tests
         [Fact]
         public void CollectingTheLevelsBlocksWinsItAndTheWinIsSaved()
         {
-            var cycle = StartLevel(level: "2");
+            // The draw fixed: the blocks generated, of which the moves collect the red ones.
+            var cycle = StartLevel(level: "2", extras: c => UnityEngine.Random.InitState(1));
             string persistent = Application.persistentDataPath;
             var collect = (WinConditionGetSomeBlock)cycle.CurrentWinConditions.Single(c => c.winConditionModel.Required);
             Assert.Equal(10, collect.RequiredValue);
@@ -421,6 +422,7 @@ namespace Game.Tests
             World.Start(persistent);
             var lvl = (LvlModel)World.LoadGame().getModelManager().getModelByName(typeof(LvlModel), "2");
             Assert.True(lvl.lvlUD.isComplete);
+            UnityEngine.Random.InitState(Environment.TickCount);
         }
 
         [Fact]

@@ -80,7 +80,12 @@ namespace Game.Tests
         [Fact]
         public void OverTenMovesWithMatchesThatDestroyLeavesTheTornadoLeavesALeafAfterEachOfItsMoves()
         {
-            var cycle = LevelTests.StartLevel(boardData: Board(), extras: AddTornado);
+            // The draw fixed: the cells the tornado jumps to and the blocks generated, so that a match takes a leaf.
+            var cycle = LevelTests.StartLevel(boardData: Board(), extras: c =>
+            {
+                UnityEngine.Random.InitState(1);
+                AddTornado(c);
+            });
 
             // Each leaf made, and those that something other than the tornado destroyed (it destroys its own silently).
             CellPosition left = null;
@@ -115,6 +120,7 @@ namespace Game.Tests
                 Assert.True(leafLeft, "move " + move);
             }
             Assert.True(matchedLeaves > 0);
+            UnityEngine.Random.InitState(Environment.TickCount);
         }
     }
 }
