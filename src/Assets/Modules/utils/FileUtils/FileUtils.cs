@@ -213,9 +213,28 @@ namespace Assets.Modules.utils.FileUtils
             File.WriteAllBytes(dstFile, www.bytes);
         }
 
+        /// <summary>
+        /// Callbacks of the copies in progress by sandbox file. A second copy to the same file (the
+        /// user data and the deep links each copy offline_uds.db on a first start) waits for the
+        /// first: writing it again would empty the file under the first copy's reader.
+        /// </summary>
+        static private readonly Dictionary<string, Action<bool>> copiesInProgress = new Dictionary<string, Action<bool>>();
+
         public static void CopyFileFromBundleToSandbox(string srcFile, string dstFile, bool isBinaryFile, Action<bool> callback)
         {
-            CoroutineRunner.ImmortalInstance.RunCoroutine(CopyDBToSandBox(srcFile, dstFile, isBinaryFile, callback));
+            Action<bool> waiting;
+            if (copiesInProgress.TryGetValue(dstFile, out waiting))
+            {
+                copiesInProgress[dstFile] = waiting + callback;
+                return;
+            }
+            copiesInProgress[dstFile] = callback;
+            CoroutineRunner.ImmortalInstance.RunCoroutine(CopyDBToSandBox(srcFile, dstFile, isBinaryFile, result =>
+            {
+                Action<bool> copied = copiesInProgress[dstFile];
+                copiesInProgress.Remove(dstFile);
+                copied(result);
+            }));
         }
 
         static IEnumerator CopyDBToSandBox(string srcFile, string dstFile, bool isBinaryFile, Action<bool> callback)
