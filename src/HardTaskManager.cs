@@ -12,6 +12,7 @@ public class HardTaskManager
         private Action<object> cb;
         private object hardTaskArg;
         private IAsyncResult asyncResult = null;
+        private bool returned;
         static SimplePool pool = new SimplePool(CreateHardTask);
         private static HardTask CreateHardTask() { return new HardTask(); }
         public HardTask()
@@ -30,6 +31,7 @@ public class HardTaskManager
             this.action = action;
             this.cb = cb;
             this.hardTaskArg = hardTaskArg;
+            this.returned = false;
         }
         public void run()
         {
@@ -65,13 +67,18 @@ public class HardTaskManager
             return asyncResult.IsCompleted;
         }
 
+        /// <summary>
+        /// Only once cb has had the result: the task may finish between the returner's isDone and
+        /// this call, and a task removed then would never hand its result on.
+        /// </summary>
         public bool canBeRemoved()
         {
-            return this.isDone();
+            return this.returned;
         }
 
         public void inGThread()
         {
+            this.returned = true;
             if (this.cb != null)
             {
                 this.cb(((System.Threading.Tasks.Task<object>)asyncResult).GetAwaiter().GetResult());
