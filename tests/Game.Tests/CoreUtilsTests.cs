@@ -84,13 +84,15 @@ namespace Game.Tests
             for (int i = 0; i < 3; i++)
                 gem.getUserDataManager().applayUDModifications(life.CreateeModificationsOnSkillUsing());
             int start = life.LastRestoreStartTime;
-            World.RunUntil(() => false, 1);
+            World.RunUntilSaved();
 
             var timer = LifeTimerAfterAway(persistent, 2 * period + 60);
             Assert.Equal(2 + 2, timer.ResourceUserData.Value);
             Assert.Equal(start - 60, timer.ResourceUserData.LastRestoreStartTime);
-            Assert.InRange(timer.TimeToRestore, TimeSpan.FromSeconds(period - 62), TimeSpan.FromSeconds(period - 58));
-            World.RunUntil(() => false, 1);
+            // Counted from the moved restore start: less the seconds the spend and the restart took.
+            int taken = Assets.modules.utils.TimeUtils.GetUnixTimeStamp() - start;
+            Assert.InRange(timer.TimeToRestore, TimeSpan.FromSeconds(period - 62 - taken), TimeSpan.FromSeconds(period - 58 - taken));
+            World.RunUntilSaved();
 
             timer = LifeTimerAfterAway(persistent, 10 * period);
             Assert.Equal(5, timer.ResourceUserData.Value);

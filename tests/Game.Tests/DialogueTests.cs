@@ -62,7 +62,7 @@ namespace Game.Tests
 
             Assert.Equal(QuestState.CanBeDone, QuestLog.GetQuestState("quest_1"));
             Assert.Equal(QuestModelUserData.CAN_BE_DONE_STATE_IND, SavedState(gem));
-            World.RunUntil(() => false, 1);
+            World.RunUntilSaved();
 
             World.Start(persistent);
             Assert.Equal(QuestModelUserData.CAN_BE_DONE_STATE_IND, SavedState(World.LoadGame()));

@@ -91,7 +91,7 @@ namespace Game.Tests
                 LvlUserData.createModificationOnWinLvl_stars(first.Id, 1)
             });
             Assert.Equal(lives - 1, Resource(gem, "life").Value);
-            World.RunUntil(() => false, 1);
+            World.RunUntilSaved();
 
             World.Start(persistent);
             gem = World.LoadGame();

@@ -322,7 +322,7 @@ namespace Game.Tests
             Assert.Equal(0, Resource(gem, "wheelSpin").Value);
             Assert.Equal(gold + 100, Resource(gem, "gold").Value);
             Assert.True(wheel._rewardView._rewardLabel.gameObject.activeSelf);
-            World.RunUntil(() => false, 1);
+            World.RunUntilSaved();
 
             World.Start(persistent);
             gem = World.LoadGame();
@@ -360,7 +360,7 @@ namespace Game.Tests
             Assert.True(World.RunUntil(() => stopped != -2, 5), "the wheel did not stop");
             Assert.Equal(100, gold.Value);
             Assert.Equal(0, Resource(gem, "wheelSpin").Value);
-            World.RunUntil(() => false, 1);
+            World.RunUntilSaved();
 
             World.Start(persistent);
             gem = World.LoadGame();

@@ -100,7 +100,7 @@ namespace Game.Tests
             var house = IsoField(Look("ruins"), Look("built"));
             Assert.True(IsoFieldController.BuildIsoStaticState(house, "built", -1, o => { }));
             Assert.Equal("built", house.CurrentState.name);
-            World.RunUntil(() => false, 1);
+            World.RunUntilSaved();
 
             World.Start(persistent);
             HouseModel();

@@ -60,6 +60,17 @@ namespace Game.Tests
             return true;
         }
 
+        // Frames until the game's user data manager has saved what was applied (a frame for the saves asked for to the
+        // frame's end, the iso field's), so that a restart reads it back.
+        public static void RunUntilSaved()
+        {
+            var userData = UnityEngine.Object.FindObjectOfType<PCGEManager>().getUserDataManager();
+            var syncing = typeof(BaseGEUserDataManger).GetField("isSyncing", System.Reflection.BindingFlags.NonPublic
+                | System.Reflection.BindingFlags.Instance);
+            Engine.Frame(1f / 60f);
+            Assert.True(RunUntil(() => !(bool)syncing.GetValue(userData)), "the user data was not saved");
+        }
+
         // The game-server stand-in on a free loopback port, with every server name of the game pointed at it.
         public static GameServer.Server StartServer()
         {
