@@ -316,7 +316,7 @@ namespace Game.Tests
             ShuffleDescription move = null;
             Action<List<ShuffleDescription>> found = shuffles =>
             {
-                if (cycle.IsUserInterventionAwating && !cycle.IsSomethingHappening() && !cycle.CanSomethingHappen && shuffles.Count > 0)
+                if (Calm(cycle) && shuffles.Count > 0)
                     move = shuffles[0];
             };
             var search = cycle.ShuffleGridData.shuffleGridDataProvider;
@@ -342,8 +342,17 @@ namespace Game.Tests
         // result is decided.
         internal static void PlayOut(PCInGameCycleController cycle)
         {
-            Assert.True(World.RunUntil(() => !cycle.IsSomethingHappening() && (cycle.CurrentGameResult != Result.unknown
-                || (cycle.IsUserInterventionAwating && !cycle.CanSomethingHappen)), 30), "the board did not settle");
+            Assert.True(World.RunUntil(() => cycle.CurrentGameResult != Result.unknown ? !cycle.IsSomethingHappening() : Calm(cycle), 30),
+                "the board did not settle");
+        }
+
+        // The board waits for a move and can change no more: nothing happens, not even a block generated after the cycle
+        // controller's update in the frame just run (which it counts as activity from its next update on), and no hole
+        // is left to fill.
+        private static bool Calm(PCInGameCycleController cycle)
+        {
+            return cycle.IsUserInterventionAwating && !cycle.IsSomethingHappening() && !cycle.CollapseSolver.IsCollapsing
+                && !cycle.CanSomethingHappen;
         }
 
         private static Dictionary<Block, CellPosition> Blocks(PCInGameCycleController cycle)
@@ -417,7 +426,7 @@ namespace Game.Tests
             }
             Assert.True(World.RunUntil(() => cycle.CurrentGameResult == Result.win, 20), "result " + cycle.CurrentGameResult);
             Assert.True(collect.isComplete);
-            World.RunUntil(() => false, 1);
+            World.RunUntilSaved();
 
             World.Start(persistent);
             var lvl = (LvlModel)World.LoadGame().getModelManager().getModelByName(typeof(LvlModel), "2");
