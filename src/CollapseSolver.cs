@@ -460,7 +460,9 @@ public class CollapseSolver : MonoBehaviour
             CollapseIterationStarted(this, new CollapseSolverEventArgs());
         }
 
-        if (CheckCollapseAvailability())
+        // Blocks generated during the wait were deferred to this pass: they start falling even when
+        // they filled the holes, so that nothing else is left to collapse.
+        if (CheckCollapseAvailability() || delayedGeneratedAnims.Count > 0)
         {
             while (isWaiting)
             {
