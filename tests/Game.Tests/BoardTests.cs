@@ -76,8 +76,7 @@ namespace Game.Tests
         // another thread once the board is calm; a board it finds no move on is shuffled) is over and found moves.
         private static bool Still(PCInGameCycleController cycle)
         {
-            return cycle.IsUserInterventionAwating && !cycle.IsSomethingHappening() && !cycle.CanSomethingHappen
-                && !cycle.CollapseSolver.IsCollapsing && cycle.Grid.currentSector.allCellPositionList.All(cp => !cp.IsLock && cp.cell.block != null)
+            return LevelTests.Calm(cycle) && cycle.Grid.currentSector.allCellPositionList.All(cp => !cp.IsLock && cp.cell.block != null)
                 && !cycle.GridDataManager.IsExecuting && cycle.ShuffleGridData.ExistsShuffles.Count > 0;
         }
 

@@ -349,7 +349,7 @@ namespace Game.Tests
         // The board waits for a move and can change no more: nothing happens, not even a block generated after the cycle
         // controller's update in the frame just run (which it counts as activity from its next update on), and no hole
         // is left to fill.
-        private static bool Calm(PCInGameCycleController cycle)
+        internal static bool Calm(PCInGameCycleController cycle)
         {
             return cycle.IsUserInterventionAwating && !cycle.IsSomethingHappening() && !cycle.CollapseSolver.IsCollapsing
                 && !cycle.CanSomethingHappen;
