@@ -303,6 +303,16 @@ namespace Game.Tests
             World.Set(popup, "limitTargetGeneration", World.Add<UIToggle>(root, "limit targets"));
         }
 
+        // The generation settings popup opened and started.
+        private static GenerationSettingsPopup OpenGenerationSettings()
+        {
+            PopupManager.Instance.OpenPopup("GenerationSettings");
+            GenerationSettingsPopup popup = null;
+            Assert.True(World.RunUntil(() => (popup = PopupManager.Instance.ActivePopup as GenerationSettingsPopup) != null, 5));
+            Engine.RunFrames(2);
+            return popup;
+        }
+
         [Fact]
         public void ChancesSetInTheGenerationSettingsPopupAreInTheBuiltBoardsGeneratorRules()
         {
@@ -312,21 +322,18 @@ namespace Game.Tests
                 var popups = World.Popups();
                 GenerationSettingsPrefab(popups);
                 var board = new Board();
-                board.Facade.LoadLevel(new LvlModel(1, "1") { InGame = new InGameModel { ApiVersion = "2.0", GridWidth = 5, GridHeight = 6 } });
+                // The editor's first board, no level chosen: the empty 8 by 8 board the editor scene's start loads.
+                board.Facade.LoadEmptyInGame();
                 Assert.True(World.RunUntil(() => board.Grid.IsCreated, 3));
                 board.Pick(board.Cell);
                 for (int c = 0; c < 5; c++)
-                    board.Touch(c, 5);
+                    board.Touch(c, 7);
                 // Two generators on the top row.
                 board.SelectGenerators.value = true;
-                board.Touch(0, 5, false);
-                board.Touch(1, 5, false);
+                board.Touch(0, 7, false);
+                board.Touch(1, 7, false);
 
-                PopupManager.Instance.OpenPopup("GenerationSettings");
-                GenerationSettingsPopup popup = null;
-                Assert.True(World.RunUntil(() => (popup = PopupManager.Instance.ActivePopup
-                    as GenerationSettingsPopup) != null, 5));
-                Engine.RunFrames(2);
+                var popup = OpenGenerationSettings();
                 var chances = new Dictionary<string, string[]> { ["redBlock"] = new[] { "0.3", "0.6" }, ["blueBlock"] = new[] { "0.7", "0.4" } };
                 foreach (var preview in popup.GetComponentsInChildren<GeneratedElementPreview>())
                     preview.OnClick();
@@ -338,11 +345,23 @@ namespace Game.Tests
                         fields[i].value = chances[view][i];
                 }
                 popup.OnOK();
+                Assert.True(World.RunUntil(() => PopupManager.Instance.ActivePopup == null, 5));
+
+                // Reopened, the popup shows both colours with their chances.
+                popup = OpenGenerationSettings();
+                Assert.Empty(popup.GetComponentsInChildren<GeneratedElementPreview>());
+                foreach (var row in popup.GetComponentsInChildren<GenerationSettingsRow>())
+                {
+                    var view = ((BlockModel)row.GetComponentInChildren<MonoBehavioursModelProvider>()._baseModel).View;
+                    Assert.Equal(chances[view].Select(float.Parse), row.GetSettings());
+                }
+                Assert.Equal(2, popup.GetComponentsInChildren<GenerationSettingsRow>().Length);
+                popup.OnOK();
 
                 var inGame = board.Facade.GetCurrentInGame();
                 for (int c = 0; c < 2; c++)
                 {
-                    var generator = inGame.GetCellPositionByCoordinates(c, 5).CellStack.Select(id => inGame.GetModelById<CellModel>(id))
+                    var generator = inGame.GetCellPositionByCoordinates(c, 7).CellStack.Select(id => inGame.GetModelById<CellModel>(id))
                         .OfType<BlockGeneratorCellModel>().Single();
                     var rules = generator.GenerationRules.Select(id => inGame.GetModelById<GenerationRulesModel>(id))
                         .ToDictionary(r => inGame.GetModelById<BlockModel>(r.Blocks[0]).View, r => r.Chance);

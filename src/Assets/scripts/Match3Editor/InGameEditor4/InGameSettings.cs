@@ -593,9 +593,9 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
         /// <summary>
         /// An empty 0 by 0 grid makes every loop run zero times and every lookup fall outside the
-        /// bounds. MaxOnGrid stays null with this constructor.
+        /// bounds. MaxOnGrid starts empty, as with a level.
         /// </summary>
-        public GenerationSettings() { generatorSettings = new SingleGeneratorSettings[0, 0]; }
+        public GenerationSettings() { generatorSettings = new SingleGeneratorSettings[0, 0]; MaxOnGrid = new Dictionary<string, int>(); }
 
         public GenerationSettings(InGameModel inGame)
         {
