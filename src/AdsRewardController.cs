@@ -107,7 +107,7 @@ public class AdsRewardController : MonoBehaviour
     //Тут проверяем и устанавливаем кнопки, на показ.
     void CheckShowAds()
     {
-        // Button state is decided only here, called once from Start.
+        // Button state is decided only here, called from Start and after each reward.
         if(NeedToShowAds())
         {
             if (adsButtonOff != null)
@@ -149,5 +149,6 @@ public class AdsRewardController : MonoBehaviour
         }
         count++;
         PlayerPrefs.SetInt(prefsCountKey, count);
+        CheckShowAds();
     }
 }
