@@ -25,8 +25,9 @@ public class AdvertismentModel
         var nodeName = "ShowTime";
         if (json[nodeName] != null)
         {
-            // Parse throws on a malformed value, failing the enclosing profile load.
-            advertismentModel.ShowTime = DateTime.Parse(json[nodeName]);
+            // A value the current culture cannot read leaves ShowTime at its default instead of
+            // failing the profile load.
+            DateTime.TryParse(json[nodeName], out advertismentModel.ShowTime);
         }
         return advertismentModel;
     }

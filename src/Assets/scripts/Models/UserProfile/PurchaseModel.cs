@@ -48,8 +48,8 @@ namespace Assets.scripts.Models.UserProfile
             nodeName = "Date";
             if (json[nodeName] != null)
             {
-                // Parse throws on malformed dates, so one bad purchase aborts the profile load.
-                purchaseModel.Date = DateTime.Parse(json["Date"]);
+                // TryParse writes default on a date it cannot read, so the profile load goes on.
+                DateTime.TryParse(json["Date"], out purchaseModel.Date);
             }
 
             nodeName = "Level";

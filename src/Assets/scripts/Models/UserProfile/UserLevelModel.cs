@@ -73,14 +73,14 @@ namespace Assets.scripts.Models.UserProfile
             NodeName = "StartTime";
             if (json[NodeName] != null)
             {
-                // Parse throws on a malformed date, which fails the whole profile load.
-                model.StartTime = DateTime.Parse(json["StartTime"]);
+                // TryParse writes default on a date it cannot read, so the profile load goes on.
+                DateTime.TryParse(json["StartTime"], out model.StartTime);
             }
 
             NodeName = "EndTime";
             if (json[NodeName] != null)
             {
-                model.EndTime = DateTime.Parse(json["EndTime"]);
+                DateTime.TryParse(json["EndTime"], out model.EndTime);
             }
 
             NodeName = "IsWin";

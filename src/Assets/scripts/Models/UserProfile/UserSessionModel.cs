@@ -16,7 +16,8 @@ namespace Assets.scripts.Models.UserProfile
 		
 		/// <summary>
 		/// Dates use the current culture's default format, and FromJson reads them back with
-		/// DateTime.Parse. A culture change between the two can fail to parse or give a wrong date.
+		/// DateTime.TryParse. A culture change between the two can give a wrong date, or the default
+		/// where the value does not parse.
 		/// </summary>
 		public JSONNode ToJson()
 		{
@@ -38,11 +39,11 @@ namespace Assets.scripts.Models.UserProfile
             var model = new UserSessionModel();
             var key = "StartTime";
 			if (json[key] != null)
-                model.StartTime = DateTime.Parse(json[key]);
+                DateTime.TryParse(json[key], out model.StartTime);
 			
 			key = "EndTime";
 			if (json[key] != null)
-				model.EndTime = DateTime.Parse(json[key]);
+				DateTime.TryParse(json[key], out model.EndTime);
 			
 			key = "ExitSceneName";
 			if (json[key] != null)
