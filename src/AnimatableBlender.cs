@@ -29,9 +29,10 @@ public class AnimatableBlender : Blender
 
 		// Fills from the current level's share to the next, e.g. level 3 to 4 goes from 3/12 to
 		// 4/12; it ignores time scale so it still runs while the game is paused.
+		int reachedLevel = startLevelsPassed + 1;
 		LeanTween
 			.value(this.gameObject, val => SetBlenderProgress(val), startLevelsPassed*PROGRESS_PER_LEVEL, (startLevelsPassed+1) * PROGRESS_PER_LEVEL, duration)
-			.setOnComplete(() => { SetBouncing(startLevelsPassed + 1); if (onEnd != null) onEnd(); })
+			.setOnComplete(() => { SetBouncing(reachedLevel); if (onEnd != null) onEnd(); })
 			.setIgnoreTimeScale(true);
 
 		// Incremented right away, so a second call before the tween ends starts from the new
