@@ -119,8 +119,7 @@ namespace AssetBundles {
 						this.currentOperationTotal = 0;
 						currentRequest.downloadHandler = new DownloadHandlerFile(path, new byte[AssetBundleDownloader.DOWNLOAD_BUFFER_SIZE]);
 						currentRequest.SendWebRequest();
-						// Aborts only when downloadedBytes still equals its value at send time and
-						// more than 10 s have passed.
+						// Aborts only when downloadedBytes has not changed for more than 10 s.
 						var bytes = currentRequest.downloadedBytes;
 						var time = Time.realtimeSinceStartup;
 						var aborted = false;
@@ -135,6 +134,7 @@ namespace AssetBundles {
 							}
 
 							if (bytes != currentRequest.downloadedBytes) {
+								bytes = currentRequest.downloadedBytes;
 								time = Time.realtimeSinceStartup;
 							}
 						}
