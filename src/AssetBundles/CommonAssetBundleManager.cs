@@ -264,6 +264,11 @@ namespace AssetBundles
 					var loaded = GetLoadedBundle(name);
 					if (loaded == null)
 					{
+						if (!loadingBundles.Contains(name))
+						{
+							yield return null;
+							yield break;
+						}
 						yield return null;
 					}
 					else
@@ -350,7 +355,7 @@ namespace AssetBundles
 			}
 			else
 			{
-				PlayerPrefs.SetInt(BUNDLE_VERIFIED_PREFS_KEY + name, 1);
+				PlayerPrefs.DeleteKey(BUNDLE_VERIFIED_PREFS_KEY + name);
 				return false;
 			}
 		}
@@ -531,7 +536,7 @@ namespace AssetBundles
 		{
 			if (!CustomBuildSettings.Instance.scenesFromAssetBundles)
 			{
-				yield return SceneManager.LoadSceneAsync(levelName);
+				yield return SceneManager.LoadSceneAsync(levelName, isAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single);
 				yield break;
 			}
 			// Order matters. Non-immortal bundles are dropped first, so swaps only touch bundles
@@ -549,7 +554,7 @@ namespace AssetBundles
 				}
 				DebugConsole.Log(assetBundle.name);
 			}
-			yield return SceneManager.LoadSceneAsync(levelName);
+			yield return SceneManager.LoadSceneAsync(levelName, isAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single);
 		}
 		public void AddSwapOperation(AssetBundleSwapOperation op)
 		{
