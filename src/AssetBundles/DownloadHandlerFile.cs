@@ -61,6 +61,8 @@ namespace AssetBundles
             }
             catch (System.IO.IOException e)
             {
+                this.fileStream.Dispose();
+                this.fileStream = null;
                 // Relies on the platform's exception text to detect a full disk.
                 if (e.Message.Contains("full"))
                 {
