@@ -36,10 +36,18 @@ namespace Assets.modules.FileManager
             // subscribed.
             if (string.Equals(fileName, this.fileName))
             {
+                var status = fileManager.GetCurrentFileStatus(fileName);
+                if (status == FileStatus.Loading)
+                {
+                    return;
+                }
                 // Unsubscribes before the work, so one subscription triggers the work at most
                 // once.
                 fileManager.CurrentFileStatusChanged -= OnFileStatusChanged;
-                DoSomethingWithFile();
+                if (status == FileStatus.Available)
+                {
+                    DoSomethingWithFile();
+                }
             }
         }
 
