@@ -144,10 +144,13 @@ namespace Assets.modules.GEManager.geModelManager.defaultModels
 
         public object Clone()
         {
-            // Only FullTargets gets a new list; Targets, Stars and Resources stay shared with the
-            // original, so changing them in place also changes the clone.
+            // Each list gets a new copy, so changing the original's lists in place leaves the
+            // clone as it was.
             var result = (LobbyData) MemberwiseClone();
             result.FullTargets = new List<FullTarget>(FullTargets);
+            result.Targets = new List<Target>(Targets);
+            result.Stars = new List<int>(Stars);
+            result.Resources = new List<Resource>(Resources);
             return result;
         }
 
@@ -161,6 +164,7 @@ namespace Assets.modules.GEManager.geModelManager.defaultModels
 
             // fullTargets
             var fullTargets = new JSONClass();
+            var fullTargetIndex = 0;
             foreach (var fullTarget in FullTargets)
             {
                 var target = new JSONClass();
@@ -171,9 +175,9 @@ namespace Assets.modules.GEManager.geModelManager.defaultModels
                     target[target1.TargetView].AsInt = target1.TargetAmount;
                 }
 
-                // Every FullTarget writes to the same "target" key, so only the last one remains
-                // in the output.
-                fullTargets["target"] = target;
+                // Each FullTarget gets its own key; the first keeps "target".
+                fullTargets[fullTargetIndex == 0 ? "target" : "target" + fullTargetIndex] = target;
+                fullTargetIndex++;
             }
             result["fullTargets"] = fullTargets;
 
