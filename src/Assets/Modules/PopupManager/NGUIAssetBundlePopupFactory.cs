@@ -44,7 +44,7 @@ namespace Assets.modules.PopupManager
 
 		private IEnumerator WaitForLoadAndReturn(int preloadIndex)
 		{
-			// The flag is set only when that load produced a non-null object.
+			// The flag is set once that load has ended, whether or not it produced an object.
 			while (!loadingFinished[preloadIndex]) {yield return null;}
 
 			// Yields the asset as its last value, as the base LoadAsset does.
@@ -105,7 +105,7 @@ namespace Assets.modules.PopupManager
 				yield return null; 
 			} 
 
-			if (loadedPopups[i] != null) loadingFinished[i] = true;
+			loadingFinished[i] = true;
 		}
 	}
 }
