@@ -356,6 +356,7 @@ namespace Assets.Modules.PopupManager
                     // it was to cover is shown again, and with none left time runs again.
                     _resNameStack.Remove(fullPopupPrefabName);
                     UnlockGui(true);
+                    UpdateBlackout(_resNameStack.Count > _popupStack.Count);
                     if (isSmoothChangePopup && _popupStack.Count > 0)
                     {
                         LockGui(true);
