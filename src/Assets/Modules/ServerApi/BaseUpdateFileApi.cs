@@ -17,7 +17,7 @@ namespace Assets.modules.ServerApi
 		{
 			CoroutineRunner instance = CoroutineRunner.Instance;
 			// The runner must survive scene loads so the download coroutine is not cut off midway.
-			// The coroutine destroys the runner's GameObject once it finishes.
+			// The runner is shared, so the coroutine leaves it alive once it finishes.
 			GameObject.DontDestroyOnLoad(instance);
 			instance.RunCoroutine(BeginDownloadBinaryFile(fileUrl,
 			                                   successCallback,
@@ -43,7 +43,7 @@ namespace Assets.modules.ServerApi
 
 		/// <summary>
 		/// Generic over the result type so text and binary downloads share one path. The coroutine
-		/// always ends by destroying the runner, whether the download succeeded or failed.
+		/// always ends by disposing the request, whether the download succeeded or failed.
 		/// </summary>
 		private IEnumerator BeginDownloadBinaryFile<T>(string fileUrl,
 	                                               Action<T> OnSuccess,
@@ -76,7 +76,7 @@ namespace Assets.modules.ServerApi
 			}
 
 			// Runs after either callback, so a callback that throws skips this cleanup.
-			GameObject.Destroy(coroutineRunner.gameObject);
+			www.Dispose();
 		}
 	}
 }
