@@ -85,8 +85,8 @@ namespace Assets.modules.utils
 		}
 		
 		/// <summary>
-		/// Current is read before MoveNext, so element is normally null and this usually returns
-		/// null even for non-empty value sequences.
+		/// The first element is inspected; if it is a value type the sequence is copied with
+		/// ToListValues, otherwise null is returned.
 		/// </summary>
 		public static List<System.Object> ToList(System.Object sourceDataEnumerable)
 		{
@@ -97,7 +97,8 @@ namespace Assets.modules.utils
 			   return null;
 			}
 			
-			var element = sorce.GetEnumerator().Current;
+			IEnumerator enumerator = sorce.GetEnumerator();
+			var element = enumerator.MoveNext() ? enumerator.Current : null;
 			if(element != null)
 			{
 				if(element.GetType().IsValueType)
