@@ -56,6 +56,7 @@ namespace Assets.Modules.utils.FileUtils
             /// empty; both names are empty and content is binary. Any other storage value throws.
             /// </summary>
             public FileUtilsOpArgs(string fullFileName, StorageType storageType)
+                : this()
             {
                 this.storageType = storageType;
 
