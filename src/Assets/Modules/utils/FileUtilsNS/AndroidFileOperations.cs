@@ -74,6 +74,8 @@ namespace Assets.modules.utils.FileUtilsNS
 					File.WriteAllBytes(args.filePath_sandbox, (byte[]) content);
 					break;
 				case Assets.Modules.utils.FileUtils.FileUtils.FileContentType.textData:
+					if (content == null)
+						return null;
 					File.WriteAllText(args.filePath_sandbox, (string) content);
 					break;
 				default:
