@@ -13,6 +13,7 @@ namespace Assets.modules.utils.FileUtilsNS
 		private readonly object lockObj;
 		private readonly HashSet<string> readingFiles;
 		private readonly HashSet<string> writingFiles;
+		private readonly Dictionary<string, int> readingCounts;
 
 
 		public FileAccessProvider()
@@ -20,6 +21,7 @@ namespace Assets.modules.utils.FileUtilsNS
 			lockObj = new object();
 			readingFiles = new HashSet<string>();
 			writingFiles = new HashSet<string>();
+			readingCounts = new Dictionary<string, int>();
 		}
 
 
@@ -30,6 +32,9 @@ namespace Assets.modules.utils.FileUtilsNS
 				if (!writingFiles.Contains(file))
 				{
 					readingFiles.Add(file);
+					int count;
+					readingCounts.TryGetValue(file, out count);
+					readingCounts[file] = count + 1;
 					return true;
 				}
 				return false;
@@ -53,6 +58,13 @@ namespace Assets.modules.utils.FileUtilsNS
 		{
 			lock (lockObj)
 			{
+				int count;
+				if (readingCounts.TryGetValue(file, out count) && count > 1)
+				{
+					readingCounts[file] = count - 1;
+					return;
+				}
+				readingCounts.Remove(file);
 				readingFiles.Remove(file);
 			}
 		}
