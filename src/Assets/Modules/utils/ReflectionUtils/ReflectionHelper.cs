@@ -88,7 +88,7 @@ namespace Assets.modules.utils.ReflectionUtils
 		
 	    /// <summary>
 	    /// Primitives are converted with Convert.ChangeType. For a DateTime property, data must be
-	    /// a boxed int of milliseconds since the Unix epoch, or null for the epoch itself.
+	    /// a number, or numeric string, of milliseconds since the Unix epoch, or null for the epoch itself.
 	    /// </summary>
 	    public static void SetPropertyValueFromString(object dataObject, PropertyInfo propertyInfo, object data)
 	    {
@@ -100,7 +100,7 @@ namespace Assets.modules.utils.ReflectionUtils
             }
             else if (propertyInfo.PropertyType == typeof(DateTime))
             {
-                propertyInfo.SetValue(dataObject, data == null ? TimeSpanUtil.UnixEpoch : TimeSpanUtil.FromMillisecondsSinceUnixEpoch((int)data), null);
+                propertyInfo.SetValue(dataObject, data == null ? TimeSpanUtil.UnixEpoch : TimeSpanUtil.FromMillisecondsSinceUnixEpoch((long)System.Convert.ToDouble(data)), null);
             }
             else if (propertyInfo.PropertyType == typeof(string))
             {
