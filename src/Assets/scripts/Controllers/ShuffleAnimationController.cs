@@ -153,7 +153,7 @@ namespace Assets.scripts.Controllers
             return LeanTween.move
             (
                 target.gameObject,
-                new LTBezierPath(new[] { src, cp2, cp1, dst }),
+                new LTBezierPath(new[] { src, dst + cp2, src + cp1, dst }),
                 t_k * angle
             );
         }
