@@ -144,6 +144,11 @@ namespace Assets.scripts.Controllers.UserProfileControllers
             set { SetAfterLoadingCompleted(() => UserProfileModel.questFocusGroupChangeAllowed = value); }
         }
 
+        protected AbstractUserProfileProvider()
+        {
+            Awake();
+        }
+
         void Awake()
         {
             ComponentProvider.RegisterComponent(typeof (AbstractUserProfileProvider), this);
