@@ -56,8 +56,9 @@ namespace Assets.scripts.Controllers.UserProfileControllers
         private void OnSocialNetworkChanged()
         {
             // Unsubscribing from the old service stops logins there from rewriting the profile.
-            // This assumes a service was found during Initialize.
-            _socialNetworkService.LoginCompleted -= OnLoginCompleted;
+            // There is no old service if none was found during Initialize.
+            if (_socialNetworkService != null)
+                _socialNetworkService.LoginCompleted -= OnLoginCompleted;
             _socialNetworkService = _modulesController.SocialNetworkService;
             _socialNetworkService.LoginCompleted += OnLoginCompleted;
         }
