@@ -48,9 +48,9 @@ namespace Assets.scripts.JewelBay.Controllers
                 return false;
             }
 
-            // The count drops 2 because TimeToRestore covers the next life. For example, max 5,
-            // value 1 and a period of 1800 s with 600 s left give 600 + 2×1800 = 4200 s.
-            int notFullCount = resModel.ResourceUserData.MaxValue - resModel.ResourceUserData.Value - 2;
+            // The count drops 1 because TimeToRestore covers the next life. For example, max 5,
+            // value 1 and a period of 1800 s with 600 s left give 600 + 3×1800 = 6000 s.
+            int notFullCount = resModel.ResourceUserData.MaxValue - resModel.ResourceUserData.Value - 1;
             if (notFullCount < 0)
             {
                 notFullCount = 0;
