@@ -117,7 +117,10 @@ namespace Assets.scripts.JewelBay.Controls
       // A paused timer is inactive, so stopping it returns here without firing TimerStopped or
       // hiding.
       if (!_isActive)
+      {
+        _wasDisabled = false;
         return;
+      }
 
       _isActive = false;
       if (_timerCoroutine != null)
