@@ -95,7 +95,8 @@ namespace Assets.scripts.JewelBay.Controls
 
         protected virtual void SetTimerLabel()
         {
-            Label.text = string.Format("00:0" + _duration);
+            var seconds = Mathf.CeilToInt(_duration);
+            Label.text = string.Format("{0:00}:{1:00}", seconds / 60, seconds % 60);
         }
 
         private void OnTimeout()
