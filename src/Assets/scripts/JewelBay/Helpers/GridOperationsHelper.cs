@@ -31,19 +31,21 @@ namespace Assets.scripts.JewelBay.Helpers {
             // own single cell when they finish, so this outer call only re-locks or unlocks both
             // cells again at the end.
             ProcessGridOperation(true, sourceCellPosition, targetceCellPosition);
-            ReplaceBlock(sourceCellPosition, sourceBlock, targetBlock);
-            ReplaceBlock(targetceCellPosition, targetBlock, sourceBlock);
-
-            // Detaching the source block's own decoration lets the stack under it fall back into
-            // the source cell when the source block was the top block there.
-            var sourceDecoration = sourceBlock.setDecoratedBlock(null);
+            // Detaching the source block first lets the stack under it fall back into the source
+            // cell when the source block was the top block there.
+            var targetDecoration = targetBlock.decoratedBlock;
             if (sourceCellPosition.cell.block == sourceBlock)
-                sourceCellPosition.cell.SetBlock(sourceDecoration);
+                sourceCellPosition.cell.SetBlock(sourceBlock.decoratedBlock);
+            ReplaceBlock(sourceCellPosition, sourceBlock, targetBlock);
 
-            // SetBlock returns the block it displaced. That block is chained under targetBlock so
-            // nothing in the target stack is lost.
-            var targetDecoration = targetceCellPosition.cell.SetBlock(targetBlock);
+            // targetBlock gets its own decoration back while the target stack is rebuilt, then
+            // takes the decoration that sourceBlock had, so nothing in either stack is lost.
+            var sourceDecoration = targetBlock.decoratedBlock;
             targetBlock.setDecoratedBlock(targetDecoration);
+            if (targetceCellPosition.cell.block == targetBlock)
+                targetceCellPosition.cell.SetBlock(targetDecoration);
+            ReplaceBlock(targetceCellPosition, targetBlock, sourceBlock);
+            targetBlock.setDecoratedBlock(sourceDecoration);
             ProcessGridOperation(false, sourceCellPosition, targetceCellPosition);
         }
 
