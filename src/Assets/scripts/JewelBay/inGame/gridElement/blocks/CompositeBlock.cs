@@ -73,6 +73,8 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
                     var damagedBlocks = new List<Block>();
                     foreach (var keyValuePair in _compositionBlocks)
                     {
+                        if (keyValuePair.Value <= 0)
+                            continue;
                         Block b = keyValuePair.Key;
                         damagedBlocks.Add(b);
                     }
@@ -114,7 +116,7 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
             return false;
         }
         
-        protected virtual void OnChildCompositeBlockDie(Block block)
+        protected virtual void OnChildCompositeBlockDie(Block block, bool isSilent)
         {
             _compositionBlocks.Remove(block);
             RemoveBlockSubscription(block);
@@ -122,10 +124,10 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
 
         protected void RemoveBlockSubscription(Block block)
         {
-            // Only the damage handler is ever attached, so removing the death handler is harmless
-            // but does not undo any subscription.
+            // Both the damage and the death handlers are attached during initialization and are
+            // removed together here.
             block.damageEventWithCarpet -= OnChildCompositeBlockDamage;
-            block.onNormalDethEventHandler -= OnChildCompositeBlockDie;
+            block.destroyEventHandler -= OnChildCompositeBlockDie;
         }
         
         protected virtual void Start()
@@ -180,7 +182,7 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
         
         private void InitializeBlockData(ModelBankProvider modelBankProvider, ModelBank modelBank)
         {
-            if (modelBankProvider == null || modelBankProvider.modelBank == null || _compositionBlockModel == null || !_grid.isBuildComplete)
+            if (IsInitialized || modelBankProvider == null || modelBankProvider.modelBank == null || _compositionBlockModel == null || !_grid.isBuildComplete)
                 return;
             
             // Part ids come from the model, and the parts are looked up in the cells it lists;
@@ -204,6 +206,7 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
                     return;
                 
                 firstBlock.damageEventWithCarpet += OnChildCompositeBlockDamage;
+                firstBlock.destroyEventHandler += OnChildCompositeBlockDie;
                 // Add throws on a duplicate key, so a second successful pass over the same cells
                 // would throw here; the early returns above are what keep most extra calls from
                 // reaching this loop.
