@@ -12,6 +12,10 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
         protected override void BankChanged(ModelBankProvider modelBankProvider, ModelBank modelBank)
         {
             var blockModelBank = modelBankProvider.modelBank as BlockModelBank;
+            if (blockModelBank == null)
+            {
+                return;
+            }
 
             // The id set is rebuilt on every bank change, so ids from an old bank never linger.
             _validMovableBlocksIds.Clear();
@@ -55,7 +59,7 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
                 }
             }
 
-            if (_path.Count > 1)
+            if (_path.Count > 1 && _path[_path.Count - 1] != _path[0])
             {
                 // The block goes straight from the first cell to the last one; the cells between
                 // are only kept in _path.
