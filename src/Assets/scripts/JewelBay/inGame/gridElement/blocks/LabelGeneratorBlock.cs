@@ -108,7 +108,9 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
             }
 
             // With Period 3 the counter goes 1, 2, 0, so a block is made on every third step. A
-            // Period of zero makes the modulo throw.
+            // Period of zero makes no blocks.
+            if (Period == 0)
+                return;
             _stepCounter = (_stepCounter + 1) % Period;
             if (_stepCounter != 0)
                 return;
