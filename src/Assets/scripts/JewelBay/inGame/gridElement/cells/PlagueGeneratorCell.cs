@@ -55,6 +55,10 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.cells {
     }
     protected void FillSupportedMovableBlocks() {
       BlockModelBank modelBank = blockModelBankProvider.modelBank as BlockModelBank;
+      if (modelBank == null) {
+        return;
+      }
+      _supportedBlocks.Clear();
       // Models are added in reverse order of supportedBlocksViews.
       for (int i = supportedBlocksViews.Count - 1; i >= 0; i--) {
         BlockModel model = modelBank.GetModelByView(supportedBlocksViews[i]);
@@ -107,6 +111,7 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.cells {
         return;
       }
       BlockModelBank blockModelBank = modelBankProvider.modelBank as BlockModelBank;
+      FillSupportedMovableBlocks();
       validBlocksIds = GridOperationsHelper.GetBlocksByMask(blockModelBank, _supportedBlocks, _supportedBlocksFilterMasks);
       SetModelData(_plagueGeneratorCellModel, blockModelBank);
     }
