@@ -84,7 +84,7 @@ namespace Assets.scripts.JewelBay.lobby {
         void SendStarsEvent(int userStars, int requaredStars)
         {
             GameEventsArgs starsCount = new GameEventsArgs();
-            starsCount.SetArg(Events.StarsCount.Args.count, 30);
+            starsCount.SetArg(Events.StarsCount.Args.count, userStars);
             _gameEventManager.Notify(_gameEventManager.RegisterGameEvent(Events.StarsCount.name), starsCount);
         }
         IEnumerator WaitTargetPopup() {
