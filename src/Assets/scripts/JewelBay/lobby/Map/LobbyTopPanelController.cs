@@ -83,7 +83,7 @@ namespace Assets.scripts.JewelBay.lobby.Map
 
         private void Update()
         {
-            if (!isStarted)
+            if (!isStarted || _lifeResource == null)
             {
                 return;
             }
@@ -137,7 +137,7 @@ namespace Assets.scripts.JewelBay.lobby.Map
         
         /// <summary>
         /// If any resource or its user data is still null, this returns with no subscriptions.
-        /// _lifeResource stays unset, and Update would then read it.
+        /// _lifeResource stays unset, and Update skips its refresh until it is set.
         /// </summary>
         protected virtual void GetUserResources()
         {
