@@ -191,7 +191,7 @@ namespace Assets.scripts.JewelBay.popups.wheelOfFortunePopup
 			_adsActiveButton.gameObject.SetActive(isActive);
 			_adsInactiveButton.gameObject.SetActive(!isActive);
 
-			if(!isActive && _adsTimer != null && !_adsTimer.IsActive)
+			if(!isActive && AdsShowsAvailable() <= 0 && _adsTimer != null && !_adsTimer.IsActive)
 			{
 				// Counts down what is left of the cooldown: with 8 h and 3 h gone, 18000 s. The
 				// handler is attached only when the timer is not running, so it never gets added
