@@ -9,6 +9,7 @@ namespace Assets.Scripts.Loader
         private readonly EditorJBGEModelManager modelManager;
 
         private readonly Action LoadingSuccessCompletedEvent;
+        private readonly Action LoadingFailureCompletedEvent;
         private readonly Action<float> LoadingProgressedEvent;
 
         private Queue<LvlModel> lvlQueue;
@@ -19,6 +20,7 @@ namespace Assets.Scripts.Loader
         {
             this.modelManager = modelManager;
             this.LoadingSuccessCompletedEvent = LoadingSuccessCompletedEvent;
+            this.LoadingFailureCompletedEvent = LoadingFailureCompletedEvent;
             this.LoadingProgressedEvent = LoadingProgressedEvent;
         }
 
@@ -95,6 +97,10 @@ namespace Assets.Scripts.Loader
             }
             else
             {
+                if (lvlQueue.Count > 0)
+                    lvlQueue.Dequeue();
+                else if (selectorQueue.Count > 0)
+                    selectorQueue.Dequeue();
                 onFailureLoading(string.Empty);
                 LoadNextLvl();
             }
@@ -110,6 +116,8 @@ namespace Assets.Scripts.Loader
         {
             if(!string.IsNullOrEmpty(msgError))
                 UnityEngine.Debug.LogWarning(msgError);
+            if (LoadingFailureCompletedEvent != null)
+                LoadingFailureCompletedEvent();
         }
 
         private void onSuccessLoading()
