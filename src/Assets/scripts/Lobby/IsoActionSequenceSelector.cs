@@ -102,10 +102,10 @@ namespace Assets.Scripts.Lobby
                     float hardAspectRatio = ov.AspectRatio - 0.001f;
                     float hardScreenSizeInches = ov.screenSizeInches - 0.01f;
                     // An override applies only when the device meets both its ratio and its size.
-                    // It replaces the current pick only when both values are strictly greater than
-                    // the pick's. So of two overrides with the same size, only the first one that
-                    // qualifies is ever used.
-                    if (deviceAspectRatio >= hardAspectRatio && hardAspectRatio > bestRatio && deviceInchesSize >= hardScreenSizeInches && hardScreenSizeInches > bestSizeMatch)
+                    // It replaces the current pick when neither value is lower than the pick's and
+                    // at least one is greater. So of two overrides with the same size, the one with
+                    // the higher qualifying ratio is used.
+                    if (deviceAspectRatio >= hardAspectRatio && deviceInchesSize >= hardScreenSizeInches && ((hardAspectRatio > bestRatio && hardScreenSizeInches >= bestSizeMatch) || (hardAspectRatio >= bestRatio && hardScreenSizeInches > bestSizeMatch)))
                     {
                         // This returns the override's own array, so a caller that edits it changes
                         // the selector.
