@@ -212,7 +212,7 @@ namespace Assets.Scripts.Lobby
 			if(currentStartIdleCharacter != MainCharacter)
 				UpdateIdleCooldownsFor(MainCharacter.Name);
 
-			availableIdles.Clear();
+			var userIdles = new List<IdleItem>();
 			var idleSet = clickedObject.idleContainer.groups[MainCharacter.Name];
 			foreach (IdleItem idleItem in idleSet)
 			{
@@ -237,17 +237,17 @@ namespace Assets.Scripts.Lobby
 
 				if(!idleIfCorrect)
 					continue;
-				availableIdles.Add(idleItem);
+				userIdles.Add(idleItem);
 			}
 
-			if(availableIdles.Count == 0)
+			if(userIdles.Count == 0)
 				return;
 
 			// The idle starts only after the current activity has been cancelled. The timer is set
 			// again here because cancelling can take time.
 			TryInterrupt(MainCharacter, () => {
 				mainCharacterInfo.userInteractionTimer = minTimeBetweenUserInteractions;
-				StartRandomIdle(availableIdles, true);
+				StartRandomIdle(userIdles, true);
 			});
 		}
 
@@ -476,12 +476,14 @@ namespace Assets.Scripts.Lobby
         private IEnumerator TryStartIdle(IdleManagerCharacterInfo characterInfo)
 		{
 			currentStartIdleCharacter = characterInfo.character;
+			searchTimer.Reset();
 			searchTimer.Start();
 			UpdateIdleCooldownsFor(characterInfo.character.Name);
 			if(searchTimer.ElapsedMilliseconds >= MAX_SEARCH_TIME_PER_FRAME)
 			{
 				yield return null;
 				searchTimer.Reset();
+				searchTimer.Start();
 			}
 			// Cooldowns are refreshed before filling so that idles whose priority has recovered
 			// can be chosen.
@@ -557,6 +559,7 @@ namespace Assets.Scripts.Lobby
 				{
 					yield return null;
 					searchTimer.Reset();
+					searchTimer.Start();
 				}
 				if(!o.IsInteractableByIdle)
 					continue;
