@@ -58,7 +58,7 @@ namespace Assets.Scripts.Lobby
                 if (stateList == null)
                     continue;
                 
-                var stateViews = isoItemStatic.transform.GetComponentsInChildren<IsoStaticStateView>();
+                var stateViews = isoItemStatic.transform.GetComponentsInChildren<IsoStaticStateView>(true);
                 foreach (var stateView in stateViews)
                 {
                     // DestroyImmediate is used so the views are gone before the states load again
