@@ -66,13 +66,15 @@ namespace Assets.Scripts.Lobby
 
         /// <summary>
         /// Camera control is forbidden even when MoveObject refuses because another object is
-        /// moving. In that case OnMouseUp returns early and control is not given back here.
+        /// moving. In that case OnMouseUp returns early, so control is given back here.
         /// </summary>
         private void OnMouseDown()
         {
             //Forbid camera control
             cameraController.ForbidCameraControl(this);
             MoveObject();
+            if (!isMove)
+                cameraController.AllowCameraControl(this);
         }
 
         private void SwitchButtons(bool active)
