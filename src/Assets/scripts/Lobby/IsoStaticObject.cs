@@ -352,6 +352,7 @@ namespace Assets.Scripts.Lobby
             if (buildState < 0 || buildState >= StateList.Count)
             {
                 DebugConsole.Log("Wrong buildState, obj = " + Name + " buildState = " + buildState);
+                buildState = -1;
                 return;
             }
 
@@ -385,13 +386,15 @@ namespace Assets.Scripts.Lobby
 
         private IEnumerator BuildByObject (bool fromInit, Action<AbstractIsoStaticObject> onBuildStarted)
         {
-            // The loading flag is never cleared when there is no factory or no result, so
-            // IsBuildingObjectLoading stays true in those cases.
+            // The loading flag is cleared on every path once loading ends.
             isBuildingObjectLoading = true;
 
             IsoBuildingObjectFactory factory = SceneComponentProvider.GetComponent(typeof(IsoBuildingObjectFactory)) as IsoBuildingObjectFactory;
             if(factory == null)
             {
+                isBuildingObjectLoading = false;
+                ShowStateSwitch(-1f);
+                onBuildStarted?.Invoke(this);
                 yield break;
             }
 
@@ -400,6 +403,7 @@ namespace Assets.Scripts.Lobby
 
             if (cd.result == null)
             {
+                isBuildingObjectLoading = false;
                 ShowStateSwitch(-1f);
                 onBuildStarted?.Invoke(this);
                 yield break;
