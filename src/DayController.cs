@@ -82,13 +82,12 @@ public class DayController : MonoBehaviour, IGameEventObserver {
     /// Пока идёт синхронизация, всё чем можно тыкать заблочено.
     /// </summary>
     private IEnumerator WaitForSyncAndShow() {
-        // The blocker goes up first so the field cannot be tapped until the popup opens; if no
-        // user-data manager exists, the blocker stays and currentCoroutine stays set, so later
-        // quest events are ignored.
+        // The blocker goes up first so the field cannot be tapped until the popup opens; while
+        // no user-data manager exists yet, the wait goes on frame by frame.
         currentBlocker = CrutchesStuff.CreateBlocker();
         AbstractGEUserDataManager UDManager;
-        if ((UDManager = this.UDManager) == null)
-            yield break;        
+        while ((UDManager = this.UDManager) == null)
+            yield return null;
         yield return new WaitWhile(() => UDManager.IsServerSyncInProgress);
         if (currentBlocker != null)
             Destroy(currentBlocker.gameObject);

@@ -71,8 +71,13 @@ namespace Assets.Scripts.Lobby
 
         private IEnumerator WaitForSyncAndUpdate()
         {
+            yield return null;
             var manager = UDManager;
-            if (manager == null) yield break;
+            while (manager == null)
+            {
+                yield return null;
+                manager = UDManager;
+            }
             yield return new WaitWhile(() => manager.IsServerSyncInProgress);
             // Cleared before recounting so that later events can schedule another update.
             currentCoroutine = null;
