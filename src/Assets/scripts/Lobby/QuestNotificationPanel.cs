@@ -44,8 +44,8 @@ namespace Assets.Scripts.Lobby
             Vector3 originalNotificationPosition = new Vector3((topRight.x + originalNotification.widget.width * 0.5f) * (fromRight ? 1 : -1),
                                     topRight.y - topOffset - originalNotification.widget.height * 0.5f);
             // Example: width 200, three quests, topRight.x 500, sideOffset 40, betweenOffset 20
-            // gives end x values of -40, 180 and 400. The start x values are 600, 820 and 1040.
-            Vector3 endPosition = new Vector3((topRight.x - sideOffset - originalNotification.widget.width * (0.5f + questNames.Length - 1)) * (fromRight ? 1 : -1),
+            // gives end x values of -80, 140 and 360. The start x values are 600, 820 and 1040.
+            Vector3 endPosition = new Vector3((topRight.x - sideOffset - originalNotification.widget.width * (0.5f + questNames.Length - 1) - betweenOffset * (questNames.Length - 1)) * (fromRight ? 1 : -1),
                         topRight.y - topOffset - originalNotification.widget.height * 0.5f);
             for (int i = 0; i < questNames.Length; i++)
             {
