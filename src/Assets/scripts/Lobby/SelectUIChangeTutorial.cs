@@ -118,6 +118,11 @@ namespace Assets.Scripts.Lobby
 			{
 				StopTutorial();
 			}
+			if (ImageSelectUI.instance != null)
+			{
+				ImageSelectUI.instance.SelectUIShown -= OnSelectUIShown;
+				ImageSelectUI.instance.SelectUIHidden -= OnSelectUIHidden;
+			}
 		}
 
 		private IEnumerator StayAWhile()
@@ -261,6 +266,11 @@ namespace Assets.Scripts.Lobby
 			{
 				EventDelegate.Add(mainTweener.onFinished, OnBlobHidden, true);
 				mainTweener.PlayReverse();
+			}
+			if (clickCoroutine != null)
+			{
+				StopCoroutine(clickCoroutine);
+				clickCoroutine = null;
 			}
 			if (blocker != null)
 			{
