@@ -81,7 +81,7 @@ namespace Assets.Scripts.Lobby
             get 
             {
                 if (isLoaded)
-                    return view.mainRenderer.sprite;
+                    return spriteRenderer.sprite;
 
                 GameObject go =
                     CommonAssetBundleManager.Instance.LoadAssetFromBundle(assetBundleName.ToLower(), statePrefabPath,
@@ -130,7 +130,7 @@ namespace Assets.Scripts.Lobby
 
                 OnPrefabLoaded(parent, prefab, setActiveTrue);
             }
-            else
+            else if (view != null)
             {
                 view.transform.localPosition = defaultLocalPos;
             }
@@ -232,7 +232,7 @@ namespace Assets.Scripts.Lobby
         {
             if (spriteRenderer != null)
             {
-                StateLoader.Instance.DestroyAndUnload(view.gameObject);
+                StateLoader.Instance.DestroyAndUnload(view != null ? view.gameObject : spriteRenderer.gameObject);
                 spriteRenderer = null;
                 view = null;
             }
