@@ -43,7 +43,6 @@ namespace Assets.scripts.lobby.popups
         public GameObject newRecordLabelRoot;
         public UILabel scoreLabel;
 
-        [NonSerialized]
 		[Header("Reward fields")]
         public UILabel coinsLabel;
         public GameObject againReward;
@@ -179,12 +178,15 @@ namespace Assets.scripts.lobby.popups
             }
             else if (loginButton != null)
             {
-                shareButton.SetActive(false);
+                if (shareButton != null)
+                {
+                    shareButton.SetActive(false);
+                }
                 loginButton.SetActive(true);
             }
 
             // Subscribed only while logged out; OnDestroy removes the handler either way.
-            if (!_social.IsLogIn)
+            if (_social != null && !_social.IsLogIn)
             {
                 _social.LoginCompleted += OnLoginCompleted;
             }
@@ -196,13 +198,17 @@ namespace Assets.scripts.lobby.popups
         {
             PopupManager.Instance.OpenPopup(loginPopupResource);
             var controller = ComponentProvider.GetProviderComponent(typeof(ModulesController)) as ModulesController;
+            controller.SessionOperationCompleted -= OnLoginPopupClosed;
             controller.SessionOperationCompleted += OnLoginPopupClosed;
         }
 
         public void OnLoginPopupClosed(bool res)
         {
             loginButton.SetActive(!res);
-            shareButton.SetActive(res);
+            if (shareButton != null)
+            {
+                shareButton.SetActive(res);
+            }
         }
 
         /// <summary>
@@ -517,9 +523,9 @@ namespace Assets.scripts.lobby.popups
 
             if (starBar != null && _scoresOnStars != null && _scoresOnStars.Length > 2)
             {
-                // The final bar value is the score measured against threshold 3. Any score of 3 or
-                // more gives at least 0.85, and higher scores give values above 1.
-                starBar.value = (float) _currentScore/_scoresOnStars[2]*lastStarPos;
+                // The final bar value is the star count measured against threshold 3, so three
+                // stars give 0.85.
+                starBar.value = (float) Mathf.Min(_currentStarCount, _scoresOnStars[2])/_scoresOnStars[2]*lastStarPos;
             }
 
             if (wcOnCompleteSound != null)
@@ -544,6 +550,12 @@ namespace Assets.scripts.lobby.popups
             {
                 _social.PostToUserPageFinished -= _social_PostToUserPageFinished;
                 _social.LoginCompleted -= OnLoginCompleted;
+            }
+
+            var modulesController = ComponentProvider.GetProviderComponent(typeof(ModulesController)) as ModulesController;
+            if (modulesController != null)
+            {
+                modulesController.SessionOperationCompleted -= OnLoginPopupClosed;
             }
 
             base.OnDestroy();
