@@ -36,6 +36,8 @@ namespace Assets.scripts.Match3Editor.InGameEditor4 {
                     activeBrush.GetComponent<UIToggle>().value = false;
                 }
                 activeBrush = aToggle.GetComponentInChildren<Brush>();
+            } else if (activeBrush == aToggle.GetComponentInChildren<Brush>()) {
+                activeBrush = null;
             }
         }
     }
