@@ -120,6 +120,7 @@ using Assets.Scripts.Utils.MVVMUtils;
 				// Only a bear cell of the same size counts. Otherwise drawedCellPos stays null,
 				// and EraseBear will not clear that cell.
 				bool foundNeededBearCell = false;
+				if (cp != null)
 				foreach (ElementLayout el in cp.ElementLayouts)
 				{
 					Assets.scripts.inGame.BearCellModel bearCellModel = el.GetModel() as Assets.scripts.inGame.BearCellModel;
