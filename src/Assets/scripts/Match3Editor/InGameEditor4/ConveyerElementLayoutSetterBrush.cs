@@ -61,7 +61,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4 {
         public void Init(){
             foreach (var layout in layouts) {
                 if (layout != null) {
-                    Destroy(layout);
+                    Destroy(layout.gameObject);
                 }
             }
             layouts = new List<ConveyerCellElementLayout>();
