@@ -203,7 +203,10 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
             }
             if (EditorGEManager.apiSettings.IsLocalStorage())
             {
+                FocusGroupModel selectedFG = currentFocusGroup;
                 SetupLocalFGs();
+                currentFocusGroup = offlineFocusGroups.Find(o => o.Id == selectedFG.Id) ?? currentFocusGroup;
+                fgList.Clear();
                 foreach (var item in offlineFocusGroups)
                 {
                     fgList.AddItem(item.name);
@@ -236,6 +239,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
             }
             
 
+            offlineFocusGroups.Clear();
             foreach (int item in uniqueNames)
             {
                 offlineFocusGroups.Add(new FocusGroupModel(item, "FG_" + item));                
@@ -598,6 +602,10 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                     return;
                 }
                 currentLevel = lvl;
+                currentAdaptivity = null;
+                // GetDefaultFG finds nothing in local storage, which has no focus group models; GetFG
+                // finds group 1 in either mode, and without it the current group stays for the label.
+                currentFocusGroup = GetFG(FocusGroupModel.DEFAULT_FOR_SERVER_ID) ?? currentFocusGroup;
                 modelTitleList.value = lvl.Name;
                 UpdateCurrentLevelLabel();
                 // The search selection is cleared because the level is now chosen here and not
