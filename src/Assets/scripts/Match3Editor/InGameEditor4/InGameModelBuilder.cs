@@ -1149,10 +1149,10 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                 plagueGeneratorModel.StaticTriggerBlocks = new List<int>();
             }
             
-            // Indexing requires the spreading block to be in the bank. RefillBlockBank adds Plague
+            // The spreading block is added to the bank here when missing. RefillBlockBank adds Plague
             // when an emitter or Plague2 is present and Web when an emitter is present, but
             // RefillCellBank also calls this when only the spread block itself is present.
-            BlockModel plagueModel = blockModelBankBuilder[plague];
+            BlockModel plagueModel = AddBlock(plague);
             plagueGeneratorModel.DynamicTriggerBlocks = new List<int> {plagueModel.Id};
             plagueGeneratorModel.PlagueBlockStack = new List<int> {plagueModel.Id};
 
@@ -1199,9 +1199,8 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
             if (blockModelBankBuilder.ContainsKey(Cave1))
             {
-                // Crab1 is guaranteed here because RefillBlockBank adds it whenever Cave1 is
-                // present.
-                BlockModel blockModel = blockModelBankBuilder[Crab1];
+                // Crab1 is added here when missing, since Cave1 may have come only from a target.
+                BlockModel blockModel = AddBlock(Crab1);
                 // Caves are found through value equality, so every bank entry equal to Cave1 gets
                 // the crab id, and the cast requires them to be crab generators.
                 foreach (BlockModel target in blockModelBankBuilder.Values.Where(b => b.Equals(Cave1)))
@@ -1212,7 +1211,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
             if (blockModelBankBuilder.ContainsKey(Cave2))
             {
-                BlockModel blockModel = blockModelBankBuilder[Crab2];
+                BlockModel blockModel = AddBlock(Crab2);
 
                 foreach (BlockModel target in blockModelBankBuilder.Values.Where(b => b.Equals(Cave2)))
                 {
