@@ -85,6 +85,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                 }
 
                 tunnel = value;
+                createTunnelAfterGridCreation = false;
 
                 if (tunnel != null)
                 {
