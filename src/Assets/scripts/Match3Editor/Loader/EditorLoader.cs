@@ -73,8 +73,9 @@ namespace Assets.scripts.Match3Editor.Loader
                         
             geManager.init();
 
-            // The handler is added on every call, and this code never removes it. After n loads, a
-            // single completion event runs the handler n times.
+            // The handler is removed before it is added, so it stays subscribed once however
+            // many loads are run.
+            geManager.loadingEventHandler -= onGEManagerLoadingEvent;
             geManager.loadingEventHandler += onGEManagerLoadingEvent;
 
             geManager.beginLoad();
