@@ -59,9 +59,12 @@ namespace Assets.scripts.Match3Editor.Loader
             set
             {
                 allowedServers = value;
-                // UpdateServerList reads gameList.value through gameMap, so it needs the popup to
-                // hold a game name. Otherwise the dictionary lookup throws.
-                UpdateServerList();
+                // UpdateServerList reads gameList.value through gameMap, so it runs here only when
+                // the popup holds a game name.
+                if (gameList.value != null && gameMap.ContainsKey(gameList.value))
+                {
+                    UpdateServerList();
+                }
                 UpdateGameList();
             }
         }
@@ -166,11 +169,15 @@ namespace Assets.scripts.Match3Editor.Loader
 
         public void OnBtnClick()
         {
+            // If no server is selected, IndexOf returns -1 and nothing is loaded.
+            int index = serverPopupList.items.IndexOf(serverPopupList.value);
+            if (index < 0)
+            {
+                return;
+            }
             // The button stays disabled until loading completes. A failed load never re-enables
             // it.
             loadingBtn.isEnabled = false;
-            // If no server is selected, IndexOf returns -1 and the itemData lookup throws.
-            int index = serverPopupList.items.IndexOf(serverPopupList.value);
             int serverInfoIndex = (int) serverPopupList.itemData[index];
 
             EditorGEManager manager = FindObjectOfType<EditorGEManager>();
