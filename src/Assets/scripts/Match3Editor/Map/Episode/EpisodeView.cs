@@ -109,6 +109,12 @@ namespace Assets.Scripts.Match3Editor.Map.Episode
                     nextNextEpisode = jbModelManager.GetSortedSeasonEpisodes(selectedSeason).FirstOrDefault();
                 }
 
+                // The episode already sits at the requested place, so the chain stays as it is.
+                if (nextPrevEpisode == curEpisode || nextNextEpisode == curEpisode)
+                {
+                    return;
+                }
+
                 if (prevNextEpisode != null)
                 {
                     prevNextEpisode.PreviousEpisode = prevPrevEpisode;
