@@ -60,10 +60,9 @@ namespace Assets.Scripts.SocialClientModule.Models
 
         protected override void OnGetAction(Dictionary<string, object> fbResult)
         {
-            // Parse always returns true, so fbResult is passed through. Parse also calls the base
-            // OnGetAction, which means paging is parsed and GetActionCompleted is raised twice per
-            // response.
-            base.OnGetAction(Parse(fbResult) ? fbResult : null);
+            // Parse calls the base OnGetAction itself, so paging is parsed and GetActionCompleted
+            // is raised once per response.
+            Parse(fbResult);
         }
 
         public override bool Parse(Dictionary<string, object> dataSource)
