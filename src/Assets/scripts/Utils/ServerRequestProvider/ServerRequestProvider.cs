@@ -67,8 +67,8 @@ namespace Assets.Scripts.Utils.ServerRequestProvider
 		public void LoadLevel(Action<string> requestCallBackAction, bool includeInGameData = false, object[] parametersObjects = null)
 		{
 			// Any non-null data, even false, makes GetRequestParameters add withIngameData=1, so
-			// includeInGameData=false still sends the flag.
-			ApplyServerRequest(requestCallBackAction, typeof(LvlModel), RequerstMethod.GET, includeInGameData, parametersObjects); 
+			// null is passed when includeInGameData is false.
+			ApplyServerRequest(requestCallBackAction, typeof(LvlModel), RequerstMethod.GET, includeInGameData ? (object) true : null, parametersObjects); 
 		}
 
 		public void SaveModel(Action<string> requestCallBackAction, Type modelType, string data, object[] parametersObjects = null)
