@@ -171,7 +171,7 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.SimpleGeneratorMapFactory
             // 0.5 entry into 0.35.
             if (hexBlockDecoratorChance > 0)
             {
-                foreach (var decoratorId in blockDecoratorSumChance.Keys)
+                foreach (var decoratorId in new List<int>(blockDecoratorSumChance.Keys))
                 {
                     blockDecoratorSumChance[decoratorId] *= 1 - hexBlockDecoratorChance;
                 }
