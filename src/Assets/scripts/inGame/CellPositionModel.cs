@@ -90,14 +90,14 @@ namespace Assets.scripts.inGame
 		}
 
 		/// <summary>
-		/// The lists are copied so edits to a clone's stacks never reach the source. This throws if
-		/// any of them is null.
+		/// The lists are copied so edits to a clone's stacks never reach the source. Null stacks stay
+		/// null; this throws if SectorIDs is null.
 		/// </summary>
 		public override object Clone()
 		{
 			var res = (CellPositionModel)base.Clone();
-			res.CellStack = new List<int>(CellStack);
-			res.BlockStack = new List<int>(BlockStack);
+			res.CellStack = CellStack == null ? null : new List<int>(CellStack);
+			res.BlockStack = BlockStack == null ? null : new List<int>(BlockStack);
 			res.SectorIDs = new List<int>(SectorIDs);
 			return res;
 		}
