@@ -337,7 +337,10 @@ namespace Assets.scripts.inGame
 
         public override void destroySelf(bool isSilent = false)
         {
-            UnSubscribeFromNearbyCells();
+            if (neighbours != null)
+            {
+                UnSubscribeFromNearbyCells();
+            }
             base.destroySelf(isSilent);
         }
         #endregion protected methods
