@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.modules.utils.Json;
 using Assets.Scripts.Utils.MVVMUtils;
 
@@ -72,14 +73,46 @@ namespace Assets.scripts.inGame
                 return false;
 
             GenerationQueuesModel o = (GenerationQueuesModel) obj;
-            // This compares the array references, not the contents, so a clone does not equal its
-            // source.
-            return views.Equals(o.views);
+            // This compares the contents of the queues, so a clone equals its source.
+            return ViewsEqual(views, o.views);
         }
 
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ views.GetHashCode();
+            unchecked
+            {
+                int hash = base.GetHashCode();
+                if (views != null)
+                {
+                    foreach (List<string> queue in views)
+                    {
+                        if (queue == null)
+                            continue;
+                        foreach (string v in queue)
+                            hash = hash * 31 + (v == null ? 0 : v.GetHashCode());
+                    }
+                }
+                return hash;
+            }
+        }
+
+        private static bool ViewsEqual(List<string>[] a, List<string>[] b)
+        {
+            if (a == null || b == null)
+                return a == b;
+            if (a.Length != b.Length)
+                return false;
+            for (int i = 0; i < a.Length; i++)
+            {
+                if (a[i] == null || b[i] == null)
+                {
+                    if (a[i] != b[i])
+                        return false;
+                }
+                else if (!a[i].SequenceEqual(b[i]))
+                    return false;
+            }
+            return true;
         }
     }
 }
