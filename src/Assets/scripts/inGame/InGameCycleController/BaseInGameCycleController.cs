@@ -645,6 +645,7 @@ namespace Assets.scripts.inGame.InGameCycleController
             this.moves = 0;
             this.forcedInGameResult = false;
             this.firstResume = true;
+            this.isGoingToPrewin = false;
             this.collapseSolver.disableFlyThroughHoles = lvl.InGame.DisableFlyThroughHoles;
 
             initModelBanks();
@@ -1049,10 +1050,12 @@ namespace Assets.scripts.inGame.InGameCycleController
             yield return null;
             if (CurrentGameResult != AbstractInGameCycleController.GameResult.unknown)
             {
+                EndWindAnimation(upperGrid, upperH, upperW);
                 yield break;
             }
             if (currentInGameState == AbstractInGameCycleController.InGameState.finished)
             {
+                EndWindAnimation(upperGrid, upperH, upperW);
                 yield break;
             }
 
@@ -1234,10 +1237,12 @@ namespace Assets.scripts.inGame.InGameCycleController
                 yield return new WaitForSeconds(windWaitTime);
                 if (CurrentGameResult != AbstractInGameCycleController.GameResult.unknown)
                 {
+                    EndWindAnimation(upperGrid, upperH, upperW);
                     yield break;
                 }
                 if (currentInGameState == AbstractInGameCycleController.InGameState.finished)
                 {
+                    EndWindAnimation(upperGrid, upperH, upperW);
                     yield break;
                 }
             }
@@ -1252,14 +1257,17 @@ namespace Assets.scripts.inGame.InGameCycleController
             yield return null;
             if (CurrentGameResult != AbstractInGameCycleController.GameResult.unknown)
             {
+                EndWindAnimation(upperGrid, upperH, upperW);
                 yield break;
             }
             if (currentInGameState == AbstractInGameCycleController.InGameState.finished)
             {
+                EndWindAnimation(upperGrid, upperH, upperW);
                 yield break;
             }
             if (upperGrid == null || collapseSolver == null)
             {
+                EndWindAnimation(upperGrid, upperH, upperW);
                 yield break;
             }
             // Clears the visited marks across the whole grid so the next wave starts fresh. After
@@ -1278,6 +1286,29 @@ namespace Assets.scripts.inGame.InGameCycleController
             isWindAnimationPlayed = false;
             collapseSolver.IsPaused = false;
             this.collapseSolver.SolveCollapse();
+        }
+
+        private void EndWindAnimation(InGameGrid upperGrid, int upperH, int upperW)
+        {
+            if (upperGrid != null)
+            {
+                for (int i = 0; i < upperH; i++)
+                {
+                    for (int j = 0; j < upperW; j++)
+                    {
+                        if (upperGrid[j, i] != null)
+                        {
+                            upperGrid[j, i].UsedByAnimation = false;
+                        }
+                    }
+                }
+            }
+            checkCellPoses = true;
+            isWindAnimationPlayed = false;
+            if (collapseSolver != null)
+            {
+                collapseSolver.IsPaused = false;
+            }
         }
 
         /// <summary>
@@ -1467,7 +1498,7 @@ namespace Assets.scripts.inGame.InGameCycleController
                     continue;
                 }
                 block.view.transform.localPosition = Vector3.zero;
-                var child = cellPos.cell.block.view.transform.GetChild(0);
+                var child = block.view.transform.childCount > 0 ? cellPos.cell.block.view.transform.GetChild(0) : null;
                 if (child == null)
                 {
                     continue;
@@ -2005,7 +2036,8 @@ namespace Assets.scripts.inGame.InGameCycleController
         void OnGridSectorIsGoingToChange()
         {
             GridInputController.AddLock(Grid);
-            BoostController.isLock = true;
+            if (BoostController != null)
+                BoostController.isLock = true;
             HideHint();
         }
 
@@ -2014,7 +2046,8 @@ namespace Assets.scripts.inGame.InGameCycleController
             // This resume balances a pause that is expected from the sector change flow.
             resume();
             GridInputController.ReleaseLock(Grid);
-            BoostController.isLock = false;
+            if (BoostController != null)
+                BoostController.isLock = false;
         }
     }
 }
