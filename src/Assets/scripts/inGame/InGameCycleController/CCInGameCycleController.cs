@@ -20,8 +20,6 @@ namespace Assets.scripts.inGame.InGameCycleController {
                 // At most six extra blocks are placed, and each one placed lowers WinStepCount by
                 // one.
                 _autoCompleting.setAdditionalBlocks(Mathf.Min(WinStepCount, 6), Grid);
-            } else {
-                base.StartPreWin();
             }
         }
 
