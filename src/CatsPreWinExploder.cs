@@ -897,12 +897,12 @@ public class CatsPreWinExploder : PreWinElementsExploder
     {
         CellPosition cellPosition = null;
         // Rings widen up to the larger grid side. Lower bounds fall back to 0 and upper bounds are
-        // exclusive, so the last row and column are never scanned.
+        // clamped to the last row and column, which are scanned too.
         for (int distance = 1; distance < (grid.width > grid.height ? grid.width : grid.height); distance++)
         {
-            for (int curCol = (col - distance > grid.width ? col - distance : 0); curCol < (col + distance < grid.width ? col + distance : grid.width - 1); curCol++)
+            for (int curCol = (col - distance > grid.width ? col - distance : 0); curCol <= (col + distance < grid.width ? col + distance : grid.width - 1); curCol++)
             {
-                for (int curRow = (row - distance > grid.height ? row - distance : 0); curRow < (row + distance < grid.height ? row + distance : grid.height - 1); curRow++)
+                for (int curRow = (row - distance > grid.height ? row - distance : 0); curRow <= (row + distance < grid.height ? row + distance : grid.height - 1); curRow++)
                 {
                     cellPosition = grid[curCol, curRow];
 

@@ -280,11 +280,11 @@ namespace Assets.scripts.inGame.InGameCycleController
 			int offset = 1;
 			while(offset < (grid.width > grid.height? grid.width : grid.height))
 			{
-				int colLast = col - offset > grid.width? col - offset : 0;
-				while(colLast < (col + offset < grid.width? col + offset : grid.width - 1))
+				int colLast = col - offset > 0? col - offset : 0;
+				while(colLast <= (col + offset < grid.width? col + offset : grid.width - 1))
 				{
-					int rowLast = row - offset > grid.height? row - offset : 0;
-					while(rowLast < (row + offset < grid.height? row + offset : grid.height - 1))
+					int rowLast = row - offset > 0? row - offset : 0;
+					while(rowLast <= (row + offset < grid.height? row + offset : grid.height - 1))
 					{	
 						cp = grid[colLast, rowLast];
 						if (CheckForCellPositionAvailability (cp)) 
@@ -306,7 +306,7 @@ namespace Assets.scripts.inGame.InGameCycleController
 
         protected bool CheckForCellPositionAvailability(CellPosition cp)
         {
-            if (cp != null && cp.cell != null && cp.cell.block != null)
+            if (cp != null && !cp.IsLock && cp.cell != null && cp.cell.block != null)
             {
                 for (int i = 0; i < _targetBlocks.Length; i++)
                 {
