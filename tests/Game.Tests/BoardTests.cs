@@ -342,5 +342,22 @@ namespace Game.Tests
                 LevelTests.PlayOut(cycle);
             }
         }
+
+        [Fact]
+        public void ABlockSwappedIntoAnEmptyCellIsPlayedOutAndTheBoardTakesMovesAgain()
+        {
+            // The top left cell is empty and has no generator: nothing falls into it.
+            var data = JSON.Parse(Board(5, (column, row) => (column / 2 + row) % 3 + 1, "", Moves, Score));
+            data["cellPositions"][4 * 5]["cellStack"] = JSON.Parse("[1]");
+            data["cellPositions"][4 * 5]["blockStack"] = new JSONArray();
+            var cycle = LevelTests.StartLevel(boardData: data.ToString());
+            var empty = cycle.Grid.GlobalGetCellPositionForced(0, 4);
+            Assert.True(World.RunUntil(() => LevelTests.Calm(cycle), 30), "the board did not settle");
+            Assert.Null(empty.cell.block);
+
+            // The block beside it is swapped into it, as the input allows: the swap plays out and input is free again.
+            LevelTests.Play(new ShuffleDescription(cycle.Grid.GlobalGetCellPositionForced(1, 4), empty, null));
+            Assert.True(World.RunUntil(() => LevelTests.Calm(cycle) && !cycle.GridInputController.LockControl, 20), "input stays locked");
+        }
     }
 }

@@ -375,7 +375,10 @@ namespace Assets.scripts.inGame.InGameCycleController
 			ConfirmActivityFor(delayAutoMatchOnShuffle + shuffleTweenController.shuffleDuration);
 
 			firstCell.cell.block.IsBeingInteractedWith = true;
-			secondCell.cell.block.IsBeingInteractedWith = true;
+			if (null != secondCell.cell.block)
+			{
+				secondCell.cell.block.IsBeingInteractedWith = true;
+			}
 	        yield return StartCoroutine(shuffle(firstCell, secondCell));
 
 			// A combo is checked before plain chains: when two special blocks are swapped, the
