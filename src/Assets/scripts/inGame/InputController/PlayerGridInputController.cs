@@ -96,6 +96,11 @@ namespace Assets.Scripts.inGame.InputController
 
         public virtual void deinit()
         {
+            if (grid != null)
+            {
+                grid.GridSectorChanged -= OnGridSectorChanged;
+            }
+
             this.grid = null;
             if (boostController != null)
             {
