@@ -286,13 +286,14 @@ namespace Assets.Scripts.inGame.InputController
 
         /// <summary>
         /// Optional parameters fit the block destroy event's signature. The destroy hook is removed
-        /// only when a block is passed in.
+        /// from the tracked block and from any block passed in.
         /// </summary>
         private void releaseFirstCellBlock(Block b = null, bool t= true)
         {
             if (FirstCellBlock != null)
             {
                 FirstCellBlock.StartingCollapse   -= Block_StartingCollapse;
+                FirstCellBlock.destroyEventHandler -= releaseFirstCellBlock;
                 FirstCellBlock = null;
             }
             if (b != null) b.destroyEventHandler -= releaseFirstCellBlock;
