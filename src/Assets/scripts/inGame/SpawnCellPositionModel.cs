@@ -26,8 +26,8 @@ namespace Assets.scripts.inGame {
         public override void FromJson(JSONClass json) {
             // Unlike the node constructor, this parses the elements as strings, and text that is
             // not a number throws.
-            this.columm = Int32.Parse((string)json.AsArray[0]);
-            this.row = Int32.Parse((string)json.AsArray[1]);
+            this.columm = Int32.Parse((string)json[0]);
+            this.row = Int32.Parse((string)json[1]);
         }
 
         public override string ToString() {
