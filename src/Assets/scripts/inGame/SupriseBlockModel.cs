@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Assets.modules.utils;
 using Assets.modules.utils.Json;
 using UnityEngine;
@@ -119,7 +120,7 @@ namespace Assets.scripts.inGame
 
         /// <summary>
         /// Values are written as strings, so the read-back relies on AsFloat and AsInt parsing
-        /// them; float ToString follows the current culture.
+        /// them; floats are written in invariant culture with round-trip precision.
         /// </summary>
         public override JSONClass ToJson(bool saveClassType = false)
         {
@@ -128,7 +129,7 @@ namespace Assets.scripts.inGame
 
             for (int i = 0; i < countProbabilities.Length; i++)
             {
-                arr.Add(countProbabilities[i].ToString());
+                arr.Add(countProbabilities[i].ToString("R", CultureInfo.InvariantCulture));
             }
             res[COUNT_PROBABILITIES_FIELD_KEY] = arr;
 
@@ -144,7 +145,7 @@ namespace Assets.scripts.inGame
 
             for (int i = 0; i < spawnProbabilities.Length; i++)
             {
-                arr.Add(spawnProbabilities[i].ToString());
+                arr.Add(spawnProbabilities[i].ToString("R", CultureInfo.InvariantCulture));
             }
             res[SPAWN_PROBABILITIES_FIELD_KEY] = arr;
 
