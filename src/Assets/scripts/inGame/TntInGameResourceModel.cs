@@ -35,11 +35,11 @@ namespace Assets.scripts.inGame
         }
 
         /// <summary>
-        /// Mixes StepCount into the base hash with XOR.
+        /// Uses the base hash; StepCount does not take part, matching Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ this.StepCount.GetHashCode();
+            return base.GetHashCode();
         }
     }
 }
