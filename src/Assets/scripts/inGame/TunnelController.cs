@@ -175,8 +175,7 @@ namespace Assets.scripts.inGame
             }
 
 
-            // A missing mark is logged but stays -1, so a target with -1 would still pass the
-            // comparison below.
+            // A missing mark is logged; a target with no mark is refused.
             if (currentMark == -1)
             {
                 Debug.LogErrorFormat("Current cell c: {0} ({1}) r: {2} ({3}) was not found in path",
@@ -189,6 +188,7 @@ namespace Assets.scripts.inGame
                 Debug.LogErrorFormat("Target cell c: {0} ({1}) r: {2} ({3}) was not found in path",
                     targetCellPos.currentSectorLocalCol, targetCellPos.globalCol,
                     targetCellPos.currentSectorLocalRow, targetCellPos.globalRow);
+                return false;
             }
 
             if (targetMark < currentMark)
