@@ -24,8 +24,9 @@ namespace Assets.scripts.inGame.blob.BlobComponents
 
         protected override void OnBeginDisplay(Blob sender)
         {
-            base.OnBeginDisplay(sender);
-            if (showAnim!=null) {
+            if (showAnim==null) {
+                base.OnBeginDisplay(sender);
+            } else {
                 // SetOnFinished replaces any earlier finish callbacks, so each show registers
                 // exactly one.
                 showAnim.SetOnFinished(onForwardAnimationFinished);
