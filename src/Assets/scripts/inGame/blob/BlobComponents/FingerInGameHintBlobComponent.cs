@@ -206,8 +206,12 @@ namespace Assets.scripts.inGame.blob.BlobComponents
             // A target on the right half of the viewport (x above 0.5) uses the left finger, so
             // the hand points inward and stays on screen. For example, x = 0.7 picks leftFinger.
             currentFinger = Camera.main.WorldToViewportPoint(srcPos).x > 0.5f ? leftFinger : defaultFinger;
+            if (currentFinger == null)
+            {
+                currentFinger = leftFinger != null ? leftFinger : defaultFinger;
+            }
 
-            // The chosen finger can be unassigned in the inspector. Callers then get null.
+            // When the chosen finger is unassigned in the inspector, the other one is used.
             if (currentFinger != null)
             {
                 currentFinger.gameObject.SetActive(true);
