@@ -239,6 +239,10 @@ namespace Assets.scripts.inGame.blob.concreteBlob
                 yield return null;
             }
             ((BaseInGameCycleController)inGameCycleController).FinishStepEvent -= OnFinishStep;
+            if (inGameCycleController.BoostController != null)
+            {
+                inGameCycleController.BoostController.activateBoostEventHandler -= OnBoostActivate;
+            }
             Hide();
             inGameCycleController.showHints = true;
         }
@@ -320,7 +324,10 @@ namespace Assets.scripts.inGame.blob.concreteBlob
         }
 
         public void SetSkipable(bool value){
-            skipBtn.gameObject.SetActive(value);
+            if (skipBtn != null)
+            {
+                skipBtn.gameObject.SetActive(value);
+            }
         }
 
         private void unlockSkills()
