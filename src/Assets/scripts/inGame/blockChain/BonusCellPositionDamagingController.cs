@@ -27,6 +27,9 @@ namespace Assets.scripts.inGame.blockChain
             Init(damageType, damageParams, bonusScore);
 
             this.placeCell = placeCell;
+            // A pooled controller may still hold the figure of its last use.
+            figure = null;
+            gatheringDuration = CountGatheringDuration();
             NoPause = true;
         }
 
