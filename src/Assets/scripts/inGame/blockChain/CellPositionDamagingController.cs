@@ -257,6 +257,8 @@ namespace Assets.scripts.inGame.blockChain
 					beforetn = beforetn.next[this];
 
 				beforetn.next[this] = tn.next[this];
+				if (tn == targetTail)
+					targetTail = beforetn;
 
 				tn.next.Remove(this);
 			}
@@ -280,11 +282,10 @@ namespace Assets.scripts.inGame.blockChain
 		{
 			bool res = true;
 
-			// Each call removes the head, so the loop ends when the chain is empty. Because of the
-			// && short-circuit, once one removal fails, no more calls are made. The head then
-			// stays put and the loop never ends.
-			while (targetHead != null)
-				res = res && RemoveCellPos(targetHead.cellPosition);
+			// Each call removes the head, so the loop ends when the chain is empty. It stops at
+			// the first failed removal.
+			while (targetHead != null && res)
+				res = RemoveCellPos(targetHead.cellPosition);
 
 			return res;
 		}
@@ -668,11 +669,11 @@ namespace Assets.scripts.inGame.blockChain
 
             for (int i = 0; i < nearestCount; i++) 
             {
-            	// Because && binds tighter than ||, the check is (single damage and unclaimed) or
-            	// (not already in this controller).
+            	// Under single damage the neighbour must be unclaimed; in any case it must not
+            	// already be in this controller.
             	if (nearestCells[i].cell != null && nearestCells[i].cell.block != null && nearestCells[i].cell.block.IsDamageOnNearBurst 
-                    && nearestCells[i].cell.block.IsDamageOnNearBurstPossible(damageSourceType) && (isSingleDamage && targetList[nearestCells[i].currentSectorLocalCol, nearestCells[i].currentSectorLocalRow].controllers.Count == 0 ||
-					!targetList[nearestCells[i].currentSectorLocalCol, nearestCells[i].currentSectorLocalRow].controllers.Contains(this)))
+                    && nearestCells[i].cell.block.IsDamageOnNearBurstPossible(damageSourceType) && (!isSingleDamage || targetList[nearestCells[i].currentSectorLocalCol, nearestCells[i].currentSectorLocalRow].controllers.Count == 0) &&
+					!targetList[nearestCells[i].currentSectorLocalCol, nearestCells[i].currentSectorLocalRow].controllers.Contains(this))
                 {
                     if ((nearestCells[i].cell.block.IsDamageOnNearBurstLinkBit & block.linkBit) != 0)
                     {
