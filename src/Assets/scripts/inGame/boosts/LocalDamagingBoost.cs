@@ -77,11 +77,12 @@ namespace Assets.scripts.inGame.boosts {
                 return;
             }
 
-            // Every target is queued in the controller, before the ones that may not be damaged
-            // are filtered out.
+            // Only the targets that may be damaged are queued in the controller.
             var targetCellPositions = getTargetCellPositions(cellPos);
             for (int i = 0; i < targetCellPositions.Count; i++) {
-                cellPosDmgController.AddCellPos(targetCellPositions[i]);
+                if (CheckForDamageAllowance(targetCellPositions[i])) {
+                    cellPosDmgController.AddCellPos(targetCellPositions[i]);
+                }
             }
             
             // Iterates a copy so targetCellPositions can be safely removed from during the loop.
