@@ -119,6 +119,7 @@ namespace Assets.Scripts.inGame.fingerLine
 			// notSettedCellPositions shrinks as each setBlock finishes; the complete event fires
 			// when it becomes empty.
 			notSettedCellPositions = new List<CellPosition>(magicCandyMap.Keys);
+			settedCellPositions = new List<CellPosition>();
 
 			// With no targets, the complete event fires at once with an empty list.
 			if (notSettedCellPositions.Count <= 0)
@@ -305,8 +306,8 @@ namespace Assets.Scripts.inGame.fingerLine
 				setAdditionalBlockEventHandler(this, dstCellPosition);
 			}
 
-			// settedCellPositions is never cleared, so positions from earlier calls are included
-			// as well.
+			// settedCellPositions is renewed at the start of each call, so it holds only this
+			// call's positions.
 			if (notSettedCellPositions.Count <= 0 && setAdditionalBlocksCompleteEventHandler != null)
 			{
 				setAdditionalBlocksCompleteEventHandler(this, settedCellPositions);
@@ -360,6 +361,16 @@ namespace Assets.Scripts.inGame.fingerLine
 				}
 
 				targetCellPositions.Remove(cp);
+			}
+
+			if (cpDmgControllers.Count <= 0)
+			{
+				if (damageAdditionalBlocksCompleteEventHandler != null)
+				{
+					damageAdditionalBlocksCompleteEventHandler(this);
+				}
+
+				yield break;
 			}
 
 			// A copy is iterated because onDestroyEventHandler removes controllers while the
