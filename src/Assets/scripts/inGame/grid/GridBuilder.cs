@@ -283,7 +283,7 @@ namespace Assets.Scripts.inGame.grid
 							}
 						}
 						
-						if(bearIndex != -1 && allocations[bearIndex].isRotated)
+						if(bearIndex != -1 && allocations != null && allocations[bearIndex].isRotated)
 						{
 							var bcm = (BearCellModel)cellModel;
 							int tmpSwap = bcm.width;
