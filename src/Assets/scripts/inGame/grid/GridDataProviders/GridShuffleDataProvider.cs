@@ -64,6 +64,7 @@ namespace Assets.scripts.inGame.grid.GridDataProviders
 
             cancellationRequested = false;
             inProgress = true;
+            lastSearchTime = float.MinValue;
             // Counts sectors that have at least one swap instead of listing swaps, and reports the
             // count through GlobalAvailableShufflesChanged.
             HardTaskManager.runHardTask(GlobalFindAvailableShuffles, OnGlobalShuffleChangedAction);
@@ -79,6 +80,7 @@ namespace Assets.scripts.inGame.grid.GridDataProviders
             {
                 cancellationRequested = true;
                 existingShuffles.Clear();
+                lastSearchTime = float.MinValue;
             }
         }
 
