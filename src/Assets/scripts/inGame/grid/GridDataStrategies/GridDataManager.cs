@@ -19,6 +19,7 @@ namespace Assets.scripts.inGame.grid.GridDataStrategies
         [FormerlySerializedAs("_gridDataStrategies")]
         public List<GridDataBehaviourStrategy> gridDataStrategies = new List<GridDataBehaviourStrategy>();
         private bool isUpdatedNeeded;
+        private int runVersion;
 
         public event Action<bool> GridDataProcessingCompleted;
 
@@ -59,6 +60,7 @@ namespace Assets.scripts.inGame.grid.GridDataStrategies
             }
 
             // A cancelled run always reports false, discarding any update flags gathered so far.
+            runVersion++;
             CompleteGridDataProcessing(false);
         }
 
@@ -122,8 +124,14 @@ namespace Assets.scripts.inGame.grid.GridDataStrategies
 
             // The next strategy starts after a delay of 1 rather than inside the previous
             // strategy's completion callback.
+            int version = runVersion;
             CoroutineRunner.Instance.DelayedCall(() =>
             {
+                if (version != runVersion)
+                {
+                    return;
+                }
+
                 StartNextStrategy(gridDataStrategies[strategyIndex + 1]);
             }, 1);
         }
