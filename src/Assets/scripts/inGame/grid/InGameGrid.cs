@@ -330,6 +330,8 @@ namespace Assets.Scripts.inGame.grid {
 
             while (cellModelBank == null || blockModelBank == null) {
                 yield return null;
+                cellModelBank = _cellModelBankProvider.modelBank;
+                blockModelBank = _blockModelBankProvider.modelBank as BlockModelBank;
             }
 
             globalWidth = lvl.InGame.GridWidth;
@@ -667,6 +669,7 @@ namespace Assets.Scripts.inGame.grid {
             // width and height hold the active sector's size, not the whole board's.
             width = currentSector.width;
             height = currentSector.height;
+            availableCells = null;
 
             currentSector.AllCellPositionsUnlocked += OnSectorAllCellPositionsUnlocked;
 
