@@ -174,9 +174,9 @@ namespace Assets.scripts.inGame.gridElement.blocks.behaviour
 
         private bool ValidateCellPos(CellPosition cellPos)
         {
-            // A cell is valid if it is empty or holds a settled block whose view is in
+            // A cell is valid if it is unlocked and either empty or holds a settled block whose view is in
             // availableViews; a null view counts as the empty string.
-            return cellPos != null && cellPos.cell != null && ((cellPos.cell.block == null) || (cellPos.cell.block !=null && !cellPos.cell.block.isTweening && !cellPos.cell.block.IsKindaCollapsing && !cellPos.cell.block.isCollapsing && availableBlockViewsSet.Contains(cellPos.cell.block.blockModel.View ?? string.Empty)));
+            return cellPos != null && !cellPos.IsLock && cellPos.cell != null && ((cellPos.cell.block == null) || (cellPos.cell.block !=null && !cellPos.cell.block.isTweening && !cellPos.cell.block.IsKindaCollapsing && !cellPos.cell.block.isCollapsing && availableBlockViewsSet.Contains(cellPos.cell.block.blockModel.View ?? string.Empty)));
         }
 
         private void OnBLockMoveComplete()
