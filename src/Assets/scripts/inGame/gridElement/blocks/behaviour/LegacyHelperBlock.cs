@@ -106,7 +106,8 @@ namespace Assets.Scripts.inGame.gridElement.blocks.behaviour
 				// The combo block takes over the target cell along with its decoration, and the
 				// block it replaces is destroyed.
 				Block prevCellBlock = TargetCell.cell.SetBlock(ComboBlock);
-				ComboBlock.setDecoratedBlock(prevCellBlock.decoratedBlock);
+				if (prevCellBlock != null)
+					ComboBlock.setDecoratedBlock(prevCellBlock.decoratedBlock);
 				DestroySomeBlock(prevCellBlock);
 			}
 			// With no block popped from the target, the cell itself is damaged once it has been
