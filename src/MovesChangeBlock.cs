@@ -50,7 +50,6 @@ public class MovesChangeBlock : Block
         {
             targetResource.ModifyAmount(movesChange);
         }
-        // makeCarpet is not passed on, so the base call uses its own default.
-        return base.damage(dmgType);
+        return base.damage(dmgType, makeCarpet);
     }
 }

@@ -23,8 +23,7 @@ namespace Assets.Scripts.inGame.gridElement.blocks.behaviour
         {
             ((BoostBlockView)view).ReadyToSubDamage += OnReadyToSubDamage;
             allowSubCellsDamage =false;
-            // makeCarpet is not passed on, so the base call uses its default.
-            return base.damage(dmgType);
+            return base.damage(dmgType, makeCarpet);
         }
 
         private void OnReadyToSubDamage()

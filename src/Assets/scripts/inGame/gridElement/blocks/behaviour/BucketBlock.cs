@@ -116,7 +116,7 @@ namespace Assets.scripts.inGame.gridElement.blocks.behaviour
 
         public override bool damage(DamageType dmgType, bool makeCarpet = false)
         {
-            var result = base.damage(dmgType);
+            var result = base.damage(dmgType, makeCarpet);
             // Every hit lowers the counter, even once it is already zero or below, so later hits
             // drop again until OnSelectorState refills it.
             MovesToDrop -= 1;

@@ -54,7 +54,7 @@ namespace Assets.scripts.inGame.gridElement.blocks.behaviour
 		}
 		public override bool damage(blockChain.DamageType dmgType, bool makeCarpet = false)
 		{
-			var res = base.damage(dmgType);
+			var res = base.damage(dmgType, makeCarpet);
 			// Damage resets Counter to 0, below StunDuration, so after a hit the next trigger
 			// takes the full FullPeriod steps, not just Period.
 			Counter = 0;
