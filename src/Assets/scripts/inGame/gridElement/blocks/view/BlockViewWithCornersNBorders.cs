@@ -423,7 +423,10 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
             var accentIntGridLayer = LayerMask.NameToLayer("ingameGrid");
             for (var i = 0 ; i < InnerCorners.Count ; i++)
             {
-                InnerCorners[i].layer = accentIntGridLayer;
+                if (InnerCorners[i] != null)
+                {
+                    InnerCorners[i].layer = accentIntGridLayer;
+                }
             }
         }
 

@@ -265,7 +265,9 @@ namespace Assets.scripts.inGame.gridElement.cells.view {
             // the base view was given.
             int innerCornerLayer = LayerMask.NameToLayer("ingameGrid");
             for (int i = 0; i < InnerCorners.Count; i++) {
-                InnerCorners[i].layer = innerCornerLayer;
+                if (InnerCorners[i] != null) {
+                    InnerCorners[i].layer = innerCornerLayer;
+                }
             }
         }
 
