@@ -65,12 +65,12 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
 
         /// <summary>
         /// Turns on the first 5 - MovesToDrop rays and turns off the rest. For example, MovesToDrop
-        /// 3 turns on rays 0 and 1. The first loop does not check rays.Length, so a MovesToDrop
-        /// below 5 - rays.Length indexes past the array.
+        /// 3 turns on rays 0 and 1. The first loop stops at rays.Length, so only assigned rays
+        /// are turned on.
         /// </summary>
         public void FixRayEnabled()
         {
-            for (var i = 0 ; i < 5 - bucketBlock.MovesToDrop ; i++)
+            for (var i = 0 ; i < 5 - bucketBlock.MovesToDrop && i < rays.Length ; i++)
             {
                 if (rays[i] == null)
                 {
