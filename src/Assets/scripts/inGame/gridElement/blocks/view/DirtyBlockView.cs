@@ -30,6 +30,7 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
       inGameCycleController =
           (ShuffleInGameCycleController)SceneComponentProvider.GetComponent(typeof(ShuffleInGameCycleController));
 
+      BlockChainDamager.OnFindBlockChains -= OnFindBlockChains;
       BlockChainDamager.OnFindBlockChains += OnFindBlockChains;
 
       UpdateView();
@@ -67,7 +68,8 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
 
       UpdateView();
 
-      // Subscribed here as well as in Start, so the handler can be registered more than once.
+      // Subscribed here as well as in Start; removed first so the handler is registered only once.
+      BlockChainDamager.OnFindBlockChains -= OnFindBlockChains;
       BlockChainDamager.OnFindBlockChains += OnFindBlockChains;
 
       base.OnGeneratedEvent(b);
