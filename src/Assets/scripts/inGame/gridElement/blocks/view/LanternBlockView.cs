@@ -25,10 +25,12 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
 		
 		public override void setModel (Block block){
 			base.setModel (block);
-			// The animator starts from the block's current link bit, while the sprite starts from
-			// the default.
-			animator.SetInteger("linkBit", block.IsDamageOnNearBurstLinkBit);
-			spriteRenderer.sprite = defaultSprite;
+			// The animator, sprite and effect start from the block's current link bit; the sprite
+			// falls back to the default when the bit has no match.
+			LanternBlockViewOnLinkBitChangedEvent(block.IsDamageOnNearBurstLinkBit);
+			if (spriteRenderer.sprite == null) {
+				spriteRenderer.sprite = defaultSprite;
+			}
 		}
 		
 		private void LanternBlockViewOnLinkBitChangedEvent(int linkBit){
