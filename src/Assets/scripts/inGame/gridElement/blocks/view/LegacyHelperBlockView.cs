@@ -114,7 +114,8 @@ namespace Assets.scripts.inGame.gridElement.blocks.view {
             // layer.
             ChangeSpritesLayers(ACTIVE_SPRITE_LAYER, IDLE_SPRITE_LAYER);
             try {
-                _helperSounds.StopAllSoundsInGroup();
+                if (_helperSounds != null)
+                    _helperSounds.StopAllSoundsInGroup();
             }
             finally {
                 // Runs even if stopping sounds throws, so the view is always torn down.
