@@ -38,12 +38,48 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
 
         protected List<CellPosition> subscribedCells = new List<CellPosition>();
 
+        private bool started;
+
         protected virtual void Start()
         {
             // If the grid is still building, subscriptions wait for BuildComplete, because
             // neighbour cells may not exist yet.
+            started = true;
             if (!grid.isBuildComplete) {
                 grid.BuildComplete += SetViews;
+            } else {
+                SetViews();
+            }
+        }
+
+        protected new void OnEnable()
+        {
+            base.OnEnable();
+            if (!started || grid == null) return;
+            if (grid.isBuildComplete) {
+                SetViews();
+            } else {
+                grid.BuildComplete += SetViews;
+            }
+        }
+
+        protected override void OnDisable()
+        {
+            if (grid != null) grid.BuildComplete -= SetViews;
+            ReleaseSubscriptions();
+            base.OnDisable();
+        }
+
+        private void ReleaseSubscriptions()
+        {
+            UnsubscribeFromNearPos();
+            if (block != null && block.cellPosition != null)
+            {
+                block.cellPosition.CellChanged -= MainCellChanged;
+                if (block.cellPosition.cell != null)
+                {
+                    block.cellPosition.cell.BlockChanged -= MainBlockChanged;
+                }
             }
         }
 
@@ -170,6 +206,7 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
         private IEnumerator waitAndSubscribe()
         {
             yield return null;
+            if (this == null || !isActiveAndEnabled) yield break;
             SubscribeOnNearPos();
         }
 
@@ -211,11 +248,13 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
         private IEnumerator WaitAndSetUp()
         {
             yield return null;
+            if (this == null || !isActiveAndEnabled) yield break;
             SetUpView();
         }
 
         public void SetViews()
         {
+            ReleaseSubscriptions();
             SubscribeOnNearPos();
             SetUpView();
         }
