@@ -62,6 +62,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
         private bool waitingForAdaptivity = false;
 
         private List<CurrentGeneratorInfo> currentGenerators = new List<CurrentGeneratorInfo>();
+        private Coroutine generationCoroutine = null;
 
         public Assets.scripts.inGame.ModelBankProvider blockModelBankProvider
         {
@@ -173,15 +174,18 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
                 OnGridSectorChanged();
             }
 
-            StartCoroutine(GenerationCoroutine());
+            generationCoroutine = StartCoroutine(GenerationCoroutine());
         }
 
         public override void Deinit()
         {
             base.Deinit();
-            // A fresh enumerator is passed here, so this call does not stop the coroutine started
-            // in Init.
-            StopCoroutine(GenerationCoroutine());
+            // Stops the coroutine started in Init.
+            if (generationCoroutine != null)
+            {
+                StopCoroutine(generationCoroutine);
+                generationCoroutine = null;
+            }
             blockGeneratorCellFactory.cellCreatedEvent -= OnCellCreatedEvent;
             blockGeneratorsCache.ForEach((BlockGeneratorCell blockGenerator) =>
             {
@@ -612,8 +616,8 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
         /// <summary>
         /// For each generator, follows gravity from its own cell. It is valid when it reaches a
         /// cell the solver accepts whose upstream neighbour is missing, empty or outside the active
-        /// sector. The walk goes on past null or ignored positions, stops at the first other cell,
-        /// and leaves the grid bounds.
+        /// sector. The walk goes on past ignored positions, stops at a null position or the first
+        /// other cell, and leaves the grid bounds.
         /// </summary>
         private bool CheckGenerationAvailabilityLinear()
         {
@@ -641,7 +645,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
                         }
                     }
 
-                    if (cellAtArrival == null || currentGenerators[i].cellPosition.isIgnored)
+                    if (cellAtArrival != null && cellAtArrival.isIgnored)
                     {
 
                     }
