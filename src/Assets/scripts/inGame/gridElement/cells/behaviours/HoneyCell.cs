@@ -99,7 +99,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours {
             bool isColorBlock = true;
             for ( int i = 0; i < _colorBlockModels.Count; i++ ) {
                 BlockModelProvider _cColorBlockModelPr = _colorBlockModels[i];
-                if ( block.Equals( _cColorBlockModelPr.GetModel( typeof( BlockModel ) ) as BlockModel ) ) {
+                if ( block.blockModel.Equals( _cColorBlockModelPr.GetModel( typeof( BlockModel ) ) as BlockModel ) ) {
                     isColorBlock = false;
                     break;
                 }
@@ -118,6 +118,11 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours {
                 cellPosition.cell == null ) {
                 return;
             }
+            // A flip still pending from an earlier step is finished now, before its old block is replaced.
+            if ( oldColorBlock != null ) {
+                CoroutineRunner.Instance.CancelDelayedCall( flipColorBlockViews );
+                flipColorBlockViews();
+            }
             // Kept so its view stays on screen until flipColorBlockViews destroys it.
             oldColorBlock = block;
             Block _nblock = _bFactory.createBlock( cOtherColorBlock );
@@ -133,13 +138,13 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours {
 
         /// <summary>
         /// Removes the current colour, then picks uniformly from the rest; with only one listed
-        /// colour the list is empty and Random.Range(0, 0) returns 0, so the index is out of range.
+        /// colour the list is empty and null is returned.
         /// </summary>
         private BlockModel getOtherColorBlock( BlockModel cColorBlockModel ) {
             var _availColorsId = new List<int>( colorBlockModelsId );
             _availColorsId.Remove( cColorBlockModel.Id );
             BlockModelBank blockModelBank = _blockModelBankProvider.modelBank as BlockModelBank;
-            if ( blockModelBank != null ) {
+            if ( blockModelBank != null && _availColorsId.Count > 0 ) {
                 return blockModelBank.getModelById( _availColorsId[ UnityEngine.Random.Range( 0, _availColorsId.Count ) ] ) as BlockModel;
             }
             return null;
