@@ -100,7 +100,7 @@ namespace Assets.scripts.inGame.gridElement.cells.view {
             }
             spriteObject.transform.eulerAngles = new Vector3( 0f, 0f, ( width > height ) ? -90f : 0f );
             spriteObject.transform.localScale = new Vector3( concreteScale, concreteScale, concreteScale );
-            gameObject.transform.position = calculateCenterPos( width, height );
+            gameObject.transform.position += calculateCenterPos( width, height );
         }
 
         /// <summary>
