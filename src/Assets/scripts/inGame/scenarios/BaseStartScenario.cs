@@ -225,11 +225,13 @@ namespace Assets.scripts.inGame.scenarios
             BaseInGameCycleController ingameCycleController = this.InGameCycleController;
             if (ingameCycleController == null)
             {
+                OnActionCompleted();
                 yield break;
             }
             BoostSwitcher boostSwitcher = this.InGameCycleController.BoostController;
             if (boostSwitcher == null)
             {
+                OnActionCompleted();
                 yield break;
             }
 
