@@ -101,7 +101,10 @@ namespace Assets.Scripts.inGame.scenarios {
       var isMainSeason = lvlModel.Episode != null && lvlModel.Episode.Season != null && lvlModel.Episode.Season.IsMain;
 
       GameEventsArgs getClientInitializationCompleteEventArgs = new GameEventsArgs();
-      getClientInitializationCompleteEventArgs.SetArg("episodeName", inGameCycleController.CurrentLvl.Episode.Name);
+      if (lvlModel.Episode != null)
+      {
+        getClientInitializationCompleteEventArgs.SetArg("episodeName", lvlModel.Episode.Name);
+      }
       getClientInitializationCompleteEventArgs.SetArg("lvlTitle", inGameCycleController.CurrentLvl.Title);
       getClientInitializationCompleteEventArgs.SetArg("currentScore", inGameCycleController.CurrentScore);
       getClientInitializationCompleteEventArgs.SetArg("currentStarCount", stars);
