@@ -169,8 +169,8 @@ namespace Assets.scripts.inGame.shuffle
 			}
 			while (num <= lineLength)
 			{
-				// These two cells sit on the centre row, which the band loop below visits again,
-				// so centre-row cells past the start are added twice.
+				// These two cells sit on the centre row, which the band loop below skips, so each
+				// centre-row cell is added once.
 				CellPosition cellPosition2 = grid[cellPos.currentSectorLocalCol - num, cellPos.currentSectorLocalRow];
 				if (cellPosition2 != null)
 				{
@@ -185,6 +185,10 @@ namespace Assets.scripts.inGame.shuffle
 				num3 = ((cellPos.currentSectorLocalRow + lineRadius >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + lineRadius));
 				for (int i = num2; i <= num3; i++)
 				{
+					if (i == cellPos.currentSectorLocalRow)
+					{
+						continue;
+					}
 					cellPosition2 = grid[cellPos.currentSectorLocalCol + num, i];
 					if (cellPosition2 != null)
 					{
@@ -254,6 +258,10 @@ namespace Assets.scripts.inGame.shuffle
 				num3 = ((cellPos.currentSectorLocalCol + lineRadius >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + lineRadius));
 				for (int i = num2; i <= num3; i++)
 				{
+					if (i == cellPos.currentSectorLocalCol)
+					{
+						continue;
+					}
 					cellPosition2 = grid[i, cellPos.currentSectorLocalRow + num];
 					if (cellPosition2 != null)
 					{
