@@ -48,9 +48,8 @@ namespace Assets.scripts.inGame.shuffle.shuffleCombo
         {
             factorySelectors.Sort(delegate(AbstractShuffleComboSelector sf1, AbstractShuffleComboSelector sf2)
             {
-                // The limits are passed as min 1 and max -1, the reverse of Clamp's parameter
-                // order.
-                return Mathf.Clamp(sf1.Priority - sf2.Priority, 1, -1);
+                // Higher priority sorts first; equal priorities compare as equal.
+                return sf2.Priority.CompareTo(sf1.Priority);
             });
         }
 
