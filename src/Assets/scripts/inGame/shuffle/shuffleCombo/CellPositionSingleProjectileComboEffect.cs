@@ -85,7 +85,7 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
         private IEnumerator FlyCoroutineSingleCurve()
         {
             GameObject projectile = GetProjectile();
-            float totalDistance = 0f;
+            float totalDistance = Vector2.Distance(projectile.transform.position, targets[0].transform.position);
             float passedDistance = 0f;
             for (int i = 1; i < targets.Length; i++)
             {
@@ -103,8 +103,8 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
 
                     Vector3 speedVector = currentTarget.position - projectile.transform.position;
                     speedVector.Normalize();
-                    // Progress is distance flown over the whole path; with a single target
-                    // totalDistance is 0, so this divides by zero.
+                    // Progress is distance flown over the whole path, including the leg from the
+                    // start position to the first target.
                     float currentSpeed = speed * flyCurve.Evaluate(passedDistance / totalDistance);
                     currentSpeed *= Time.deltaTime;
                     currentSpeed = dist < currentSpeed ? dist : currentSpeed;
