@@ -52,7 +52,7 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
             affectedCellPosition = new HashSet<CellPosition>();
             for(int i = 0; i < comboActions.Length; i++)
             {
-                for (int j = 0; j < comboActions[i].Targets.Length; j++)
+                for (int j = 0; comboActions[i] != null && j < comboActions[i].Targets.Length; j++)
                 {
                     affectedCellPosition.Add(comboActions[i].Targets[j]);
                 }
@@ -158,6 +158,8 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
             LockAffectedCellPositions(false, false);
             for(int i = 0; i < comboActions.Length; i++)
             {
+                if (comboActions[i] == null)
+                    continue;
                 comboActions[i].ComboActionCompleted -= OnComboActionCompleted;
                 comboActions[i].Abort();
             }
@@ -173,7 +175,8 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
             LockAffectedCellPositions(false, false);
             for(int i = 0; i < comboActions.Length; ++i)
             {
-                comboActions[i].RemoveTargets(cellpos);
+                if (comboActions[i] != null)
+                    comboActions[i].RemoveTargets(cellpos);
             }
             LockAffectedCellPositions(true, true);
         }
