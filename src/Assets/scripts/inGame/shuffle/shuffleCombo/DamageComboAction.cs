@@ -83,7 +83,8 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
         protected override void OnTargetEffectCompleted(GenericSeparateComboEffect<CellPosition> comboEffect, CellPosition cellPos)
         {
             base.OnTargetEffectCompleted(comboEffect, cellPos);
-            dmgCellPoses.Add(cellPos);
+            if (cellPos != null)
+                dmgCellPoses.Add(cellPos);
             if (cellPos != null && cellPos.cell != null && cellPos.cell.block != null)
                 cellPos.cell.block.IsKindaCollapsing = true;
         }
