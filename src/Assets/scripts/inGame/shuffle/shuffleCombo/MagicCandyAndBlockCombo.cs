@@ -21,6 +21,7 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
             // Returns before base.Activate when grid or ingameCycleController is null.
             if (grid == null || ingameCycleController == null)
             {
+                CompleteCombo();
                 return;
             }
             base.Activate(grid);
@@ -44,9 +45,10 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
                     cursedCells.Add(otherCellPos);
                 }
             }
-            // OnDamageCompleted is not subscribed here, so CompleteCombo is not called from this
-            // method.
+            // The damaging manager hands back no controller to wait on; the hits are dealt as it
+            // starts, so the combo completes right after.
             ingameCycleController.DamagingManager.DamageCellPositions(cursedCells, DamageType.Match3, false, false);
+            CompleteCombo();
         }
 
         protected void OnDamageCompleted(CellPositionDamagingController dmgController)
