@@ -42,7 +42,7 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
                 {
                     combo.ComboCompleted += comboCompleteEvent;
                 });
-                activeCombos.ForEach(delegate(AbstractShuffleCombo combo)
+                new List<AbstractShuffleCombo>(activeCombos).ForEach(delegate(AbstractShuffleCombo combo)
                 {
                     combo.Activate(grid);
                 });
