@@ -134,7 +134,7 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes.Impls
 							{
 								float probability = readedRuleLayersProbability[minLayerId];
 
-								if(Mathf.Abs(probability - 1f) > 0.001f)
+								if(probability != 0f && Mathf.Abs(probability - 1f) > 0.001f)
 								{
 									// For example, chances 0.3 and 0.5 sum to 0.8, giving a
 									// multiplier of 1.25 and new chances 0.375 and 0.625, which
