@@ -153,7 +153,7 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager {
 		/// </summary>
 		public EpisodeModel GetStuckUserEpisode() {
 			var lastLvl = GetLastAvailableNotBonusLvl(geModelManager.MainSeason);
-			if (!lastLvl.lvlUD.isComplete) {
+			if (lastLvl == null || !lastLvl.lvlUD.isComplete) {
 				return null;
 			}
 
@@ -442,7 +442,7 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager {
             udModification.doNotSync = true;
             applayUDModification(udModification, true);
 
-            var udModification2 = UDModification.createUDModification(typeof(ResourceModel), freeSpinsResource.Id, "increment", 86400); 
+            var udModification2 = UDModification.createUDModification(typeof(ResourceModel), freeSpinsResource.Id, "increment_seconds", 86400); 
                
             udModification2.doNotSync = true;
             applayUDModification(udModification2, true);
