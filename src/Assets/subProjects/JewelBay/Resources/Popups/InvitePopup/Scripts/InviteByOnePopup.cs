@@ -25,8 +25,8 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.InvitePopup.Scripts
         }
 
         /// <summary>
-        /// base.OnDestroy is not called here, so the friend-list unsubscription and the base
-        /// cleanup do not run for this popup.
+        /// Unsubscribes the views, then lets base.OnDestroy run the friend-list unsubscription and
+        /// the base cleanup.
         /// </summary>
         protected override void OnDestroy()
         {
@@ -34,6 +34,8 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.InvitePopup.Scripts
             {
                 updatableFriendView.NeedUpdate -= OnViewNeedUpdate;
             }
+
+            base.OnDestroy();
         }
 
         /// <summary>
