@@ -44,10 +44,13 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.InvitePopup.Scripts
         }
 
         /// <summary>
-        /// Polls every 0.1 s until the friend cache is filled; there is no limit on retries.
+        /// Polls every 0.1 s until the friend cache is filled or the popup is destroyed; there is no limit on retries.
         /// </summary>
         protected override void GetFriendsResult()
         {
+            if (this == null)
+                return;
+
             List<ISocialUser> socialFriends = _social.GetCachedFriends(FriendsType.INVITABLE_FRIENDS);
 
             if (socialFriends != null)
