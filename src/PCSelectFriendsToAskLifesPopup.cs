@@ -25,6 +25,14 @@ public class PCSelectFriendsToAskLifesPopup : BaseSelectFriendsWithProgressPopup
 	{
 		base.GetFriendsResult();
 
+		TryGetCachedFriends();
+	}
+
+	private void TryGetCachedFriends()
+	{
+		if (this == null)
+			return;
+
 		// Friends come only from the cache; while it is null this method re-schedules itself every
 		// 0.1 s until the cache is filled.
 		var cachedFriends = SocialLogicProxy.GetCachedFriends(SocialClientModule.FriendsType.INAPP_FRIENDS);
@@ -34,7 +42,7 @@ public class PCSelectFriendsToAskLifesPopup : BaseSelectFriendsWithProgressPopup
 			return;
 		}
 
-		Assets.Modules.utils.CoroutineRunner.Instance.DelayedCall(GetFriendsResult, 0.1f, true);
+		Assets.Modules.utils.CoroutineRunner.Instance.DelayedCall(TryGetCachedFriends, 0.1f, true);
 	}
 
 	private void FriendsListRecieved(System.Collections.Generic.List<SocialClientModule.ISocialUser> socialUsers, SocialClientModule.FriendsType friendsType)

@@ -30,6 +30,14 @@ public class PCSelectFriendsToGiveLifesPopup : BaseSelectFriendsWithProgressPopu
 	{
 		base.GetFriendsResult();
 
+		TryGetCachedFriends();
+	}
+
+	private void TryGetCachedFriends()
+	{
+		if (this == null)
+			return;
+
 		// Reads ALL_FRIENDS, so friends without the app are listed too; while the cache is null it
 		// retries every 0.1 s.
 		var cachedFriends = SocialLogicProxy.GetCachedFriends(SocialClientModule.FriendsType.ALL_FRIENDS);
@@ -39,7 +47,7 @@ public class PCSelectFriendsToGiveLifesPopup : BaseSelectFriendsWithProgressPopu
 			return;
 		}
 
-		Assets.Modules.utils.CoroutineRunner.Instance.DelayedCall(GetFriendsResult, 0.1f, true);
+		Assets.Modules.utils.CoroutineRunner.Instance.DelayedCall(TryGetCachedFriends, 0.1f, true);
 	}
 
 	private void FriendsListRecieved(System.Collections.Generic.List<SocialClientModule.ISocialUser> socialUsers, SocialClientModule.FriendsType friendsType)
@@ -176,13 +184,13 @@ public class PCSelectFriendsToGiveLifesPopup : BaseSelectFriendsWithProgressPopu
 		{
 			if(updatableFriendView == null || updatableFriendView.User == null || !updatableFriendView.User.Marked)
 				continue;
-			// The view is removed before its User is read, so RemoveFriendInView must leave
-			// view.User set.
-			RemoveFriendInView(updatableFriendView);
+			// The User is read before the view is removed, because RemoveFriendInView rebinds the
+			// view to another user.
 			if (updatableFriendView.User.User.IsAppInstalled)
 				installedAppList.Add(updatableFriendView.User.User);
 			else
 				uninstalledAppList.Add(updatableFriendView.User.User);
+			RemoveFriendInView(updatableFriendView);
 		}
 
 		var requestController = (SocialClientModule.SocialRequestController) Assets.Modules.utils.singletone.ComponentProvider.GetProviderComponent(typeof(SocialClientModule.SocialRequestController));

@@ -36,18 +36,26 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveLifes.
 		}
 
 		/// <summary>
-		/// Polls every 0.1 s until the social service has cached the friend list. This never stops
-		/// if the cache stays null.
+		/// Polls every 0.1 s until the social service has cached the friend list or the popup is
+		/// destroyed.
 		/// </summary>
 		protected override void GetFriendsResult () 
 		{
 			base.GetFriendsResult ();
 
+			TryGetCachedFriends ();
+		}
+
+		private void TryGetCachedFriends ()
+		{
+			if (this == null)
+				return;
+
 			var cache = _social.GetCachedFriends (SocialClientModule.FriendsType.ALL_FRIENDS);
 			if (cache != null) {
 				FriendsListRecieved(cache, SocialClientModule.FriendsType.ALL_FRIENDS);
 			} else {
-				CoroutineRunner.Instance.DelayedCall (GetFriendsResult, 0.1f);
+				CoroutineRunner.Instance.DelayedCall (TryGetCachedFriends, 0.1f);
 			}
 		}
 
@@ -203,8 +211,6 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveLifes.
 
 				// Each marked friend is removed from the view as it is sent, so repeated presses
 				// do not resend to them.
-				RemoveFriendInView (socialUser);
-
 				if (socialUser.User.User.IsAppInstalled) 
 				{
 					not_authenticated_users.Add(socialUser.User.User);
@@ -213,6 +219,8 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveLifes.
 				{
 					authenticated_users.Add(socialUser.User.User);
 				}
+
+				RemoveFriendInView (socialUser);
 			}
 			
 			var controller = (SocialRequestController)ComponentProvider.GetProviderComponent (typeof(SocialRequestController));
