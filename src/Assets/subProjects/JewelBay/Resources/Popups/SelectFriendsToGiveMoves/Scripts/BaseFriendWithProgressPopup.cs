@@ -168,7 +168,7 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveMoves.
                     }
                     else
                     {
-                        UpdateItemData(UpdatableFriendViews[i].gameObject, 0, i);
+                        UpdateItemData(UpdatableFriendViews[i].gameObject, 0, -i);
                     }
                 }
             }
