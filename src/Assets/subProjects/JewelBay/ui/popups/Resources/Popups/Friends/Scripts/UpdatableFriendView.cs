@@ -102,7 +102,7 @@ namespace Assets.subProjects.JewelBay.ui.popups.Resources.Popups.Friends.Scripts
             if (User == null || User.User == null)
                 return;
             
-            User.User.ProfilePictureLoadingComplete -= UserProfilePictureLoaded;
+            obj.ProfilePictureLoadingComplete -= UserProfilePictureLoaded;
             if (User.ProfilePictureLoaded)
                 SetTexture(User.User.ProfilePicture.PictureSprite.texture);
         }
