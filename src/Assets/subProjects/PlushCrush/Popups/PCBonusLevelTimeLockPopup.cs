@@ -101,6 +101,8 @@ namespace Assets.subProjects.PlushCrush.Popups
         return;
 
       var characterView = _characterFactory.CreateCharacterView(lvl, _characterParent);
+      if (characterView == null)
+        return;
 
       characterView.gameObject.transform.localScale = Vector3.one;
       characterView.gameObject.SetActive(true);

@@ -43,8 +43,11 @@ namespace Assets.Scripts.JewelBay.Popups.LosePopup
             if (characterParent != null)
             {
                 BonusCharacterView characterView = CharacterViewFactory.CreateCharacterView(LobbyToInGamePasser.getInstance().LastRunnedLvl, characterParent);
-                characterView.gameObject.transform.localScale = Vector3.one;
-                characterView.gameObject.SetActive(true);
+                if (characterView != null)
+                {
+                    characterView.gameObject.transform.localScale = Vector3.one;
+                    characterView.gameObject.SetActive(true);
+                }
             }
             if (bonusLvlUnlockProductController != null)
             {
