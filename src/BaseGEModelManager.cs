@@ -724,7 +724,7 @@ public class BaseGEModelManager : AbstractGEModelManager
 	}
 
 	/// <summary>
-	/// Creates the record, adds it by name, then saves only that record. Any failure is logged and
+	/// Creates the record, adds it by name (by id when the maps are not kept), then saves only that record. Any failure is logged and
 	/// returns the record created so far, or null.
 	/// </summary>
 	public override GEModel CreateModel(Type t, object[] args)
@@ -738,7 +738,10 @@ public class BaseGEModelManager : AbstractGEModelManager
 
 			var list = new List<object> { ret };
 
-			AddOrUpdateModelsByName(t, list);
+			if (isBuildModelsMap)
+				AddOrUpdateModelsByName(t, list);
+			else
+				AddOrUpdateModels(t, list);
 			SaveModels(t, list);
 		}
 		catch(Exception e){
@@ -785,8 +788,7 @@ public class BaseGEModelManager : AbstractGEModelManager
 
 	/// <summary>
 	/// The lock is on the parameter, which hides the field of the same name, so it does not guard
-	/// the shared records. The completion handler is never detached, so it fires on every later
-	/// save.
+	/// the shared records. The completion handler is detached when the save completes.
 	/// </summary>
 	public override void SaveModels (Type t, List<object> models)
 	{
@@ -804,6 +806,7 @@ public class BaseGEModelManager : AbstractGEModelManager
 
 	private void OnModelsOnlySavingCompleted(object sender, ModelProvider_ModelsSavingEventArgs e)
 	{
+		geModelProvider.OnModelsSavingComplete -= OnModelsOnlySavingCompleted;
 		if (OnModelsSavingComplete != null)
 			OnModelsSavingComplete(e.savingResult == ModelProvider_ModelsSavingEventArgs.SavingResult.success);
 	}
