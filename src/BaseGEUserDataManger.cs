@@ -43,6 +43,7 @@ public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
 	/// </summary>
 	private object loadingRequestId = new object();
 	private object syncingRequestId = new object();
+	private object serverSyncSavingRequestId = new object();
 
 	/// <summary>
 	/// Keyed by user data type, one set per entry of userDataTypeMap; rebuilt after every
@@ -317,7 +318,10 @@ public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
 
 				GEModel newModel = (GEModel)_geModelManager.CreateModel(modification.modelType, modification.model_id.HasValue ? modification.model_id.Value : -1, modification.model_name_id);
 
-		        newModel.UserData = Activator.CreateInstance(userDataType, newModel) as GEUserData;
+		        if (newModel != null)
+		        {
+		            newModel.UserData = Activator.CreateInstance(userDataType, newModel) as GEUserData;
+		        }
                 changingModel = newModel;
             }
 
@@ -433,6 +437,7 @@ public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
         }
 
         syncingRequestId = new object();
+        serverSyncSavingRequestId = new object();
         if (isSyncing)
         {
             _localModelProvider.OnModelsSavingComplete -= OnLocalModelProviderSavingComplete;
@@ -653,6 +658,7 @@ public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
 	/// </summary>
 	protected void OnServerModificationGetFail()
 	{
+		isServerSyncInProgress = false;
 		if (ModificationsFromServerSynced != null)
 		{
 			ModificationsFromServerSynced();
@@ -708,7 +714,7 @@ public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
 	protected virtual void BaseOnSyncModificationsFromServer(Dictionary<Type, List<object>> modelProviderArgs)
 	{
 		_localModelProvider.OnModelsSavingComplete += OnLocalSaveOnServerSync;
-		_localModelProvider.BeginSaveModels(modelProviderArgs, syncingRequestId);
+		_localModelProvider.BeginSaveModels(modelProviderArgs, serverSyncSavingRequestId);
 	}
 
 	private void OnLocalModelProviderSavingComplete(object sender, ModelProvider_ModelsSavingEventArgs eArg)
@@ -732,7 +738,7 @@ public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
 
 	private void OnLocalSaveOnServerSync(object sender, ModelProvider_ModelsSavingEventArgs eArg)
 	{
-		if (eArg.requestId != syncingRequestId)
+		if (eArg.requestId != serverSyncSavingRequestId)
 		{
 			return;
 		}
@@ -769,7 +775,7 @@ public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
 		changedModelsCache.Clear();
 		foreach (var userDataTypeMapPair in userDataTypeMap)
 		{
-			changedModelsCache.Add(userDataTypeMapPair.Value, new HashSet<GEUserData>());
+			changedModelsCache[userDataTypeMapPair.Value] = new HashSet<GEUserData>();
 		}
 	}
 
