@@ -70,16 +70,20 @@ public abstract class BaseModelProviderStrategyWrapper : AbstractModelProviderSt
 
 	private Dictionary<Type, AbstractModelProviderStrategy> createProviderStrategiesMap(string[] modelTypeNames, AbstractModelProviderStrategy[] strategies) {
 		var types = new List<Type>();
+		var values = new List<AbstractModelProviderStrategy>();
 		for(int i=0; i<modelTypeNames.Length; i++) {
 			var name = modelTypeNames[i];
-			// Names that fail to resolve are skipped, which shifts the following names against the
-			// strategies array. Example: names [A, bad, C] with strategies [s0, s1, s2] map A to
-			// s0 and C to s1.
+			// Names that fail to resolve are skipped together with their strategy, so the following
+			// names keep their pairing. Example: names [A, bad, C] with strategies [s0, s1, s2] map A to
+			// s0 and C to s2.
 			var type = System.Type.GetType(name);
 			if(type==null) Debug.LogError(string.Format("Type.GetType({0}) return null!", name));
-			else types.Add(type);
+			else {
+				types.Add(type);
+				if(i < strategies.Length) values.Add(strategies[i]);
+			}
 		}
-		return CreateDictionary(types, new List<AbstractModelProviderStrategy>(strategies));
+		return CreateDictionary(types, values);
 	}
 
 	Dictionary<Type, AbstractModelProviderStrategy> CreateDictionary(List<Type> keys, List<AbstractModelProviderStrategy> values) {
@@ -213,8 +217,8 @@ public abstract class BaseModelProviderStrategyWrapper : AbstractModelProviderSt
     /// <param name="type">Тип</param>
     /// <returns></returns>
 	public override AbstractModelProviderStrategy GetStrategyForType(string type) {
-		// Looks the strategy up by the raw name, index for index, so unresolved type names do not
-		// shift it the way they shift providerStrategiesMap. Returns null once the names run out.
+		// Looks the strategy up by the raw name, index for index, the same pairing as
+		// providerStrategiesMap. Returns null once the names run out.
 		for (int i = 0; i < startProviderStrategies.Length; i++)
 		{
 			if (i >= startModelTypeNames.Length)
