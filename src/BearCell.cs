@@ -137,6 +137,10 @@ public class BearCell : InGame.NonGridCell
 			for (int j = 0; j < this.height; j++)
 			{
 				CellPosition cellPosition = this.grid.GlobalGetCellPositionForced(this.cellPosition.globalCol + i, this.cellPosition.globalRow - j);
+				if (cellPosition == null)
+				{
+					continue;
+				}
 				// Every living cell layer at each position is observed, not only the top one.
 				for (Cell cell = cellPosition.cell; cell != null; cell = cell.decoratedCell)
 				{
