@@ -103,6 +103,7 @@ public class BidirectionalScaleTweener : MonoBehaviour
 					var passed = LeanTween.descr(lastTweenId).passed;
 					LeanTween.cancel(lastTweenId);
 
+					currentTween = direction;
 					lastTweenId = LeanTween.scale(gameObject, tweenTo, passed)
 						.setEase(this.SubCurve(curve, passed / duration, direction))
 						.setOnComplete(OnAnimationComplete)
@@ -135,6 +136,7 @@ public class BidirectionalScaleTweener : MonoBehaviour
 
 	private AnimationCurve SubCurve(AnimationCurve srcCurve, float part, TweenState dir)
 	{
+		srcCurve = new AnimationCurve(srcCurve.keys);
 		var index = srcCurve.AddKey(new Keyframe(1 - part, srcCurve.Evaluate(1 - part)));
 		if (index == -1)
 			return srcCurve;
