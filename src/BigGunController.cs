@@ -142,6 +142,7 @@ public class BigGunController : Boost
 		if (_inGameCycleController != null)
 		{
 			_inGameCycleController.StartStep -= WaitForShot;
+			_inGameCycleController.CurrentGameResultChangeEventHandler -= OnCurrentInGameResultChangeEvent;
 			_inGameCycleController.CurrentGameResultChangeEventHandler -= OnCurrentGameResultChangeEvent;
 			_inGameCycleController.CurrentInGameStateChangeEventHandler -= OnCurrentInGameStateChangeEvent;
 		}
@@ -536,7 +537,7 @@ public class BigGunController : Boost
 		{
 			// If the game ends while the first hint is open, the flag is deleted so the hint can
 			// appear in a later game.
-			if (_firstHint.activeSelf)
+			if (_firstHint != null && _firstHint.activeSelf)
 			{
 				PlayerPrefs.DeleteKey(_prefHintStr);
 				_firstHint.SetActive(false);
