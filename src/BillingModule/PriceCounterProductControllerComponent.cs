@@ -25,6 +25,8 @@ namespace BillingModule
             // Only the first modification is used. With none, both labels keep their previous
             // text.
             UDModification currencyModification = null;
+            if (Product == null)
+                return;
             for (int i = 0; i < Product.inGameCurrencyModifications.Count; i++)
             {
                 currencyModification = Product.inGameCurrencyModifications[i];
