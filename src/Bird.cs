@@ -38,11 +38,11 @@ public class Bird : MonoBehaviour
         birdTransform = birdGameObject.transform;
         isoField = IsoFieldController.Instance;
 
-        // This loop spins until some tile has nothing placed on it; if every tile is occupied it
-        // never ends, and the chosen tile is not used afterwards.
+        // This loop spins until some tile has nothing placed on it; it is skipped when every tile
+        // is occupied, and the chosen tile is not used afterwards.
         TileLight tile = null;
 
-        while (tile == null || tile.AnythingPlaced) {
+        while (HasFreeTile() && (tile == null || tile.AnythingPlaced)) {
             int tileIndexX = Random.Range(0, isoField.sizeW);
             int tileIndexY = Random.Range(0, isoField.sizeH);
 
@@ -52,6 +52,16 @@ public class Bird : MonoBehaviour
         // Only the first flight uses the start curve; later flights come through Fly from the
         // tween's onComplete.
         FlyWithCurve(startCurve);
+    }
+
+    private bool HasFreeTile()
+    {
+        for (int x = 0; x < isoField.sizeW; x++)
+            for (int y = 0; y < isoField.sizeH; y++) {
+                TileLight t = isoField.TilesLight[x, y];
+                if (t != null && !t.AnythingPlaced) return true;
+            }
+        return false;
     }
 
     private void FlyWithCurve(AnimationCurve animCurve = null)
@@ -116,7 +126,8 @@ public class Bird : MonoBehaviour
         bezierTurn++;
 
         // Duration grows with path length: a distance of 20 at rate 0.5 gives a 10 second flight.
-        LTDescr tween = LeanTween.move(birdGameObject, new Vector3[]{ src, newCp2, newCp1, dst }, durationRate * distance).setEase(animCurve).setOrientToPath2d(true);
+        LTDescr tween = LeanTween.move(birdGameObject, new Vector3[]{ src, newCp2, newCp1, dst }, durationRate * distance).setOrientToPath2d(true);
+        if (animCurve != null) tween.setEase(animCurve);
         tween.onComplete += Fly;
     }
 
