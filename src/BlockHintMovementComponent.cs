@@ -70,7 +70,7 @@ public class BlockHintMovementComponent : MonoBehaviour
         // and the transform is reset so a pooled or re-enabled block never keeps a tilt or offset.
         CoroutineRunner.Instance.CancelDelayedCall(UpdateHintAnim);
 
-        if (isHintShowing)
+        if (isHintShowing || shouldAnimate)
         {
             HideHint();
             ResetHintTransform();
