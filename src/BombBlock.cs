@@ -396,9 +396,11 @@ public class BombBlock : MagicCandyBlock
                         cellPosDmgController.AddCellPos(cellPos);
                         if (cellPos.cell != null && cellPos.cell.block != null){
                             cellPos.cell.block.deathColor = deathColor;
-                            // Unlike the round branch, this path has no null check on view or
-                            // Sprites.
-                            cellPos.cell.block.view.Sprites.increaseOrderInLayer(i * 10);
+                            // As in the round branch, view and Sprites may be missing.
+                            if (cellPos.cell.block.view != null && cellPos.cell.block.view.Sprites != null)
+                            {
+                                cellPos.cell.block.view.Sprites.increaseOrderInLayer(i * 10);
+                            }
                         }
                     }
                 }
