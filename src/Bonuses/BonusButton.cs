@@ -59,11 +59,12 @@ namespace Bonuses
             var userData = bonusModel.userData;
             if (!userData.IsUnlocked)
             {
-                // This class never reactivates the object once it has been hidden here.
+                // The object is shown again by a later update once the bonus is unlocked.
                 gameObject.SetActive(false);
                 return;
             }
 
+            gameObject.SetActive(true);
             var isAvailable = userData.IsAvailable;
             for (var i = 0; i < notificationObjects.Length; ++i)
             {
