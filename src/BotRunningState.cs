@@ -82,8 +82,8 @@ public class BotRunningState
 		JSONClass result = new JSONClass();
 		result["adaptivity"] = IsGamePlayAdaptivity.ToString();
 		result["num_passes"] = TargetLevelPass.ToString();
-		// CurrentLevel must be set before saving, since a null level throws here.
-		result["current_level"] = CurrentLevel.Name.ToString();
+		// A finished mode 0 run has no current level and saves an empty name, read back as none.
+		result["current_level"] = CurrentLevel != null ? CurrentLevel.Name : "";
 		result["current_pass"] = CurrentLevelPass.ToString();
 
 		var levelNames = new JSONArray();
@@ -225,6 +225,7 @@ public class BotRunningState
 					}
 					else
 					{
+						CurrentLevel = null;
 						return null;
 					}
 				}

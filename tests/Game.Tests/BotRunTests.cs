@@ -40,6 +40,31 @@ namespace Game.Tests
             UnityEngine.Object.DestroyImmediate(bot.gameObject);
         }
 
+        [Fact]
+        public void TheLastLevelsPassEndsTheRunAsFinishedAndWritesItsLog()
+        {
+            var cycle = LevelTests.StartLevel();
+            var passer = LobbyToInGamePasser.getInstance();
+            passer.IsRunBot = true;
+            passer.BotState = new BotRunningState
+            {
+                LevelPassQueue = new List<LvlModel> { cycle.CurrentLvl },
+                TargetLevelPass = 1,
+                Players = new List<BotPlayerInfo> { new BotPlayerInfo(0) }
+            };
+            passer.BotState.BeginNextLevel();
+            string log = Path.Combine(Application.persistentDataPath, "bot_logs.txt");
+            File.Delete(log);
+            var bot = World.Add<BotFinishSceneario>(null, "bot finish");
+
+            var thrower = World.Add<Thrower>(null, "thrower");
+            World.RunUntil(() => thrower.Thrown, 2);
+
+            Assert.True(passer.BotState.IsFinished);
+            Assert.True(File.Exists(log));
+            UnityEngine.Object.DestroyImmediate(bot.gameObject);
+        }
+
         public class Thrower : MonoBehaviour
         {
             public bool Thrown;
