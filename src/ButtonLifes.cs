@@ -39,7 +39,7 @@ public class ButtonLifes : MonoBehaviour
 
 	public void Click()
 	{
-		if (_livesGet > _maxLifeResourceValue)
+		if (_livesGet <= _maxLifeResourceValue)
 			return;
 		_button.onClick.Clear();
 		_button.enabled = false;
