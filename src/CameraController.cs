@@ -769,8 +769,9 @@ public class CameraController : MonoBehaviour
         isZooming = false;
         if (onFocusedCallback != null)
         {
-            onFocusedCallback();
+            System.Action f = onFocusedCallback;
             onFocusedCallback = null;
+            f();
         }
     }
 
