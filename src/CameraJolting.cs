@@ -64,7 +64,7 @@ public class CameraJolting : MonoBehaviour
 			else
 			{
 				Vector2 random = Random.insideUnitCircle * getRandomShiftOnConcreteIteration(i);
-				LeanTween.move(Camera.main.gameObject, random, cameraJoltingTime)
+				LeanTween.move(Camera.main.gameObject, curCamPos + (Vector3) random, cameraJoltingTime)
 					.setDelay(delay).setEase(LeanTweenType.linear);
 			}
 			// Tweens are queued by delay rather than chained; with 20 steps of 0.03 s the shake
