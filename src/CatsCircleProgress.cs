@@ -356,7 +356,7 @@ public class CatsCircleProgress : MonoBehaviour
         // table covers indices 0 to 4 only, so a larger radius needs an entry in progressDelta.
         int b = comet != null ? comet.Radius : 1;
 
-        float delta = progressDeltaDefaultVal[b];
+        float delta = progressDelta != null && b < progressDelta.Count ? progressDelta[b] : progressDeltaDefaultVal[b];
         if (progressDelta != null && b < progressDelta.Count)
         {
             delta = progressDelta[b];
@@ -860,7 +860,7 @@ public class CatsCircleProgress : MonoBehaviour
 
 
         inGameCycleController.GridInputController.AddLock(this);
-        GameObject tutorialObject = NGUITools.AddChild(Singleton<OverlayUIRootComponent>.Instance.gameObject, tutorialPrefab);
+        tutorialObject = NGUITools.AddChild(Singleton<OverlayUIRootComponent>.Instance.gameObject, tutorialPrefab);
         ItselfDestroyer destroyer = tutorialObject.GetComponent(typeof(ItselfDestroyer)) as ItselfDestroyer;
         if (destroyer != null)
         {
