@@ -238,6 +238,9 @@ public class CatsInGameHintBlob : Assets.scripts.inGame.blob.concreteBlob.InGame
       }
     }
 
+    if (inGameCycleController != null)
+      inGameCycleController.GridInputController.ReleaseLock(this);
+
     base.Hide();
   }
 
