@@ -918,7 +918,7 @@ public class CatsPreWinExploder : PreWinElementsExploder
 
     protected bool CheckForCellPositionAvailability(CellPosition cp)
     {
-        if (cp != null && cp.cell != null && cp.cell.block != null)
+        if (cp != null && !cp.IsLock && cp.cell != null && cp.cell.block != null)
         {
             for (int i = 0; i < _targetBlocks.Length; i++)
             {
