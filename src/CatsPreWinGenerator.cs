@@ -92,9 +92,9 @@ public class CatsPreWinGenerator : BasePreWinAction
             StartCoroutine(TimeChangingCoroutine(bombs));
         List<CellPosition> positionsToGenerate = new List<CellPosition>();
         // Stops when no target cell remains or the count is reached. Locking each picked cell
-        // keeps the next search from returning it again. If cellPositionsCount is 0, the count
-        // check never matches and the loop only ends when cells run out.
-        while (true)
+        // keeps the next search from returning it again. If cellPositionsCount is 0, no cell is
+        // picked.
+        while (positionsToGenerate.Count < cellPositionsCount)
         {
             CellPosition cp = GetSomeCellPosition();
             if (cp == null)
@@ -193,10 +193,10 @@ public class CatsPreWinGenerator : BasePreWinAction
         while (offset < (grid.width > grid.height ? grid.width : grid.height))
         {
             int colLast = col - offset > grid.width ? col - offset : 0;
-            while (colLast < (col + offset < grid.width ? col + offset : grid.width - 1))
+            while (colLast <= (col + offset < grid.width ? col + offset : grid.width - 1))
             {
                 int rowLast = row - offset > grid.height ? row - offset : 0;
-                while (rowLast < (row + offset < grid.height ? row + offset : grid.height - 1))
+                while (rowLast <= (row + offset < grid.height ? row + offset : grid.height - 1))
                 {
                     cp = grid[colLast, rowLast];
                     if (CheckForCellPositionAvailability(cp))
