@@ -39,6 +39,7 @@ public class CatsShopScrollPopup : BaseNGUIPopup
             if (currentTier.AverangeOrderValueProduct.Product == null)
             {
                 Debug.Log("null ");
+                continue;
             }
             string tierPrice = (currentTier.AverangeOrderValueProduct.Product.GetProductPrice(typeof (string)).Value as string);
             // Uses only the first run of digits; "$4.99" gives 4.
