@@ -570,11 +570,11 @@ public class CatsWinPopup : WinPopup {
 		BaseInGameCycleController inGameCycleController =
 			SceneComponentProvider.GetComponent(typeof(BaseInGameCycleController)) as BaseInGameCycleController;
 
-		// val stays 0, so the coin reward comes to 55 plus bombNum[0].
+		// val is the pre-win step count, or 0 without a cycle controller.
 		int val = 0;
 		if (inGameCycleController != null)
 		{
-			inGameCycleController.CalcPreWinSteps();
+			val = inGameCycleController.CalcPreWinSteps();
 		}
 
 		float mod = 1f;
