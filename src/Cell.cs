@@ -84,7 +84,7 @@ public class Cell : MonoBehaviour
 		}
 		// Only clear the old block's position if it still points here, because it may already have
 		// been placed in another cell.
-		if (result != null && result.cellPosition == this)
+		if (result != null && result != block && result.cellPosition == this.cellPosition)
 		{
 			result.cellPosition = null;
 		}
