@@ -173,7 +173,7 @@ public class CellGeneratorBlock : Block
             checkCellCoords.Add(new []{i,  r});
             checkCellCoords.Add(new []{r,  -i});
             checkCellCoords.Add(new []{-i, -r});
-            checkCellCoords.Add(new []{-r, -i});
+            checkCellCoords.Add(new []{-r, i});
         }
         // Shuffled so spots at equal distance are picked in random order.
         return randomMixCoords(checkCellCoords.ToArray());
