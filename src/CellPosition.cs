@@ -339,6 +339,8 @@ public class CellPosition : MonoBehaviour {
                         animatedBlock.IsKindaCollapsing = false;
                 };
 
+        } else if (cell != null && cell.block != null) {
+            cell.block.IsKindaCollapsing = false;
         }
 
     }
