@@ -352,7 +352,7 @@ public class CocktailEventController : MonoBehaviour
 		eventEnd = now.AddDays(daysUntilEnd);
 		eventEnd = new DateTime(eventEnd.Year, eventEnd.Month, eventEnd.Day, 23, 59, 59);
 		// About three days before the end, so the start falls early Saturday.
-		eventStart = eventEnd.AddDays(-2).AddHours(-23).AddMinutes(-59).AddMinutes(-59);
+		eventStart = eventEnd.AddDays(-2).AddHours(-23).AddMinutes(-59).AddSeconds(-59);
 
 		TimeSpan timeToStart = eventStart - now;
 
