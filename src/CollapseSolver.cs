@@ -241,8 +241,8 @@ public class CollapseSolver : MonoBehaviour
     }
 
     /// <summary>
-    /// The handler removes itself, so the loop resumes exactly once after the next finished step
-    /// and then re-arms through BeginCollapse.
+    /// The handler removes itself while the loop waits for the next finished step;
+    /// OnFinishUserIntervention re-arms it before resuming.
     /// </summary>
     private void OnNothingToCollapse()
     {
@@ -253,6 +253,7 @@ public class CollapseSolver : MonoBehaviour
     private void OnFinishUserIntervention(AbstractInGameCycleController.UserIntervention whatever)
     {
         ingameCycleController.FinishStepEvent -= OnFinishUserIntervention;
+        NothingToCollapseEvent += OnNothingToCollapse;
         BeginCollapse();
     }
     
@@ -939,7 +940,7 @@ public class CollapseSolver : MonoBehaviour
         if (blocker != null && checkpoint != null)
         {
             traverser = grid.GetCellPositionForced(blocker.x, blocker.y);
-            while (traverser != null && traverser.currentSectorLocalCol != checkpoint.x && traverser.currentSectorLocalRow != checkpoint.y)
+            while (traverser != null && (traverser.currentSectorLocalCol != checkpoint.x || traverser.currentSectorLocalRow != checkpoint.y))
             {
                 if (IsCellFlyTo(traverser, true))
                 {
@@ -1208,8 +1209,8 @@ public class CollapseSolver : MonoBehaviour
     }
 
     /// <summary>
-    /// When flyThroughBlockers is set, an empty cell is reached through block.dynamic, so callers
-    /// check for a missing block first.
+    /// When flyThroughBlockers is set, an empty cell is passable and an occupied one is judged
+    /// through block.dynamic.
     /// </summary>
     private bool IsPassableCellPos(CellPosition cellPos)
     {
@@ -1228,7 +1229,7 @@ public class CollapseSolver : MonoBehaviour
             return true;
         }
 
-        return !cellPos.cell.block.dynamic;
+        return cellPos.cell.block == null || !cellPos.cell.block.dynamic;
     }
 
     private bool ValidateSrcCellPos(CellPosition cellPos)
