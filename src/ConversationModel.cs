@@ -53,6 +53,9 @@ public class ConversationModel : DialogueModel {
         this.trigEvent = from.trigEvent;
         this.requiredQuestState = from.requiredQuestState;
         this._event = new CommonEventParts.RequieredEventDataNode(from._event);
+        if (from.conversationCondition != null) {
+            this.conversationConditionString = from.conversationConditionString;
+        }
     }
 
     public ConversationModel(string name) : base(-1, name) {
