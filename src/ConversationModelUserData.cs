@@ -35,14 +35,14 @@ public class ConversationModelUserData : GEUserData
     }
 
     /// <summary>
-    /// The modification targets QuestModel by this conversation's name and sets its state to 1.
+    /// The modification targets ConversationModel by this conversation's name and sets its state to 1.
     /// </summary>
     public List<UDModification> CreateModificationsOnEnd()
     {
         return new List<UDModification>()
         {
             UDModification.createUDModification(
-                typeof(QuestModel),
+                typeof(ConversationModel),
                 convModel.Name,
                 ConversationModelUserData.STATE,
                 1)
