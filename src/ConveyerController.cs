@@ -30,8 +30,8 @@ public class ConveyerController : GridBuilderExtension
     public Sprite cellSprite;
 
     /// <summary>
-    /// Only belts that resolved at least one cell on the grid are kept, so every entry here has a
-    /// non-empty chain list.
+    /// Only belts that resolved at least two cells on the grid are kept, so every entry here has
+    /// two or more cells in its chain list.
     /// </summary>
     private List<Conveyer> conveyers;
     /// <summary>
@@ -252,7 +252,7 @@ public class ConveyerController : GridBuilderExtension
         // Walks backwards so RemoveAt does not shift the indices still to be visited.
         for (int i = conveyers.Count - 1; i >= 0; i--)
         {
-            if (conveyers[i].cellPosChainList.Count <= 0)
+            if (conveyers[i].cellPosChainList.Count < 2)
             {
                 conveyers.RemoveAt(i);
                 continue;
@@ -265,8 +265,8 @@ public class ConveyerController : GridBuilderExtension
         {
             CellPosition prev = conveyers[i].cellPosChainList[conveyers[i].cellPosChainList.Count - 1];
             CellPosition curr = conveyers[i].cellPosChainList[0];
-            // A belt that kept only one resolved cell makes this index throw, because the model
-            // check counts nodes before resolving them.
+            // Belts that kept fewer than two resolved cells were removed above, so this index
+            // exists.
             CellPosition next = conveyers[i].cellPosChainList[1];
             MakeSomeSprites(curr, prev.currentSectorLocalRow, prev.currentSectorLocalCol,
                 next.currentSectorLocalRow, next.currentSectorLocalCol);
