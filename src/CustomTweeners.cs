@@ -101,9 +101,9 @@ public class CustomAlphaAndScaleTweenerDescr : CoroutineNGUIAlphaTweenDescr
         {
             if (tweenTarget == null)
                 yield break;
-            // A paused tween waits one frame here but then still applies this frame's step; time
+            // A paused tween waits here frame by frame and applies no step until resumed; time
             // advances only after the later yield.
-            if (IsPaused)
+            while (IsPaused)
                 yield return null;
             // The target can be destroyed during the wait, so it is checked again before touching
             // it.
