@@ -60,5 +60,11 @@ public class DayTimeMaterialChanger : MonoBehaviour {
 	private void OnDestroy() {
 		if (alive != null)
 			alive.rigChanged -= RigChanged;
+
+		FXController controller = FXController.Instance;
+		if (controller != null) {
+			controller.DayStarted -= DayStarted;
+			controller.NightStarted -= NightStarted;
+		}
 	}
 }
