@@ -177,7 +177,9 @@ public class DialogueFactoriesController : MonoBehaviour
             {
                 continue;
             }
-            var link = links[((ConversationModel)converstionList[i]).conversationId];
+            ConversationLink link;
+            if (!links.TryGetValue(((ConversationModel)converstionList[i]).conversationId, out link))
+                continue;
             var qm = GEM.getModelManager().getModelByName(typeof(QuestModel), link.linkedTo) as QuestModel;
             if (qm == null)
                 continue;
