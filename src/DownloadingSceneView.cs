@@ -150,20 +150,20 @@ public class DownloadingSceneView : MonoBehaviour
     /// </summary>
     void Update()
     {
-        // Stall check: if the byte total has not moved for more than HANG_TIME seconds of real
+        // Stall check: if the downloaded byte count has not moved for more than HANG_TIME seconds of real
         // time, treat it as lost connection even when reachability reports fine.
-        if (Mathf.Abs(lastTotal - downloader.CurrentOperationTotal()) < 0.0001
+        if (Mathf.Abs(lastTotal - downloader.CurrentOperationProgress()) < 0.0001
             && Time.realtimeSinceStartup - lastTime > HANG_TIME)
         {
             OnNoInternet();
         }
-        if (Mathf.Abs(lastTotal - downloader.CurrentOperationTotal()) > 0.0001)
+        if (Mathf.Abs(lastTotal - downloader.CurrentOperationProgress()) > 0.0001)
         {
             OnInternet();
-            // Any change in the total counts as activity and restarts the stall timer.
+            // Any change in the downloaded bytes counts as activity and restarts the stall timer.
             lastTime = Time.realtimeSinceStartup;
         }
-        lastTotal = downloader.CurrentOperationTotal();
+        lastTotal = downloader.CurrentOperationProgress();
         // A zero total means no operation is under way yet; returning here also avoids dividing by
         // zero below.
         if (downloader.CurrentOperationTotal() == 0)
