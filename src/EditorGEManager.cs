@@ -147,8 +147,9 @@ public class EditorGEManager : BaseGEManager
                     inGames.Add(insel.InGame);
                 }
             }
-            // A handler is added on every call and never removed, so repeated saves run it again
-            // with the latest callback.
+            // The handler is removed before it is added, so each save runs it once with the
+            // latest callback.
+            this.inGameModelProvider.OnModelsSavingComplete -= OnInGamesSaved;
             this.inGameModelProvider.OnModelsSavingComplete += OnInGamesSaved;
             this.inGameModelProvider.BeginSaveModels(
                 new Dictionary<Type, List<object>>() { { typeof(InGameModel), inGames } }, this);
