@@ -75,8 +75,8 @@ public class EditorJBGEModelManager : QUAVATRAModelManager
         }
         else
         {
-            // Numbering comes from the current season count, so two seasons get 1 and 2 after a
-            // rename pass; a main season is counted too.
+            // Numbering comes from the current season count, a main season counted too, so a new
+            // season gets the number after the last; the rename pass numbers by position alike.
             name = "season" + (getModels(typeof(SeasonModel)).Count + 1);
         }
         return name;
@@ -211,10 +211,12 @@ public class EditorJBGEModelManager : QUAVATRAModelManager
 
     public void UpdataSeasonEpisodeLevelNames()
     {
+        int seasonIndex = 0;
         foreach (GEModel model in getModels(typeof(SeasonModel)))
         {
             SeasonModel season = model as SeasonModel;
-            season.Name = GetNewSeasonName(season.IsMain);
+            seasonIndex++;
+            season.Name = season.IsMain ? GetNewSeasonName(true) : "season" + seasonIndex;
             UpdateEpisodeLevelNames(season);
         }
     }
