@@ -95,8 +95,9 @@ public class FileModelProviderStorageDriver : AbstractModelProviderStorageDriver
                 catch (Exception e) {
                     Debug.LogError(String.Format("PrepareFile({0}): EXCEPTION:{1}", dstFile, e.Message));
                     Assets.modules.Toast.Toast.Log(Localization.Get("no_room_on_device"), Assets.modules.Toast.Toast.LogLevel.Error, 10f);
-                    // Returns without OnRequestComplete, so the queue stays blocked and later
-                    // requests never run.
+                    // Completes without recording the version, so the copy is retried on next
+                    // start.
+                    OnRequestComplete();
                     return;
                 }
             }
@@ -106,8 +107,9 @@ public class FileModelProviderStorageDriver : AbstractModelProviderStorageDriver
         FileUtils.CopyFileFromBundleToSandbox(srcFile, dstFile, IsBinaryFile, result => {
             if (!result) {
                 Assets.modules.Toast.Toast.Log(Localization.Get("no_room_on_device"), Assets.modules.Toast.Toast.LogLevel.Error, 10f);
-                // As above, a failed copy leaves the queue blocked and does not record the
+                // As above, a failed copy completes the request and does not record the
                 // version.
+                OnRequestComplete();
                 return;
             }
             // The version is recorded only after a successful copy, so an interrupted copy is
