@@ -44,11 +44,13 @@ public class FreeBoostersScenario : MonoBehaviour
   {
     // Moves past the booster just shown before looking for the next.
     ++_freeBoosterIndex;
-    CheckNextFreeBooster();
-    // CheckNextFreeBooster already raises Finished once the list is exhausted, so this can raise
-    // it a second time.
+    // CheckNextFreeBooster raises Finished itself once the list is exhausted, so Finished is
+    // raised here only when it is not called.
     if (_freeBoosterIndex < freeBoosters.Count || Finished == null)
+    {
+      CheckNextFreeBooster();
       return;
+    }
     Finished();
   }
 
