@@ -253,9 +253,9 @@ namespace GEM
                     {
                         LvlModel lvl = ((LvlModel)lvlModel);
 
-                        // Throws if a level has no linked episode or the episode has no linked
-                        // season, since Episode and Season are dereferenced without a null check.
-                        if (lvl.Episode.Season != MainSeason)
+                        // Levels with no linked episode, or whose episode is not in the main
+                        // season, are skipped.
+                        if (lvl.Episode == null || lvl.Episode.Season != MainSeason)
                         {
                             continue;
                         }
