@@ -1,9 +1,11 @@
 // Stand-in for the Unity engine: Application, the desktop editor player (folders set by Engine.Init,
-// Quit ends the frame loop, OpenURL only logs, log events raised by Debug), with NetworkReachability
+// Quit ends the frame loop, OpenURL only logs, log events raised by Debug: logMessageReceived only for
+// messages of the main thread, the one that runs the frames, as in Unity), with NetworkReachability
 // and ThreadPriority.
 using System;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
@@ -34,6 +36,7 @@ namespace UnityEngine
 
 		static string s_DataPath = "";
 		static string s_PersistentDataPath = "";
+		static int s_MainThreadId;
 
 		public static event LogCallback logMessageReceived;
 
@@ -45,14 +48,20 @@ namespace UnityEngine
 		{
 			s_DataPath = Path.GetFullPath(dataPath).Replace('\\', '/');
 			s_PersistentDataPath = Path.GetFullPath(persistentDataPath).Replace('\\', '/');
+			MarkMainThread();
 			Directory.CreateDirectory(s_PersistentDataPath);
 			lowMemory = null;
+		}
+
+		internal static void MarkMainThread()
+		{
+			s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
 		}
 
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
 			LogCallback threaded = logMessageReceivedThreaded;
-			LogCallback handler = logMessageReceived;
+			LogCallback handler = Thread.CurrentThread.ManagedThreadId == s_MainThreadId ? logMessageReceived : null;
 			try
 			{
 				if (threaded != null) threaded(condition, stackTrace, type);

@@ -35,6 +35,7 @@ namespace UnityEngine.StandIn
 
 		public static void Frame(float deltaTime = 1f / 60f)
 		{
+			Application.MarkMainThread();
 			SceneManager.ProcessLoads();
 			Time.BeginFrame(deltaTime);
 			Pending.Poll();
