@@ -1270,24 +1270,15 @@ namespace Assets.scripts.inGame.InGameCycleController
                 EndWindAnimation(upperGrid, upperH, upperW);
                 yield break;
             }
-            // Clears the visited marks across the whole grid so the next wave starts fresh. After
-            // that, checks and collapse are restored and a collapse is started at once.
-            for (int i = 0; i < upperH; i++)
-            {
-                for (int j = 0; j < upperW; j++)
-                {
-                    if (upperGrid[j, i] != null)
-                    {
-                        upperGrid[j, i].UsedByAnimation = false;
-                    }
-                }
-            }
-            checkCellPoses = true;
-            isWindAnimationPlayed = false;
-            collapseSolver.IsPaused = false;
+            // The wave ends as an early stop does, then a collapse is started at once.
+            EndWindAnimation(upperGrid, upperH, upperW);
             this.collapseSolver.SolveCollapse();
         }
 
+        /// <summary>
+        /// Clears the visited marks across the whole grid so the next wave starts fresh, and
+        /// restores checks and collapse.
+        /// </summary>
         private void EndWindAnimation(InGameGrid upperGrid, int upperH, int upperW)
         {
             if (upperGrid != null)
