@@ -141,7 +141,8 @@ namespace GEM
                 // becomes 5 + (10 - 13) = 2.
                 int actualValue = resourceUserData.Value + field_delta.Value;
                 int clampedValue = UnityEngine.Mathf.Clamp(actualValue, resourceUserData.MinValue, resourceUserData.IncrementalMaxValue);
-                field_delta = field_delta.Value + (clampedValue - actualValue);
+                int adjustedDelta = field_delta.Value + (clampedValue - actualValue);
+                field_delta = (field_delta.Value > 0 && adjustedDelta < 0) ? 0 : adjustedDelta;
             }
 
             // A name id takes precedence over a numeric id; when the name is empty, model_id must
