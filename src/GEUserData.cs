@@ -65,6 +65,10 @@ public class GEUserData {
 		GEUDField field;
 		if (fields.TryGetValue(fieldName, out field)) {
 			GEUDFieldNumeric numericField = field as GEUDFieldNumeric;
+				if (numericField == null) {
+					Debug.LogWarning("Try to set int value in not Numeric field");
+					return;
+				}
 				if (value.HasValue && numericField != null) {
 					numericField.SetValue(value.Value, serverSync);
 				} else {
