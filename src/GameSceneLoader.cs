@@ -26,7 +26,7 @@ public class GameSceneLoader
 		get
 		{
 			var ab = (AbstractGEManager) ComponentProvider.GetProviderComponent (typeof(AbstractGEManager));
-			return ab.getModelManager() as CommonGEModelManager;
+			return ab == null ? null : ab.getModelManager() as CommonGEModelManager;
 		}
 	}
 

@@ -14,7 +14,7 @@ namespace Assets.scripts.JewelBay.inGame
         public static bool CheckLifeResources(LvlModel lvlModel)
         {
             AbstractGEManager abstractGEManager = (AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
-            var models = abstractGEManager.getModelManager() as GEM.CommonGEModelManager;
+            var models = abstractGEManager == null ? null : abstractGEManager.getModelManager() as GEM.CommonGEModelManager;
             if (models == null)
             {
                 return false;
