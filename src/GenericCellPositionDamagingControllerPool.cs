@@ -61,6 +61,7 @@ public class GenericCellPositionDamagingControllerPool<T> where T : CellPosition
             // Swap-removal: the last busy controller takes the freed slot, and the busy list order
             // is not kept.
             busyControllers[dmgController.BusyInd] = busyControllers[busyAmount];
+            busyControllers[dmgController.BusyInd].BusyInd = dmgController.BusyInd;
             freeControllers[freeAmount] = dmgController;
             freeAmount++;
         }
