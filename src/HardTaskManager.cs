@@ -52,8 +52,15 @@ public class HardTaskManager
             catch (Exception)
             {
                 // If BeginInvoke throws, the action runs synchronously on the calling thread and
-                // its result is dropped.
-                this.action(this.hardTaskArg);
+                // cb gets its result at once; the task is never registered with InGThreadReturner.
+                object result = this.action(this.hardTaskArg);
+                Action<object> callback = this.cb;
+                this.onRemove();
+                if (callback != null)
+                {
+                    callback(result);
+                }
+                return;
             }
             InGThreadReturner.getInstance().addJumper(this);
         } 
