@@ -32,6 +32,7 @@ public class ImageResize : MonoBehaviour
     private SpriteRenderer spriteRenderer;
 
     private const int raiseMagicNumber = 750;
+    private float appliedRaise;
     /// <summary>
     /// DeviceStatus may not exist yet at Start, so setup waits until it does.
     /// </summary>
@@ -93,7 +94,7 @@ public class ImageResize : MonoBehaviour
             float texHeight = texture.height;
             for (int i = additionalsTexturesHeights.Count - 1; i >= 0; i--)
             {
-                texWidth += additionalsTexturesHeights[i].width;
+                texHeight += additionalsTexturesHeights[i].height;
             }
             // The image only scales up to cover a wider panel and never shrinks below scale 1.
             if (panelWidth > texWidth)
@@ -115,7 +116,8 @@ public class ImageResize : MonoBehaviour
                 // Moves the image up by the extra scale times 750. A ratio of 1.304 moves it up
                 // about 228 units.
                 float deltaY = (ratio - 1) * raiseMagicNumber;
-                transform.localPosition = new Vector3(temp.x, temp.y + deltaY, temp.z);
+                transform.localPosition = new Vector3(temp.x, temp.y - appliedRaise + deltaY, temp.z);
+                appliedRaise = deltaY;
             }
         }
     }
