@@ -135,8 +135,7 @@ public class ImageSelectUI : MonoBehaviour
 		this.flags = flags;
 		this.callback = callback;
 
-		// The clicker lock is released only in Hide, so every path that completes a Show must
-		// reach Hide.
+		// The clicker lock is released in Hide, or in WaitAndInit when the object is missing.
 		ObjectClicker.Instance.Lock();
 
 		CoroutineRunner.Instance.StartCoroutine(WaitAndInit(isoObjectName));
@@ -290,7 +289,7 @@ public class ImageSelectUI : MonoBehaviour
 
     /// <summary>
     /// Waits for the iso field to initialise, then fills options. If the object is missing the
-    /// callback runs at once and the UI never opens, though the idle manager is left stopped.
+    /// callback runs at once and the UI never opens, after the clicker and idle manager are released.
     /// </summary>
     private IEnumerator WaitAndInit(string isoObjectName)
     {
@@ -306,6 +305,9 @@ public class ImageSelectUI : MonoBehaviour
         if (target == null)
         {
             Debug.LogErrorFormat("Can't find IsoObject with name {0}", isoObjectName);
+            
+            ObjectClicker.Instance.Unlock();
+            IdleManager.ResumeIdleManager(this);
             
             if (callback != null)
             {
