@@ -33,7 +33,7 @@ public class ImmortalMulticolorBlock : MulticolorBlock
 
         // With no decorated block the damage still reports success.
         if (decoratedBlock == null || 
-            decoratedBlock.damage(dmgType))
+            decoratedBlock.damage(dmgType, makeCarpet))
         {
             return true;
         }
