@@ -19,6 +19,8 @@ namespace InGame {
 
         private LineRenderer lineRendererComponent;
         private HashSet<Vector3> points;
+        // Diagonal figure cells: 0 bottom-left, 1 top-left, 2 top-right, 3 bottom-right.
+        private bool[] diagonalCells = new bool[4];
 
         public void Awake()
         {
@@ -78,6 +80,7 @@ namespace InGame {
                 for (int j = 0; j < neededBorders.Length; j++)
                 {
                     neededBorders[j] = true;
+                    diagonalCells[j] = false;
                 }
 
                 for (int j = cellPositions.Count - 1; j >= 0; j--)
@@ -86,24 +89,40 @@ namespace InGame {
                     var colPosition = compareableCellPosition.currentSectorLocalCol - currentPosition.currentSectorLocalCol;
                     var rowPosition = compareableCellPosition.currentSectorLocalRow - currentPosition.currentSectorLocalRow;
                     
-                    // Any figure cell in the same row to the left, not only an adjacent one,
-                    // suppresses the left border; the same applies in each of the four directions.
-                    if (colPosition < 0 && rowPosition == 0)
+                    // Only an adjacent figure cell in the same row to the left suppresses the
+                    // left border; the same applies in each of the four directions.
+                    if (colPosition == -1 && rowPosition == 0)
                     {
                         neededBorders[0] = false;
                     }
                     // A larger row maps to the top border and a smaller row to the bottom.
-                    if (colPosition == 0 && rowPosition > 0)
+                    if (colPosition == 0 && rowPosition == 1)
                     {
                         neededBorders[3] = false;
                     }
-                    if (colPosition > 0 && rowPosition == 0)
+                    if (colPosition == 1 && rowPosition == 0)
                     {
                         neededBorders[1] = false;
                     }
-                    if (colPosition == 0 && rowPosition < 0)
+                    if (colPosition == 0 && rowPosition == -1)
                     {
                         neededBorders[2] = false;
+                    }
+                    if (colPosition == -1 && rowPosition == -1)
+                    {
+                        diagonalCells[0] = true;
+                    }
+                    if (colPosition == -1 && rowPosition == 1)
+                    {
+                        diagonalCells[1] = true;
+                    }
+                    if (colPosition == 1 && rowPosition == 1)
+                    {
+                        diagonalCells[2] = true;
+                    }
+                    if (colPosition == 1 && rowPosition == -1)
+                    {
+                        diagonalCells[3] = true;
                     }
                 }
 
@@ -120,8 +139,8 @@ namespace InGame {
 
         /// <summary>
         /// Adds two edge points for each open side and a bevel point for each corner. An outer
-        /// corner is pulled inward by angle; an inner corner between two covered sides is pushed
-        /// outward. The HashSet drops duplicate points.
+        /// corner is pulled inward by angle; an inner corner between two covered sides with no
+        /// diagonal cell is pushed outward. The HashSet drops duplicate points.
         /// </summary>
         private void AddPoints(Vector3 center, bool[] neededBorders)
         {
@@ -176,25 +195,25 @@ namespace InGame {
             }
 
             if (!neededBorders[(byte) BordersDirections.left] &&
-                !neededBorders[(byte) BordersDirections.bottom])
+                !neededBorders[(byte) BordersDirections.bottom] && !diagonalCells[0])
             {
                 points.Add(new Vector3(center.x - halfWidth - angle, center.y - halfHeight - angle, center.z));
             }
 
             if (!neededBorders[(byte) BordersDirections.left] &&
-                !neededBorders[(byte) BordersDirections.top])
+                !neededBorders[(byte) BordersDirections.top] && !diagonalCells[1])
             {
                 points.Add(new Vector3(center.x - halfWidth - angle, center.y + halfHeight + angle, center.z));
             }
 
             if (!neededBorders[(byte) BordersDirections.right] &&
-                !neededBorders[(byte) BordersDirections.top])
+                !neededBorders[(byte) BordersDirections.top] && !diagonalCells[2])
             {
                 points.Add(new Vector3(center.x + halfWidth + angle, center.y + halfHeight + angle, center.z));
             }
 
             if (!neededBorders[(byte) BordersDirections.right] &&
-                !neededBorders[(byte) BordersDirections.bottom])
+                !neededBorders[(byte) BordersDirections.bottom] && !diagonalCells[3])
             {
                 points.Add(new Vector3(center.x + halfWidth + angle, center.y - halfHeight - angle, center.z));
             }
