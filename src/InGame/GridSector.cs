@@ -211,11 +211,12 @@ namespace InGame
             InitArray();
 
             this.unlockedCellPositionList = new List<CellPosition>();
-            // Starts as if every position were unlocked; only later lock events change this, so
-            // the list can be out of step with the actual IsLock state.
+            // Starts with the positions unlocked at construction; later lock events keep it in
+            // step with the IsLock state.
             foreach (var cp in cellPositions)
             {
-                unlockedCellPositionList.Add(cp);
+                if (!cp.IsLock)
+                    unlockedCellPositionList.Add(cp);
             }
 
             allCellPositionHashSet = new HashSet<CellPosition>(allCellPositionList);
@@ -628,10 +629,10 @@ namespace InGame
             int dcol = a.currentSectorLocalCol - b.currentSectorLocalCol;
             int drow = a.currentSectorLocalRow - b.currentSectorLocalRow;
 
-            // Equal nonzero deltas mean a diagonal. Example: dcol 1, drow 1 gives false, while
-            // dcol 0, drow 2 gives true, because distance is never checked.
+            // Equal nonzero deltas mean a diagonal. Example: dcol 1, drow 1 gives false, and
+            // dcol 0, drow 2 gives false, because the distance must be one.
             if (dcol == drow) return false;
-            if (dcol * drow == 0) return true;
+            if (dcol * drow == 0 && Mathf.Abs(dcol + drow) == 1) return true;
 
             return false;
         }
