@@ -61,8 +61,8 @@ namespace InGame
             timesToHardDestroy.Add(0);
             durationsToHardDestroy.Add(1 / cellCollapseSpeed);
 
-            // Precomputes rings 0..6 only; a dist above 6 indexes past the end of both lists.
-            for (int i = 1; i <= 6; i++)
+            // Precomputes rings 0 up to the outermost ring of the grid.
+            for (int i = 1; i <= Mathf.Max((grid.width - 1) / 2, (grid.height - 1) / 2); i++)
             {
                 // Both accelerations are applied per ring, scaled by the current wave speed (time
                 // spent crossing one cell).
