@@ -175,7 +175,7 @@ public class InGameHintModel : BaseModel
                && m.ShowNextButton == ShowNextButton
                && CollectionUtils.IsEquals(m.UnlockedCellPosColumns, UnlockedCellPosColumns)
                && CollectionUtils.IsEquals(m.UnlockedCellPosRows, UnlockedCellPosRows)
-               && m.InGameUIMaskModel.Equals(InGameUIMaskModel);
+               && Equals(m.InGameUIMaskModel, InGameUIMaskModel);
     }
 
     public override int GetHashCode()
@@ -190,7 +190,7 @@ public class InGameHintModel : BaseModel
                ^ HintMessage.GetHashCode()
                ^ IEnumerableExtension.GetElementsHashCode(UnlockedCellPosColumns)
                ^ IEnumerableExtension.GetElementsHashCode(UnlockedCellPosRows)
-               ^ InGameUIMaskModel.GetHashCode();
+               ^ (InGameUIMaskModel == null ? 0 : InGameUIMaskModel.GetHashCode());
     }
 
     private List<string> GetUnlockedSkillNames()
