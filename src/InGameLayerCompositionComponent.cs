@@ -62,6 +62,7 @@ public class InGameLayerCompositionComponent : MonoBehaviour {
 
 	void Hide() {
 		if (anim != null) { 
+			EventDelegate.Remove(anim.onFinished, OnObjectAppeared);
 			anim.PlayReverse(); 
 		}
 	}
