@@ -42,7 +42,11 @@ public class InGameModelProvider
     {
         if (loadingLevel != null)
         {
-            OnLoadingComplete(null, false, "loadingLevel != null");
+            UnityEngine.Debug.LogError("loadingLevel != null");
+            if (loadingCallback != null)
+            {
+                loadingCallback(null, null);
+            }
             return;
         }
 
@@ -215,9 +219,10 @@ public class InGameModelProvider
                     }
                 }
 
-                // On final failure the callback is not invoked and loadingLevel stays set, so
-                // further LoadInGame calls are rejected.
+                // On final failure the callback receives a null model and the pending load state
+                // is cleared.
                 DebugConsole.Log("Unable to load level " + loadingLevel.Id, UnityEngine.LogType.Exception, false);
+                OnLoadingComplete(null, true);
                 return;
             }
             
