@@ -62,17 +62,19 @@ public class InGameResourceTime:InGameResource {
 
 #region Unity callback events
     private void OnEnable() {
-        inGameCycleController.CurrentGameResultChangeEventHandler+=OnGameResultChanged;
-        inGameCycleController.CurrentInGameStateChangeEventHandler+=OnInGameStateChanged;
-        inGameCycleController.StartStep+=OnStartUserInterventionAwaiting;
-        inGameCycleController.FinishStepEvent+=OnFinishUserInterventionAwaiting;
+        if (inGameCycleController!=null) {
+            inGameCycleController.CurrentGameResultChangeEventHandler+=OnGameResultChanged;
+            inGameCycleController.CurrentInGameStateChangeEventHandler+=OnInGameStateChanged;
+            inGameCycleController.StartStep+=OnStartUserInterventionAwaiting;
+            inGameCycleController.FinishStepEvent+=OnFinishUserInterventionAwaiting;
+        }
         // Each enable starts a new label coroutine.
         StartCoroutine(UpdateTimeLable());
         // Does nothing until setInGameResorceModel has created the timer.
         UpdateTimer();
 
 
-        InGameChangeRotation changeRotation = inGameCycleController.GetComponent<InGameChangeRotation>();
+        InGameChangeRotation changeRotation = inGameCycleController!=null?inGameCycleController.GetComponent<InGameChangeRotation>():null;
         if (changeRotation != null) {
             changeRotation.CommonElementsList.Add(gameObject.transform);
         }
@@ -245,6 +247,16 @@ public class InGameResourceTime:InGameResource {
         timesInGameResourceModel = (TimesInGameResourceModel)inGameResorceModel;
         // Creating the timer also resets timeToStop to the model's full Times.
         CreateTimer();
+        if (isActiveAndEnabled && inGameCycleController!=null) {
+            inGameCycleController.CurrentGameResultChangeEventHandler-=OnGameResultChanged;
+            inGameCycleController.CurrentInGameStateChangeEventHandler-=OnInGameStateChanged;
+            inGameCycleController.StartStep-=OnStartUserInterventionAwaiting;
+            inGameCycleController.FinishStepEvent-=OnFinishUserInterventionAwaiting;
+            inGameCycleController.CurrentGameResultChangeEventHandler+=OnGameResultChanged;
+            inGameCycleController.CurrentInGameStateChangeEventHandler+=OnInGameStateChanged;
+            inGameCycleController.StartStep+=OnStartUserInterventionAwaiting;
+            inGameCycleController.FinishStepEvent+=OnFinishUserInterventionAwaiting;
+        }
     }
 
     /// <summary>
