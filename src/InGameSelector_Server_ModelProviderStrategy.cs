@@ -39,7 +39,7 @@ public class InGameSelector_Server_ModelProviderStrategy : GEModelJsonModelProvi
 		}
 
 		// Empty lobby data is skipped rather than parsed.
-		if(!JSON.IsNull(modelJson, "lobby_data") && modelJson["lobby_data"].Count > 0)
+		if(!JSON.IsNull(modelJson, "lobby_data") && !string.IsNullOrEmpty(modelJson["lobby_data"].Value))
 		{
 			if(!selector.LobbyData.ParseJson(modelJson["lobby_data"].Value))
 			{

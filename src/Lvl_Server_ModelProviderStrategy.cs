@@ -34,7 +34,7 @@ public class Lvl_Server_ModelProviderStrategy : GEModelJsonModelProviderStrategy
 			lvl.InGame = (InGameModel)inGames[0];
 		}
 
-		if(!JSON.IsNull(modelJson, "lobby_data") && modelJson["lobby_data"].Count > 0)
+		if(!JSON.IsNull(modelJson, "lobby_data") && !string.IsNullOrEmpty(modelJson["lobby_data"].Value))
 		{
 			if(!lvl.LobbyData.ParseJson(modelJson["lobby_data"].Value))
 			{
