@@ -81,15 +81,16 @@ public abstract class IngameRestoreBoost : Boost {
     }
 
     /// <summary>
-    /// Each tick adds addStep, and after addAmount ticks the boost completes and unsubscribes. The
-    /// total is addAmount times addStep: 3 ticks of 2 add 6.
+    /// Each tick adds addStep, and once addAmount has been added the boost completes and unsubscribes. The
+    /// total is addAmount: 6 in steps of 2 takes 3 ticks.
     /// </summary>
     protected virtual void OnReadyToModifyAmount() {
+        int step = Mathf.Min(addStep, addAmount - addedAmount);
         if (inGameResource != null) {
-            inGameResource.ModifyAmount(addStep);
+            inGameResource.ModifyAmount(step);
         }
-        addedAmount++;
-        if (addedAmount == addAmount) {
+        addedAmount += step;
+        if (addedAmount >= addAmount) {
             onActionComplete();
             if (boosterFx != null) {
                 boosterFx.ReadyToAddMove -= OnReadyToModifyAmount;
