@@ -382,7 +382,10 @@ public class IsoAlive : IsoFieldObject
     {
         isFastForward = false;
         driver.isFastForward = false;
-        currentAnimRig.animator.SetBool("run", false);
+        if (currentAnimRig != null)
+        {
+            currentAnimRig.animator.SetBool("run", false);
+        }
     }
 
     public void ForceCompleteActions()
@@ -557,7 +560,8 @@ public class IsoAlive : IsoFieldObject
 
     /// <summary>
     /// When mainRig is missing, this spawns the default rig first and then re-enters itself once.
-    /// If that spawn fails again, it recurses again.
+    /// If that spawn fails, the character stays disabled and enableCallback still fires, so the
+    /// calling sequence does not stall.
     /// </summary>
     public void EnableCharacter(Action enableCallback)
     {
@@ -566,6 +570,13 @@ public class IsoAlive : IsoFieldObject
             SpawnNewRig(DEFAULT_RIG_NAME, () =>
             {
                 mainRig = currentAnimRig;
+
+                if (mainRig == null)
+                {
+                    DebugConsole.Log("Failed to load main rig " + Name);
+                    enableCallback?.Invoke();
+                    return;
+                }
 
                 EnableCharacter(enableCallback);
             });
@@ -586,6 +597,13 @@ public class IsoAlive : IsoFieldObject
             SpawnNewRig(DEFAULT_RIG_NAME, () =>
             {
                 mainRig = currentAnimRig;
+
+                if (mainRig == null)
+                {
+                    DebugConsole.Log("Failed to load main rig " + Name);
+                    enableCallback?.Invoke();
+                    return;
+                }
 
                 EnableCharacter(x, y, angle, enableCallback);
             });
@@ -685,7 +703,10 @@ public class IsoAlive : IsoFieldObject
         StopFastForward();
         StopForceCompletion();
 
-        currentAnimRig.OnConversationEnded();
+        if (currentAnimRig != null)
+        {
+            currentAnimRig.OnConversationEnded();
+        }
     }
 
     protected virtual void FillSceneSpecificUserData(JSONNode currentSceneUserData)
@@ -987,7 +1008,7 @@ public class IsoAlive : IsoFieldObject
 
     private void UpdateAnimControllerOnEntry()
     {
-        if (currentSubtitle == null)
+        if (currentSubtitle == null || currentAnimRig == null)
         {
             return;
         }
