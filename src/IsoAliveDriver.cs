@@ -473,6 +473,12 @@ public class IsoAliveDriver
     /// </summary>
     public void Flush()
     {
+        if (walkCoroutine != null)
+        {
+            currentAnimRig.SetBool("walk", false);
+            if (!string.IsNullOrEmpty(currentSpecialBool))
+                currentAnimRig.SetBool(currentSpecialBool, false);
+        }
         CancellAllTweens();
         currentTarget = null;
         if (routeList != null)
@@ -529,6 +535,10 @@ public class IsoAliveDriver
         if (isForceCompleting)
         {
             rotateableBody.transform.localEulerAngles = vector3;
+            OnCompleteAction();
+        }
+        else if (Mathf.Approximately(vector3.y, rotateableBody.transform.localEulerAngles.y))
+        {
             OnCompleteAction();
         }
         else
@@ -602,8 +612,9 @@ public class IsoAliveDriver
                 //end
                 isoObject.positionXY = routeList[routeList.Count - 1].IsoPositionXY;
                 // The final facing is set without rotationDelta, whereas per-frame facings add it.
-                // A NaN moveTargetAngle would be written here as-is.
-                rotateableBody.transform.localEulerAngles = new Vector3(0, moveTargetAngle, 0);
+                // Without a requested facing (NaN) the last per-frame facing stays.
+                if (!float.IsNaN(moveTargetAngle))
+                    rotateableBody.transform.localEulerAngles = new Vector3(0, moveTargetAngle, 0);
                 break;
             }
             else
@@ -696,14 +707,17 @@ public class IsoAliveDriver
         // The direction is picked from both angles normalised into [0,360).
         if ((rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 < (vector3.y + 360 * 3) % 360)
         {
-            if ((rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 - (vector3.y + 360 * 3) % 360 < 180)
+            if ((vector3.y + 360 * 3) % 360 - (rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 < 180)
                 currentAnimRig.SetTrigger("turn_right");
             else
                 currentAnimRig.SetTrigger("turn_left");
         }
         else
         {
-            currentAnimRig.SetTrigger("turn_left");
+            if ((rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 - (vector3.y + 360 * 3) % 360 < 180)
+                currentAnimRig.SetTrigger("turn_left");
+            else
+                currentAnimRig.SetTrigger("turn_right");
         }
 
         //target animation playing
