@@ -109,10 +109,12 @@ public class IsoAliveWaypointTweener : MonoBehaviour
         }
 
         // Adding 1080 (three full turns) before the modulo makes negative angles positive, e.g.
-        // -45 becomes 315. Turn right when the normalized current heading is below the target;
-        // otherwise turn left.
+        // -45 becomes 315. Turn right when the normalized target is less than 180 degrees above
+        // the normalized current heading, or more than 180 degrees below it (the short way across
+        // 0/360: heading 300 to target 10); otherwise turn left.
         if ((rotateableBody.transform.localEulerAngles.y + 1080f) % 360f < (vector3.y + 1080f) % 360f &&
-            (rotateableBody.transform.localEulerAngles.y + 1080f) % 360f - (vector3.y + 1080f) % 360f < 180f)
+            (vector3.y + 1080f) % 360f - (rotateableBody.transform.localEulerAngles.y + 1080f) % 360f < 180f ||
+            (rotateableBody.transform.localEulerAngles.y + 1080f) % 360f - (vector3.y + 1080f) % 360f > 180f)
         {
             animator.SetTrigger("turn_right");
         }
