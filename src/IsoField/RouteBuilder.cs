@@ -114,6 +114,8 @@ namespace IsoField {
 				int dir = Random.Range(0, count);
 				if (startDirection > -1) {
 					dir = startDirection;
+				} else {
+					startDirection = dir;
 				}
 
 				// Visits all 8 directions once, starting at the preferred one and wrapping modulo

@@ -176,6 +176,30 @@ namespace Game.Tests
             Assert.Equal("blue", house.CurrentState.name);
         }
 
+        // A walker sent to the tile it stands on, on a field of 3 by 3 tiles: the field's route builder ends (it hung).
+        [Fact]
+        public void ARouteToTheTileTheWalkerStandsOnEnds()
+        {
+            World.Start();
+            World.LoadGame();
+            ComponentProvider.RegisterComponent(typeof(QuestController), new QuestController());
+            var go = new GameObject("Iso field");
+            go.SetActive(false);
+            go.AddComponent<IsoSaveManager>();
+            var field = go.AddComponent<IsoFieldController>();
+            var tiles = new List<TileLight>();
+            for (int x = 0; x < 3; x++)
+                for (int y = 0; y < 3; y++)
+                    tiles.Add(new TileLight(x, y, new Vector3(x, y, 0)));
+            World.Set(field, "serializedTilesLight", tiles);
+            var walker = new GameObject("walker").AddComponent<IsoTools.IsoObject>();
+            go.SetActive(true);
+            Assert.True(World.RunUntil(() => field.Initialized, 10), "the iso field did not start");
+            TileLight tile = field.GetTile(1, 1);
+            var route = System.Threading.Tasks.Task.Run(() => field.RouteBuilder.BuildRoute(walker, tile, tile));
+            Assert.True(route.Wait(TimeSpan.FromSeconds(10)), "the route to the walker's own tile did not end");
+        }
+
         [Fact]
         public void TheQuestBadgeCountsTheQuestsThatCanBeDoneAsTheyBecomeDoableAndDone()
         {
