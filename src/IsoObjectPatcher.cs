@@ -63,8 +63,8 @@ public class IsoObjectPatcher : ScriptableObject {
 		while (!Instance) {
 			yield return null;
 		}
-		// An empty static patch list ends the coroutine, so alive patches are then skipped too.
-		if (Instance.patches.Length == 0) {
+		// The coroutine ends early only when there are neither static nor alive patches.
+		if (Instance.patches.Length == 0 && Instance.isoAlivePatches.Length == 0) {
 			yield break;
 		}
 		while (ModelManager == null) {
