@@ -72,7 +72,7 @@ public class IsoObjectsModelCollection : ScriptableObject
 		var alives = FindObjectsOfType<IsoAlive>();
 		foreach (var alive in alives)
 		{
-			var model = new IsoModel(0, name)
+			var model = new IsoModel(0, alive.Name)
 			{
 				type = IsoModel.NamesByType[alive.GetType()]
 			};
