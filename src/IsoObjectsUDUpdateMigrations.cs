@@ -72,7 +72,7 @@ public class IsoObjectsUDUpdateMigrations : MigrationConditionAction
                     var json = JSON.Parse(result.Rows[0]["data"] as string);
                     unsuedChair["st"].AsInt = json["st"].AsInt;
                     unsuedChair["stBought"] = json["stBought"].AsArray;
-                    if (unsuedChair["stBought"].AsInt == 0)
+                    if (unsuedChair["st"].AsInt == 0)
                     {
                         var bought = unsuedChair["stBought"].AsArray;
                         if (bought.Count > 0)
