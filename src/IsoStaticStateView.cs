@@ -133,6 +133,7 @@ public class IsoStaticStateView : MonoBehaviour
         }
 
         SetAlpha(to);
+        Coroutine current = alphaTweenCoroutine;
         if (onAlphaCompleted != null)
         {
             System.Action a = onAlphaCompleted;
@@ -141,8 +142,8 @@ public class IsoStaticStateView : MonoBehaviour
         }
 
         // Cleared only after the callback, so IsTweening still reports true while the callback
-        // runs.
-        alphaTweenCoroutine = null;
+        // runs, and only if the callback did not start a new fade.
+        if (alphaTweenCoroutine == current) alphaTweenCoroutine = null;
     }
 
     /// <summary>
