@@ -39,7 +39,13 @@ public static class JsonParsableUtility
 
 			// Needs a public parameterless constructor. Otherwise CreateInstance throws rather
 			// than returning null.
-			IJsonParsable result = Activator.CreateInstance (type) as IJsonParsable;
+			IJsonParsable result = null;
+			try {
+				result = Activator.CreateInstance (type) as IJsonParsable;
+			} catch (Exception e) {
+				DebugConsole.Log ("Failed to create instance of " + type.FullName + ": " + e.Message);
+				return null;
+			}
 			if (result == null) {
 				DebugConsole.Log ("Failed to create instance of " + type.FullName);
 				return null;
