@@ -400,9 +400,8 @@ public class KarmaParametersModel
 
         foreach (JSONNode valNode in dataJson["settings"].Childs)
         {
-            // ToString on a JSON node may include quotes, and then none of these keys match and
-            // the defaults built in the constructor remain.
-            string key = valNode["key"].ToString();
+            // Value gives the key text without quotes; a key not listed here changes nothing.
+            string key = valNode["key"].Value;
             if (key == "FIRST_ATTEMPT_1_STAR")
             {
                 model.decreaseOnStars[1] = valNode["value"].AsFloat;
@@ -614,13 +613,14 @@ public class KarmaParametersModel
     public float RecountKarma(float currentKarma, int attempt, float progress)
     {
         int tierIndex = 0;
-        // Scans every border and keeps the last match, not the first. Example: progress 0.4 with
-        // borders 0, 0.35, 0.5, 0.75, 1 matches at 0.5, 0.75 and 1, giving tier 3.
+        // Scans the borders and keeps the first match. Example: progress 0.4 with
+        // borders 0, 0.35, 0.5, 0.75, 1 first matches at 0.5, giving tier 1.
         for (var i = 1; i < tierBorders.Length; i++)
         {
             if (progress <= tierBorders[i])
             {
                 tierIndex = i - 1;
+                break;
             }
         }
 
