@@ -38,7 +38,7 @@ public static class ListJsonExtensions
         for (var index = 0; index < json.Count; index++)
         {
             // ToString on a JSON string node may keep its quotes, unlike Value.
-            list.Add(json[index].ToString());
+            list.Add(json[index].Value);
         }
     }
 }
