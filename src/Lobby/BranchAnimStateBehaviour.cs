@@ -37,11 +37,11 @@ namespace Lobby
             if (this.branchAnimators == null || animator == null || animator.gameObject == null) return;
 
             if (this.isEnterTransition == false) return;
-            // Repeats the cross-fade every update once the entering transition ends, until the
-            // state exits.
+            // Issues the cross-fade once, after the entering transition ends.
             if (animator.IsInTransition(layerIndex) == false && this.branchAnimator != null)
             {
                 this.branchAnimator.CrossFade(this.branchAnimName, this.durationTime);
+                this.isEnterTransition = false;
             }
         }
 
