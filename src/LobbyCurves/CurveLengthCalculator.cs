@@ -162,7 +162,7 @@ namespace LobbyCurves
         {
             float result = 0;
 
-            for (LinkedListNode<BezierPointData> node = pointsList.First.Next; node.Next != null; node = node.Next)
+            for (LinkedListNode<BezierPointData> node = pointsList.First.Next; node != null; node = node.Next)
             {
                 float distanceToNextPoint = Vector3.Distance(node.Previous.Value.position, node.Value.position);
                 result += distanceToNextPoint;
