@@ -123,8 +123,8 @@ namespace LobbyCurves
             // Min clamps last+1 back to last, so this is the direction from the second-last link
             // to the last.
             var lastDif = chainPoints[Mathf.Min(last+1, chainPoints.Count-1)].positionXY - chainPoints[last-1].positionXY;
-            // Atan2 gives radians here, with no degree conversion or 45 offset.
-            chainPoints[last].transform.Rotate(Vector3.forward, Mathf.Atan2(lastDif.y, lastDif.x));
+            // Same as the other links: degrees from atan2, plus a 45 degree offset.
+            chainPoints[last].transform.Rotate(Vector3.forward, 45 + 180 * Mathf.Atan2(lastDif.y, lastDif.x) / 3.14159f);
         }
     }
 
