@@ -84,8 +84,11 @@ public class LobbyToInGamePasser : MonoBehaviour
         Targetlvl = null;
         TargetSelector = null;
         cachedCompletedLvls.Clear();
-        // Throws if called before Start has created the event listener.
-        eventListener.ResetCache();
+        // Before Start has created the event listener there is no cache to clear.
+        if (eventListener != null)
+        {
+            eventListener.ResetCache();
+        }
         AmuletResourceOfferPopupNum = -1;
     }
     
