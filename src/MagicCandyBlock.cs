@@ -123,8 +123,8 @@ public class MagicCandyBlock : Block
 		// With no lives left the hit is passed through only when damageBypass is set, and then to
 		// the decorated block if there is one.
 		if (lifeCount == 0)
-			return damageBypass && (dmgDecorator == null || dmgDecorator.damage(dmgType));
-		return base.damage(dmgType);
+			return damageBypass && (dmgDecorator == null || dmgDecorator.damage(dmgType, makeCarpet));
+		return base.damage(dmgType, makeCarpet);
 	}
 
 	public virtual List<CellPosition> GetAffectedCellPositions(InGameGrid grid, CellPosition myCellPos)
