@@ -152,8 +152,9 @@ namespace Match3Editor
                 return;
 
             // Sector toggles are built from the sectors the MultiGridEditor has now; without one,
-            // no sectors are shown.
-            var multiGridEditor = Singleton<MonoBehaviour>.Instance as MultiGridEditor;
+            // no sectors are shown. It may sit on a closed tab, so inactive objects are searched too.
+            var multiGridEditors = Resources.FindObjectsOfTypeAll<MultiGridEditor>();
+            var multiGridEditor = multiGridEditors.Length > 0 ? multiGridEditors[0] : null;
             if(multiGridEditor == null) {
                 Toast.Log("Failed to get MultiGridEditor", Toast.LogLevel.Error, 4);
                 return;
