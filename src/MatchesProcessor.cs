@@ -85,6 +85,7 @@ public class MatchesProcessor
             if (CollapseSolver == null || Grid == null)
             {
                 yield return null;
+                continue;
             }
 
             // Both the time and the frame limits must pass, and while paused nothing is checked.
