@@ -426,17 +426,24 @@ public class NGUIQuestLogWindowExtended : NGUIQuestLogWindow
 		{
 			QuestState questState = QuestLog.GetQuestState(quest.questName);
 			if ((questState & QuestState.ReadyToBeAbandoned) != 0)
-			{
-				// Locking happens once, on the first completed quest found; the matching UnLock
-				// comes from OnTemplateHideAnim after the collapse tween, so every early return
-				// before this point leaves the window unlocked.
-				if (totalSuccesQuestCount == 0)
-					Lock();
 				totalSuccesQuestCount++;
-				// The same animation objects are reused for every completed quest, so a handler is
-				// added once per quest and each finished callback removes one copy; the counts
-				// stay balanced only if every started animation reports back.
-				hideTemplateAnimation.AnimationFinished += FinishHideTemplate;
+		}
+		if (totalSuccesQuestCount == 0)
+			return;
+		// Locking happens once, when a completed quest is found; the matching UnLock comes from
+		// OnTemplateHideAnim after the collapse tween, so every early return before this point
+		// leaves the window unlocked.
+		Lock();
+		// Every template reports its own hide, so the hide handler is added once and removed after
+		// the last one. The progress animation may report once for all quests started so far, so
+		// its handler is added once per quest and each finished callback removes one copy; the
+		// counts stay balanced only if every started animation reports back.
+		hideTemplateAnimation.AnimationFinished += FinishHideTemplate;
+		foreach (var quest in questObjects)
+		{
+			QuestState questState = QuestLog.GetQuestState(quest.questName);
+			if ((questState & QuestState.ReadyToBeAbandoned) != 0)
+			{
 				hideTemplateAnimation.StartAnimation(quest.gameObject);
 				progressAnimation.AnimationFinished += OnProgressAnimationFinished;
 				progressAnimation.StartAnimation(quest.gameObject);
@@ -464,8 +471,9 @@ public class NGUIQuestLogWindowExtended : NGUIQuestLogWindow
 		{
 			return;
 		}
-		animation.AnimationFinished -= FinishHideTemplate;
 		disapearedQuestCount++;
+		if (disapearedQuestCount >= totalSuccesQuestCount)
+			animation.AnimationFinished -= FinishHideTemplate;
 		TryGiveRewards();
 	}
 
