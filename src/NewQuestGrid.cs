@@ -91,9 +91,10 @@ public class NewQuestGrid : MonoBehaviour, IGameEventObserver
             questItems[currentQuest].questLocolizedName.text = questDescriptionText.text;
             var subquests = quest.questModel.SubQuests;
             // The slot takes the name of the first active subquest. If none is active, questName
-            // keeps its previous value.
+            // is the parent quest's name.
             if (subquests != null && subquests.Length > 0)
             {   //а вдруг сабквестов больше одного
+                questItems[currentQuest].questName = activeQuests[i];
                 foreach (var subquest in subquests)
                 {   //чтобы выбрать активный, так как у каждого сабквеста есть локализация
                     if (QuestLog.IsQuestActive(subquest.Name))
