@@ -1,5 +1,6 @@
 using SQLite;
 using System.Collections;
+using System.Globalization;
 using System.Collections.Generic;
 using Assets.modules.ServerApi;
 using Assets.modules.utils.Json;
@@ -88,13 +89,17 @@ public class NonRelevantFGDropper : MonoBehaviour
 		RefillPlayerPrefs();
 
 		CommonGEManager GEmanager = (CommonGEManager) ComponentProvider.GetProviderComponent(typeof(CommonGEManager));
-		GEmanager.ReloadUserData();
-		// The handler is attached after ReloadUserData is called and is never removed, so every
-		// later loading event also runs onDrop.
+		// The handler is attached before ReloadUserData is called and runs onDrop only for the
+		// first loading event.
+		bool dropHandled = false;
 		GEmanager.loadingEventHandler += (why, ever) => {
+			if (dropHandled)
+				return;
+			dropHandled = true;
 			if (onDrop != null)
 				onDrop ();
 		};
+		GEmanager.ReloadUserData();
 
 	}
 
@@ -296,7 +301,8 @@ public class NonRelevantFGDropper : MonoBehaviour
 
 	/// <summary>
 	/// Price strings are expected as "amount CURRENCY", for example "4.99 eur". The amount is
-	/// parsed with float.TryParse under the current culture. Strings that fail to parse are logged
+	/// parsed with float.TryParse under the invariant culture (stored prices, "0.99"), else under the
+	/// current culture (store prices, "4,99" on a comma locale). Strings that fail to parse are logged
 	/// and counted as 0.
 	/// </summary>
 	private float CalculateUSDSpent ()
@@ -310,7 +316,8 @@ public class NonRelevantFGDropper : MonoBehaviour
 			{
 				string[] splittedPrice = purchases [i].Price.Split(' ');
 				float price;
-				if (splittedPrice.Length >= 2 && float.TryParse(splittedPrice[0], out price))
+				if (splittedPrice.Length >= 2 && (float.TryParse(splittedPrice[0], NumberStyles.Float, CultureInfo.InvariantCulture, out price)
+					|| float.TryParse(splittedPrice[0], out price)))
 					result += BillingModule.BillingManager.ConvertToUSD(splittedPrice [1].ToUpper(), price);
 				else 
 					DebugConsole.Log("Unable to parse parse price. Product :: " + purchases [i].Product
