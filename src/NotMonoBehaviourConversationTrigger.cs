@@ -16,6 +16,9 @@ public class NotMonoBehaviourConversationTrigger : NotMonoBehaviourTrigger
     /// </summary>
     public override void TryStart()
     {
+        if (fired)
+            return;
+
         base.TryStart();
 
         if (condition == null || condition.IsTrue(null))

@@ -88,6 +88,27 @@ namespace Game.Tests
             Assert.Equal(QuestModelUserData.READY_TO_BE_ABANDONED_STATE_IND, SavedState(gem));
         }
 
+        [Fact]
+        public void AConversationTriggerThatHasFiredDoesNotStartItsConversationAgainWhenItsEventComesBack()
+        {
+            World.Start();
+            World.LoadGame();
+            DialogueUI();
+            Engine.RunFrames(1);
+            var trigger = new NotMonoBehaviourConversationTrigger { conversation = "conversation_1" };
+
+            trigger.TryStart();
+            Assert.True(World.RunUntil(() => DialogueManager.IsConversationActive, 5));
+            Assert.True(trigger.fired);
+            DialogueManager.StopConversation();
+            Engine.RunFrames(2);
+
+            // The matching event arrives again in the same scene.
+            trigger.TryStart();
+            Engine.RunFrames(10);
+            Assert.False(DialogueManager.IsConversationActive);
+        }
+
         // The lobby's main character as the lobby scene holds it on its iso field: the captain, its rig spawned from its
         // rig settings (the rig prefab of bundle res, not here: made in code, with its low and high detail meshes).
         private static void Captain(GameObject field)
