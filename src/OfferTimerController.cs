@@ -57,6 +57,9 @@ public class OfferTimerController : MonoBehaviour
     {
         // Runs every frame, so the button follows the timer: shown while time remains, hidden at
         // zero.
+        if (timer == null)
+            return;
+
         if (timer.TimeToStop > 0)
         {
             saleObject.SetActive(true);
