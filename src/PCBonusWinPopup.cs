@@ -59,12 +59,13 @@ public class PCBonusWinPopup : WinPopup
 
   protected override void Start()
   {
-    // If no character view is made, base.Start is skipped as well.
+    // If no character view is made, only its setup is skipped.
     var characterView = CharacterViewFactory.CreateCharacterView(LobbyToInGamePasser.getInstance().LastRunnedLvl, characterParent);
-    if(characterView == null)
-      return;
-    characterView.gameObject.transform.localScale = Vector3.one;
-    characterView.gameObject.SetActive(true);
+    if(characterView != null)
+    {
+      characterView.gameObject.transform.localScale = Vector3.one;
+      characterView.gameObject.SetActive(true);
+    }
     base.Start();
   }
 

@@ -43,13 +43,12 @@ namespace Assets.scripts.JewelBay.inGame.inGameResource {
     }
 
     protected override void Start() {
-      // If no character view exists for the last run level, base.Start is skipped too.
+      // If no character view exists for the last run level, only its setup is skipped.
       BonusCharacterView bonusCharacterView = CharacterViewFactory.CreateCharacterView(LobbyToInGamePasser.getInstance().LastRunnedLvl, characterParent);
-      if (bonusCharacterView == null) {
-        return;
+      if (bonusCharacterView != null) {
+        bonusCharacterView.gameObject.transform.localScale = Vector3.one;
+        bonusCharacterView.gameObject.SetActive(true);
       }
-      bonusCharacterView.gameObject.transform.localScale = Vector3.one;
-      bonusCharacterView.gameObject.SetActive(true);
       base.Start();
     }
 
