@@ -129,6 +129,7 @@ public class PCGEUserDataManger : QUAVATRAUserDataManger
     /// </summary>
     private void OnResetModificationGetFail()
     {
+        isServerSyncInProgress = false;
         CoroutineRunner.ImmortalInstance.StartCoroutine(DoResetUnmergableLocalProgress(resetCallback));
     }
 
