@@ -156,9 +156,9 @@ public class PCSelectFriendsToAskLifesPopup : BaseSelectFriendsWithProgressPopup
 		foreach (var view in views)
 		{
 			realIndex++;
-			// No wrap inside the row, so with an odd user count the last row's second view reads
-			// past the end of the list.
-			view.User = UserList[realIndex];
+			// Wrapped inside the row too, so with an odd user count the last row's second view
+			// reads from the start of the list.
+			view.User = UserList[realIndex % UserList.Count];
 		}
 	}
 
