@@ -32,7 +32,7 @@ public class PCSelectFriendsToAskValerianPopup : BaseSelectFriendsWithProgressPo
 		foreach (var view in views)
 		{
 			realIndex++;
-			view.User = UserList[realIndex];
+			view.User = UserList[realIndex % UserList.Count];
 		}
 	}
 
