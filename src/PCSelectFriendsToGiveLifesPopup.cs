@@ -215,7 +215,7 @@ public class PCSelectFriendsToGiveLifesPopup : BaseSelectFriendsWithProgressPopu
 		foreach (var view in views)
 		{
 			realIndex++;
-			view.User = UserList[realIndex];
+			view.User = UserList[realIndex % UserList.Count];
 		}
 	}
 
