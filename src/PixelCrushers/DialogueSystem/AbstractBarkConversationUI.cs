@@ -35,7 +35,7 @@ namespace PixelCrushers.DialogueSystem
             // intention blob is hidden too.
             if (IsCharacterBlobActive(subtitle.speakerInfo.id))
             {
-                DebugConsole.Log("TODO resolve character bark conflict " + activeBlobsByCharacter[subtitle.speakerInfo.id].Subtitle.entrytag + ", " + subtitle.entrytag, LogType.Error, false);
+                DebugConsole.Log("TODO resolve character bark conflict " + activeBlobsByCharacter[subtitle.speakerInfo.id].Subtitle?.entrytag + ", " + subtitle.entrytag, LogType.Error, false);
                 if (activeBlobsByCharacter[subtitle.speakerInfo.id] != null)
                 {
                     activeBlobsByCharacter[subtitle.speakerInfo.id].Hide();
