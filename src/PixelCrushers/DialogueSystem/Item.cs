@@ -44,18 +44,18 @@ namespace PixelCrushers.DialogueSystem
         }
       
         /// <summary>
-        /// The load is triggered by a missing sprite, so a failed load is tried again on every
+        /// The load is triggered when neither an image nor a sprite is present, so a failed load is tried again on every
         /// read.
         /// </summary>
         public Texture2D ItemImage 
         {
             get
             {
-                if (itemSprite == null)
+                if (itemImage == null && itemSprite == null)
                 {
                     LoadItemImage();
                 }
-                return itemSprite == null ? null : itemSprite.texture; }
+                return itemImage; }
             set { itemImage = value; } }
 
         public bool IsItem
