@@ -121,8 +121,8 @@ namespace PixelCrushers.DialogueSystem.NGUI {
         /// OnTemplateDisappeared can compare its count.
         /// </summary>
         private void OnBonusTimeOut() {
+            this.templatesToWait = this.templatesToWait - this.templatesDisappeared + currentTemplates.Count;
             this.templatesDisappeared = 0;
-            this.templatesToWait = currentTemplates.Count;
 
             while (currentTemplates.Count > 0) {
                 LifeQuestTemplate lifeQuest = currentTemplates[0];
