@@ -65,6 +65,7 @@ namespace PixelCrushers.DialogueSystem
             nodeRect = sourceQuest.nodeRect;
 
             questScene = sourceQuest.questScene;
+            QuestDelta = sourceQuest.QuestDelta;
             RequiredLevel = sourceQuest.RequiredLevel;
             IsFinal = sourceQuest.IsFinal;
             Location = sourceQuest.Location;
