@@ -14,6 +14,10 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands {
         public void Start() {
 
             var targetController = CameraController;
+            if (targetController == null) {
+                Stop();
+                return;
+            }
 
             // The type defaults to isoObject. A null transform is still passed on and makes
             // TryFollowObject fail.

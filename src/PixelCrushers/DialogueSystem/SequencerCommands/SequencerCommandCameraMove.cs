@@ -52,7 +52,7 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
             // command still stops.
             var descr = AnimationDescrKeeper.Instance.GetDescr(descrName);
             var cameraController = SceneComponentProvider.GetComponent(typeof(CameraController)) as CameraController;
-            if (descr != null)
+            if (descr != null && cameraController != null)
             {
                 cameraController.ApplyMovingDescr(descr, relativePoint);
             }

@@ -17,6 +17,10 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands {
         public void Start() {
 
             var targetController = CameraController;
+            if (targetController == null) {
+                Stop();
+                return;
+            }
 
             bool waitForStop = GetParameterAsBool(0, false);
 

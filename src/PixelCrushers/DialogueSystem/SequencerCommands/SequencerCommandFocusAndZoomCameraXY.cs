@@ -22,6 +22,11 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands {
         public void Start() {
 
             var targetController = CameraController;
+            if (targetController == null) {
+                SendErrorLog("Failed to do FocusAndZoomCameraOn, camera controller is not available");
+                Stop();
+                return;
+            }
 
             float zoomPercent;
             float zoomSize;

@@ -33,6 +33,11 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands {
             // Callers cache this lookup in a local, because the CameraController property repeats
             // the lookup on every access.
             var cameraController = SceneComponentProvider.GetComponent(typeof(CameraController)) as CameraController;
+            if (cameraController == null)
+            {
+                Stop();
+                return;
+            }
 
             // A NaN percent means the value was a plain size.
             bool isZoomStarted = !float.IsNaN(percentZoom)

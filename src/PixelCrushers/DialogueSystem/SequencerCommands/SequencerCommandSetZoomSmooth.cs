@@ -30,6 +30,11 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
             var time = GetParameterAsFloat(5, -1f);
 
             var controller = CameraController;
+            if (controller == null)
+            {
+                Stop();
+                return;
+            }
             // A NaN relative value means an absolute zoom was parsed, so absValue is used with the
             // relative flag false.
             var success = !float.IsNaN(relValue)

@@ -22,6 +22,10 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
             worldPos = IsoWorld.Instance.IsoToScreen(new Vector3(GetParameterAsFloat(0), GetParameterAsFloat(1)));
             distance = IsoWorld.Instance.IsoToScreenVector(new Vector3(GetParameterAsFloat(2), 0)).magnitude;
             cameraController = SceneComponentProvider.GetComponent(typeof (CameraController)) as CameraController;
+            if (cameraController == null)
+            {
+                Stop();
+            }
         }
 
         private void Update()
