@@ -23,7 +23,11 @@ public class PopupParentRegistrator : MonoBehaviour
 	IEnumerator RegisterParent()
 	{
         if (popupManager == null) popupManager = Singleton<Assets.Modules.PopupManager.PopupManager>.Instance;
-        if (popupManager == null) yield return null;
+        while (popupManager == null)
+        {
+            yield return null;
+            popupManager = Singleton<Assets.Modules.PopupManager.PopupManager>.Instance;
+        }
 
         popupManager.RegistratePopupParent(this.transform);
 
