@@ -90,6 +90,12 @@ public class PreingameBoostController : MonoBehaviour
         Initialize();
     }
 
+    void OnDestroy()
+    {
+        if (resourceModel != null)
+            resourceModel.ResourceUserData.ValueChangedEvent -= ResourceValueChange;
+    }
+
     public void ReInitialize()
     {
         Initialize();
