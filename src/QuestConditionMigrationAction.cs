@@ -31,15 +31,15 @@ public class QuestConditionMigrationAction : MigrationConditionAction
     }
 
     /// <summary>
-    /// Runs only when sqlite_master has no quests table, so an existing table missing the seen
-    /// columns is never migrated here.
+    /// Runs when sqlite_master has no quests table, or when the existing quests table is missing
+    /// the seen columns.
     /// </summary>
     public override bool CheckCondition()
     {
         if (!base.CheckCondition()) return false;
         var db = SQLite.SqliteDatabaseManager.Instance.GetDatabase(_fileName);
         var tableInfoMetaData =
-            db.ExecuteQuery(string.Format(@"SELECT * from sqlite_master WHERE type='table' and name='quests';"));
+            db.ExecuteQuery(string.Format(@"SELECT * from sqlite_master WHERE type='table' and name='quests' and sql LIKE '%d_seen%';"));
         if (tableInfoMetaData.Rows.Count == 0)
             return true;
         return false;
