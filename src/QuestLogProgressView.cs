@@ -40,6 +40,13 @@ public class QuestLogProgressView : MonoBehaviour
     private void OnEnable()
     {
         Setup();
+        // A fill stopped by a disable is finished here. Setup has just put the bar at its target, so the
+        // coroutine ends at once and clears changingCoroutine itself.
+        if (changingCoroutine != null)
+        {
+            changingCoroutine = null;
+            StartCoroutine(BarChangingCoroutine());
+        }
     }
 
     /// <summary>
