@@ -109,7 +109,7 @@ public class QuestModel : DialogueModel {
 
 	public int sortingNum;
 
-	public List<ConversationLink> conversationLinks;
+	public List<ConversationLink> conversationLinks = new List<ConversationLink>();
 
 	[ModelField("triggerEvent")]
 	public int trigEventInt
