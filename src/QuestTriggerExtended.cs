@@ -65,6 +65,7 @@ public class QuestTriggerExtended : QuestTrigger
             return;
         }
 
+        fireOnLoad = false;
         Fire();
     }
 
