@@ -608,7 +608,7 @@ public class ResourceUserData : GEUserData
 		{
 			ResourceUserData bonusResource = bonusResourcesModels[i].ResourceUserData;
 
-			healedHP += bonusResource.AddModificationByDeltaClamped(damage, modificationsList);
+			healedHP += bonusResource.AddModificationByDeltaClamped(damage - healedHP, modificationsList);
 		}
 	}
 
