@@ -805,6 +805,7 @@ namespace SQLite
                 IntPtr methodID = AndroidJNI.GetMethodID(NativeDatabase.NativeQueryResultClass, "fetchNextRows", "()[[Ljava/lang/String;");
 
                 IntPtr twoDArray = AndroidJNI.CallObjectMethod(javaQueryResultPointer, methodID, new jvalue[0]);
+                ThrowIfJavaException();
 
                 if (twoDArray == IntPtr.Zero)
                 {
@@ -826,6 +827,20 @@ namespace SQLite
                 AndroidJNI.DeleteLocalRef(twoDArray);
 
                 return convertedArray;
+            }
+
+            private static void ThrowIfJavaException()
+            {
+                IntPtr exc = AndroidJNI.ExceptionOccurred();
+                if (exc == IntPtr.Zero)
+                {
+                    return;
+                }
+                AndroidJNI.ExceptionClear();
+                IntPtr methodID = AndroidJNI.GetMethodID(NativeDatabase.NativeThrowableClass, "toString", "()Ljava/lang/String;");
+                string error = AndroidJNI.CallStringMethod(exc, methodID, new jvalue[0]);
+                AndroidJNI.DeleteLocalRef(exc);
+                throw new UniversalSqliteException(error);
             }
 
             public void Dispose()
