@@ -47,8 +47,7 @@ namespace SQLite
             }
             ISqliteDatabase dbase = SqliteDatabaseManager.Instance.GetDatabase(dbName);
             string updateParameters = GetParametersString(dataObject, objectPropertiesInfoModel);
-			// updateParameters ends with a space when the last property was written, which
-			// separates it from WHERE.
+			// updateParameters ends with a space, which separates it from WHERE.
 			string query = "UPDATE " + tableName + " SET " + updateParameters + idWithValue;
 
             return ExecuteQuery(dbase, query, async);
@@ -161,11 +160,9 @@ namespace SQLite
 
 		private static string GetParametersString(object dataObject, Dictionary<string, PropertyInfo> objectPropertiesInfoModel)
 		{
-			int checkIndex = 0;
 			string tempParameters = string.Empty;
 			foreach (KeyValuePair<string, PropertyInfo> propertiesInfo in objectPropertiesInfoModel)
 			{
-				checkIndex++;
 				if (propertiesInfo.Value == null)
 				{
 					continue;
@@ -175,21 +172,18 @@ namespace SQLite
 				{
 					continue;
 				}
-				// The separator depends on the position in the full dictionary, so a null value in
-				// the last entry leaves a trailing ", ".
-				tempParameters += propertiesInfo.Value.Name + "='" + propertyValue.Replace("'", "''") + "'" + (checkIndex == objectPropertiesInfoModel.Count ? " " : ", ");
+				// The separator is written before every entry except the first one that is written.
+				tempParameters += (tempParameters.Length == 0 ? string.Empty : ", ") + propertiesInfo.Value.Name + "='" + propertyValue.Replace("'", "''") + "'";
 			}
-			return tempParameters;
+			return tempParameters + " ";
 		}
 
 		private static void GetUpdateParameters(object dataObject, Dictionary<string, PropertyInfo> objectPropertiesInfoModel, out string names, out string values)
 		{
 			names = string.Empty;
 			values = string.Empty;
-			int checkIndex = 0;
 			foreach (KeyValuePair<string, PropertyInfo> propertiesInfo in objectPropertiesInfoModel)
 			{
-				checkIndex++;
 				if (propertiesInfo.Value == null)
 				{
 					continue;
@@ -199,10 +193,9 @@ namespace SQLite
 				{
 					continue;
 				}
-				// The values are lower-cased before they are written, and a null value in the last
-				// entry leaves a trailing comma in both lists.
-				values += "'" + propertyValue.ToLowerInvariant().Replace("'", "''") + "'" + (checkIndex == objectPropertiesInfoModel.Count ? string.Empty : ",");
-				names += "'" + propertiesInfo.Value.Name + "'" + (checkIndex == objectPropertiesInfoModel.Count ? string.Empty : ",");
+				// The separator is written before every entry except the first one that is written.
+				values += (values.Length == 0 ? string.Empty : ",") + "'" + propertyValue.Replace("'", "''") + "'";
+				names += (names.Length == 0 ? string.Empty : ",") + "'" + propertiesInfo.Value.Name + "'";
 			}
 		}
     }
