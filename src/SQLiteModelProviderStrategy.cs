@@ -150,7 +150,7 @@ public class SQLiteModelProviderStrategy : AbstractModelProviderStrategy {
 
 
         string name = string.Empty;
-        if (row[nameFieldName] != null) {
+        if (row[nameFieldName] != null && !(row[nameFieldName] is DBNull)) {
             name = row[nameFieldName].ToString();
         } else {
             name = Guid.NewGuid().ToString();
