@@ -251,7 +251,7 @@ namespace Sales
             if (udData.GetOfferState(CurrentTimeStamp) == OfferUserData.OfferState.active)
             {
                 var boughtInfo = display.GetBoughtInfo();
-                if (boughtInfo.WasBought)
+                if (boughtInfo != null && boughtInfo.WasBought)
                 {
                     FinishOfferAndCreateNextTimers(boughtInfo);
                 }
