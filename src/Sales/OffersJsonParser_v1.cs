@@ -185,6 +185,13 @@ namespace Sales
             offerLink.delay = json[LINK_DELAY].AsInt;
 
             JSONArray conditionsArray = json[LINK_CONDITIONS].AsArray;
+
+            if (conditionsArray == null)
+            {
+                LogError("json is not array");
+                return null;
+            }
+
             // An empty conditions array gives a link with no conditions.
             offerLink.conditions = new OfferLinkCondition[conditionsArray.Count];
 
