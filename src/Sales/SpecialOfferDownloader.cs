@@ -68,6 +68,12 @@ namespace Sales
                     }
                 }
 
+                if (!string.IsNullOrEmpty(request.error) || request.responseCode >= 400)
+                {
+                    DebugConsole.Log("Failed to download specialOffers json: " + request.error, LogType.Error, false);
+                    yield break;
+                }
+
                 OnAnswerReceived(request.downloadHandler.text);
             }
         }
