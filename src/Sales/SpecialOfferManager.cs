@@ -173,14 +173,14 @@ namespace Sales
 					}
 
 					var productModel = modelManager.getModelByName(productModelType, tuple.Item1) as ProductModel;
-					if (productModel.GetProductPrice(currencyType) == null)
+					if (productModel == null || productModel.GetProductPrice(currencyType) == null)
 						return false;
 
 					if (string.IsNullOrEmpty(tuple.Item2))
 						continue;
 					
 					productModel = modelManager.getModelByName(productModelType, tuple.Item2) as ProductModel;
-					if (productModel.GetProductPrice(currencyType) == null)
+					if (productModel == null || productModel.GetProductPrice(currencyType) == null)
 						return false;
 				}
 
