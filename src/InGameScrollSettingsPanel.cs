@@ -16,9 +16,9 @@ public class InGameScrollSettingsPanel : ScrollSettingsPanel
   
   public override void OnButtonClick()
   {
-      // Shows the camera and hides the button before opening; this runs even when the panel is
+      // Shows the camera and hides the button before opening; this is skipped while the panel is
       // locked.
-      if(camera != null && !_isPanelShow)
+      if(camera != null && !_isPanelShow && !isLock)
       {
           camera.SetActive(true);
           button.SetActive(false);

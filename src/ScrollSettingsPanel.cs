@@ -58,9 +58,9 @@ public class ScrollSettingsPanel : MonoBehaviour
             return;
         }
 
-        // This runs before the lock and tweener checks, so the out/in button swap happens even
-        // when the panel does not then move.
-        if (!_isPanelShow) {
+        // This runs before the tweener check, so the out/in button swap happens even when the
+        // panel does not then move. It is skipped while the buttons are locked.
+        if (!_isPanelShow && !isLock) {
             if (buttonOut != null) {
                 buttonOut.SetActive(false);
             }
