@@ -280,7 +280,7 @@ public class SettingsTab : MonoBehaviour
         if (notificationGOOff != null) notificationGOOff.SetActive(!notificationOn);
         notificationLabel.OnLocalize();
 
-        // The null check comes after OnSocialStatusChanged, which has already read social.IsLogIn.
+        // The null check comes after OnSocialStatusChanged, which treats a missing service as logged out.
         if (social == null)
             return;
 
@@ -351,7 +351,7 @@ public class SettingsTab : MonoBehaviour
             if (fbConnectedButtonBottom != null) fbConnectedButtonBottom.SetActive(false);
             if (fbConnectedButtonBottom != null) fbConnectedButtonBottom.SetActive(true);
         }
-        else if (social.IsLogIn)
+        else if (social != null && social.IsLogIn)
         {
             if (fbNotConnectedButtonBottom != null) fbNotConnectedButtonBottom.SetActive(false);
             if (fbConnectedButtonBottom != null) fbConnectedButtonBottom.SetActive(true);
