@@ -65,6 +65,10 @@ public class ShowExitButton : MonoBehaviour{
     }
 
     private void SyncComplete() {
+        if(CustomBuildSettings.Instance.allowedSocials.Length == 0) {
+            return;
+        }
+
         CheckButtons();
     }
 
