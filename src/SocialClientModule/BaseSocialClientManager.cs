@@ -167,6 +167,7 @@ namespace SocialClientModule
         /// </summary>
         protected virtual void OnFriendsLoadingFailed(string message)
         {
+            IsLoadingFriends = false;
             try
             {
                 FriendsListLoaded(null, FriendsType.ALL_FRIENDS);
@@ -293,7 +294,7 @@ namespace SocialClientModule
                 return;
             }
 
-            // Cleared only when all three types are cached; a failed load leaves it set.
+            // Cleared when all three types are cached; a failed load clears it in OnFriendsLoadingFailed.
             IsLoadingFriends = false;
         }
 
