@@ -221,7 +221,7 @@ namespace SocialClientModule
 		#region FB ACTIONS
 		public void FacebookLikeAction(string fbLikeObject)
 		{
-			Application.OpenURL("https://www.facebook.com/plugins/like?href=" + fbLikeObject + "','_blank','width=500,height=300')");
+			Application.OpenURL("https://www.facebook.com/plugins/like?href=" + Uri.EscapeDataString(fbLikeObject));
 		}
 
         public void PostCustomStories(string actionType, Dictionary<string, string> objectParameters = null)
@@ -306,7 +306,7 @@ namespace SocialClientModule
             var resultList = new List<UserActionResult>();
             foreach (var user in invitingFriends)
             {
-                resultList.Add(new UserActionResult(user, string.IsNullOrEmpty(id)));
+                resultList.Add(new UserActionResult(user, !string.IsNullOrEmpty(id)));
             }
             OnFriendsInviteComplete(resultList);
         }
@@ -329,7 +329,7 @@ namespace SocialClientModule
             var resultList = new List<UserActionResult>();
             foreach (var user in notifyingFriends)
             {
-                resultList.Add(new UserActionResult(user, string.IsNullOrEmpty(id)));
+                resultList.Add(new UserActionResult(user, !string.IsNullOrEmpty(id)));
             }
             OnNotificationSent(resultList);
         }
@@ -525,6 +525,7 @@ namespace SocialClientModule
         {
             if (FB.IsLoggedIn == false)
             {
+                isLoadingFriends = false;
                 OnFriendsLoadingFailed("Not logged in");
                 return;
             }

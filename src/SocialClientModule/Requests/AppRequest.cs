@@ -46,7 +46,14 @@ namespace SocialClientModule.Requests
 		{
 			// Completion subscribers receive this object or null, before the base post handler
 			// runs.
-			OnRequestComplete(Parse(fbResult) ? this : null);
+			bool parsed = Parse(fbResult);
+			OnRequestComplete(parsed ? this : null);
+			// An app request answers with "request" and "to" but no "id": the request id that Parse
+			// took is the id by which the base handler tells a sent request from a failed one.
+			if (parsed && fbResult.ContainsKey("request") && fbResult.ContainsKey("to") && !fbResult.ContainsKey("id"))
+			{
+				fbResult["id"] = ObjectId;
+			}
             base.OnPostAction(fbResult);
         }
 
