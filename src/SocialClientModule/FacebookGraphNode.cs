@@ -34,14 +34,14 @@ namespace SocialClientModule
                 return;
             }
             object paging;
-            // Only the presence of "paging" is checked. "next" and "previous" are then read from
-            // the top-level dictionary, not from inside the paging object.
-            if (dataSource.TryGetValue("paging", out paging))
+            // "next" and "previous" are read from inside the paging object.
+            if (dataSource.TryGetValue("paging", out paging) && paging is Dictionary<string, object>)
             {
+                var pagingData = (Dictionary<string, object>) paging;
                 object nextData;
-                NextPage = dataSource.TryGetValue("next", out nextData) ? (string) nextData : String.Empty;
+                NextPage = pagingData.TryGetValue("next", out nextData) ? (string) nextData : String.Empty;
                 object previousData;
-                PreviousPage = dataSource.TryGetValue("previous", out previousData) ? (string)previousData : String.Empty;
+                PreviousPage = pagingData.TryGetValue("previous", out previousData) ? (string)previousData : String.Empty;
             }
             else
             {
