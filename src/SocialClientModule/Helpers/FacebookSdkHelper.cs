@@ -66,8 +66,8 @@ namespace SocialClientModule.Helpers
         /// <param name="deleteAction">An action to be done after the object is deleted</param>
         public static void DeleteGraphObject(string objectId, Action<bool> deleteAction)
         {
-            // The callback always receives true, whatever the result returned.
-            FB.API(objectId, HttpMethod.DELETE, delegate(IGraphResult result) { deleteAction(true); });
+            // The callback receives true only when the result reports no error.
+            FB.API(objectId, HttpMethod.DELETE, delegate(IGraphResult result) { deleteAction(CheckFacebookResultStatus(result)); });
         }
 
         /// <summary>
