@@ -20,11 +20,11 @@ namespace SocialClientModule.Requests
 		#region Public Methods
 
         /// <summary>
-        /// Accepts a null model; otherwise only a non-empty message is required.
+        /// Requires a non-null model with a non-empty message.
         /// </summary>
         public override bool VerifyRequestModel(RequestModel requestModel)
         {
-            return requestModel == null || !string.IsNullOrEmpty(requestModel.Message);
+            return requestModel != null && !string.IsNullOrEmpty(requestModel.Message);
         }
 
         public override void Post(Dictionary<string, string> parameters = null)
