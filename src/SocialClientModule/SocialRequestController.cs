@@ -128,13 +128,13 @@ namespace SocialClientModule
 			if (recipients.Count == 0)
 				return;
 
+			// Throws if the type was not loaded. That happens before anything is sent, and before
+			// the in-progress flag is set.
+			Request request = this._storage.GetByType(type);
+
 			// push our send logic to social network
 			_sendRequestInProgress = true;
 			this._sendRequestCB = callback;
-
-			// Throws if the type was not loaded. That happens before anything is sent, but after
-			// the in-progress flag is set.
-			Request request = this._storage.GetByType(type);
 			this._currentSendRequest = request;
 
 			// These types go through the invite flow, and all others through private
@@ -273,8 +273,6 @@ namespace SocialClientModule
 				return;
 			}
 
-			_deleteRequestsInProgress = true;
-			this._deleteRequestsCB = callback;
 			List<int> ids = new List<int>();
 			foreach (UserRequest r in requests)
 			{
@@ -283,6 +281,8 @@ namespace SocialClientModule
 				ids.Add((int)r.id);
 			}
 
+			_deleteRequestsInProgress = true;
+			this._deleteRequestsCB = callback;
 			this.deleting_ids = ids;
 			this.deleting_requests = requests;
 			this.ServerApi.RemoveSocialRequests(ids, DeleteSucceeded, DeleteFailed);
@@ -353,18 +353,26 @@ namespace SocialClientModule
 		}
 
 		/// <summary>
-		/// Neither reply callback invokes _deleteRequestsCB. When replies were sent, the caller
-		/// gets no completion callback.
+		/// Both reply callbacks invoke _deleteRequestsCB, with true when the replies were created
+		/// and false when they were not.
 		/// </summary>
 		void CreateOnDeleteSucceeded(JSONNode answer)
 		{
 			this.ApplyUDModifications(answer);
 			_deleteRequestsInProgress = false;
+			if (this._deleteRequestsCB != null)
+			{
+				this._deleteRequestsCB(true);
+			}
 		}
 
 		void CreateOnDeleteFailed(ServerApiError error)
 		{
 			_deleteRequestsInProgress = false;
+			if (this._deleteRequestsCB != null)
+			{
+				this._deleteRequestsCB(false);
+			}
 		}
 
 		void DeleteFailed(ServerApiError error)
@@ -417,13 +425,15 @@ namespace SocialClientModule
 
 		void ApplyStoredModifications()
 		{
-			this.ApplyUDModifications(this.modificationsToApply);
+			List<UDModification> stored = this.modificationsToApply;
+			this.modificationsToApply = null;
+			this.ApplyUDModifications(stored);
 		}
 
 		List<UDModification> modificationsToApply;
 		/// <summary>
 		/// If user data is not loaded yet, the changes are stored and retried after 1 second. A
-		/// newer call in the meantime replaces the stored list.
+		/// newer call in the meantime adds to the stored list.
 		/// </summary>
 		private void ApplyUDModifications(List<UDModification> modifications)
 		{
@@ -431,8 +441,12 @@ namespace SocialClientModule
 			AbstractGEUserDataManager dman = man.getUserDataManager();
 			if (dman == null || !dman.IsLoaded)
 			{
-				this.modificationsToApply = modifications;
-				CoroutineRunner.ImmortalInstance.DelayedCall(ApplyStoredModifications, 1);
+				if (this.modificationsToApply == null)
+				{
+					this.modificationsToApply = new List<UDModification>();
+					CoroutineRunner.ImmortalInstance.DelayedCall(ApplyStoredModifications, 1);
+				}
+				this.modificationsToApply.AddRange(modifications);
 				return;
 			}
 
@@ -601,15 +615,15 @@ namespace SocialClientModule
 				loaded[r.user.Id] = r.user;
 			}
 
-			foreach (UserRequest r in this.IncomingRequests)
-			{
-				// Throws KeyNotFoundException if a sender's info was not returned. That is caught
-				// below, and RequestsLoaded(true) is then never raised.
-				r.fromUser = loaded[r.fromId];
-			}
-
 			try
 			{
+				foreach (UserRequest r in this.IncomingRequests)
+				{
+					// Throws KeyNotFoundException if a sender's info was not returned. That is caught
+					// below, and RequestsLoaded(true) is then never raised.
+					r.fromUser = loaded[r.fromId];
+				}
+
 				this.ProcessIncomingRequests();
 				if (this.RequestsLoaded != null)
 				{
@@ -619,6 +633,17 @@ namespace SocialClientModule
 			catch (Exception e)
 			{
 				DebugConsole.Log(e);
+				try
+				{
+					if (this.RequestsLoaded != null)
+					{
+						this.RequestsLoaded(false);
+					}
+				}
+				catch (Exception ex)
+				{
+					DebugConsole.Log(ex);
+				}
 			}
 		}
 
