@@ -90,6 +90,10 @@ public class SocialFriendsGrid : MonoBehaviour
 		for (int i = 0; i < _count; i++)
 		{
 			_users[i] = list[i].user;
+			if (list[i].user != null)
+			{
+				_friends[i].user = list[i].user;
+			}
 			_friends[i].score = list[i].score;
 		}
 
@@ -122,11 +126,12 @@ public class SocialFriendsGrid : MonoBehaviour
 			}
 		}
 
-		// No star thresholds: the max becomes a random 10000..50000. The min stays int.MaxValue,
-		// so the Random.Range bounds below are reversed.
+		// No star thresholds: the max becomes a random 10000..50000 and the min starts from the
+		// same value.
 		if (max == -1)
 		{
 			max = Mathf.RoundToInt(50000 * UnityEngine.Random.Range(0.2f, 1f));
+			min = max;
 		}
 
 		max = Mathf.RoundToInt(max * UnityEngine.Random.Range(1f, 1.1f));
@@ -208,9 +213,12 @@ public class SocialFriendsGrid : MonoBehaviour
 	public virtual void OnLoginButtonClick()
 	{
 		Singleton<PopupManager>.Instance.OpenPopup(loginPopupResource);
+		if (_loginPopupSocialComponentController != null)
+		{
+			_loginPopupSocialComponentController.SessionOperationCompleted -= OnLoginPopupClosed;
+		}
 		_loginPopupSocialComponentController = ComponentProvider.GetProviderComponent(typeof(ModulesController)) as ModulesController;
-		// Subscribes on every click and is only removed in OnDestroy, so repeated clicks add
-		// duplicate handlers.
+		// Any earlier subscription is removed first, so only one handler is attached.
 		_loginPopupSocialComponentController.SessionOperationCompleted += OnLoginPopupClosed;
 	}
 
