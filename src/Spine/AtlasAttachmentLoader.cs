@@ -38,7 +38,7 @@ namespace Spine {
 		        }
 		        
 		        attachment.vertices = new List<Vector3>();
-				attachment.meshOffsets = new float[attachment.vertices.Count];
+				attachment.meshOffsets = new float[sprite.vertices.Length];
 		        for (int i = 0; i < sprite.vertices.Length; i++)
 		        {
 		            Vector3 tempForRot = new Vector3(sprite.vertices[i].x,sprite.vertices[i].y);
@@ -72,6 +72,7 @@ namespace Spine {
 
             Material material;
             var sprite = FindSprite(path, out material);
+            if (sprite == null) return null;
 
             var tex = sprite.texture;
 
