@@ -158,6 +158,7 @@ public class SpineFingerHint : HintPointer
                     // The hand may already be destroyed by the time the slide finishes.
                     if (this.hand == null)
                     {
+                        ReturnCellPositionViewsPlace();
                         return;
                     }
                     hand.AnimationName = "vertical";
@@ -194,6 +195,7 @@ public class SpineFingerHint : HintPointer
                 {
                     if (this.hand == null)
                     {
+                        ReturnCellPositionViewsPlace();
                         return;
                     }
                     hand.AnimationName = "horizontal";
@@ -256,6 +258,10 @@ public class SpineFingerHint : HintPointer
     {
         if (this == null || block1 == null || block2 == null || destroyed)
         {
+            if (block2 != null)
+            {
+                block2.transform.localScale = Vector3.one;
+            }
             ReturnCellPositionViewsPlace();
             return;
         }
@@ -322,6 +328,10 @@ public class SpineFingerHint : HintPointer
     {
         if (this == null || block1 == null || block2 == null || destroyed)
         {
+            if (block2 != null)
+            {
+                block2.transform.localScale = Vector3.one;
+            }
             ReturnCellPositionViewsPlace();
             return;
         }
