@@ -16,6 +16,7 @@ public class AnimatableSpriteRendererSet : SpriteRendererSet {
 
     protected override void Awake()
     {
+        base.Awake();
         _prevColor = spritesColor;
         setColor(spritesColor);
     }
