@@ -155,13 +155,13 @@ public static class StaticNotificationController
         }
 
         DebugConsole.Log("StaticNotificationController::SendNotification checkedDate = " + checkedDate);
-        notification.Delay = (long)(checkedDate - DateTime.Now).TotalSeconds;
+        long delay = (long)(checkedDate - DateTime.Now).TotalSeconds;
 
         //sending
         if (notification.Periodic)
-            LocalNotification.SendRepeatingNotification(notification.Id, notification.Delay * 1000, notification.TimeOut * 1000, notification.Title, notification.Message, notification.Color, notification.Vibrate, notification.Vibrate, notification.Lights, notification.Icon);
+            LocalNotification.SendRepeatingNotification(notification.Id, delay * 1000, notification.TimeOut * 1000, notification.Title, notification.Message, notification.Color, notification.Vibrate, notification.Vibrate, notification.Lights, notification.Icon);
         else
-            LocalNotification.SendNotification(notification.Id, notification.Delay * 1000, notification.Title, notification.Message, notification.Color, notification.Vibrate, notification.Vibrate, notification.Lights, notification.Icon);
+            LocalNotification.SendNotification(notification.Id, delay * 1000, notification.Title, notification.Message, notification.Color, notification.Vibrate, notification.Vibrate, notification.Lights, notification.Icon);
 
         RegisterNewRelevantNotification(notification, checkedDate.DateTime2UnixTimeStamp());
         DebugConsole.Log("StaticNotificationController::SendNotification new relevant notification registered");
@@ -269,7 +269,14 @@ public static class StaticNotificationController
         {
             var node = relevantNotifications[i];
             var notification = node.notification;
-            var delay = notification.Delay - (TimeUtils.GetUnixTimeStamp() - node.timeStamp);
+            var delay = node.arriveTimeStamp - TimeUtils.GetUnixTimeStamp();
+            if (delay < 0)
+            {
+                if (!notification.Periodic)
+                    continue;
+                if (notification.TimeOut > 0)
+                    delay = ((delay % notification.TimeOut) + notification.TimeOut) % notification.TimeOut;
+            }
             if (notification.Periodic)
                 LocalNotification.SendRepeatingNotification(notification.Id, delay * 1000, notification.TimeOut * 1000, notification.Title, notification.Message, notification.Color, notification.Vibrate, notification.Vibrate, notification.Lights, notification.Icon);
             else
