@@ -134,6 +134,7 @@ public class SupriseBoxSetupPopup : BaseNGUIPopup
 	{
 		if (blockersToggle.value != prevState)
 		{
+			prevState = blockersToggle.value;
 			ClearLayouts();
 			// Switching modes rebuilds both tables with default values, dropping anything typed.
 			SetupViews(blockersToggle.value);
