@@ -174,6 +174,7 @@ public class SurpriseBlock : Block
                                 if (SupriseBlockModel.BONUS_HASH.Contains(model.View))
                                 {
                                     SpawnInto(cp, model);
+                                    return;
                                 } 
                                 else if ((cp.cell.decoratedCell != null) && (cp.cell.decoratedCell.cellModel is IvyCellModel))
                                 {
