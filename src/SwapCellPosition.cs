@@ -31,6 +31,9 @@ public class SwapCellPosition : BaseDebugTool
 
 	protected void OnCellPositionFirstTouchDown(CellPosition cp)
 	{
+		if (!ValidateCell(cp))
+			return;
+
 		firstCell = cp;
 
 		List<CellPosition> cellPositions = grid.currentSector.allCellPositionList;
