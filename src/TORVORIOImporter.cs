@@ -87,10 +87,11 @@ public class TORVORIOImporter : MonoBehaviour {
 	/// in the balance file, otherwise no resources are added.
 	/// </summary>
 	private string ExtractLevelId(string path) {
-		// IndexOf > 0 means a match at position 0 is ignored; the first "st" anywhere in the path,
-		// folders included, is the one used.
-		if (path.IndexOf("st") > 0) {
-			int from = path.IndexOf("st") + 2;
+		// IndexOf > 0 means a match at position 0 is ignored; the first "st" in the file name,
+		// after the last folder separator, is the one used.
+		int nameStart = Math.Max(path.LastIndexOf('/'), path.LastIndexOf('\\')) + 1;
+		if (path.IndexOf("st", nameStart) > 0) {
+			int from = path.IndexOf("st", nameStart) + 2;
 			int to = path.IndexOf("." , from);
 			
 			string substr = path.Substring(from, to - from);

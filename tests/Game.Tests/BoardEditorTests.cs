@@ -376,8 +376,11 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void ALevelXmlIsImportedIntoTheBoardEditorWithTheMovesOfTheShippedBalance()
+        // The moves are looked up by the file's name, also in a folder whose name holds "st" ("test").
+        [Theory]
+        [InlineData("m3-import-")]
+        [InlineData("m3-import-test-")]
+        public void ALevelXmlIsImportedIntoTheBoardEditorWithTheMovesOfTheShippedBalance(string folderName)
         {
             var server = OpenEditor();
             try
@@ -385,7 +388,7 @@ namespace Game.Tests
                 var board = new Board();
                 // Level 1 of the balance file: a line of red, blue, red over one of blue, red, blue; red and blue chips
                 // fall; 10 reds to collect.
-                string folder = Path.Combine(Path.GetTempPath(), "m3-import-" + Guid.NewGuid().ToString("N"));
+                string folder = Path.Combine(Path.GetTempPath(), folderName + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(folder);
                 File.WriteAllText(Path.Combine(folder, "st001.xml"), "<root><Level>"
                     + "<Line><Cell exists=\"true\" color=\"0\"/><Cell exists=\"true\" color=\"2\"/><Cell exists=\"true\" color=\"0\"/></Line>"
