@@ -76,6 +76,13 @@ public class UDModificationSQliteStrategy : SQLiteModelProviderStrategy
 
         object modelIdValue = row["model_id"];
 
+        if (modelIdValue.GetType() == typeof(DBNull))
+        {
+            ((UDModification) model).model_id = null;
+            ((UDModification) model).model_name_id = null;
+            return;
+        }
+
         try
         {
             ((UDModification) model).model_id = System.Convert.ToInt32(modelIdValue);
