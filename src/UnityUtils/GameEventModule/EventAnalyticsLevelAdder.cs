@@ -11,14 +11,15 @@ namespace UnityUtils.GameEventModule
     public class EventAnalyticsLevelAdder : IGameEventProcessor
     {
         /// <summary>
-        /// Looked up again on every access; the cast with "as" yields null, and the call then
-        /// throws, if the provider returns something else.
+        /// Looked up again on every access; yields null if the provider returns no
+        /// AbstractGEManager.
         /// </summary>
         private static AbstractGEUserDataManager UDManager
         {
             get
             {
-                return (ComponentProvider.GetProviderComponent(typeof(AbstractGEManager)) as AbstractGEManager).getUserDataManager();
+                AbstractGEManager manager = ComponentProvider.GetProviderComponent(typeof(AbstractGEManager)) as AbstractGEManager;
+                return manager == null ? null : manager.getUserDataManager();
             }
         }
 
