@@ -126,7 +126,10 @@ namespace UnityUtils.GameEventModule {
 
                 if (eventProcessors != null) {
                     for (int i = 0; i < eventProcessors.Count; i++) {
-                        eventProcessors[i].ProcessEvent(eventId, gameEventArgs);
+                        try {
+                            eventProcessors[i].ProcessEvent(eventId, gameEventArgs);
+                        }
+                        catch (Exception) { }
                     }
                 }
 
@@ -168,8 +171,8 @@ namespace UnityUtils.GameEventModule {
                     catch (Exception) { }
                 }
             }
-            // This line is not reached if a processor throws, which leaves later Notify calls only
-            // queuing.
+            // Exceptions from processors and observers are swallowed, so this line is always
+            // reached and later Notify calls deliver again.
             notificationInProgress = false;
         }
     }
