@@ -257,7 +257,7 @@ namespace UniversalAnalytics
 
         protected void TrackWinPopup()
         {
-            TrackDesignEvent("INIME", "Progression", "WinPopup", EpisodeLvlString);
+            TrackDesignEvent("INITME", "Progression", "WinPopup", EpisodeLvlString);
         }
 
         protected void TrackPreLosePopup()
@@ -317,13 +317,20 @@ namespace UniversalAnalytics
                 Debug.LogError("whoops, totalRequiredValue == 0, check winConditions");
             }
 
+            // With no unreported milestone reached, the label is the first unreported one: the
+            // stage that the last Start event began.
             int milestoneInd = 0;
+            while (milestoneInd < _winConditionProgressMilestones.Length - 1 && float.IsPositiveInfinity(_winConditionProgressMilestones[milestoneInd]))
+            {
+                milestoneInd++;
+            }
             
             for (int i = 0; i < _winConditionProgressMilestones.Length; i++)
             {
                 // Reported milestones hold positive infinity, so only unreported ones can match.
                 // Without a later break the last matching index wins, which is the highest
-                // unreported milestone already reached; if none match, index 0 is used.
+                // unreported milestone already reached; if none match, the first unreported one
+                // is kept.
                 if (progressF >= _winConditionProgressMilestones[i])
                 {
                     milestoneInd = i;
@@ -331,9 +338,9 @@ namespace UniversalAnalytics
             }
             
             
-            // If the milestone at milestoneInd was already reported, its slot holds infinity, and
-            // rounding infinity times 100 does not give a percentage.
-            string progStat = $"Progress{Mathf.RoundToInt(_winConditionProgressMilestones[milestoneInd] * 100)}";
+            // The label is read from the shared template, so it stays a percentage even if every
+            // milestone was already reported and every slot holds infinity.
+            string progStat = $"Progress{Mathf.RoundToInt(WIN_CONDITION_PROGRESS_MILESTONES[milestoneInd] * 100)}";
             GameEventsArgs args = new GameEventsArgs(null);
             args.SetArg( "Type", "ProgressionEvent");
             args.SetArg( "ProgressionStatus", "Fail");
