@@ -47,8 +47,8 @@ namespace UniversalAnalytics
         public override void TrackPurchase(Dictionary<string, string> parameters)
         {
             double priceDouble = Convert.ToDouble(parameters["realPriceValue"]);
-           UnityEngine.Analytics.Analytics.Transaction(parameters["transactionId"], (decimal)priceDouble, parameters["realPriceCurrency"],
-               parameters["reciept"], parameters["productId"]);
+           UnityEngine.Analytics.Analytics.Transaction(parameters["productId"], (decimal)priceDouble, parameters["realPriceCurrency"],
+               parameters["reciept"], null);
         }
     }
 }
