@@ -449,7 +449,7 @@ public class UserDataBinder : MonoBehaviour, IGameEventObserver
 
         // KeepAllLoaded applies the saved dialogue state over the loaded database without
         // resetting it.
-        if ((savedGameModel.UserData as IsoModelUserData).Json != null && !JSON.IsNull((savedGameModel.UserData as IsoModelUserData).Json, "data"))
+        if (savedGameModel != null && savedGameModel.UserData != null && (savedGameModel.UserData as IsoModelUserData).Json != null && !JSON.IsNull((savedGameModel.UserData as IsoModelUserData).Json, "data"))
         {
             JSONNode data = (savedGameModel.UserData as IsoModelUserData).Json ["data"];
             if (data != null)
