@@ -212,6 +212,10 @@ namespace UserDataSync
 			// The branches are checked in order: string, then value, then delta, so a value wins
 			// over a delta. Every produced modification is marked doNotSync and keeps the stored
 			// apply time.
+			if(!modelTypeToType.ContainsKey(model_type)) {
+				DebugConsole.Log("Unknown model_type " + model_type, UnityEngine.LogType.Error);
+				return null;
+			}
 			if(is_string)
 			{
 				UDModification modif = UDModification.createStringUDModification(modelTypeToType[model_type], null, model_name, field_name, field_value);
@@ -245,8 +249,8 @@ namespace UserDataSync
 				modif.applyTime = apply_time;
 				return modif;
 			}
-			// Returns null when both the value and the delta are empty, or when a number fails to
-			// parse.
+			// Returns null when the model type is unknown, when both the value and the delta are
+			// empty, or when a number fails to parse.
 			return null;
 		}
 
