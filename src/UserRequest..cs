@@ -106,7 +106,7 @@ public class UserRequest
 		{
 			// The sender is set only when both user and uid are present. Otherwise fromId stays
 			// null.
-			r.fromId = c["user"]["uid"].ToString();
+			r.fromId = (string)c["user"]["uid"];
 		}
 
 		return r;
