@@ -198,6 +198,7 @@ public class VacuumBombBlock : MagicCandyBlock
         _isAnimating = true;
 
         LockSelf();
+        MagicCandyBlock.ingameCycleController.Grid.allCellPositionsUnlockedEvent += OnAllCellPositionsUnlockedEvent;
 
         // The carpet flag is always passed as false.
         return base.damage(dmgType, false); 
