@@ -452,7 +452,8 @@ public class WinConditionGetSomeBlock : WinCondition
         _cBlockCount--;
 
         flyingTargetsCount--;
-        counter.text = CalcLabelText();
+        if (counter != null)
+            counter.text = CalcLabelText();
         if (animator != null)
         {
             animator.enabled = true;
