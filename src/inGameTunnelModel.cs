@@ -126,14 +126,14 @@ public class InGameTunnelModel : BaseModel
         var otherModel  = (InGameTunnelModel)obj;
         return (  otherModel.StartCol == StartCol && otherModel.StartRow == StartRow &&
                      otherModel.FinishCol == FinishCol && otherModel.FinishRow == FinishRow &&
-                     otherModel.PathCols.Equals(PathCols) && otherModel.PathRows.Equals(PathRows));
+                     otherModel.PathCols.SequenceEqual(PathCols) && otherModel.PathRows.SequenceEqual(PathRows));
     }
 
     public override int GetHashCode()
     {
         return (base.GetHashCode() ^ StartCol.GetHashCode() ^ StartRow.GetHashCode() ^
                 FinishCol.GetHashCode() ^ FinishRow.GetHashCode() ^
-                PathCols.GetHashCode() ^ PathRows.GetHashCode());
+                PathCols.Count.GetHashCode() ^ PathRows.Count.GetHashCode());
     }
 
     public void RemoveStart()
