@@ -62,12 +62,7 @@ public class InGameResourceTime:InGameResource {
 
 #region Unity callback events
     private void OnEnable() {
-        if (inGameCycleController!=null) {
-            inGameCycleController.CurrentGameResultChangeEventHandler+=OnGameResultChanged;
-            inGameCycleController.CurrentInGameStateChangeEventHandler+=OnInGameStateChanged;
-            inGameCycleController.StartStep+=OnStartUserInterventionAwaiting;
-            inGameCycleController.FinishStepEvent+=OnFinishUserInterventionAwaiting;
-        }
+        SubscribeCycleEvents();
         // Each enable starts a new label coroutine.
         StartCoroutine(UpdateTimeLable());
         // Does nothing until setInGameResorceModel has created the timer.
@@ -81,12 +76,7 @@ public class InGameResourceTime:InGameResource {
     }
 
     private void OnDisable() {
-        if (inGameCycleController!=null) {
-            inGameCycleController.CurrentGameResultChangeEventHandler-=OnGameResultChanged;
-            inGameCycleController.CurrentInGameStateChangeEventHandler-=OnInGameStateChanged;
-            inGameCycleController.StartStep-=OnStartUserInterventionAwaiting;
-            inGameCycleController.FinishStepEvent-=OnFinishUserInterventionAwaiting;
-        }
+        UnsubscribeCycleEvents();
 
         // The timer is destroyed without saving its live remaining time. UpdateTimer then does
         // nothing until a new model assignment creates a timer, which also resets timeToStop to
@@ -247,15 +237,27 @@ public class InGameResourceTime:InGameResource {
         timesInGameResourceModel = (TimesInGameResourceModel)inGameResorceModel;
         // Creating the timer also resets timeToStop to the model's full Times.
         CreateTimer();
-        if (isActiveAndEnabled && inGameCycleController!=null) {
-            inGameCycleController.CurrentGameResultChangeEventHandler-=OnGameResultChanged;
-            inGameCycleController.CurrentInGameStateChangeEventHandler-=OnInGameStateChanged;
-            inGameCycleController.StartStep-=OnStartUserInterventionAwaiting;
-            inGameCycleController.FinishStepEvent-=OnFinishUserInterventionAwaiting;
+        if (isActiveAndEnabled) {
+            UnsubscribeCycleEvents();
+            SubscribeCycleEvents();
+        }
+    }
+
+    private void SubscribeCycleEvents() {
+        if (inGameCycleController!=null) {
             inGameCycleController.CurrentGameResultChangeEventHandler+=OnGameResultChanged;
             inGameCycleController.CurrentInGameStateChangeEventHandler+=OnInGameStateChanged;
             inGameCycleController.StartStep+=OnStartUserInterventionAwaiting;
             inGameCycleController.FinishStepEvent+=OnFinishUserInterventionAwaiting;
+        }
+    }
+
+    private void UnsubscribeCycleEvents() {
+        if (inGameCycleController!=null) {
+            inGameCycleController.CurrentGameResultChangeEventHandler-=OnGameResultChanged;
+            inGameCycleController.CurrentInGameStateChangeEventHandler-=OnInGameStateChanged;
+            inGameCycleController.StartStep-=OnStartUserInterventionAwaiting;
+            inGameCycleController.FinishStepEvent-=OnFinishUserInterventionAwaiting;
         }
     }
 
