@@ -1,6 +1,5 @@
 using SQLite;
 using System.Collections;
-using System.Globalization;
 using System.Collections.Generic;
 using Assets.modules.ServerApi;
 using Assets.modules.utils.Json;
@@ -301,8 +300,7 @@ public class NonRelevantFGDropper : MonoBehaviour
 
 	/// <summary>
 	/// Price strings are expected as "amount CURRENCY", for example "4.99 eur". The amount is
-	/// parsed with float.TryParse under the invariant culture (stored prices, "0.99"), else under the
-	/// current culture (store prices, "4,99" on a comma locale). Strings that fail to parse are logged
+	/// parsed by BillingManager.TryParsePrice. Strings that fail to parse are logged
 	/// and counted as 0.
 	/// </summary>
 	private float CalculateUSDSpent ()
@@ -316,8 +314,7 @@ public class NonRelevantFGDropper : MonoBehaviour
 			{
 				string[] splittedPrice = purchases [i].Price.Split(' ');
 				float price;
-				if (splittedPrice.Length >= 2 && (float.TryParse(splittedPrice[0], NumberStyles.Float, CultureInfo.InvariantCulture, out price)
-					|| float.TryParse(splittedPrice[0], out price)))
+				if (splittedPrice.Length >= 2 && BillingModule.BillingManager.TryParsePrice(splittedPrice[0], out price))
 					result += BillingModule.BillingManager.ConvertToUSD(splittedPrice [1].ToUpper(), price);
 				else 
 					DebugConsole.Log("Unable to parse parse price. Product :: " + purchases [i].Product

@@ -34,6 +34,16 @@ namespace BillingModule
       return usdConvertingTable.TryGetValue(currency, out convertRatio) ? value * convertRatio : value;
     }
 
+    /// <summary>
+    /// Reads a price's amount in the invariant culture first (prices of the game models, "0.99"), else
+    /// in the device's (store prices, "4,99" on a comma locale).
+    /// </summary>
+    public static bool TryParsePrice(string amount, out float value)
+    {
+      return float.TryParse(amount, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value)
+             || float.TryParse(amount, out value);
+    }
+
     public event Action InitSuccessful;
 
     public event Action InitFailed;

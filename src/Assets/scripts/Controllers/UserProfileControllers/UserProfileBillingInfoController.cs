@@ -108,8 +108,7 @@ namespace Assets.scripts.Controllers.UserProfileControllers
                     float priceValue;
                     // The USD total needs "amount CODE", e.g. "4.99 usd" converts 4.99 with code
                     // USD; other formats leave it unchanged.
-                    if ((float.TryParse(priceParts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out priceValue)
-                         || float.TryParse(priceParts[0], out priceValue)) && priceParts.Length >= 2)
+                    if (BillingManager.TryParsePrice(priceParts[0], out priceValue) && priceParts.Length >= 2)
                     {
                         _userProfile.AmountMoneySpentUsd += BillingManager.ConvertToUSD(priceParts[1].ToUpper(), priceValue);
                     }

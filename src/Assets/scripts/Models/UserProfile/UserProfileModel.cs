@@ -396,8 +396,7 @@ namespace Assets.scripts.Models.UserProfile
                      float price;
                      // Entries with a single token or an unparsable amount are only logged and
                      // contribute nothing.
-                     if ((float.TryParse(json[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out price)
-                          || float.TryParse(json[0], out price)) && json.Length >= 2)
+                     if (BillingModule.BillingManager.TryParsePrice(json[0], out price) && json.Length >= 2)
                      {
                         result += BillingModule.BillingManager.ConvertToUSD(json[1].ToUpper(), price);
                      }
