@@ -69,7 +69,7 @@ public class GEUserData {
 					Debug.LogWarning("Try to set int value in not Numeric field");
 					return;
 				}
-				if (value.HasValue && numericField != null) {
+				if (value.HasValue) {
 					numericField.SetValue(value.Value, serverSync);
 				} else {
 					numericField.SetValue((numericField.Value + delta.Value) ,serverSync);
