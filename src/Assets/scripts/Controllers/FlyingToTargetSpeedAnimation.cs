@@ -74,18 +74,18 @@ namespace Assets.scripts.controllers
 		public float ApplyFlyingAnimation(GameObject targetGameObject, Vector3 sourcePosition, Vector3 destinationPosition, Action callBack)
 		{
 			Vector3 sourcePosition2 = sourcePosition;
-			Vector3 vector = destinationPosition;
+			Vector3 destination = destinationPosition;
 			// The destination takes the source depth so the whole path lies in one z plane.
-			vector.Set(vector.x, vector.y, sourcePosition.z);
-			Vector3 vector2 = vector - sourcePosition2;
+			destination.Set(destination.x, destination.y, sourcePosition.z);
+			Vector3 travel = destination - sourcePosition2;
 			// Control point offset from the source by the travel vector scaled per axis, e.g.
 			// travel (10, 5) with (0.2, 0.6) gives an offset of (2, 3).
-			Vector3 cp = sourcePosition + new Vector3(vector2.x * this.BezierCPK1.x, vector2.y * this.BezierCPK1.y, sourcePosition.z);
-			Vector3 vector3 = -vector2;
+			Vector3 cp = sourcePosition + new Vector3(travel.x * this.BezierCPK1.x, travel.y * this.BezierCPK1.y, sourcePosition.z);
+			Vector3 reversedTravel = -travel;
 			// Second control point offset back from the destination along the reversed travel
 			// vector.
-			Vector3 cp2 = vector + new Vector3(vector3.x * this.BezierCPK2.x, vector3.y * this.BezierCPK2.y, sourcePosition.z);
-			LinkedList<BezierPointData> linkedList = this.InitializePointsList(sourcePosition, cp, cp2, vector);
+			Vector3 cp2 = destination + new Vector3(reversedTravel.x * this.BezierCPK2.x, reversedTravel.y * this.BezierCPK2.y, sourcePosition.z);
+			LinkedList<BezierPointData> linkedList = this.InitializePointsList(sourcePosition, cp, cp2, destination);
 			float bezierLength = this.GetBezierLength(linkedList);
 			// Must run before GetAnimCurve, which reads the per-segment times this stores on each
 			// point.
@@ -93,20 +93,20 @@ namespace Assets.scripts.controllers
 			AnimationCurve animCurve = this.GetAnimCurve(linkedList, bezierLength, bezierTotalTime);
 			// With start and end approximately equal no tween runs and the callback fires at once,
 			// without the landing sound.
-			if (!sourcePosition.ApproxEqual(vector))
+			if (!sourcePosition.ApproxEqual(destination))
 			{
 				// LeanTween reads a four-point bezier path as start, control, control, end, so cp2
 				// is given before cp.
-				LTDescr lTDescr = LeanTween.move(targetGameObject, new Vector3[]
+				LTDescr tween = LeanTween.move(targetGameObject, new Vector3[]
 				{
 					sourcePosition,
 					cp2,
 					cp,
-					vector
+					destination
 				}, bezierTotalTime).setEase(animCurve).setOrientToPath(false).setOnComplete(callBack);
 				// Added after setOnComplete so the landing sound is added alongside the caller's
 				// callback.
-				lTDescr.onComplete += this.PlayCompleteSound;
+				tween.onComplete += this.PlayCompleteSound;
 			}
 			else
 			{
@@ -123,26 +123,26 @@ namespace Assets.scripts.controllers
 		public float ApplyFlyingAnimation(GameObject targetGameObject, Vector3 sourcePosition, Vector3 destinationPosition, Action<object> callBack, object callBackParam)
 		{
 			Vector3 sourcePosition2 = sourcePosition;
-			Vector3 vector = destinationPosition;
-			vector.Set(vector.x, vector.y, sourcePosition.z);
-			Vector3 vector2 = vector - sourcePosition2;
-			Vector3 cp = sourcePosition + new Vector3(vector2.x * this.BezierCPK1.x, vector2.y * this.BezierCPK1.y, sourcePosition.z);
-			Vector3 vector3 = -vector2;
-			Vector3 cp2 = vector + new Vector3(vector3.x * this.BezierCPK2.x, vector3.y * this.BezierCPK2.y, sourcePosition.z);
-			LinkedList<BezierPointData> linkedList = this.InitializePointsList(sourcePosition, cp, cp2, vector);
+			Vector3 destination = destinationPosition;
+			destination.Set(destination.x, destination.y, sourcePosition.z);
+			Vector3 travel = destination - sourcePosition2;
+			Vector3 cp = sourcePosition + new Vector3(travel.x * this.BezierCPK1.x, travel.y * this.BezierCPK1.y, sourcePosition.z);
+			Vector3 reversedTravel = -travel;
+			Vector3 cp2 = destination + new Vector3(reversedTravel.x * this.BezierCPK2.x, reversedTravel.y * this.BezierCPK2.y, sourcePosition.z);
+			LinkedList<BezierPointData> linkedList = this.InitializePointsList(sourcePosition, cp, cp2, destination);
 			float bezierLength = this.GetBezierLength(linkedList);
 			float bezierTotalTime = this.GetBezierTotalTime(linkedList, bezierLength);
 			AnimationCurve animCurve = this.GetAnimCurve(linkedList, bezierLength, bezierTotalTime);
-			if (!sourcePosition.ApproxEqual(vector))
+			if (!sourcePosition.ApproxEqual(destination))
 			{
-				LTDescr lTDescr = LeanTween.move(targetGameObject, new Vector3[]
+				LTDescr tween = LeanTween.move(targetGameObject, new Vector3[]
 				{
 					sourcePosition,
 					cp2,
 					cp,
-					vector
+					destination
 				}, bezierTotalTime).setEase(animCurve).setOrientToPath(false).setOnComplete(callBack).setOnCompleteParam(callBackParam);
-				lTDescr.onComplete += this.PlayCompleteSound;
+				tween.onComplete += this.PlayCompleteSound;
 			}
 			else
 			{
@@ -158,31 +158,31 @@ namespace Assets.scripts.controllers
 		public float CustomApply(GameObject targetObject, Vector3 from, Vector3 to, Vector3 customBezierCPK1, Vector3 customBezierCPK2, float flyTime, Action<object> callBack, object callBackParam)
 		{
 			Vector3 sourcePosition = from;
-			Vector3 vector = to;
-			vector.Set(vector.x, vector.y, from.z);
-			Vector3 vector2 = vector - sourcePosition;
-			Vector3 cp = from + new Vector3(vector2.x * customBezierCPK1.x, vector2.y * customBezierCPK1.y, from.z);
-			Vector3 vector3 = -vector2;
-			Vector3 cp2 = vector + new Vector3(vector3.x * customBezierCPK2.x, vector3.y * customBezierCPK2.y, from.z);
-			LinkedList<BezierPointData> linkedList = this.InitializePointsList(from, cp, cp2, vector);
+			Vector3 destination = to;
+			destination.Set(destination.x, destination.y, from.z);
+			Vector3 travel = destination - sourcePosition;
+			Vector3 cp = from + new Vector3(travel.x * customBezierCPK1.x, travel.y * customBezierCPK1.y, from.z);
+			Vector3 reversedTravel = -travel;
+			Vector3 cp2 = destination + new Vector3(reversedTravel.x * customBezierCPK2.x, reversedTravel.y * customBezierCPK2.y, from.z);
+			LinkedList<BezierPointData> linkedList = this.InitializePointsList(from, cp, cp2, destination);
 			float bezierLength = this.GetBezierLength(linkedList);
 			// A zero-length path leaves the total time at zero instead of dividing by zero length.
-			float num = 0f;
+			float bezierTotalTime = 0f;
 			if (bezierLength != 0f)
 			{
-				num = this.GetBezierTotalTime(linkedList, bezierLength);
+				bezierTotalTime = this.GetBezierTotalTime(linkedList, bezierLength);
 			}
-			AnimationCurve animCurve = this.GetAnimCurve(linkedList, bezierLength, num);
+			AnimationCurve animCurve = this.GetAnimCurve(linkedList, bezierLength, bezierTotalTime);
 			// The tween uses the caller's flyTime; the computed total time only shapes the easing
 			// curve.
-			if (!from.ApproxEqual(vector))
+			if (!from.ApproxEqual(destination))
 			{
 				LeanTween.move(targetObject, new Vector3[]
 				{
 					from,
 					cp2,
 					cp,
-					vector
+					destination
 				}, flyTime).setEase(animCurve).setOrientToPath(false).setOnComplete(callBack).setOnCompleteParam(callBackParam);
 				return flyTime;
 			}
@@ -240,18 +240,18 @@ namespace Assets.scripts.controllers
 		{
 			LinkedList<BezierPointData> linkedList = new LinkedList<BezierPointData>();
 			Vector3 position = sourcePosition;
-			Vector3 position2 = destinationPosition;
-			position2.Set(position2.x, position2.y, position.z);
-			BezierPointData value = new BezierPointData
+			Vector3 destination = destinationPosition;
+			destination.Set(destination.x, destination.y, position.z);
+			BezierPointData destinationPoint = new BezierPointData
 			{
 				position = 
 				{
-					x = position2.x,
-					y = position2.y,
-					z = position2.z
+					x = destination.x,
+					y = destination.y,
+					z = destination.z
 				}
 			};
-			BezierPointData value2 = new BezierPointData
+			BezierPointData sourcePoint = new BezierPointData
 			{
 				position = 
 				{
@@ -260,11 +260,11 @@ namespace Assets.scripts.controllers
 					z = position.z
 				}
 			};
-			linkedList.AddFirst(value2);
-			linkedList.AddLast(value);
+			linkedList.AddFirst(sourcePoint);
+			linkedList.AddLast(destinationPoint);
 			// partitionOrder 3 means recursion through depths 3 to -1, five levels, giving 31
 			// inner points.
-			this.recursive_bezier(position.x, position.y, cp1.x, cp1.y, cp2.x, cp2.y, position2.x, position2.y, this.partitionOrder, linkedList.Last);
+			this.recursive_bezier(position.x, position.y, cp1.x, cp1.y, cp2.x, cp2.y, destination.x, destination.y, this.partitionOrder, linkedList.Last);
 			return linkedList;
 		}
 
@@ -274,50 +274,50 @@ namespace Assets.scripts.controllers
 		/// </summary>
 		private float GetBezierLength(LinkedList<BezierPointData> pointsList)
 		{
-			float num = 0f;
+			float length = 0f;
 			for (LinkedListNode<BezierPointData> linkedListNode = pointsList.First.Next; linkedListNode.Next != null; linkedListNode = linkedListNode.Next)
 			{
-				float num2 = Vector3.Distance(linkedListNode.Previous.Value.position, linkedListNode.Value.position);
-				num += num2;
+				float segmentLength = Vector3.Distance(linkedListNode.Previous.Value.position, linkedListNode.Value.position);
+				length += segmentLength;
 			}
-			return num;
+			return length;
 		}
 
 		private float GetBezierTotalTime(LinkedList<BezierPointData> points, float totalLength)
 		{
-			float num = 0f;
-			float num2 = 0f;
+			float travelled = 0f;
+			float totalTime = 0f;
 			for (LinkedListNode<BezierPointData> linkedListNode = points.First.Next; linkedListNode.Next != null; linkedListNode = linkedListNode.Next)
 			{
-				float num3 = Vector3.Distance(linkedListNode.Previous.Value.position, linkedListNode.Value.position);
-				num += num3;
+				float segmentLength = Vector3.Distance(linkedListNode.Previous.Value.position, linkedListNode.Value.position);
+				travelled += segmentLength;
 				// Fraction of the path travelled so far, used to sample speedCurve between 0 and
 				// 1.
-				float num4 = num / totalLength;
-				float num5 = this.maxSpeed * this.speedCurve.Evaluate(num4);
+				float travelledFraction = travelled / totalLength;
+				float speed = this.maxSpeed * this.speedCurve.Evaluate(travelledFraction);
 				// Abs keeps the time positive for a curve that dips below zero; a curve value of
 				// zero gives an infinite time.
-				linkedListNode.Value.t = num3 / Math.Abs(num5);
-				num2 += linkedListNode.Value.t;
+				linkedListNode.Value.t = segmentLength / Math.Abs(speed);
+				totalTime += linkedListNode.Value.t;
 			}
-			return num2;
+			return totalTime;
 		}
 
 		private AnimationCurve GetAnimCurve(LinkedList<BezierPointData> pointsList, float totalLength, float totalTime)
 		{
-			float num = 0f;
-			float num2 = 0f;
+			float travelled = 0f;
+			float elapsed = 0f;
 			AnimationCurve animationCurve = new AnimationCurve();
 			for (LinkedListNode<BezierPointData> linkedListNode = pointsList.First.Next; linkedListNode.Next != null; linkedListNode = linkedListNode.Next)
 			{
-				float num3 = Vector3.Distance(linkedListNode.Previous.Value.position, linkedListNode.Value.position);
-				num += num3;
-				float timeValue = num / totalLength;
-				num2 += linkedListNode.Value.t;
-				float valueValue = num2 / totalTime;
+				float segmentLength = Vector3.Distance(linkedListNode.Previous.Value.position, linkedListNode.Value.position);
+				travelled += segmentLength;
+				float distanceFraction = travelled / totalLength;
+				elapsed += linkedListNode.Value.t;
+				float timeFraction = elapsed / totalTime;
 				// Keys map the fraction of elapsed time to the fraction of distance, which turns
 				// the speed profile into an easing curve.
-				animationCurve.AddKey(valueValue, timeValue);
+				animationCurve.AddKey(timeFraction, distanceFraction);
 			}
 			return animationCurve;
 		}
@@ -328,34 +328,34 @@ namespace Assets.scripts.controllers
 		/// </summary>
 		private void recursive_bezier(float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4, int depth, LinkedListNode<BezierPointData> rightPoint)
 		{
-			float num = (x1 + x2) / 2f;
-			float num2 = (y1 + y2) / 2f;
-			float num3 = (x2 + x3) / 2f;
-			float num4 = (y2 + y3) / 2f;
-			float num5 = (x3 + x4) / 2f;
-			float num6 = (y3 + y4) / 2f;
-			float num7 = (num + num3) / 2f;
-			float num8 = (num2 + num4) / 2f;
-			float num9 = (num3 + num5) / 2f;
-			float num10 = (num4 + num6) / 2f;
-			float num11 = (num7 + num9) / 2f;
-			float num12 = (num8 + num10) / 2f;
-			BezierPointData value = new BezierPointData
+			float x12 = (x1 + x2) / 2f;
+			float y12 = (y1 + y2) / 2f;
+			float x23 = (x2 + x3) / 2f;
+			float y23 = (y2 + y3) / 2f;
+			float x34 = (x3 + x4) / 2f;
+			float y34 = (y3 + y4) / 2f;
+			float x123 = (x12 + x23) / 2f;
+			float y123 = (y12 + y23) / 2f;
+			float x234 = (x23 + x34) / 2f;
+			float y234 = (y23 + y34) / 2f;
+			float x1234 = (x123 + x234) / 2f;
+			float y1234 = (y123 + y234) / 2f;
+			BezierPointData bp = new BezierPointData
 			{
 				position = 
 				{
-					x = num11,
-					y = num12,
+					x = x1234,
+					y = y1234,
 					z = 0f
 				}
 			};
-			rightPoint.List.AddBefore(rightPoint, value);
-			LinkedListNode<BezierPointData> rightPoint2 = rightPoint.Previous;
+			rightPoint.List.AddBefore(rightPoint, bp);
+			LinkedListNode<BezierPointData> middlePoint = rightPoint.Previous;
 			// Recursion continues down to depth -1, so each call level adds one more split.
 			if (depth >= 0)
 			{
-				this.recursive_bezier(x1, y1, num, num2, num7, num8, num11, num12, depth - 1, rightPoint2);
-				this.recursive_bezier(num11, num12, num9, num10, num5, num6, x4, y4, depth - 1, rightPoint);
+				this.recursive_bezier(x1, y1, x12, y12, x123, y123, x1234, y1234, depth - 1, middlePoint);
+				this.recursive_bezier(x1234, y1234, x234, y234, x34, y34, x4, y4, depth - 1, rightPoint);
 			}
 		}
 	}
