@@ -73,11 +73,10 @@ namespace Assets.scripts.controllers
 
 		public float ApplyFlyingAnimation(GameObject targetGameObject, Vector3 sourcePosition, Vector3 destinationPosition, Action callBack)
 		{
-			Vector3 sourcePosition2 = sourcePosition;
 			Vector3 destination = destinationPosition;
 			// The destination takes the source depth so the whole path lies in one z plane.
 			destination.Set(destination.x, destination.y, sourcePosition.z);
-			Vector3 travel = destination - sourcePosition2;
+			Vector3 travel = destination - sourcePosition;
 			// Control point offset from the source by the travel vector scaled per axis, e.g.
 			// travel (10, 5) with (0.2, 0.6) gives an offset of (2, 3).
 			Vector3 cp = sourcePosition + new Vector3(travel.x * this.BezierCPK1.x, travel.y * this.BezierCPK1.y, sourcePosition.z);
@@ -122,10 +121,9 @@ namespace Assets.scripts.controllers
 
 		public float ApplyFlyingAnimation(GameObject targetGameObject, Vector3 sourcePosition, Vector3 destinationPosition, Action<object> callBack, object callBackParam)
 		{
-			Vector3 sourcePosition2 = sourcePosition;
 			Vector3 destination = destinationPosition;
 			destination.Set(destination.x, destination.y, sourcePosition.z);
-			Vector3 travel = destination - sourcePosition2;
+			Vector3 travel = destination - sourcePosition;
 			Vector3 cp = sourcePosition + new Vector3(travel.x * this.BezierCPK1.x, travel.y * this.BezierCPK1.y, sourcePosition.z);
 			Vector3 reversedTravel = -travel;
 			Vector3 cp2 = destination + new Vector3(reversedTravel.x * this.BezierCPK2.x, reversedTravel.y * this.BezierCPK2.y, sourcePosition.z);
@@ -157,10 +155,9 @@ namespace Assets.scripts.controllers
 
 		public float CustomApply(GameObject targetObject, Vector3 from, Vector3 to, Vector3 customBezierCPK1, Vector3 customBezierCPK2, float flyTime, Action<object> callBack, object callBackParam)
 		{
-			Vector3 sourcePosition = from;
 			Vector3 destination = to;
 			destination.Set(destination.x, destination.y, from.z);
-			Vector3 travel = destination - sourcePosition;
+			Vector3 travel = destination - from;
 			Vector3 cp = from + new Vector3(travel.x * customBezierCPK1.x, travel.y * customBezierCPK1.y, from.z);
 			Vector3 reversedTravel = -travel;
 			Vector3 cp2 = destination + new Vector3(reversedTravel.x * customBezierCPK2.x, reversedTravel.y * customBezierCPK2.y, from.z);
@@ -239,9 +236,8 @@ namespace Assets.scripts.controllers
 		private LinkedList<BezierPointData> InitializePointsList(Vector3 sourcePosition, Vector3 cp1, Vector3 cp2, Vector3 destinationPosition)
 		{
 			LinkedList<BezierPointData> linkedList = new LinkedList<BezierPointData>();
-			Vector3 position = sourcePosition;
 			Vector3 destination = destinationPosition;
-			destination.Set(destination.x, destination.y, position.z);
+			destination.Set(destination.x, destination.y, sourcePosition.z);
 			BezierPointData destinationPoint = new BezierPointData
 			{
 				position = 
@@ -255,16 +251,16 @@ namespace Assets.scripts.controllers
 			{
 				position = 
 				{
-					x = position.x,
-					y = position.y,
-					z = position.z
+					x = sourcePosition.x,
+					y = sourcePosition.y,
+					z = sourcePosition.z
 				}
 			};
 			linkedList.AddFirst(sourcePoint);
 			linkedList.AddLast(destinationPoint);
 			// partitionOrder 3 means recursion through depths 3 to -1, five levels, giving 31
 			// inner points.
-			this.recursive_bezier(position.x, position.y, cp1.x, cp1.y, cp2.x, cp2.y, destination.x, destination.y, this.partitionOrder, linkedList.Last);
+			this.recursive_bezier(sourcePosition.x, sourcePosition.y, cp1.x, cp1.y, cp2.x, cp2.y, destination.x, destination.y, this.partitionOrder, linkedList.Last);
 			return linkedList;
 		}
 
