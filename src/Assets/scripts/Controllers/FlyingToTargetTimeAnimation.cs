@@ -115,22 +115,22 @@ namespace Assets.scripts.Controllers
 		public float ApplyFlyingAnimation(GameObject targetGameObject, Vector3 sourcePosition, Vector3 destinationPosition, Action callBack)
 		{
 			Vector3 sourcePosition2 = sourcePosition;
-			Vector3 vector = destinationPosition;
-			vector.Set(vector.x, vector.y, sourcePosition.z);
-			Vector3 vector2 = vector - sourcePosition2;
-			Vector3 cp = sourcePosition + new Vector3(vector2.x * this.BezierCPK1.x, vector2.y * this.BezierCPK1.y, sourcePosition.z);
-			Vector3 vector3 = -vector2;
-			Vector3 cp2 = vector + new Vector3(vector3.x * this.BezierCPK2.x, vector3.y * this.BezierCPK2.y, sourcePosition.z);
+			Vector3 destination = destinationPosition;
+			destination.Set(destination.x, destination.y, sourcePosition.z);
+			Vector3 travel = destination - sourcePosition2;
+			Vector3 cp = sourcePosition + new Vector3(travel.x * this.BezierCPK1.x, travel.y * this.BezierCPK1.y, sourcePosition.z);
+			Vector3 reversedTravel = -travel;
+			Vector3 cp2 = destination + new Vector3(reversedTravel.x * this.BezierCPK2.x, reversedTravel.y * this.BezierCPK2.y, sourcePosition.z);
 			float flyingTime = this.GetFlyingTime(sourcePosition);
 			float result = 0f;
-			if (!sourcePosition.ApproxEqual(vector))
+			if (!sourcePosition.ApproxEqual(destination))
 			{
 				LeanTween.move(targetGameObject, new Vector3[]
 				{
 					sourcePosition,
 					cp2,
 					cp,
-					vector
+					destination
 				}, flyingTime).setEase(this.animCurve).setOrientToPath(false).setOnComplete(callBack);
 				// Returns zero when no tween ran.
 				result = flyingTime;
@@ -145,20 +145,20 @@ namespace Assets.scripts.Controllers
 		public void CustomApply(GameObject targetObject, Vector3 from, Vector3 to, Vector3 customBezierCPK1, Vector3 customBezierCPK2, float flyTime, AnimationCurve flyTimeCurve, Action<object> callBack, object callBackParam)
 		{
 			Vector3 sourcePosition = from;
-			Vector3 vector = to;
-			vector.Set(vector.x, vector.y, from.z);
-			Vector3 vector2 = vector - sourcePosition;
-			Vector3 cp = from + new Vector3(vector2.x * customBezierCPK1.x, vector2.y * customBezierCPK1.y, from.z);
-			Vector3 vector3 = -vector2;
-			Vector3 cp2 = vector + new Vector3(vector3.x * customBezierCPK2.x, vector3.y * customBezierCPK2.y, from.z);
-			if (!from.ApproxEqual(vector))
+			Vector3 destination = to;
+			destination.Set(destination.x, destination.y, from.z);
+			Vector3 travel = destination - sourcePosition;
+			Vector3 cp = from + new Vector3(travel.x * customBezierCPK1.x, travel.y * customBezierCPK1.y, from.z);
+			Vector3 reversedTravel = -travel;
+			Vector3 cp2 = destination + new Vector3(reversedTravel.x * customBezierCPK2.x, reversedTravel.y * customBezierCPK2.y, from.z);
+			if (!from.ApproxEqual(destination))
 			{
 				LeanTween.move(targetObject, new Vector3[]
 				{
 					from,
 					cp2,
 					cp,
-					vector
+					destination
 				}, flyTime).setEase(flyTimeCurve).setOrientToPath(false).setOnComplete(callBack).setOnCompleteParam(callBackParam);
 			}
 			else
