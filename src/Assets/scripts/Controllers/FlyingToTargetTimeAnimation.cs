@@ -114,10 +114,9 @@ namespace Assets.scripts.Controllers
 
 		public float ApplyFlyingAnimation(GameObject targetGameObject, Vector3 sourcePosition, Vector3 destinationPosition, Action callBack)
 		{
-			Vector3 sourcePosition2 = sourcePosition;
 			Vector3 destination = destinationPosition;
 			destination.Set(destination.x, destination.y, sourcePosition.z);
-			Vector3 travel = destination - sourcePosition2;
+			Vector3 travel = destination - sourcePosition;
 			Vector3 cp = sourcePosition + new Vector3(travel.x * this.BezierCPK1.x, travel.y * this.BezierCPK1.y, sourcePosition.z);
 			Vector3 reversedTravel = -travel;
 			Vector3 cp2 = destination + new Vector3(reversedTravel.x * this.BezierCPK2.x, reversedTravel.y * this.BezierCPK2.y, sourcePosition.z);
@@ -144,10 +143,9 @@ namespace Assets.scripts.Controllers
 
 		public void CustomApply(GameObject targetObject, Vector3 from, Vector3 to, Vector3 customBezierCPK1, Vector3 customBezierCPK2, float flyTime, AnimationCurve flyTimeCurve, Action<object> callBack, object callBackParam)
 		{
-			Vector3 sourcePosition = from;
 			Vector3 destination = to;
 			destination.Set(destination.x, destination.y, from.z);
-			Vector3 travel = destination - sourcePosition;
+			Vector3 travel = destination - from;
 			Vector3 cp = from + new Vector3(travel.x * customBezierCPK1.x, travel.y * customBezierCPK1.y, from.z);
 			Vector3 reversedTravel = -travel;
 			Vector3 cp2 = destination + new Vector3(reversedTravel.x * customBezierCPK2.x, reversedTravel.y * customBezierCPK2.y, from.z);
