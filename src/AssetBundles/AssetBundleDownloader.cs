@@ -78,7 +78,7 @@ namespace AssetBundles {
 			}
 		}
 
-		private void OnActiveVariantChanged(string arg1, string arg2) {
+		private void OnActiveVariantChanged(string oldVariant, string newVariant) {
 			Restart();
 		}
 
