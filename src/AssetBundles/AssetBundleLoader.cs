@@ -76,15 +76,15 @@ namespace AssetBundles {
 		/// Raised for any bundle; only the one at position, ignoring variants, advances. Null
 		/// results are ignored, so a failed load stops the chain.
 		/// </summary>
-		private void OnBundleLoaded(AssetBundle obj) {
-           	if (obj == null) return;
+		private void OnBundleLoaded(AssetBundle bundle) {
+           	if (bundle == null) return;
             CommonAssetBundleManager manager = CommonAssetBundleManager.Instance;
 			if (position >= this.names.Length) {
 				manager.BundleLoaded -= this.OnBundleLoaded;
 				return;
 			}
 
-			if (CommonAssetBundleManager.StripVariantName(obj.name) == CommonAssetBundleManager.StripVariantName(this.names[this.position])) {
+			if (CommonAssetBundleManager.StripVariantName(bundle.name) == CommonAssetBundleManager.StripVariantName(this.names[this.position])) {
 				manager.BundleLoaded -= this.OnBundleLoaded;
 				this.position += 1;
                 this.Load();
