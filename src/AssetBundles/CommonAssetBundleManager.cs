@@ -378,10 +378,10 @@ namespace AssetBundles
 			var bundle = GetBundle(bundleName);
 			return bundle != null;
 		}
-		public AssetBundle GetLoadedBundle(string v)
+		public AssetBundle GetLoadedBundle(string bundleName)
 		{
 			// Matching ignores the variant, so asking for "ui.md" returns a loaded "ui.hd".
-			var name = StripVariantName(v);
+			var name = StripVariantName(bundleName);
 			foreach (var assetBundle in loadedBundles)
 			{
 				if (assetBundle == null)
@@ -426,16 +426,16 @@ namespace AssetBundles
 			}
 			return null;
 		}
-		private IEnumerator GetBundleAsync(string v)
+		private IEnumerator GetBundleAsync(string bundleName)
 		{
-			var loaded = GetLoadedBundle(v);
+			var loaded = GetLoadedBundle(bundleName);
 			if (loaded != null)
 			{
 				yield return loaded;
 				yield break;
 			}
-			yield return StartCoroutine(LoadingBundleWithDeps(v));
-			yield return GetLoadedBundle(v);
+			yield return StartCoroutine(LoadingBundleWithDeps(bundleName));
+			yield return GetLoadedBundle(bundleName);
 		}
 		public UnityEngine.Object LoadAssetFromBundle(string bundleName, string assetPath, Type assetType = null)
 		{
