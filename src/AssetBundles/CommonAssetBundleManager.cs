@@ -301,17 +301,17 @@ namespace AssetBundles
 			}
 			// Downloads are stored as name + "_" + hash, e.g. "ui.hd_<hash>", so a new hash points
 			// to a new file name.
-			var path1 = PersistentBundleFolder + name + "_" + GetBundleHash(name);
-			var request1 = AssetBundle.LoadFromFileAsync(path1);
-			yield return request1;
-			var loaded1 = GetLoadedBundle(name);
-			if (loaded1 != null)
+			var downloadedPath = PersistentBundleFolder + name + "_" + GetBundleHash(name);
+			var downloadedRequest = AssetBundle.LoadFromFileAsync(downloadedPath);
+			yield return downloadedRequest;
+			var alreadyLoaded = GetLoadedBundle(name);
+			if (alreadyLoaded != null)
 			{
 				DebugConsole.Log("Bundle loading failed :: bundle :: " + name, LogType.Error, false);
 				loadingBundles.Remove(name);
-				yield return loaded1;
+				yield return alreadyLoaded;
 			}
-			yield return request1.assetBundle;
+			yield return downloadedRequest.assetBundle;
 			loadingBundles.Remove(name);
 		}
 		public string GetBundleHash(string name)
@@ -410,10 +410,10 @@ namespace AssetBundles
 				{
 					var path = StreaminBundleFolder + bundleName;
 					var bundle = AssetBundle.LoadFromFile(path);
-					var loaded1 = GetLoadedBundle(bundleName);
-					if (loaded1 != null)
+					var alreadyLoaded = GetLoadedBundle(bundleName);
+					if (alreadyLoaded != null)
 					{
-						return loaded1;
+						return alreadyLoaded;
 					}
 					if (bundle == null)
 					{
@@ -710,8 +710,8 @@ namespace AssetBundles
 			// threshold.
 			var width = Screen.width / Screen.dpi;
 			var height = Screen.height / Screen.dpi;
-			var sqr1 = (height * height) + (width * width);
-			return sqr1 > 30.25f; //5.5
+			var sqrDiagonal = (height * height) + (width * width);
+			return sqrDiagonal > 30.25f; //5.5
 		}
 	}
 }
