@@ -603,17 +603,17 @@ namespace AssetBundles
 					continue;
 				}
 				var name = StripVariantName(assetBundle.name);
-				bool should_continue = false;
+				bool isImmortal = false;
 				for (int i = 0; i < immortalBundles.Length; ++i)
 				{
 					// Immortal entries match by base name, so any variant of them is kept.
 					if (StripVariantName(immortalBundles[i]) == name)
 					{
-						should_continue = true;
+						isImmortal = true;
 						break;
 					}
 				}
-				if (should_continue)
+				if (isImmortal)
 				{
 					newBundles.Add(assetBundle);
 				}
