@@ -149,11 +149,11 @@ public class AnimationPathCreator : MonoBehaviour
     public void PlayAnimation(string name)
     {
         // An unknown name gives null, and the next line throws.
-        var t = pathVariants.Find(p => p.pathName == name);
-        mainAnimationCurve = t.mainAnimationCurve;
-        animationTime = t.animationTime;
-        pathVectors = t.pathVectors;
-        pathObjects = t.pathObjects;
+        var variant = pathVariants.Find(p => p.pathName == name);
+        mainAnimationCurve = variant.mainAnimationCurve;
+        animationTime = variant.animationTime;
+        pathVectors = variant.pathVectors;
+        pathObjects = variant.pathObjects;
 
         // Motion is paused while the distances are rebuilt, so Update never reads half-filled
         // lists.
@@ -358,22 +358,22 @@ public class AnimationPathCreator : MonoBehaviour
                 // other handle at (-1,-2).
                 if (!pathObjects[i - 1].Auto)
                     continue;
-                var item = pathObjects[i - 1].BezierCpk2;
+                var prevCpk2 = pathObjects[i - 1].BezierCpk2;
 
                 var pos = pathObjects[i].GameObject.transform.position;
-                var pos1 = pathObjects[i].BezierCpk1;
+                var cpk1 = pathObjects[i].BezierCpk1;
 
-                if (item.hasChanged)
+                if (prevCpk2.hasChanged)
                 {
-                    pos1.position = 2 * pos - item.position;
-                    item.hasChanged = false;
+                    cpk1.position = 2 * pos - prevCpk2.position;
+                    prevCpk2.hasChanged = false;
                 }
                 // If both handles moved, this one wins because it is applied last.
-                if (pos1.hasChanged)
+                if (cpk1.hasChanged)
                 {
-                    item.position = 2 * pos - pos1.position;
-                    pos1.hasChanged = false;
-                    item.hasChanged = false;
+                    prevCpk2.position = 2 * pos - cpk1.position;
+                    cpk1.hasChanged = false;
+                    prevCpk2.hasChanged = false;
                 }
             }
         }
@@ -462,8 +462,8 @@ public class AnimationPathCreator : MonoBehaviour
             var objs = new List<GameObject>();
             foreach (var child in pathPointParent)
             {
-                Transform child1 = child as Transform;
-                objs.Add(child1.gameObject);
+                Transform childTransform = child as Transform;
+                objs.Add(childTransform.gameObject);
             }
 
             foreach (var g in objs)
@@ -487,20 +487,20 @@ public class AnimationPathCreator : MonoBehaviour
             // Any that are missing stay null on the path object.
             foreach (var child in newObject.transform)
             {
-                Transform child1 = child as Transform;
-                if (child1.name == "PathPoint")
-                    p.GameObject = child1.gameObject;
-                if (child1.name == "BezierCpk1")
-                    p.BezierCpk1 = child1;
-                if (child1.name == "BezierCpk2")
-                    p.BezierCpk2 = child1;
+                Transform childTransform = child as Transform;
+                if (childTransform.name == "PathPoint")
+                    p.GameObject = childTransform.gameObject;
+                if (childTransform.name == "BezierCpk1")
+                    p.BezierCpk1 = childTransform;
+                if (childTransform.name == "BezierCpk2")
+                    p.BezierCpk2 = childTransform;
             }
 
 
-            var t = newObject.GetComponentsInChildren<TextMesh>();
-            foreach (var i in t)
+            var textMeshes = newObject.GetComponentsInChildren<TextMesh>();
+            foreach (var textMesh in textMeshes)
             {
-                i.text = pos.ToString();
+                textMesh.text = pos.ToString();
             }
         }
     }
