@@ -29,7 +29,7 @@ public class ArisingBlockGeneratorCell : Cell {
     public static bool IsBlockExistAndNoLock(CellPosition cellPosition) {
         // A cell whose shuffleLockBit equals 4 counts as locked and is never a target, even when a
         // block is present.
-        if (cellPosition == null || cellPosition.cell == null || cellPosition.cell.block == null || cellPosition.shuffleLockBit == 4) {
+        if (cellPosition == null || cellPosition.cell == null || cellPosition.cell.block == null || cellPosition.shuffleLockBit == (int)BlockShuffleLockFlagEnum.Locked) {
             return false;
         }
         else {
