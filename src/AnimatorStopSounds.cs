@@ -15,7 +15,7 @@ public class AnimatorStopSounds : StateMachineBehaviour
 
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        if (animator == null || ((Component)animator).gameObject == null)
+        if (animator == null || animator.gameObject == null)
         {
             return;
         }
@@ -30,7 +30,7 @@ public class AnimatorStopSounds : StateMachineBehaviour
 
     public override void OnStateMachineEnter(Animator animator, int stateMachinePathHash)
     {
-        if (animator == null || ((Component)animator).gameObject == null)
+        if (animator == null || animator.gameObject == null)
         {
             return;
         }
