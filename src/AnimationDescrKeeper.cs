@@ -25,7 +25,7 @@ public class AnimationDescrKeeper : ScriptableObject {
 	{
 		// Resources.Load takes a name without extension, so the asset must sit in a Resources
 		// folder as ASSET_FILENAME.
-		return (AnimationDescrKeeper) Resources.Load<AnimationDescrKeeper>(ASSET_FILENAME);
+		return Resources.Load<AnimationDescrKeeper>(ASSET_FILENAME);
 	}
 
     [SerializeField] private System.Collections.Generic.List<CameraMoveAnimDescr> animDescrs = new System.Collections.Generic.List<CameraMoveAnimDescr>();
