@@ -19,8 +19,7 @@ namespace Assets.Modules.PopupManager
         public CompositePopupPart[] partsPrefabs;
 
         /// <summary>
-        /// The coroutine uses the literal 1 rather than this constant, so changing the constant
-        /// alone has no effect.
+        /// Parts the coroutine spawns per frame.
         /// </summary>
         protected const int MAX_PARTS_PER_FRAME = 1;
 
@@ -55,7 +54,7 @@ namespace Assets.Modules.PopupManager
             int counter = 0;
             for (int i = 0; i < partsPrefabs.Length; i++)
             {
-                if (counter == 1)
+                if (counter == MAX_PARTS_PER_FRAME)
                 {
                     counter = 0;
                     yield return null;
