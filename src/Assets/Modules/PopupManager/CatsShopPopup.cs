@@ -168,9 +168,9 @@ namespace Assets.Modules.PopupManager
             base.OnDestroy();
         }
 
-        private void OnAllPartsCreated(CompositeNGUIPopup whatever)
+        private void OnAllPartsCreated(CompositeNGUIPopup popup)
         {
-            whatever.AllPartsCreated -= OnAllPartsCreated;
+            popup.AllPartsCreated -= OnAllPartsCreated;
             ActivateTab(activeTab);
         }
 
