@@ -486,8 +486,8 @@ namespace Assets.Modules.PopupManager
         }
 
         private void SceneManager_sceneLoaded(
-            Scene arg0, 
-            LoadSceneMode arg1)
+            Scene scene, 
+            LoadSceneMode mode)
         {
             // Both lockers are released in case a scene load cut a transition short.
             ClosePopups();
