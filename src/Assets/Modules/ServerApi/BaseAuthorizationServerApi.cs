@@ -97,12 +97,12 @@ namespace Assets.modules.ServerApi
             SendLoginRequest(OnLoginSuccessRequest, OnLoginFailedRequest, MergeDirection.NoMerge);
         }
 
-        private void LoginAfterFailedLogout(NetworkRequest.NetworkRequestError obj)
+        private void LoginAfterFailedLogout(NetworkRequest.NetworkRequestError error)
         {
             StartLogin();
         }
 
-        private void LoginAfterSuccessfulLogout(string obj)
+        private void LoginAfterSuccessfulLogout(string answer)
         {
             StartLogin();
         }
@@ -346,11 +346,11 @@ namespace Assets.modules.ServerApi
                 OnPingFailedCompleted(NetworkErrorServerApiError);
         }
 
-        void OnReLoginFailedRequest(NetworkRequest.NetworkRequestError obj)
+        void OnReLoginFailedRequest(NetworkRequest.NetworkRequestError error)
         {
         }
 
-        void OnReLoginSuccessRequest(String obj)
+        void OnReLoginSuccessRequest(String answer)
         {
         }
 
