@@ -19,7 +19,7 @@ namespace Assets.modules.ServerApi
 			// The runner must survive scene loads so the download coroutine is not cut off midway.
 			// The runner is shared, so the coroutine leaves it alive once it finishes.
 			GameObject.DontDestroyOnLoad(instance);
-			instance.RunCoroutine(BeginDownloadBinaryFile(fileUrl,
+			instance.RunCoroutine(BeginDownloadFile(fileUrl,
 			                                   successCallback,
 			                                   failCallback,
 			                                   www=>www.text,
@@ -30,7 +30,7 @@ namespace Assets.modules.ServerApi
 		{
 			CoroutineRunner immortalObject = CoroutineRunner.Instance;
 			GameObject.DontDestroyOnLoad(immortalObject);
-			CoroutineRunner.Instance.RunCoroutine(BeginDownloadBinaryFile(fileUrl,
+			CoroutineRunner.Instance.RunCoroutine(BeginDownloadFile(fileUrl,
 			                                   successCallback,
 			                                   failCallback,
 			                                   www=>www.bytes,
@@ -45,7 +45,7 @@ namespace Assets.modules.ServerApi
 		/// Generic over the result type so text and binary downloads share one path. The coroutine
 		/// always ends by disposing the request, whether the download succeeded or failed.
 		/// </summary>
-		private IEnumerator BeginDownloadBinaryFile<T>(string fileUrl,
+		private IEnumerator BeginDownloadFile<T>(string fileUrl,
 	                                               Action<T> OnSuccess,
 	                                               Action<ServerApiError> OnFail,
 	                                               Func<WWW, T> getAnswerFunction,
