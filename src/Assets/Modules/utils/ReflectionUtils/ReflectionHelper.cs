@@ -68,12 +68,12 @@ namespace Assets.modules.utils.ReflectionUtils
 		/// Returns null for a null value and for types it cannot convert. DateTime goes through
 		/// TimeSpanUtil.GetUtcOffset, and other serializable types go through StreamSerializer.
 		/// </summary>
-		public static string GetPropertyValueAsString(object dataObject, PropertyInfo methodInfo)
+		public static string GetPropertyValueAsString(object dataObject, PropertyInfo propertyInfo)
 		{
-		    object value = methodInfo.GetValue(dataObject, null);
+		    object value = propertyInfo.GetValue(dataObject, null);
             if (value == null)
                 return null;
-		    if (methodInfo.PropertyType.IsPrimitive || value is string)
+		    if (propertyInfo.PropertyType.IsPrimitive || value is string)
 		    {
 		        return value.ToString();
 		    }
@@ -81,7 +81,7 @@ namespace Assets.modules.utils.ReflectionUtils
 		    {
                 return TimeSpanUtil.GetUtcOffset((DateTime)value).ToString();
 		    }
-            if (methodInfo.PropertyType.IsSerializable)
+            if (propertyInfo.PropertyType.IsSerializable)
 			    return StreamSerializer.Serialize(value);
 		    return null;
 		}
