@@ -33,8 +33,7 @@ namespace Assets.modules.utils.Serializer
         public static object DeserializeFromBase64(string base64StringData)
         {
             byte[] rawBytes = System.Convert.FromBase64String(base64StringData);
-            var result = new MemoryStream(rawBytes);
-            return DeserializeFromStream(result);
+            return DeserializeFromStream(new MemoryStream(rawBytes));
         }
     }
 }
