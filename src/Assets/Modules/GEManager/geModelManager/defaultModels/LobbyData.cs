@@ -167,16 +167,16 @@ namespace Assets.modules.GEManager.geModelManager.defaultModels
             var fullTargetIndex = 0;
             foreach (var fullTarget in FullTargets)
             {
-                var target = new JSONClass();
-                foreach (var target1 in fullTarget.Targets)
+                var fullTargetJson = new JSONClass();
+                foreach (var target in fullTarget.Targets)
                 {
                     // Views are used as keys, so two targets with the same view keep only the last
                     // amount.
-                    target[target1.TargetView].AsInt = target1.TargetAmount;
+                    fullTargetJson[target.TargetView].AsInt = target.TargetAmount;
                 }
 
                 // Each FullTarget gets its own key; the first keeps "target".
-                fullTargets[fullTargetIndex == 0 ? "target" : "target" + fullTargetIndex] = target;
+                fullTargets[fullTargetIndex == 0 ? "target" : "target" + fullTargetIndex] = fullTargetJson;
                 fullTargetIndex++;
             }
             result["fullTargets"] = fullTargets;
@@ -239,12 +239,12 @@ namespace Assets.modules.GEManager.geModelManager.defaultModels
             FullTargets.Clear();
             if (!JSON.IsNull(json, "fullTargets"))
             {
-                foreach (var target in json["fullTargets"].Childs)
+                foreach (var fullTargetJson in json["fullTargets"].Childs)
                 {
                     List<Target> targets = new List<Target>();
-                    foreach (var target1 in target.AsObject)
+                    foreach (var entry in fullTargetJson.AsObject)
                     {
-                        var targetItem = (KeyValuePair<string, JSONNode>) target1;
+                        var targetItem = (KeyValuePair<string, JSONNode>) entry;
                         targets.Add(new Target
                         {
                             TargetView = targetItem.Key,
