@@ -20,8 +20,7 @@ namespace Assets.modules.utils.pool
         {
             if (pool == null)
                 pool = createPool();
-            T result = pool.getObject<T>(args);
-            return result;
+            return pool.getObject<T>(args);
         }
 
         private void Start()
@@ -32,8 +31,7 @@ namespace Assets.modules.utils.pool
 
         IObjectPool createPool()
         {
-            IObjectPool result = new BaseObjectPool(startPoolSize, factoryMethod);
-            return result;
+            return new BaseObjectPool(startPoolSize, factoryMethod);
         }
 
         /// <summary>
@@ -46,8 +44,7 @@ namespace Assets.modules.utils.pool
             if (instanceReference == null)
                 return null;
             GameObject instance = (GameObject)GameObject.Instantiate(instanceReference);
-            PoolableMonoBehaviour result = instance.GetComponent<PoolableMonoBehaviour>();
-            return result;
+            return instance.GetComponent<PoolableMonoBehaviour>();
         }
     }
 }
