@@ -43,7 +43,7 @@ namespace Assets.modules.utils.pool
             GameObject instanceReference = CommonAssetBundleManager.Instance.LoadAssetFromBundle(pathToFirstObjectInstanceNamePair.assetBundleName, pathToFirstObjectInstanceNamePair.fullPath) as GameObject;
             if (instanceReference == null)
                 return null;
-            GameObject instance = (GameObject)GameObject.Instantiate(instanceReference);
+            GameObject instance = GameObject.Instantiate(instanceReference);
             return instance.GetComponent<PoolableMonoBehaviour>();
         }
     }
