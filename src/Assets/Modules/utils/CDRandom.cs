@@ -14,8 +14,8 @@ namespace Assets.Modules.utils
 		/// </summary>
 		public static int RandomValue(int min,int max)
 		{
-			float tt = Mathf.Floor(Mathf.Clamp(Random.value, 0.0F, 0.9999F) * (max - min)) + min;
-			return (int)tt;
+			float randomValue = Mathf.Floor(Mathf.Clamp(Random.value, 0.0F, 0.9999F) * (max - min)) + min;
+			return (int)randomValue;
 		}
 	
 		public static void ShaffleArray<T>(ref T[] array)
@@ -60,9 +60,9 @@ namespace Assets.Modules.utils
 			Array.Copy(aArray,array,aArray.Length);
 			ShaffleArray(ref array);
 			
-			T[] _aArray = new T[n < aArray.Length ? n : aArray.Length];
-			Array.Copy(array,_aArray,_aArray.Length);
-			return _aArray;
+			T[] result = new T[n < aArray.Length ? n : aArray.Length];
+			Array.Copy(array,result,result.Length);
+			return result;
 		}
 		
 		public static string GetRandomString(int length)
