@@ -129,20 +129,20 @@ namespace Assets.modules.ServerApi
                 }
 
             }, 
-            (aj) => {
+            (parseResult) => {
                 
-                JSONNode sdata = aj as JSONNode;
+                JSONNode answerJson = parseResult as JSONNode;
 
-                if (sdata == null) {
+                if (answerJson == null) {
                     if (onFailCallback != null)
                         onFailCallback(BaseServerApi.BadAnswerServerApiError);
                     return;
                 }
 
                 //если ответ содержит ошибку
-                if (!JSON.IsNull(sdata, ErrorJsonField))
+                if (!JSON.IsNull(answerJson, ErrorJsonField))
                 {
-                    var serverError = sdata[ErrorJsonField];
+                    var serverError = answerJson[ErrorJsonField];
                     var error = new ServerApiError((string)serverError[ErrorTypeJsonField], (string)serverError[ErrorDescriptionJsonField]);
                     if (onFailCallback != null)
                         onFailCallback(error);
@@ -150,7 +150,7 @@ namespace Assets.modules.ServerApi
                 }
 
                 if (onSuccessCallback != null)
-                    onSuccessCallback(sdata);
+                    onSuccessCallback(answerJson);
             }, answer);
            
         }
