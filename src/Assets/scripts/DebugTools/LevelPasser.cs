@@ -40,7 +40,7 @@ namespace Assets.Scripts.DebugTools
 			{
 				// Chest levels use their own season model; regular levels pass a null season and
 				// -1 as the episode limit.
-				var chestSeason = new Assets.Scripts.GEManagerImpl.geModelManager.models.SeasonModel(35, "seasonChests");
+				var chestSeason = new Assets.Scripts.GEManagerImpl.geModelManager.models.SeasonModel(ChestProgressController.chestSeasonID, ChestProgressController.chestSeasonName);
 				currentLvl = udManager.GetLastAvailableNotBonusLvl(chestSeason, CustomBuildSettings.Instance.maximalKnownChestEpisode);
 				if (currentLvl != null)
 					lvls = udManager.GetNextLvls(currentLvl, levelsToPass, chestSeason);
