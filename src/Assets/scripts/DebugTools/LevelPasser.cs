@@ -95,7 +95,7 @@ namespace Assets.Scripts.DebugTools
 				// win modifications say.
 				winMods.Add(LvlUserData.createModificationOnWinLvl_score(currentLvl.Id, 1));
 				winMods.Add(LvlUserData.createModificationOnWinLvl_stars(currentLvl.Id, 1));
-				winMods.AddRange(LvlUserData.createLvlStateModification(currentLvl.Id, 3));
+				winMods.AddRange(LvlUserData.createLvlStateModification(currentLvl.Id, LvlUserData.LVL_STATE_COMPLETED));
 				winMods.AddRange(mManager.RumResource.ResourceUserData.CreateModificationByValue(1, false));
 
 				udManager.applayUDModifications(winMods, true);
