@@ -15,7 +15,7 @@ namespace Assets.scripts.JewelBay.inGame.Scenarios {
     protected override List<UDModification> GetWinModifications() {
       var result = base.GetWinModifications();
       // Always records the value 3 for this level, whatever the star count.
-      result.AddRange(LvlUserData.createLvlStateModification(inGameCycleController.CurrentLvl.Id, 3 ));
+      result.AddRange(LvlUserData.createLvlStateModification(inGameCycleController.CurrentLvl.Id, LvlUserData.LVL_STATE_COMPLETED));
       return result;
     }
   }
