@@ -170,8 +170,8 @@ namespace Assets.Scripts.Lobby
 			bark.Init(this, staticObject);
 			// Remaining seconds; e.g. duration 600, started 250 s ago, gives 350. Zero or less
 			// means the build already ended while away.
-			int num = buildDuration - (TimeUtils.GetUnixTimeStamp() - startTimeStamp);
-			if (num <= 0)
+			int remainingSeconds = buildDuration - (TimeUtils.GetUnixTimeStamp() - startTimeStamp);
+			if (remainingSeconds <= 0)
 			{
 				ShowFinalState();
 				return;
@@ -188,7 +188,7 @@ namespace Assets.Scripts.Lobby
 				{
 					// When restored from save, the animation jumps to the elapsed fraction; with
 					// 600 and 350 left that is 250/600, about 0.42.
-					animator.Play("mainState", 0, (float)(buildDuration - num) / (float)buildDuration);
+					animator.Play("mainState", 0, (float)(buildDuration - remainingSeconds) / (float)buildDuration);
 				}
 			}
 			else
@@ -198,7 +198,7 @@ namespace Assets.Scripts.Lobby
 			}
 			timer = new NotMonoBehaviourTimer();
 			timer.TimeOutEvent += OnTimeOut;
-			timer.BeginCount(num);
+			timer.BeginCount(remainingSeconds);
 		}
 
 		public void StartCompositeBuilding(CompositeIsoStaticObject obj)
