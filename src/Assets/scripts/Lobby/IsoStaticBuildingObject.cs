@@ -128,7 +128,7 @@ namespace Assets.Scripts.Lobby
 					StaticNotificationController.SendNotification(notificationId);
 					// The id is stored under the object's name so CompleteBuilding can cancel it,
 					// even after a restart.
-					PlayerPrefs.SetInt(staticObject.Name + "_notification_num", notificationId);
+					PlayerPrefs.SetInt(staticObject.Name + NOTIFICATION_SUFIX, notificationId);
 				}
 			}
 			if (playBuildSound)
@@ -163,7 +163,7 @@ namespace Assets.Scripts.Lobby
 			{
 				if (animator != null)
 				{
-					animator.SetTrigger("appear");
+					animator.SetTrigger(TRIGGER_APPEAR_STATE);
 				}
 				return;
 			}
@@ -180,7 +180,7 @@ namespace Assets.Scripts.Lobby
 			{
 				// Animation speed scaled so one full cycle of the state lasts buildDuration
 				// seconds.
-				animator.SetFloat("speedMod", 1f / (float)buildDuration);
+				animator.SetFloat(SPEED_MODIFIER_PARAM, 1f / (float)buildDuration);
 			}
 			if (fromInit)
 			{
@@ -188,13 +188,13 @@ namespace Assets.Scripts.Lobby
 				{
 					// When restored from save, the animation jumps to the elapsed fraction; with
 					// 600 and 350 left that is 250/600, about 0.42.
-					animator.Play("mainState", 0, (float)(buildDuration - remainingSeconds) / (float)buildDuration);
+					animator.Play(MAIN_ANIM_STATE, 0, (float)(buildDuration - remainingSeconds) / (float)buildDuration);
 				}
 			}
 			else
 			{
 				// A fresh build plays the appear animation; a restored one skips it.
-				animator.SetTrigger("appear");
+				animator.SetTrigger(TRIGGER_APPEAR_STATE);
 			}
 			timer = new NotMonoBehaviourTimer();
 			timer.TimeOutEvent += OnTimeOut;
@@ -210,7 +210,7 @@ namespace Assets.Scripts.Lobby
 		public void Rush()
 		{
 			// Progress forced to full so the animation shows completion before the final trigger.
-			animator.SetFloat("progress", 1f);
+			animator.SetFloat(PARAM_PROGRESS, 1f);
 			ShowFinalState();
 			if (OnRushed != null)
 			{
@@ -264,11 +264,11 @@ namespace Assets.Scripts.Lobby
 				}
 				if (animator != null)
 				{
-					animator.SetTrigger("toComplete");
+					animator.SetTrigger(TRIGGER_COMPLETE_STATE);
 				}
-				if (staticObject.CurrentState != null && PlayerPrefs.HasKey(staticObject.Name + "_notification_num"))
+				if (staticObject.CurrentState != null && PlayerPrefs.HasKey(staticObject.Name + NOTIFICATION_SUFIX))
 				{
-					int storedNotificationId = PlayerPrefs.GetInt(staticObject.Name + "_notification_num");
+					int storedNotificationId = PlayerPrefs.GetInt(staticObject.Name + NOTIFICATION_SUFIX);
 					StaticNotificationController.CancelNotification(storedNotificationId);
 				}
 				// Both build and repair loops are stopped, since either may be playing.
@@ -308,7 +308,7 @@ namespace Assets.Scripts.Lobby
 				// Elapsed fraction of the build; it exceeds 1 once time has run out and the final
 				// state has not yet been completed.
 				float progress = (float)(TimeUtils.GetUnixTimeStamp() - startTimeStamp) / (float)buildDuration;
-				animator.SetFloat("progress", progress);
+				animator.SetFloat(PARAM_PROGRESS, progress);
 				bark.SetProgress(progress);
 			}
 		}
@@ -354,7 +354,7 @@ namespace Assets.Scripts.Lobby
 		private void ShowFinalState()
 		{
 			isFinal = true;
-			animator.SetTrigger("toFinal");
+			animator.SetTrigger(TRIGGER_FINAL_STATE);
 			if (bark != null)
 			{
 				bark.ShowCompleteIcon();
