@@ -215,7 +215,7 @@ namespace Assets.Scripts.Loader
             }
             else
             {
-                onSavingComplete();
+                onCreatingComplete();
             }
         }
 
@@ -319,7 +319,7 @@ namespace Assets.Scripts.Loader
             return migrationCommand;
         }
 
-        private void onSavingComplete()
+        private void onCreatingComplete()
         {
             modelsOnCreating = null;
             UpdateModels();
