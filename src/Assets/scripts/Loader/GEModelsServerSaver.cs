@@ -183,8 +183,8 @@ namespace Assets.Scripts.Loader
 
                 JSONArray jmodels = new JSONArray();
 
-                List<object> gArray = modelStrategies[modelType].PrepareModels(modelType, new List<object>() { model }, jmodels, false);
-                if (gArray == null)
+                List<object> preparedModels = modelStrategies[modelType].PrepareModels(modelType, new List<object>() { model }, jmodels, false);
+                if (preparedModels == null)
                 {
                     modelsOnCreating = null;
                     OnSavingFailComplete(String.Format("model strategy errror! modelType:{0} modelId:{1}", modelType.Name, model.Id));
