@@ -55,7 +55,7 @@ namespace Assets.Scripts.Lobby
                 DebugConsole.Log("ActionRunner is paused");
             }
 
-            OnCanceled();
+            StartCurrentActionSequence();
         }
 
         public void HardCancel()
@@ -80,10 +80,9 @@ namespace Assets.Scripts.Lobby
         }
 
         /// <summary>
-        /// Despite its name, this starts the current sequence from the first action after firing
-        /// the start callback.
+        /// Starts the current sequence from the first action after firing the start callback.
         /// </summary>
-        void OnCanceled()
+        void StartCurrentActionSequence()
         {
             if (onActionSequenceStarted != null)
             {
