@@ -96,7 +96,7 @@ namespace Assets.Scripts.Lobby
             }
         }
 
-        private BaseQuestController qC {
+        private BaseQuestController questController {
             get
             {
                 return (BaseQuestController)Assets.Modules.utils.singletone.ComponentProvider.GetProviderComponent(typeof(BaseQuestController));
@@ -656,7 +656,7 @@ namespace Assets.Scripts.Lobby
         }
 
         protected virtual void MakeActiveQuests () {
-            qC.MakeActivActions();
+            questController.MakeActivActions();
         }
 
         public bool IsFree(IsoObject o)
