@@ -245,8 +245,8 @@ namespace Assets.Scripts.Lobby
 
 		private void FillLuaVariables()
 		{
-			LobbyToInGamePasser luiGamePasser = LobbyToInGamePasser.getInstance();
-			if (luiGamePasser == null || luiGamePasser.LastInGameResultEventArgs == null)
+			LobbyToInGamePasser lobbyToInGamePasser = LobbyToInGamePasser.getInstance();
+			if (lobbyToInGamePasser == null || lobbyToInGamePasser.LastInGameResultEventArgs == null)
 			{
 				// With no stored result, the Lua side sees an empty result and -1 turns.
 				DialogueLua.SetVariable(LAST_INGAME_RESULT, string.Empty);
@@ -254,7 +254,7 @@ namespace Assets.Scripts.Lobby
 			}
 			else
 			{
-				GameEventsArgs gameEvent = luiGamePasser.LastInGameResultEventArgs;
+				GameEventsArgs gameEvent = lobbyToInGamePasser.LastInGameResultEventArgs;
 				string eventId = gameEvent.GetArg("eventId") as string;
 				// Unknown event ids leave lastInGameResult with whatever value it already had.
 				switch (eventId)
