@@ -63,22 +63,22 @@ namespace Assets.scripts.JewelBay.lobby {
             _stars = stars;
 
 
-            LvlModel temp = null;
+            LvlModel incompleteBonusLvl = null;
             // Picks the first incomplete bonus level of the episode in list order.
             for(int i=0; i< _modelManager.GetBonusLvlsForEpizode(_lobbyToInGamePasser.LastRunnedLvl.Episode).Count; i++)
             {
                 var lvl = _modelManager.GetBonusLvlsForEpizode(_lobbyToInGamePasser.LastRunnedLvl.Episode)[i];
                 if (!lvl.lvlUD.isComplete)
                 {
-                    temp = lvl;
+                    incompleteBonusLvl = lvl;
                     break;
                 }
             }
             // The event fires only when an incomplete bonus level exists and the star total meets
             // its requirement.
-            if (temp == null || _stars < temp.Stars) return;
+            if (incompleteBonusLvl == null || _stars < incompleteBonusLvl.Stars) return;
             
-            SendStarsEvent(_stars, temp.Stars);
+            SendStarsEvent(_stars, incompleteBonusLvl.Stars);
         }
 
         void SendStarsEvent(int userStars, int requaredStars)
