@@ -34,7 +34,7 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
         public GridOperationsHelper _gridOperationsHelper;
 
         protected int _stepCounter;
-        private LabelGeneratorBlockModel _shufflerBlockModel;
+        private LabelGeneratorBlockModel _labelGeneratorBlockModel;
         protected HashSet<int> validBlocksIds = new HashSet<int>();
         protected List<Vector2> _availableDirections = new List<Vector2>();
         private BlockModel _createdBlock;
@@ -43,8 +43,8 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
         public override void setBlockModel(BlockModel blockModel)
         {
             base.setBlockModel(blockModel);
-            _shufflerBlockModel = (LabelGeneratorBlockModel)blockModel;
-            Period = _shufflerBlockModel.Period;
+            _labelGeneratorBlockModel = (LabelGeneratorBlockModel)blockModel;
+            Period = _labelGeneratorBlockModel.Period;
         }
 
         protected override void OnEnable()
