@@ -19,10 +19,10 @@ namespace Assets.scripts.JewelBay.Blob
 
         public override void Register(AbstractInGameCycleController inGameCycleController)
         {
-            _boost.activateEventHandler += GridShuffleEventHandler;
+            _boost.activateEventHandler += BoostActivateEventHandler;
         }
 
-        private void GridShuffleEventHandler(Boost dataBehaviourStrategy)
+        private void BoostActivateEventHandler(Boost boost)
         {
             // Real time is used, so the cooldown runs even when game time is paused or scaled.
             if (Time.realtimeSinceStartup - _currentDelay > _delay)
@@ -34,7 +34,7 @@ namespace Assets.scripts.JewelBay.Blob
 
         private void OnDestroy()
         {
-            _boost.activateEventHandler -= GridShuffleEventHandler;
+            _boost.activateEventHandler -= BoostActivateEventHandler;
         }
     }
 }
