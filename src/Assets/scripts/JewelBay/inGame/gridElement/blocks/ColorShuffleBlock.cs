@@ -132,7 +132,7 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
 
             // The cell stays locked through the delay until the new block is set.
             cellPosition.IsLock = true;
-            StartCoroutine(SetBlock(availableBlock as BlockModel, cellPosition, srcBlock));
+            StartCoroutine(SetBlock(availableBlock, cellPosition, srcBlock));
             OnBlockDataChanged();
         }
 
