@@ -230,7 +230,7 @@ namespace Assets.scripts.JewelBay.lobby.Map
 
             if (string.IsNullOrEmpty(label))
             {
-                GetTimeLabel((int)utc);
+                GetTimeLabel(utc);
                 return;
             }
             
