@@ -75,8 +75,7 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
                     {
                         if (keyValuePair.Value <= 0)
                             continue;
-                        Block b = keyValuePair.Key;
-                        damagedBlocks.Add(b);
+                        damagedBlocks.Add(keyValuePair.Key);
                     }
                     
                     ApplyDamageFromElements(damagedBlocks);
