@@ -34,9 +34,9 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
 			CellPosition[] array = new CellPosition[availableCellPositions.Count];
 			availableCellPositions.CopyTo(array);
 			CellPosition cellPosition = null;
-			foreach (CellPosition cellPosition2 in CDRandom.GetRandomElements<CellPosition>(1, array))
+			foreach (CellPosition randomCellPosition in CDRandom.GetRandomElements<CellPosition>(1, array))
 			{
-				cellPosition = cellPosition2;
+				cellPosition = randomCellPosition;
 				break;
 			}
 			if (cellPosition == null)
@@ -80,10 +80,10 @@ namespace Assets.Scripts.JewelBay.inGame.gridElement.blocks
 			{
 				return new HashSet<CellPosition>();
 			}
-			int num;
-			CellPosition[] neighbourCellPositions = Grid.GetNeighbourCellPositions(this.cellPosition, out num);
+			int neighbourCount;
+			CellPosition[] neighbourCellPositions = Grid.GetNeighbourCellPositions(this.cellPosition, out neighbourCount);
 			List<CellPosition> list = new List<CellPosition>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < neighbourCount; i++)
 			{
 				// The generator's own position is skipped, and only operable cells are considered.
 				if (!(neighbourCellPositions[i] == this.cellPosition) && GridOperationsHelper.IsOperableCellPosition(neighbourCellPositions[i]))
