@@ -234,12 +234,12 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.cells {
           continue;
         }
 
-        int volume;
-        // Only the first volume entries of the buffer are valid, e.g. a corner cell gives volume
-        // 2.
-        CellPosition[] buffer = _grid.GetOrthogonalNeighbourCellPositions(blockPosition, out volume);
-        CellPosition[] correctBuffer = new CellPosition[volume];
-        Array.Copy(buffer, correctBuffer, volume);
+        int neighbourCount;
+        // Only the first neighbourCount entries of the buffer are valid, e.g. a corner cell gives
+        // neighbourCount 2.
+        CellPosition[] buffer = _grid.GetOrthogonalNeighbourCellPositions(blockPosition, out neighbourCount);
+        CellPosition[] correctBuffer = new CellPosition[neighbourCount];
+        Array.Copy(buffer, correctBuffer, neighbourCount);
         CellPosition[] randomCellPosition = CDRandom.GetRandomElements(correctBuffer.GetLength(0), correctBuffer);
         foreach (CellPosition cellPosition in randomCellPosition) {
           // The neighbour must be operable and hold a block whose id is in validBlocksIds.
