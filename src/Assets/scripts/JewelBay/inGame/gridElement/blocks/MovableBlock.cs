@@ -256,9 +256,9 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
       CellPosition[] cellPositionArray = new CellPosition[cellPositionsByBlocksIds.Count];
       cellPositionsByBlocksIds.CopyTo(cellPositionArray);
 
-      CellPosition randomElements =
+      CellPosition randomCellPosition =
           CDRandom.GetRandomElements<CellPosition>(1, cellPositionArray)[0];
-      this.MoveBlock(this.cellPosition, randomElements, this.cellPosition.cell.block, this);
+      this.MoveBlock(this.cellPosition, randomCellPosition, this.cellPosition.cell.block, this);
     }
 
     protected virtual int RollSpeed()
@@ -270,8 +270,8 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
 
     protected virtual CellPosition CalculateStep(CellPosition cellPosition)
     {
-      List<Vector2> vector2List = new List<Vector2>(this._availableDirections);
-      if (vector2List.Count == 0 || !GridOperationsHelper.IsOperableCellPosition(cellPosition))
+      List<Vector2> directionsToTry = new List<Vector2>(this._availableDirections);
+      if (directionsToTry.Count == 0 || !GridOperationsHelper.IsOperableCellPosition(cellPosition))
       {
         return cellPosition;
       }
@@ -280,16 +280,16 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
       // most once before giving up and returning the start cell.
       do
       {
-        int index = UnityEngine.Random.Range(0, vector2List.Count);
-        Vector2 vector2 = vector2List[index];
-        CellPosition cellPosition1 = this._grid[cellPosition.currentSectorLocalCol + (int)vector2.x, cellPosition.currentSectorLocalRow + (int)vector2.y];
-        if (cellPosition1 != null && this.ValidateStep(cellPosition1))
+        int index = UnityEngine.Random.Range(0, directionsToTry.Count);
+        Vector2 stepOffset = directionsToTry[index];
+        CellPosition nextCellPosition = this._grid[cellPosition.currentSectorLocalCol + (int)stepOffset.x, cellPosition.currentSectorLocalRow + (int)stepOffset.y];
+        if (nextCellPosition != null && this.ValidateStep(nextCellPosition))
         {
-          return cellPosition1;
+          return nextCellPosition;
         }
 
-        vector2List.Remove(vector2);
-      } while (vector2List.Count > 0);
+        directionsToTry.Remove(stepOffset);
+      } while (directionsToTry.Count > 0);
 
       return cellPosition;
     }
@@ -347,8 +347,8 @@ namespace Assets.scripts.JewelBay.inGame.gridElement.blocks
       Block decoratedBlock = movableBlock.setDecoratedBlock(null);
       sourceCellPosition.cell.SetBlock(decoratedBlock);
 
-      Block block2 = targetceCellPosition.cell.SetBlock(rootBlock);
-      movableBlock.setDecoratedBlock(block2);
+      Block replacedBlock = targetceCellPosition.cell.SetBlock(rootBlock);
+      movableBlock.setDecoratedBlock(replacedBlock);
 
       OnMoveActionTrigger(sourceCellPosition, targetceCellPosition);
 
