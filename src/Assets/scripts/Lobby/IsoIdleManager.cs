@@ -511,16 +511,16 @@ namespace Assets.Scripts.Lobby
 			
 			// Pick weighted by priority. For example, priorities 1 and 3 give a total of 4: rand
 			// in [0, 0.25) picks the first and [0.25, 1) the second.
-			int priority = 0;
+			int totalPriority = 0;
 			for (int i = 0; i < someIdles.Count; i++)
-				priority += someIdles[i].priority;
+				totalPriority += someIdles[i].priority;
 
 			float rand = Random.value;
 			float acc = 0;
 			int randomIdleIndex = -1;
 			for (int i = 0; i < someIdles.Count; i++)
 			{
-				float p = acc + (float)someIdles[i].priority / priority;
+				float p = acc + (float)someIdles[i].priority / totalPriority;
 				if (rand >= acc && rand < p)
 				{
 					randomIdleIndex = i;
