@@ -26,8 +26,8 @@ namespace Assets.scripts.JewelBay.inGame.inGameResource {
     /// </summary>
     public void Initialize(List<WinConditionModel> winConditionDescs, WinConditionViewFactoryController conditionViewFactoryController) {
       _wcViewFactory = conditionViewFactoryController;
-      var tmp = winConditionDescs.CastTo();
-      var blockWinCond = tmp.Count > 0 ? tmp[0] as BlockWinConditionModel : null;
+      var winConditions = winConditionDescs.CastTo();
+      var blockWinCond = winConditions.Count > 0 ? winConditions[0] as BlockWinConditionModel : null;
       if (blockWinCond == null) {
         return;
       }
