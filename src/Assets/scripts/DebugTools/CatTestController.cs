@@ -33,7 +33,7 @@ namespace Assets.Scripts.DebugTools
         {
             //Some short init
 
-            if (SomeInit())
+            if (TryFindMainCat())
             {
                 currentAction.Invoke();
             }
@@ -76,7 +76,7 @@ namespace Assets.Scripts.DebugTools
         /// The first "captain" found is cached as the main cat; it returns false when there is
         /// none.
         /// </summary>
-        private bool SomeInit()
+        private bool TryFindMainCat()
         {
             if (mainCat != null)
             {
