@@ -197,8 +197,8 @@ namespace Assets.Scripts.Lobby
 		/// </summary>
 		private int CalcShowDelta()
 		{
-			var baseGem = this.gem.getUserDataManager() as BaseGEUserDataManger;
-			int lvl = baseGem.GetUserLevel();
+			var userDataManager = this.gem.getUserDataManager() as BaseGEUserDataManger;
+			int lvl = userDataManager.GetUserLevel();
 			if (lvl < 90)
 			{
 				return 9;
