@@ -94,10 +94,9 @@ namespace Assets.scripts.JewelBay.Controllers.LobbyPopupConditions {
         return;
       }
 
-      var allResults = userResults;
       var stuckFriends = new List<UserResult>();
 
-      foreach (var result in allResults) {
+      foreach (var result in userResults) {
         if (result.isStuck) {
           stuckFriends.Add(result);
         }
