@@ -32,11 +32,11 @@ namespace Assets.scripts.Match3Editor.InGameEditor4 {
         /// Returns null when no model provider sits under this element.
         /// </summary>
         public BaseModel GetModel() {
-            var ee = GetComponentInChildren<MonoBehavioursModelProvider>();
-            if (ee == null) {
+            var modelProvider = GetComponentInChildren<MonoBehavioursModelProvider>();
+            if (modelProvider == null) {
                 return null;
             } else {
-                return ee.GetModel(typeof(BaseModel)) as BaseModel;
+                return modelProvider.GetModel(typeof(BaseModel)) as BaseModel;
             }
         }
     }
