@@ -141,7 +141,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
             var cell4 = grid[cellPos.Column, cellPos.Row - 2];
 
             // Copied so that removing a colour affects only this cell and not the shared set.
-            var localRestricted = new HashSet<BaseModel>(colorElementsSet);
+            var allowedColors = new HashSet<BaseModel>(colorElementsSet);
 
             if(cell1 != null && cell2 != null)
             {
@@ -155,7 +155,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                     // If both left neighbours share a colour, that colour would complete a
                     // horizontal three, so it is excluded.
                     if (model1.Equals(model2))
-                        localRestricted.Remove(model1);
+                        allowedColors.Remove(model1);
                 }
             }
 
@@ -170,17 +170,17 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
                     // Same rule for the two cells below, for vertical runs.
                     if (model3.Equals(model4))
-                        localRestricted.Remove(model3);
+                        allowedColors.Remove(model3);
                 }
             }
 
             // Removing at most two colours from three or more always leaves one, so this is never
             // false after the earlier check.
-            if(localRestricted.Count > 0)
+            if(allowedColors.Count > 0)
             {
                 // The upper bound is taken as exclusive: with 5 colours left an index from 0 to 4
                 // is drawn.
-                var randomModel = localRestricted.ToArray()[Assets.Modules.utils.CDRandom.RandomValue(0, localRestricted.Count)];
+                var randomModel = allowedColors.ToArray()[Assets.Modules.utils.CDRandom.RandomValue(0, allowedColors.Count)];
                 colorBrusMap[randomModel].Draw(cellPos, null);
             }
         }
