@@ -385,7 +385,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
             foreach (var hint in inGame.Hints)
             {
-                var positionFMask = new List<CellPositionLayout>();
+                var visibleCellPositions = new List<CellPositionLayout>();
                 // Mask columns and rows are parallel arrays read by the same index. Positions the
                 // grid returns as null are skipped rather than failing the hint.
                 for (var i = 0; i < hint.InGameUIMaskModel.cellPosColumns.Length; i++)
@@ -393,21 +393,21 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                     var pos = grid[hint.InGameUIMaskModel.cellPosColumns[i], hint.InGameUIMaskModel.cellPosRows[i]];
                     if (pos != null)
                     {
-                        positionFMask.Add(pos);
+                        visibleCellPositions.Add(pos);
                     }
                 }
 
-                var positionAMask = new List<CellPositionLayout>();
+                var unlockedCellPositions = new List<CellPositionLayout>();
                 for (var i = 0; i < hint.UnlockedCellPosColumns.Count; i++)
                 {
                     var pos = grid[hint.UnlockedCellPosColumns[i], hint.UnlockedCellPosRows[i]];
                     if (pos != null)
                     {
-                        positionAMask.Add(pos);
+                        unlockedCellPositions.Add(pos);
                     }
                 }
 
-                hintSelector.AddHint(hint.MoveNumber, positionFMask, positionAMask,
+                hintSelector.AddHint(hint.MoveNumber, visibleCellPositions, unlockedCellPositions,
                     hint.InGameUIMaskModel.visibleBoostIndexes.ToList(), hint.HintMessage, hint.ShowNextButton);
             }
         }
