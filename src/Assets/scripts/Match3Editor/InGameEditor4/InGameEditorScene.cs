@@ -290,12 +290,12 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                 List<GEModel> allAdaptivityLvls = mMnager.getModels(typeof(InGameSelectorModel));
                 foreach (var item in allAdaptivityLvls)
                 {
-                    InGameSelectorModel sss = (InGameSelectorModel)item;
+                    InGameSelectorModel adaptivity = (InGameSelectorModel)item;
                     // An existing adaptation for this level and group is reused before any new one
                     // is created.
-                    if (sss.LevelId == currentLevel.Id && sss.GetFocusGroupID() == currentFocusGroup.Id)
+                    if (adaptivity.LevelId == currentLevel.Id && adaptivity.GetFocusGroupID() == currentFocusGroup.Id)
                     {
-                        currentAdaptivity = sss;  
+                        currentAdaptivity = adaptivity;  
                         LoadInGame();
                         return;
                     }
