@@ -175,19 +175,19 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
             fgList.Clear();
             List<GEModel> allAdaptScreens = mMnager.getModels(typeof(InGameSelectorModel));            
-            HashSet<int> uniqueNames = new HashSet<int>();
+            HashSet<int> focusGroupIds = new HashSet<int>();
             foreach (var item in allAdaptScreens)
             {
-                int fg;
+                int focusGroupId;
                 // A condition such as "focusGroup_7" yields group id 7; anything else that is not
                 // an integer is logged and skipped.
-                if(int.TryParse((item as InGameSelectorModel).ConditionStr.Replace("focusGroup_",string.Empty), out fg))
+                if(int.TryParse((item as InGameSelectorModel).ConditionStr.Replace("focusGroup_",string.Empty), out focusGroupId))
                 {
                     // The set keeps one entry per id even when several selectors share a focus
                     // group.
-                    if (!uniqueNames.Contains(fg))
+                    if (!focusGroupIds.Contains(focusGroupId))
                     {
-                        uniqueNames.Add(fg);
+                        focusGroupIds.Add(focusGroupId);
                     }
                 }
                 else
@@ -196,7 +196,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                 }
             }
             
-            foreach (int item in uniqueNames)
+            foreach (int item in focusGroupIds)
             {
                 offlineFocusGroups.Add(new FocusGroupModel(item, "FG_" + item));
                 fgList.AddItem(offlineFocusGroups[offlineFocusGroups.Count - 1].name);
@@ -221,15 +221,15 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
         private void SetupLocalFGs()
         {
             List<GEModel> allAdaptScreens = mMnager.getModels(typeof(InGameSelectorModel));
-            HashSet<int> uniqueNames = new HashSet<int>();
+            HashSet<int> focusGroupIds = new HashSet<int>();
             foreach (var item in allAdaptScreens)
             {
-                int fg;
-                if (int.TryParse((item as InGameSelectorModel).ConditionStr.Replace("focusGroup_", string.Empty), out fg))
+                int focusGroupId;
+                if (int.TryParse((item as InGameSelectorModel).ConditionStr.Replace("focusGroup_", string.Empty), out focusGroupId))
                 {
-                    if (!uniqueNames.Contains(fg))
+                    if (!focusGroupIds.Contains(focusGroupId))
                     {
-                        uniqueNames.Add(fg);
+                        focusGroupIds.Add(focusGroupId);
                     }
                 }
                 else
@@ -240,7 +240,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
             
 
             offlineFocusGroups.Clear();
-            foreach (int item in uniqueNames)
+            foreach (int item in focusGroupIds)
             {
                 offlineFocusGroups.Add(new FocusGroupModel(item, "FG_" + item));                
             }
