@@ -847,7 +847,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
             }
 
             // Add block model to blockModelBank using events mechanism
-            if ((int)gem.currentGame == 0 || gem.currentGame == global::Match3Editor.ServerApi.ServerApiSettings.Game.LOCAL)
+            if (gem.currentGame == global::Match3Editor.ServerApi.ServerApiSettings.Game.ANY || gem.currentGame == global::Match3Editor.ServerApi.ServerApiSettings.Game.LOCAL)
             {
                 for (int i = 0; i < inGame.Events.Count; i++)
                 {
