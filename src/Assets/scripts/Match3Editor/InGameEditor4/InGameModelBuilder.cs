@@ -1252,8 +1252,8 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
             // This snapshot of the bank is taken after every block has been added, so surprise
             // blocks can resolve any view in it.
-            var blTar = new BlockModel[blockModelBankBuilder.Values.Count];
-            blockModelBankBuilder.Values.CopyTo(blTar, 0);           
+            var bankBlocks = new BlockModel[blockModelBankBuilder.Values.Count];
+            blockModelBankBuilder.Values.CopyTo(bankBlocks, 0);           
 
             foreach (var s in blockModelBankBuilder.Values.OfType<SupriseBlockModel>())
             {
@@ -1268,11 +1268,11 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                     BlockModel bl = null;
                     // The loop does not break, so when several bank blocks share a view the last
                     // one wins.
-                    for (int j = 0; j < blTar.Length; j++)
+                    for (int j = 0; j < bankBlocks.Length; j++)
                     {
-                        if (blTar[j].View == v)
+                        if (bankBlocks[j].View == v)
                         {
-                            bl = blTar[j];
+                            bl = bankBlocks[j];
                         }
                     }
                     // An unresolved view leaves that spawning slot at 0 and only logs an error;
