@@ -1255,16 +1255,15 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
             var bankBlocks = new BlockModel[blockModelBankBuilder.Values.Count];
             blockModelBankBuilder.Values.CopyTo(bankBlocks, 0);           
 
-            foreach (var s in blockModelBankBuilder.Values.OfType<SupriseBlockModel>())
+            foreach (var surpriseBlock in blockModelBankBuilder.Values.OfType<SupriseBlockModel>())
             {
-                var ss = s;
-                ss.spawningBlocks = new int[ss.views.Count];
-                ss.spawnProbabilities = new float[ss.views.Count];
-                ss.countProbabilities = new float[ss.countProbs.Count];
+                surpriseBlock.spawningBlocks = new int[surpriseBlock.views.Count];
+                surpriseBlock.spawnProbabilities = new float[surpriseBlock.views.Count];
+                surpriseBlock.countProbabilities = new float[surpriseBlock.countProbs.Count];
 
-                for (int i = 0; i < ss.views.Count; i++)
+                for (int i = 0; i < surpriseBlock.views.Count; i++)
                 {
-                    string v = ss.views[i];
+                    string v = surpriseBlock.views[i];
                     BlockModel bl = null;
                     // The loop does not break, so when several bank blocks share a view the last
                     // one wins.
@@ -1283,18 +1282,18 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                     }
                     else
                     {
-                        ss.spawningBlocks[i] = bl.Id;
+                        surpriseBlock.spawningBlocks[i] = bl.Id;
                     }
 
                     // viewProbs is read by the same index as views, so it must be at least as
                     // long.
-                    ss.spawnProbabilities[i] = ss.viewProbs[i];
+                    surpriseBlock.spawnProbabilities[i] = surpriseBlock.viewProbs[i];
 
                 }
 
-                for (int i = 0; i < ss.countProbs.Count; i++)
+                for (int i = 0; i < surpriseBlock.countProbs.Count; i++)
                 {
-                    ss.countProbabilities[i] = ss.countProbs[i];
+                    surpriseBlock.countProbabilities[i] = surpriseBlock.countProbs[i];
                 }
             }
         }
