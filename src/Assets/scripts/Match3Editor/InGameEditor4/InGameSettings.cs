@@ -348,9 +348,9 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
             return false;
         }
 
-        private bool IsSpawnCell(CellPositionModel cellPos, List<SpawnCellPositionModel> cellModels)
+        private bool IsSpawnCell(CellPositionModel cellPos, List<SpawnCellPositionModel> spawnCellPositionModels)
         {
-            return (cellModels.Find(m => m.columm == cellPos.Column && m.row == cellPos.Row) != null);
+            return (spawnCellPositionModels.Find(m => m.columm == cellPos.Column && m.row == cellPos.Row) != null);
         }
 
         /// <summary>
