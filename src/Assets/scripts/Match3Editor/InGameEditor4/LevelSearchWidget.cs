@@ -54,14 +54,14 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                     LvlModel model = gem as LvlModel;
                     // Dictionary.Add throws on a duplicate id, which aborts the rebuild.
                     lvlIdCache.Add(model.Id, model);
-                    List<LvlModel> models2;
+                    List<LvlModel> modelsWithSameTitle;
                     // Several models may share a title, so each title maps to a list.
-                    if (!lvlTitleCache.TryGetValue(model.Title, out models2))
+                    if (!lvlTitleCache.TryGetValue(model.Title, out modelsWithSameTitle))
                     {
-                        models2 = new List<LvlModel>();
-                        lvlTitleCache.Add(model.Title, models2);
+                        modelsWithSameTitle = new List<LvlModel>();
+                        lvlTitleCache.Add(model.Title, modelsWithSameTitle);
                     }
-                    models2.Add(model);
+                    modelsWithSameTitle.Add(model);
                 }
             }
 
@@ -78,13 +78,13 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                     continue;
                 }
                 adaptivityIdCache.Add(model.Id, model);
-                List<InGameSelectorModel> models2;
-                if (!adaptivityTitleCache.TryGetValue(model.Level.Title, out models2))
+                List<InGameSelectorModel> modelsWithSameTitle;
+                if (!adaptivityTitleCache.TryGetValue(model.Level.Title, out modelsWithSameTitle))
                 {
-                    models2 = new List<InGameSelectorModel>();
-                    adaptivityTitleCache.Add(model.Level.Title, models2);
+                    modelsWithSameTitle = new List<InGameSelectorModel>();
+                    adaptivityTitleCache.Add(model.Level.Title, modelsWithSameTitle);
                 }
-                models2.Add(model);
+                modelsWithSameTitle.Add(model);
             }
         }
 
