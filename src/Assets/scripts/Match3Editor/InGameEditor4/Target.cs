@@ -69,29 +69,29 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
         /// </summary>
         public void Recount()
         {
-            int c = 0;
+            int count = 0;
 
-            foreach (ElementLayout ell in ElementLayouts)
+            foreach (ElementLayout targetLayout in ElementLayouts)
             {
-                MonoBehavioursModelProvider prov = ell.GetComponent<MonoBehavioursModelProvider>();
-                object mell = prov.GetModel(typeof(BaseModel));
+                MonoBehavioursModelProvider targetProvider = targetLayout.GetComponent<MonoBehavioursModelProvider>();
+                object targetModel = targetProvider.GetModel(typeof(BaseModel));
 
                 bool isBear = false;
                 bool isCarpet = false;
 
-                var modelBear = mell as BearCellModel;
+                var modelBear = targetModel as BearCellModel;
                 if (modelBear != null)
                 {
                     isBear = true;
                 }
 
-                var modelCarpet = mell as CarpetCellModel;
+                var modelCarpet = targetModel as CarpetCellModel;
                 if (modelCarpet != null)
                 {
                     isCarpet = true;
                 }
 
-                var model = mell as CellModel;
+                var targetCell = targetModel as CellModel;
 
                 for (int i = 0; i < grid.Width; i++)
                 for (int j = 0; j < grid.Height; j++)
@@ -99,17 +99,17 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                     var layout = grid[i, j];
                     foreach (ElementLayout el in layout.ElementLayouts)
                     {
-                        MonoBehavioursModelProvider proveel = el.GetComponent<MonoBehavioursModelProvider>();
-                        if (proveel == null) continue;
+                        MonoBehavioursModelProvider boardProvider = el.GetComponent<MonoBehavioursModelProvider>();
+                        if (boardProvider == null) continue;
                         // Bear and carpet goals count by model type alone; every bear or
                         // simple-cell model counts, whatever its view.
                         if (isBear) //bear
                         {
-                            object bbear = proveel.GetModel(typeof(BaseModel));
+                            object bbear = boardProvider.GetModel(typeof(BaseModel));
                             var bear = bbear as BearCellModel;
                             if (bear != null)
                             {
-                                c++;
+                                count++;
                             }
 
                             continue;
@@ -117,67 +117,67 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
                         if (isCarpet)
                         {
-                            object bcarpet = proveel.GetModel(typeof(SimpleCellModel));
+                            object bcarpet = boardProvider.GetModel(typeof(SimpleCellModel));
                             var carpet = bcarpet as SimpleCellModel;
                             if (carpet != null)
                             {
-                                c++;
+                                count++;
                             }
 
                             continue;
                         }
 
-                        if (mell is BlockModel)
+                        if (targetModel is BlockModel)
                         {
-                            object bblock = proveel.GetModel(typeof(BlockModel));
+                            object bblock = boardProvider.GetModel(typeof(BlockModel));
                             var block = bblock as BlockModel;
                             if (block != null)
                             {
-                                var model2 = mell as BlockModel;
+                                var targetBlock = targetModel as BlockModel;
                                 // Blocks match on the same view or on a TARGET_VIEW_MAP entry in
                                 // either direction. Example: a goal for view A counts a board
                                 // block of view B when the map has B→A or A→B.
-                                if (block.View == model2.View || 
-                                    (WinConditionGetSomeBlock.TARGET_VIEW_MAP.ContainsKey(block.View) && WinConditionGetSomeBlock.TARGET_VIEW_MAP[block.View] == model2.View) ||
-                                    (WinConditionGetSomeBlock.TARGET_VIEW_MAP.ContainsKey(model2.View) && WinConditionGetSomeBlock.TARGET_VIEW_MAP[model2.View] == block.View))
+                                if (block.View == targetBlock.View || 
+                                    (WinConditionGetSomeBlock.TARGET_VIEW_MAP.ContainsKey(block.View) && WinConditionGetSomeBlock.TARGET_VIEW_MAP[block.View] == targetBlock.View) ||
+                                    (WinConditionGetSomeBlock.TARGET_VIEW_MAP.ContainsKey(targetBlock.View) && WinConditionGetSomeBlock.TARGET_VIEW_MAP[targetBlock.View] == block.View))
                                 {
-                                    c++;
+                                    count++;
                                 }
                             }
 
                             continue;
                         }
 
-                        if (model != null)
+                        if (targetCell != null)
                         {
-                            object bcell = proveel.GetModel(typeof(CellModel));
+                            object bcell = boardProvider.GetModel(typeof(CellModel));
                             var cell = bcell as CellModel;
                             if (cell != null)
                             {
                                 // Cells match only one way: the board cell's view maps to the
                                 // goal's view.
-                                if (cell.View == model.View ||
-                                    (WinConditionGetSomeCell.TARGET_VIEW_MAP.ContainsKey(cell.View) && WinConditionGetSomeCell.TARGET_VIEW_MAP[cell.View] == model.View))
+                                if (cell.View == targetCell.View ||
+                                    (WinConditionGetSomeCell.TARGET_VIEW_MAP.ContainsKey(cell.View) && WinConditionGetSomeCell.TARGET_VIEW_MAP[cell.View] == targetCell.View))
                                 {
-                                    c++;
+                                    count++;
                                 }
                             }
 
                             continue;
                         }
 
-                        object bel = proveel.GetModel(typeof(BaseModel));
-                        var elbase = bel as BaseModel;
+                        object bel = boardProvider.GetModel(typeof(BaseModel));
+                        var boardModel = bel as BaseModel;
                         // Any other goal matches only on the same layer with an equal model.
-                        if (el.Layer == ell.Layer && mell.Equals(elbase))
+                        if (el.Layer == targetLayout.Layer && targetModel.Equals(boardModel))
                         {
-                            c++;
+                            count++;
                         }
                     }
                 }
             }
 
-            Amount = c;
+            Amount = count;
         }
 
         public void _OnDeleteButtonClick()
