@@ -105,8 +105,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                         // simple-cell model counts, whatever its view.
                         if (isBear) //bear
                         {
-                            object bbear = boardProvider.GetModel(typeof(BaseModel));
-                            var bear = bbear as BearCellModel;
+                            var bear = boardProvider.GetModel(typeof(BaseModel)) as BearCellModel;
                             if (bear != null)
                             {
                                 count++;
@@ -117,8 +116,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
                         if (isCarpet)
                         {
-                            object bcarpet = boardProvider.GetModel(typeof(SimpleCellModel));
-                            var carpet = bcarpet as SimpleCellModel;
+                            var carpet = boardProvider.GetModel(typeof(SimpleCellModel)) as SimpleCellModel;
                             if (carpet != null)
                             {
                                 count++;
@@ -129,8 +127,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
                         if (targetModel is BlockModel)
                         {
-                            object bblock = boardProvider.GetModel(typeof(BlockModel));
-                            var block = bblock as BlockModel;
+                            var block = boardProvider.GetModel(typeof(BlockModel)) as BlockModel;
                             if (block != null)
                             {
                                 var targetBlock = targetModel as BlockModel;
@@ -150,8 +147,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
 
                         if (targetCell != null)
                         {
-                            object bcell = boardProvider.GetModel(typeof(CellModel));
-                            var cell = bcell as CellModel;
+                            var cell = boardProvider.GetModel(typeof(CellModel)) as CellModel;
                             if (cell != null)
                             {
                                 // Cells match only one way: the board cell's view maps to the
@@ -166,8 +162,7 @@ namespace Assets.scripts.Match3Editor.InGameEditor4
                             continue;
                         }
 
-                        object bel = boardProvider.GetModel(typeof(BaseModel));
-                        var boardModel = bel as BaseModel;
+                        var boardModel = boardProvider.GetModel(typeof(BaseModel)) as BaseModel;
                         // Any other goal matches only on the same layer with an equal model.
                         if (el.Layer == targetLayout.Layer && targetModel.Equals(boardModel))
                         {
