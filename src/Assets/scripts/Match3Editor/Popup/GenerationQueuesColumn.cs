@@ -12,8 +12,8 @@ namespace Assets.scripts.Match3Editor.Popup {
 
         CellPositionLayout CellPositionLayoutExample {
             get {
-                var facade = (EditorGrid)Assets.Modules.utils.singletone.SceneComponentProvider.GetComponent(typeof(EditorGrid));
-                return facade.cellPositionLayoutPrefab;
+                var editorGrid = (EditorGrid)Assets.Modules.utils.singletone.SceneComponentProvider.GetComponent(typeof(EditorGrid));
+                return editorGrid.cellPositionLayoutPrefab;
             }
         }
 
