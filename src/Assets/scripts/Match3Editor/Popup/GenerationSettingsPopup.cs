@@ -137,18 +137,18 @@ namespace Assets.scripts.Match3Editor.Popup
 
 		void SaveSettings()
 		{
-			List<string> usedColors = new List<string>();
+			List<string> generatedViews = new List<string>();
 			foreach (string key in rows.Keys)
 			{
 				settings.SetChances(key, rows[key].GetSettings());
                 settings.SetMaxOnGrid(key, rows[key].GetMaxOnGrid());
 				if (layouts.ContainsKey(key))
 				{
-					usedColors.Add(key);
+					generatedViews.Add(key);
 				}
 			}
 
-			settings.GeneratedViews = usedColors;
+			settings.GeneratedViews = generatedViews;
 			// The field must hold an integer. int.Parse throws otherwise, after the chances have
 			// already been written.
 			settings.maxSameInARow = int.Parse(maxSameInColumn.value);
