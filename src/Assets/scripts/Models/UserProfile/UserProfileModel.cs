@@ -392,13 +392,13 @@ namespace Assets.scripts.Models.UserProfile
              {
                  if (PurchaseModels[i].IsRealPrice)
                  {
-                     var json = PurchaseModels[i].Price.Split(' ');
+                     var priceParts = PurchaseModels[i].Price.Split(' ');
                      float price;
                      // Entries with a single token or an unparsable amount are only logged and
                      // contribute nothing.
-                     if (BillingModule.BillingManager.TryParsePrice(json[0], out price) && json.Length >= 2)
+                     if (BillingModule.BillingManager.TryParsePrice(priceParts[0], out price) && priceParts.Length >= 2)
                      {
-                        result += BillingModule.BillingManager.ConvertToUSD(json[1].ToUpper(), price);
+                        result += BillingModule.BillingManager.ConvertToUSD(priceParts[1].ToUpper(), price);
                      }
                      else
                      {
