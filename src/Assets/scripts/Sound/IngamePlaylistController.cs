@@ -27,11 +27,11 @@ namespace Assets.Scripts.Sound
             
             // Can be null if no controller is registered. Rules that subscribe to its events would
             // then throw in Init.
-            var lvl = IngameCycleController;
+            var ingameCycleController = IngameCycleController;
             
             foreach (var aAction in actions)
             {
-                aAction.Init(lvl);
+                aAction.Init(ingameCycleController);
             }
         }
 
