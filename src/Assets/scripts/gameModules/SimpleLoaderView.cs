@@ -101,10 +101,10 @@ namespace Assets.Scripts.gameModules
 
             successLoading = true;
 
-            GameSettings provider = (GameSettings)ComponentProvider.GetProviderComponent(typeof(GameSettings));
+            GameSettings gameSettings = (GameSettings)ComponentProvider.GetProviderComponent(typeof(GameSettings));
             // With the fake Facebook login, sync completion is never awaited, so only the Play
             // button leaves the scene.
-            if (!provider.fbFakeLogin)
+            if (!gameSettings.fbFakeLogin)
             {
                 _modules.SyncOperationCompleted += SyncCompleted;
             }
