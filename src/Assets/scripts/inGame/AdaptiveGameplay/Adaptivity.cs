@@ -326,14 +326,14 @@ namespace Assets.scripts.inGame.AdaptiveGameplay
 		/// </summary>
 		public float GetInGameDuration()
 		{
-			float maxProgress = inGameCycleController.CurrentInGameResources.Count > 0 ? float.MaxValue : 0;
+			float minProgress = inGameCycleController.CurrentInGameResources.Count > 0 ? float.MaxValue : 0;
 			for (int i = 0; i < inGameCycleController.CurrentInGameResources.Count; i++)
 			{
 				InGameResource res = inGameCycleController.CurrentInGameResources[i];
-				if (res.ResourceProgress < maxProgress)
-					maxProgress = res.ResourceProgress;
+				if (res.ResourceProgress < minProgress)
+					minProgress = res.ResourceProgress;
 			}
-			return 1 - maxProgress;
+			return 1 - minProgress;
 		}
 
 		private GameState GetCurrentGameState()
