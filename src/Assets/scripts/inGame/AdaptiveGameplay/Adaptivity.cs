@@ -297,7 +297,7 @@ namespace Assets.scripts.inGame.AdaptiveGameplay
 
 			// A mismatch is tolerated when block type 11 was predicted but is absent from the real
 			// board.
-			if (!stateIsOk && lastStateAfterMove.HaveBlock(11) && !curState.HaveBlock(11))
+			if (!stateIsOk && lastStateAfterMove.HaveBlock(GameState.HEDGEHOG_FISH_BLOCK) && !curState.HaveBlock(GameState.HEDGEHOG_FISH_BLOCK))
 				stateIsOk = true;
 
 			// Combo moves always count as ok.
