@@ -251,9 +251,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay
             }
 
             int num_active_cells = 0;
-            for (int i = 0; i < 9; ++i)
+            for (int i = 0; i < GameState.NUM_ROWS; ++i)
             {
-                for (int j = 0; j < 12; ++j)
+                for (int j = 0; j < GameState.NUM_COLS; ++j)
                 {
                     if (generatorCells[i, j] == null) continue;
                     SimpleGenerator gen = generatorCells[i, j];
@@ -282,9 +282,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay
             }
 
             int num_good_blocks = 0;
-            for (int i = 0; i < 9; ++i)
+            for (int i = 0; i < GameState.NUM_ROWS; ++i)
             {
-                for (int j = 0; j < 12; ++j)
+                for (int j = 0; j < GameState.NUM_COLS; ++j)
                 {
                     int type = state.blockType[i, j];
                     if (type >= 1 && type <= 7)
@@ -336,9 +336,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay
             }
 
             int num_active_cells = 0;
-            for (int i = 0; i < 9; ++i)
+            for (int i = 0; i < GameState.NUM_ROWS; ++i)
             {
-                for (int j = 0; j < 12; ++j)
+                for (int j = 0; j < GameState.NUM_COLS; ++j)
                 {
                     if (generatorCells[i, j] == null) continue;
                     SimpleGenerator gen = generatorCells[i, j];
@@ -367,9 +367,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay
             }
 
             int num_good_blocks = 0;
-            for (int i = 0; i < 9; ++i)
+            for (int i = 0; i < GameState.NUM_ROWS; ++i)
             {
-                for (int j = 0; j < 12; ++j)
+                for (int j = 0; j < GameState.NUM_COLS; ++j)
                 {
                     int type = state.blockType[i, j];
                     // Counting only types with a nonzero expectation keeps pre-placed pieces the
@@ -712,9 +712,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay
             for (int i = 0; i < amount; ++i)
             {
                 GameState newGameState = startGameState.Clone();
-                for (int row = 0; row < 9; ++row)
+                for (int row = 0; row < GameState.NUM_ROWS; ++row)
                 {
-                    for (int column = 0; column < 12; ++column)
+                    for (int column = 0; column < GameState.NUM_COLS; ++column)
                     {
                         if (generatorCells[row, column] == null) continue;
                         // Holds the last type generated in this column run, so two freshly
@@ -764,10 +764,10 @@ namespace Assets.scripts.inGame.AdaptiveGameplay
         private int lastItem;
         public GenerationQueues()
         {
-            first = new int[9, 12];
-            for (int r = 0; r < 9; r++)
+            first = new int[GameState.NUM_ROWS, GameState.NUM_COLS];
+            for (int r = 0; r < GameState.NUM_ROWS; r++)
             {
-                for (int c = 0; c < 12; c++)
+                for (int c = 0; c < GameState.NUM_COLS; c++)
                 {
                     first[r, c] = -1;
                 }
