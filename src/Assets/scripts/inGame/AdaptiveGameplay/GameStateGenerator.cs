@@ -22,9 +22,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay
             newGameState = startGameState.Clone();
             queues = new GenerationQueues();
             var generated = new List<int>();
-            for (int row = 0; row < 9; ++row)
+            for (int row = 0; row < GameState.NUM_ROWS; ++row)
             {
-                for (int column = 0; column < 12; ++column)
+                for (int column = 0; column < GameState.NUM_COLS; ++column)
                 {
                     if (generatorCells[row, column] == null) continue;
                     byte forbidden = 0;
