@@ -161,14 +161,14 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
                     // kept; any further one is logged.
                     for (Cell cell = cellPosition.cell; cell != null; cell = cell.decoratedCell)
                     {
-                        string kknCell = cell.cellModel.View;
-                        if (string.IsNullOrEmpty(kknCell))
+                        string cellView = cell.cellModel.View;
+                        if (string.IsNullOrEmpty(cellView))
                         {
                             continue;
                         }
 
                         bool hasMapValFound = false;
-                        if (GameStateMaps.cellMap.ContainsKey(kknCell))
+                        if (GameStateMaps.cellMap.ContainsKey(cellView))
                         {
                             if (GameState.cellType[r, c] == 0)
                             {
@@ -183,11 +183,11 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
                             hasMapValFound = true;
                         }
 
-                        if (GameStateMaps.cellDecoratorMap.ContainsKey(kknCell))
+                        if (GameStateMaps.cellDecoratorMap.ContainsKey(cellView))
                         {
-                            gameState.cellDecorator[r, c] |= GameStateMaps.cellDecoratorMap[kknCell];
+                            gameState.cellDecorator[r, c] |= GameStateMaps.cellDecoratorMap[cellView];
                             hasMapValFound = true;
-                            if (GameStateMaps.iceViews.Contains(kknCell))
+                            if (GameStateMaps.iceViews.Contains(cellView))
                             {
                                 // Ice views put their life count into the low bits of the cell
                                 // decorator.
@@ -195,7 +195,7 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
                             }
                         }
 
-                        if (kknCell == "ivyCellView")
+                        if (cellView == "ivyCellView")
                         {
                             hasMapValFound = true;
                             gameState.blockDecorator[r, c] |= 1;
@@ -232,9 +232,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
                     if (cellPosition.cell.block == null) continue;
                     for (Block block = cellPosition.cell.block; block != null; block = block.decoratedBlock)
                     {
-                        string kknBlock = block.blockModel.View;
+                        string blockView = block.blockModel.View;
                         bool isRecognized = false;
-                        if (GameStateMaps.blockMap.ContainsKey(kknBlock))
+                        if (GameStateMaps.blockMap.ContainsKey(blockView))
                         {
                             // Only the first mapped block in the decoration chain sets blockType;
                             // the loop stops at the second, and the blocks after it are not read.
@@ -259,17 +259,17 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
 
                         // Life-dependent decorators shift the life count by the mapped bit offset
                         // instead of OR-ing a fixed flag.
-                        if (GameStateMaps.lifeDependentBlockMap.ContainsKey(kknBlock))
+                        if (GameStateMaps.lifeDependentBlockMap.ContainsKey(blockView))
                         {
                             gameState.blockDecorator[r, c] |=
                                 block.lifeCount << GameStateMaps.lifeDependentBlockMap[block.blockModel.View];
                             isRecognized = true;
                         }
-                        else if (GameStateMaps.blockDecoratorMap.ContainsKey(kknBlock))
+                        else if (GameStateMaps.blockDecoratorMap.ContainsKey(blockView))
                         {
                             gameState.blockDecorator[r, c] |= GameStateMaps.blockDecoratorMap[block.blockModel.View];
                             isRecognized = true;
-                            if (kknBlock == "earthBlockView")
+                            if (blockView == "earthBlockView")
                             {
                                 gameState.movesToAction[r, c] = (byte) block.lifeCount;
                             }
@@ -397,9 +397,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
             gameStateWinConditions = new byte[requiredWCCount];
             gameStateWinConditionDenominator = new int[requiredWCCount];
             winConditions = new Dictionary<WinCondition, int>();
-            for (int kknIdx = 0; kknIdx < blockConditions.Count; kknIdx++)
+            for (int i = 0; i < blockConditions.Count; i++)
             {
-                var winCond = (BlockWinConditionModel) blockConditions[kknIdx].winConditionModel;
+                var winCond = (BlockWinConditionModel) blockConditions[i].winConditionModel;
                 BlockModel bmodel = null;
                 // Takes the first target that is not "cats_octopus". If every target is that view,
                 // the last one is used; empty targets leave bmodel null and throw.
@@ -420,14 +420,14 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
                     block = 0;
                 }
 
-                gameStateWinConditions[kknIdx] = block;
-                gameStateWinConditionDenominator[kknIdx] = winCond.TargetBlockCount;
-                winConditions.Add(blockConditions[kknIdx], kknIdx);
+                gameStateWinConditions[i] = block;
+                gameStateWinConditionDenominator[i] = winCond.TargetBlockCount;
+                winConditions.Add(blockConditions[i], i);
             }
 
-            for (int kknIdx = 0; kknIdx < cellConditions.Count; kknIdx++)
+            for (int i = 0; i < cellConditions.Count; i++)
             {
-                var winCond = (CellWinConditionModel) cellConditions[kknIdx].winConditionModel;
+                var winCond = (CellWinConditionModel) cellConditions[i].winConditionModel;
                 var cmodel = inGameCycleController.CellModelBank.getModelById(winCond.TargetCell) as CellModel;
                 byte cell;
                 if (GameStateMaps.cellWinConditionTargets.ContainsKey(cmodel.View))
@@ -440,15 +440,15 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
                     cell = 0;
                 }
 
-                gameStateWinConditions[kknIdx + blockConditions.Count] = cell;
+                gameStateWinConditions[i + blockConditions.Count] = cell;
                 // Target 127 marks a carpet condition, which is passed to every snapshot.
                 if (cell == 127)
                 {
                     haveCarpetCondition = true;
                 }
 
-                gameStateWinConditionDenominator[kknIdx + blockConditions.Count] = winCond.TargetCellCount;
-                winConditions.Add(cellConditions[kknIdx], kknIdx + blockConditions.Count);
+                gameStateWinConditionDenominator[i + blockConditions.Count] = winCond.TargetCellCount;
+                winConditions.Add(cellConditions[i], i + blockConditions.Count);
             }
         }
     }
