@@ -64,15 +64,15 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
 
             // Several arrays are static on GameState, so each snapshot overwrites data that all
             // GameState instances share.
-            GameState.cellType = new byte[9, 12];
-            gameState.cellDecorator = new int[9, 12];
-            gameState.blockType = new byte[9, 12];
-            gameState.blockDecorator = new int[9, 12];
-            gameState.movesToAction = new byte[9, 12];
+            GameState.cellType = new byte[GameState.NUM_ROWS, GameState.NUM_COLS];
+            gameState.cellDecorator = new int[GameState.NUM_ROWS, GameState.NUM_COLS];
+            gameState.blockType = new byte[GameState.NUM_ROWS, GameState.NUM_COLS];
+            gameState.blockDecorator = new int[GameState.NUM_ROWS, GameState.NUM_COLS];
+            gameState.movesToAction = new byte[GameState.NUM_ROWS, GameState.NUM_COLS];
 
-            GameState.gravityDirections = new int[9, 12];
-            GameState.gravityFallDirections = new int[9, 12];
-            GameState.cellBlockedDirections = new byte[9, 12];
+            GameState.gravityDirections = new int[GameState.NUM_ROWS, GameState.NUM_COLS];
+            GameState.gravityFallDirections = new int[GameState.NUM_ROWS, GameState.NUM_COLS];
+            GameState.cellBlockedDirections = new byte[GameState.NUM_ROWS, GameState.NUM_COLS];
             GameState.haveCarpetCondition = haveCarpetCondition;
 
             var tempDictForComposites = new Dictionary<Block, CompositeBlock>();
@@ -95,9 +95,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
                 }
             }
 
-            for (int c = 0; c < 12; c++)
+            for (int c = 0; c < GameState.NUM_COLS; c++)
             {
-                for (int r = 0; r < 9; r++)
+                for (int r = 0; r < GameState.NUM_ROWS; r++)
                 {
                     GameState.cellBlockedDirections[r, c] = 0;
                 }
@@ -114,9 +114,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
             }
 
 
-            for (int c = 0; c < 12; c++)
+            for (int c = 0; c < GameState.NUM_COLS; c++)
             {
-                for (int r = 0; r < 9; r++)
+                for (int r = 0; r < GameState.NUM_ROWS; r++)
                 {
                     GameState.cellType[r, c] = 0;
                     gameState.cellDecorator[r, c] = 0;
@@ -318,10 +318,10 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
                     // set; that flag is cleared so it is not counted twice.
                     if (gameState.blockType[r, c] == 0 && gameState.blockDecorator[r, c] != 0)
                     {
-                        if ((gameState.blockDecorator[r, c] & 536870912) != 0)
+                        if ((gameState.blockDecorator[r, c] & GameState.EARTH_DECORATOR) != 0)
                         {
-                            gameState.blockType[r, c] = 98;
-                            gameState.blockDecorator[r, c] ^= 536870912;
+                            gameState.blockType[r, c] = GameState.EARTH_BLOCK;
+                            gameState.blockDecorator[r, c] ^= GameState.EARTH_DECORATOR;
                         }
                         else if (Debug.isDebugBuild && DebugModel.IsInGameAdaptivityWarningPopupDisplay)
                         {
@@ -442,7 +442,7 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
 
                 gameStateWinConditions[i + blockConditions.Count] = cell;
                 // Target 127 marks a carpet condition, which is passed to every snapshot.
-                if (cell == 127)
+                if (cell == GameState.CARPET_CONDITION)
                 {
                     haveCarpetCondition = true;
                 }
