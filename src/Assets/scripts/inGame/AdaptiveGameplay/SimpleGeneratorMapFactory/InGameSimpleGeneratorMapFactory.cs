@@ -31,7 +31,7 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.SimpleGeneratorMapFactory
         public SimpleGenerator[,] CreateSimpleGeneratorMap(params object[] args)
         {
             var generatorStrategy = SceneComponentProvider.GetComponent(typeof(BlockGeneratorCellStrategy)) as BlockGeneratorCellStrategy;
-            var generatorMap = new SimpleGenerator[9, 12];
+            var generatorMap = new SimpleGenerator[GameState.NUM_ROWS, GameState.NUM_COLS];
             if (generatorStrategy == null || inGameCycleController == null)
             {
                 return generatorMap;
@@ -46,9 +46,9 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.SimpleGeneratorMapFactory
                 generatorModelId.Add(inGamemodel.Id);
             }
 
-            for (int r = 0; r < 9; r++)
+            for (int r = 0; r < GameState.NUM_ROWS; r++)
             {
-                for (int c = 0; c < 12; c++)
+                for (int c = 0; c < GameState.NUM_COLS; c++)
                 {
                     BlockGeneratorCell generatorCell = generatorStrategy.GetGeneratorCell(r, c);
                     if (generatorCell == null || generatorCell.cellModel == null) continue;
