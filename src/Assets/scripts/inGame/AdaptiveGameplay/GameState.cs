@@ -3099,34 +3099,34 @@ public const int EARTH_DECORATOR = 1 << 29;
                     if ((blockDecorator[i, j] & COLOR_DECORATOR) == 0)
                         continue;
 
-                    int number_of;
-                    int number_of_c = 0;
-                    for (number_of = COLORED_MIN; number_of <= COLORED_MAX; ++number_of)
+                    int color;
+                    int colorCount = 0;
+                    for (color = COLORED_MIN; color <= COLORED_MAX; ++color)
                     {
-                        if ((blockDecorator[i, j] & (1 << (number_of - COLORED_MIN + COLOR_BASE))) != 0)
+                        if ((blockDecorator[i, j] & (1 << (color - COLORED_MIN + COLOR_BASE))) != 0)
                         {
-                            a[number_of - COLORED_MIN] = 1;
-                            ++number_of_c;
+                            a[color - COLORED_MIN] = 1;
+                            ++colorCount;
                         }
-                        else a[number_of - COLORED_MIN] = 0;
+                        else a[color - COLORED_MIN] = 0;
                     }
 
-                    if (number_of_c == 1)
+                    if (colorCount == 1)
                     {
-                        for (number_of = COLORED_MIN; number_of <= COLORED_MAX; ++number_of)
-                            if (a[number_of - COLORED_MIN] == 1)
-                                blockType[i, j] = (byte) number_of;
+                        for (color = COLORED_MIN; color <= COLORED_MAX; ++color)
+                            if (a[color - COLORED_MIN] == 1)
+                                blockType[i, j] = (byte) color;
                     }
                     else
                     {
-                        int number = rnd.Next(0, number_of_c - 1);
-                        for (number_of = COLORED_MIN; number_of <= COLORED_MAX; ++number_of)
+                        int number = rnd.Next(0, colorCount - 1);
+                        for (color = COLORED_MIN; color <= COLORED_MAX; ++color)
                         {
-                            if (number_of == blockType[i, j])
+                            if (color == blockType[i, j])
                                 continue;
                             if (number == 0)
                             {
-                                blockType[i, j] = (byte)number_of;
+                                blockType[i, j] = (byte)color;
                                 break;
                             }
                             --number;
