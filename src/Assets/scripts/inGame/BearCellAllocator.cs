@@ -47,12 +47,12 @@ namespace Assets.scripts.inGame {
 
                 foreach (var pos in cellPositionsIndexes)
                 {
-                    int auxCol = pos / gridWidth;
-                    int auxRow = pos % gridWidth;
-                    if(auxCol >= row && auxRow <= col)
+                    int auxRow = pos / gridWidth;
+                    int auxCol = pos % gridWidth;
+                    if(auxRow >= row && auxCol <= col)
                     {
-                        col = auxRow;
-                        row = auxCol;
+                        col = auxCol;
+                        row = auxRow;
                     }
                 }
             }
