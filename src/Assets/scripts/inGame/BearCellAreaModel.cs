@@ -57,18 +57,18 @@ namespace Assets.scripts.inGame {
             jsonNode[BEAR_WIDTH].AsInt = BearWidth;
             jsonNode[BEAR_HEIGHT].AsInt = BearHeight;
 
-            var rows = new JSONArray();
             var cols = new JSONArray();
+            var rows = new JSONArray();
 
             for (int i = 0; i < AllowedRows.Count; i++) {
-                // Rows are filled from AllowedCols and cols from AllowedRows, then each is stored
-                // under the other key, so every list ends up under its own key.
-                rows[-1].AsInt = AllowedCols[i];
-                cols[-1].AsInt = AllowedRows[i];
+                // Cols are filled from AllowedCols and rows from AllowedRows, and each is stored
+                // under its own key.
+                cols[-1].AsInt = AllowedCols[i];
+                rows[-1].AsInt = AllowedRows[i];
             }
 
-            jsonNode[ALLOWED_ROWS] = cols;
-            jsonNode[ALLOWED_COLS] = rows;
+            jsonNode[ALLOWED_ROWS] = rows;
+            jsonNode[ALLOWED_COLS] = cols;
 
             return jsonNode;
         }
