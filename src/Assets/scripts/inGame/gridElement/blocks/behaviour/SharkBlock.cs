@@ -42,10 +42,10 @@ namespace Assets.scripts.inGame.gridElement.blocks.behaviour
 			// counts but changes nothing.
 			foreach(var resource in inGameCycleController.CurrentInGameResources)
 			{
-				InGameResourceStep foo = resource as InGameResourceStep;
-				if (foo != null)
+				InGameResourceStep stepResource = resource as InGameResourceStep;
+				if (stepResource != null)
 				{
-					targetResource = foo;
+					targetResource = stepResource;
 					break;
 				}
 			}
