@@ -30,7 +30,7 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
             base.setModel(block);
             characterBlock = block as CharacterBlock;
             currentTargetCellPos = null;
-            ((CharacterBlock)characterBlock).CharacterReadyToMove += StartMoving;
+            characterBlock.CharacterReadyToMove += StartMoving;
         }
 
 
@@ -124,7 +124,7 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
 
         public override void destroySelf()
         {
-            ((CharacterBlock)characterBlock).CharacterReadyToMove -= StartMoving;
+            characterBlock.CharacterReadyToMove -= StartMoving;
             base.destroySelf();
         }
     }
