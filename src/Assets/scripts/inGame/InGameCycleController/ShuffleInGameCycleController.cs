@@ -66,7 +66,7 @@ namespace Assets.scripts.inGame.InGameCycleController
                 {
                     cachedBlockGeneratorCellStrategy = FindObjectOfType(typeof(BlockGeneratorCellStrategy)) as BlockGeneratorCellStrategy;
                 }
-                return cachedBlockGeneratorCellStrategy as BlockGeneratorCellStrategy;
+                return cachedBlockGeneratorCellStrategy;
             }
         }
 
