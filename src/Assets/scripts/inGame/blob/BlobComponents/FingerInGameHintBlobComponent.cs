@@ -41,7 +41,7 @@ namespace Assets.scripts.inGame.blob.BlobComponents
             base.OnBeginDisplay(sender);
 
             InGameHintBlob hintBlob = (InGameHintBlob)sender;
-            InGameHintModel hint = (InGameHintModel)hintBlob.inGameHintModel;
+            InGameHintModel hint = hintBlob.inGameHintModel;
 
             // One booster unlocked and no cells unlocked: the finger taps the booster button.
             if (hint.LockGrid && hint.UnlockedCellPosColumns.Count <= 0 && hint.LockSkills && hint.UnlockedSkillNames.Count == 1)
