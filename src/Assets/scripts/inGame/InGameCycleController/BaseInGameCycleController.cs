@@ -445,11 +445,11 @@ namespace Assets.scripts.inGame.InGameCycleController
             {
                 if (_currentGameResult != value)
                 {
-                    var prevInGameState = _currentGameResult;
+                    var prevGameResult = _currentGameResult;
                     _currentGameResult = value;
                     if (this.CurrentGameResultChangeEventHandler != null)
                     {
-                        this.CurrentGameResultChangeEventHandler.Invoke(prevInGameState, currentGameResult);
+                        this.CurrentGameResultChangeEventHandler.Invoke(prevGameResult, currentGameResult);
                     }
                 }
             }
