@@ -1127,16 +1127,16 @@ namespace Assets.scripts.inGame.InGameCycleController
                     // neighbour is missing, empty or already used.
                     switch (cellPos[i].gravityDir)
                     {
-                        case 0:
+                        case (int)CellPosition.GravityDir.Down:
                             gravCell = upperGrid.GetCellPositionForced(cellPos[i].currentSectorLocalCol, cellPos[i].currentSectorLocalRow - 1);
                             break;
-                        case 2:
+                        case (int)CellPosition.GravityDir.Up:
                             gravCell = upperGrid.GetCellPositionForced(cellPos[i].currentSectorLocalCol, cellPos[i].currentSectorLocalRow + 1);
                             break;
-                        case 1:
+                        case (int)CellPosition.GravityDir.Left:
                             gravCell = upperGrid.GetCellPositionForced(cellPos[i].currentSectorLocalCol - 1, cellPos[i].currentSectorLocalRow);
                             break;
-                        case 3:
+                        case (int)CellPosition.GravityDir.Right:
                             gravCell = upperGrid.GetCellPositionForced(cellPos[i].currentSectorLocalCol + 1, cellPos[i].currentSectorLocalRow);
                             break;
                     }
@@ -1144,16 +1144,16 @@ namespace Assets.scripts.inGame.InGameCycleController
                     {
                         switch (cellPos[i].fallDir)
                         {
-                            case 0:
+                            case (int)CellPosition.GravityDir.Down:
                                 gravCell = upperGrid.GetCellPositionForced(cellPos[i].currentSectorLocalCol, cellPos[i].currentSectorLocalRow - 1);
                                 break;
-                            case 2:
+                            case (int)CellPosition.GravityDir.Up:
                                 gravCell = upperGrid.GetCellPositionForced(cellPos[i].currentSectorLocalCol, cellPos[i].currentSectorLocalRow + 1);
                                 break;
-                            case 1:
+                            case (int)CellPosition.GravityDir.Left:
                                 gravCell = upperGrid.GetCellPositionForced(cellPos[i].currentSectorLocalCol - 1, cellPos[i].currentSectorLocalRow);
                                 break;
-                            case 3:
+                            case (int)CellPosition.GravityDir.Right:
                                 gravCell = upperGrid.GetCellPositionForced(cellPos[i].currentSectorLocalCol + 1, cellPos[i].currentSectorLocalRow);
                                 break;
                         }
@@ -1204,20 +1204,20 @@ namespace Assets.scripts.inGame.InGameCycleController
                                     CellPosition gravGravCell = null;
                                     switch (gravCell.gravityDir)
                                     {
-                                        case 0:
+                                        case (int)CellPosition.GravityDir.Down:
                                             // This neighbour is taken from the front's own cell
                                             // using the next cell's gravity direction, and may be
                                             // null. Null entries are dropped later by the cellWait
                                             // pass.
                                             gravGravCell = Grid[cellPos[i].currentSectorLocalCol, cellPos[i].currentSectorLocalRow - 1];
                                             break;
-                                        case 2:
+                                        case (int)CellPosition.GravityDir.Up:
                                             gravGravCell = Grid[cellPos[i].currentSectorLocalCol, cellPos[i].currentSectorLocalRow + 1];
                                             break;
-                                        case 1:
+                                        case (int)CellPosition.GravityDir.Left:
                                             gravGravCell = Grid[cellPos[i].currentSectorLocalCol - 1, cellPos[i].currentSectorLocalRow];
                                             break;
-                                        case 3:
+                                        case (int)CellPosition.GravityDir.Right:
                                             gravGravCell = Grid[cellPos[i].currentSectorLocalCol + 1, cellPos[i].currentSectorLocalRow];
                                             break;
                                     }
