@@ -399,29 +399,29 @@ namespace Assets.Scripts.inGame.grid
 				if (cp.shuffleLockBit == 0)
 					continue;
 				
-				if ((cp.shuffleLockBit & (1<<0)) != 0)
+				if ((cp.shuffleLockBit & (int)BlockShuffleLockFlagEnum.Top) != 0)
 				{
 					CellPosition cpTop = g.GlobalGetCellPositionForced(cp.globalCol, cp.globalRow + 1);
 					if(cpTop != null)
-						cpTop.shuffleLockBit |= (1<<2);
+						cpTop.shuffleLockBit |= (int)BlockShuffleLockFlagEnum.Bottom;
 				}
-				if ((cp.shuffleLockBit & (1<<2)) != 0)
+				if ((cp.shuffleLockBit & (int)BlockShuffleLockFlagEnum.Bottom) != 0)
 				{
 					CellPosition cpBot = g.GlobalGetCellPositionForced(cp.globalCol, cp.globalRow - 1);
 					if(cpBot != null)
-						cpBot.shuffleLockBit |= (1<<0);
+						cpBot.shuffleLockBit |= (int)BlockShuffleLockFlagEnum.Top;
 				}
-				if ((cp.shuffleLockBit & (1<<3)) != 0)
+				if ((cp.shuffleLockBit & (int)BlockShuffleLockFlagEnum.Left) != 0)
 				{
 					CellPosition cpLeft = g.GlobalGetCellPositionForced(cp.globalCol - 1, cp.globalRow);
 					if(cpLeft != null)
-						cpLeft.shuffleLockBit |= (1<<1);
+						cpLeft.shuffleLockBit |= (int)BlockShuffleLockFlagEnum.Right;
 				}
-				if ((cp.shuffleLockBit & (1<<1)) != 0)
+				if ((cp.shuffleLockBit & (int)BlockShuffleLockFlagEnum.Right) != 0)
 				{
 					CellPosition cpRight = g.GlobalGetCellPositionForced(cp.globalCol + 1, cp.globalRow);
 					if(cpRight != null)
-						cpRight.shuffleLockBit |= (1<<3);
+						cpRight.shuffleLockBit |= (int)BlockShuffleLockFlagEnum.Left;
 				}
 			}
 			#endregion
