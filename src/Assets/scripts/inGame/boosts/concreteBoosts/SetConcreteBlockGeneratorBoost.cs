@@ -329,9 +329,9 @@ namespace Assets.scripts.inGame.boosts.concreteBoosts
                     }
                     int ln;
                     int cellsCounter = 0;
-                    var emptyNeighbours = grid.GetOrthogonalNeighbourCellPositions(cellPos, out ln);
+                    var neighbours = grid.GetOrthogonalNeighbourCellPositions(cellPos, out ln);
                     for (int j = 0; j < ln; j++) {
-                        if (emptyNeighbours[j].cell != null) {
+                        if (neighbours[j].cell != null) {
                             cellsCounter++;
                         }
                     }
