@@ -73,7 +73,7 @@ namespace Assets.Scripts.inGame.grid
 
                 if (tweenDura > shakeParams.duration)
                 {
-                    var prepreviousMultiplier = currentMultiplier;
+                    var previousMultiplier = currentMultiplier;
                     currentMultiplier += multiplierAddition;
                     // A maxMultiplier of zero or less means no cap.
                     if (maxMultiplier > 0 && currentMultiplier > maxMultiplier)
@@ -86,7 +86,7 @@ namespace Assets.Scripts.inGame.grid
                     {
                         // Rescales from the old multiplier to the new one. Example: value 0.5 at
                         // 1.25 becomes 0.5 / 1.25 * 1.5 = 0.6 at 1.5.
-                        xKeys[i] = new Keyframe(currentParams.xCurve.keys[i].time, currentParams.xCurve.keys[i].value / prepreviousMultiplier * currentMultiplier);
+                        xKeys[i] = new Keyframe(currentParams.xCurve.keys[i].time, currentParams.xCurve.keys[i].value / previousMultiplier * currentMultiplier);
                     }
 
                     currentParams.xCurve = new AnimationCurve(xKeys);
@@ -94,7 +94,7 @@ namespace Assets.Scripts.inGame.grid
                     var yKeys = new Keyframe[currentParams.yCurve.keys.Length];
                     for (int i = 0; i < currentParams.yCurve.keys.Length; i++)
                     {
-                        yKeys[i] = new Keyframe(currentParams.yCurve.keys[i].time, currentParams.yCurve.keys[i].value  / prepreviousMultiplier * currentMultiplier);
+                        yKeys[i] = new Keyframe(currentParams.yCurve.keys[i].time, currentParams.yCurve.keys[i].value  / previousMultiplier * currentMultiplier);
                     }
 
                     currentParams.yCurve = new AnimationCurve(yKeys);
