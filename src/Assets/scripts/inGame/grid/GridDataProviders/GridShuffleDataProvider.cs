@@ -163,8 +163,8 @@ namespace Assets.scripts.inGame.grid.GridDataProviders
                 grid.sectors[i].ActivateSector();
                 // FindAvailableShuffles returns the number of swaps in one sector; this loop
                 // counts sectors with more than zero.
-                int amountOfSectorsWithShuffle = (int) FindAvailableShuffles(grid.sectors[i]);
-                if (amountOfSectorsWithShuffle > 0)
+                int amountOfShufflesInSector = (int) FindAvailableShuffles(grid.sectors[i]);
+                if (amountOfShufflesInSector > 0)
                 {
                     amountOfSectorsWithShuffles++;
                 }
