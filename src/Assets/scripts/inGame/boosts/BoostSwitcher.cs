@@ -449,9 +449,9 @@ namespace Assets.scripts.inGame.boosts
 
                 // The cast assumes the user data manager is a QUAVATRAUserDataManger and throws if it
                 // is another type.
-                var geManagerImpl = ((QUAVATRAUserDataManger)geManager.getUserDataManager());
+                var userDataManager = ((QUAVATRAUserDataManger)geManager.getUserDataManager());
                 if (buttonMap.TryGetValue(UIEventTrigger.current.GetComponent<UIButton>(), out boost) &&
-                    (boost.IsDebugBoost || geManagerImpl.IsSkillAvailable(boost.skill)))
+                    (boost.IsDebugBoost || userDataManager.IsSkillAvailable(boost.skill)))
                 {
                     activateBoost(boost);
                 }
