@@ -68,7 +68,7 @@ namespace Assets.scripts.inGame.InGameCycleController
             });
 
             // Fewer than three score targets give a bonus of zero.
-            var scoreCondition1 = conditions.Count > 2 ? (conditions[2] as ScoreWinConditionModel).TargetScore : 0;
+            var thirdTargetScore = conditions.Count > 2 ? (conditions[2] as ScoreWinConditionModel).TargetScore : 0;
             
             // A large divisor keeps the bonus at zero when the level has no steps resource.
             var steps = 1000000.0f;
@@ -78,7 +78,7 @@ namespace Assets.scripts.inGame.InGameCycleController
                 if (stepsModel != null) steps = stepsModel.StepCount;
             }
 
-            return (int)Mathf.Floor(scoreCondition1/steps);
+            return (int)Mathf.Floor(thirdTargetScore/steps);
         }
     }
 }
