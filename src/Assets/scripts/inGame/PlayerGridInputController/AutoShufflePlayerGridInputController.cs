@@ -87,10 +87,10 @@ namespace Assets.Scripts.inGame.PlayerGridInputController
                 return null;
             }
 
-            // With dsf at 0 the random pick never runs; a positive value is the chance of playing
-            // a random swap instead.
-            float dsf = 0f;
-            if (UnityEngine.Random.value < dsf)
+            // With randomShuffleChance at 0 the random pick never runs; a positive value is the
+            // chance of playing a random swap instead.
+            float randomShuffleChance = 0f;
+            if (UnityEngine.Random.value < randomShuffleChance)
             {
                 // Rounding makes the first and last swap half as likely as the others.
                 var index = Mathf.RoundToInt(UnityEngine.Random.value * (shuffles.Count - 1));
