@@ -224,10 +224,10 @@ namespace Assets.Scripts.inGame.gridElement.blocks.behaviour
 			{
 				// Если по каким то причинам не получилось найти клетку для полёта
 				// Берём клетку рядом со случайной или любую следующую
-				int randRow = UnityEngine.Random.Range(0, inGameGrid.width);
-				int randCol = UnityEngine.Random.Range(0, inGameGrid.height);
+				int randCol = UnityEngine.Random.Range(0, inGameGrid.width);
+				int randRow = UnityEngine.Random.Range(0, inGameGrid.height);
 
-				CellPosition someCP = inGameGrid[randRow, randCol];
+				CellPosition someCP = inGameGrid[randCol, randRow];
 
 				if (ValidateBlockAsTarget(someCP) && !activeTargets.Contains(someCP))
 				{
@@ -238,27 +238,27 @@ namespace Assets.Scripts.inGame.gridElement.blocks.behaviour
 				// free cell whose block still has life.
 				for (int i = 1; i < (inGameGrid.height > inGameGrid.width ? inGameGrid.height : inGameGrid.width); i++)
 				{
-					for (int j = randCol - i > 0 ? randCol - i : 0; j <= (randCol + i < inGameGrid.height - 1 ? randCol + i : inGameGrid.height - 1); j++)
+					for (int j = randRow - i > 0 ? randRow - i : 0; j <= (randRow + i < inGameGrid.height - 1 ? randRow + i : inGameGrid.height - 1); j++)
 					{
-						someCP = inGameGrid[randRow + i, j];
+						someCP = inGameGrid[randCol + i, j];
 						if (ValidateBlockAsTarget(someCP) && !activeTargets.Contains(someCP))
 						{
 							return someCP;
 						}
-						someCP = inGameGrid[randRow - i, j];
+						someCP = inGameGrid[randCol - i, j];
 						if (ValidateBlockAsTarget(someCP) && !activeTargets.Contains(someCP))
 						{
 							return someCP;
 						}
 					}
-					for (int j = (randRow - i > 0 ? randRow - i : 0) + 1; j <= (randRow + i < inGameGrid.width - 1 ? randRow + i : inGameGrid.width - 1) - 1; j++)
+					for (int j = (randCol - i > 0 ? randCol - i : 0) + 1; j <= (randCol + i < inGameGrid.width - 1 ? randCol + i : inGameGrid.width - 1) - 1; j++)
 					{
-						someCP = inGameGrid[j, randCol + i];
+						someCP = inGameGrid[j, randRow + i];
 						if (ValidateBlockAsTarget(someCP) && !activeTargets.Contains(someCP))
 						{
 							return someCP;
 						}
-						someCP = inGameGrid[j, randCol - i];
+						someCP = inGameGrid[j, randRow - i];
 						if (ValidateBlockAsTarget(someCP) && !activeTargets.Contains(someCP))
 						{
 							return someCP;
