@@ -394,8 +394,8 @@ namespace Assets.Scripts.inGame.grid {
         public float calcRowY(int row) {
             // Uses the world position of cell [0,0] as origin. Example: row 3, cellHeight 1.5,
             // origin y 2 gives 3 * 1.5 + 2 = 6.5.
-            CellPosition prefabPos = cellPositions[0, 0];
-            return row * cellHeight + prefabPos.transform.position.y;
+            CellPosition originCellPos = cellPositions[0, 0];
+            return row * cellHeight + originCellPos.transform.position.y;
         }
 
         /// <summary>
@@ -403,8 +403,8 @@ namespace Assets.Scripts.inGame.grid {
         /// </summary>
         public float calcColumnX(int column) {
             // Example: column 4, cellWidth 1.2, origin x -3 gives 4 * 1.2 - 3 = 1.8.
-            CellPosition prefabPos = cellPositions[0, 0];
-            return column * cellWidth + prefabPos.transform.position.x;
+            CellPosition originCellPos = cellPositions[0, 0];
+            return column * cellWidth + originCellPos.transform.position.x;
         }
 
         /// <summary>
