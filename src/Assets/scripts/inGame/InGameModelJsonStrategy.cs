@@ -197,14 +197,14 @@ namespace Assets.scripts.inGame {
             {
                 return null;
             }
-            List<T> cells = new List<T>();
+            List<T> typedModels = new List<T>();
             
-            foreach(object cell in models)
+            foreach(object model in models)
             {
-                cells.Add((T)cell);
+                typedModels.Add((T)model);
             }
 
-            return cells;
+            return typedModels;
         }
 
         /// <summary>
@@ -372,8 +372,8 @@ namespace Assets.scripts.inGame {
             JSONArray packedModels = new JSONArray();
             List<object> _models = new List<object>();
             models.ForEach(
-                delegate (T cellPos) {
-                    _models.Add(cellPos);
+                delegate (T model) {
+                    _models.Add(model);
                 }
             );
             if (strategy.PrepareModels(typeof(T), _models, packedModels) != null) {
