@@ -352,20 +352,20 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
         /// Once the own cell is replaced, only the main handlers come off. The neighbour handlers
         /// stay until MainBlockChanged runs.
         /// </summary>
-        private void MainCellChanged(CellPosition arg1, Cell arg2)
+        private void MainCellChanged(CellPosition cellPos, Cell prevCell)
         {
-            arg1.CellChanged -= MainCellChanged;
-            arg2.BlockChanged -= MainBlockChanged;
+            cellPos.CellChanged -= MainCellChanged;
+            prevCell.BlockChanged -= MainBlockChanged;
         }
 
         /// <summary>
         /// Waits one frame before subscribing again, so the neighbour positions are read after the
         /// block change has settled.
         /// </summary>
-        private void MainBlockChanged(Cell arg1, Block arg2)
+        private void MainBlockChanged(Cell cell, Block prevBlock)
         {
             UnsubscribeFromNearPos();
-            arg1.BlockChanged -= MainBlockChanged;
+            cell.BlockChanged -= MainBlockChanged;
             CoroutineRunner.Instance.StartCoroutine(waitAndSubscribe());
         }
 
@@ -378,16 +378,16 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
         /// <summary>
         /// Moves the block handler from the old cell to the new cell without calling a redraw.
         /// </summary>
-        private void NotMainCellChanged(CellPosition arg1, Cell arg2)
+        private void NotMainCellChanged(CellPosition cellPos, Cell prevCell)
         {
-            if (arg2 != null)
+            if (prevCell != null)
             {
-                arg2.BlockChanged -= NotMainBlockChanged;
+                prevCell.BlockChanged -= NotMainBlockChanged;
             }
 
-            if (arg1 != null && arg1.cell != null)
+            if (cellPos != null && cellPos.cell != null)
             {
-                arg1.cell.BlockChanged += NotMainBlockChanged;
+                cellPos.cell.BlockChanged += NotMainBlockChanged;
             }
         }
 
@@ -395,7 +395,7 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
         /// The redraw is put off by a frame, so several neighbour changes within one frame each
         /// start their own coroutine, and all of them run on the next frame.
         /// </summary>
-        private void NotMainBlockChanged(Cell arg1, Block arg2)
+        private void NotMainBlockChanged(Cell cell, Block prevBlock)
         {
             CoroutineRunner.Instance.StartCoroutine(WaitAndSetUp());
         }
