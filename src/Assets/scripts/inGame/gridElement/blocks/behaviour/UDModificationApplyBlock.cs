@@ -61,8 +61,8 @@ namespace Assets.Scripts.inGame.gridElement.blocks.behaviour
         {
             // A copy of the list is passed, so the manager never receives the block's own
             // collection.
-            var json = new List<UDModification>(mods);
-            udManager.applayUDModifications(json, true, false, false); 
+            var modsCopy = new List<UDModification>(mods);
+            udManager.applayUDModifications(modsCopy, true, false, false); 
             base.onDestroy(isSilent);
         }
     }
