@@ -18,8 +18,7 @@ namespace Assets.Scripts.inGame.gridElement.blocks.view
 
         public virtual BlockView createBlockView()
         {
-            var res = this._pool.getObject<BlockView>();
-            return res;
+            return this._pool.getObject<BlockView>();
         }
     }
 }
