@@ -31,8 +31,7 @@ namespace Assets.scripts.inGame {
                 Debug.LogError(String.Format("inGameResourceFactoryMap has not {0}!", inGameResourceModel.Type));
                 return null;
             }
-            InGameResource _resource = _resourceFactory.createInGameResource(inGameResourceModel);
-            return _resource;
+            return _resourceFactory.createInGameResource(inGameResourceModel);
         }
 	}
 }
