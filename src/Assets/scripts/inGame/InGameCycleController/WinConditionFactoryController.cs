@@ -17,8 +17,7 @@ namespace Assets.scripts.inGame.InGameCycleController {
                 if(_wcFactory.WinConditionType != wcModel.Type) {
                     continue;
                 }
-                WinCondition _wcVIew = _wcFactory.CreateWinCondition(wcModel);
-                return _wcVIew;
+                return _wcFactory.CreateWinCondition(wcModel);
             }
             // Types listed in exceptWinConditions return null without an error being logged.
             for(int i = exceptWinConditions.Count - 1; i >= 0; i--) {
