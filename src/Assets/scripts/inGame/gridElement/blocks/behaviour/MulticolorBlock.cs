@@ -118,8 +118,7 @@ namespace Assets.Scripts.inGame.gridElement.blocks.behaviour
                     }
                 }
             }
-            List<CellPosition> _dmgCellPositions = base.GetDmgCellPositions(myCellPos, makeCarpet, damageSourceType);
-            return _dmgCellPositions;
+            return base.GetDmgCellPositions(myCellPos, makeCarpet, damageSourceType);
         }
 
         public override List<CellPositionDamagingController> GetSubCellPosDmgController(CellPositionDamagingControllerFactory cpDmgControllerFactoy, CellPositionDamagingController cpDmgController, CellPosition myCellPos, InGameGrid grid, bool makeCarpet)
@@ -192,10 +191,7 @@ namespace Assets.Scripts.inGame.gridElement.blocks.behaviour
                     }
                 }
             }
-            var _cpDmgControllers = base.GetSubCellPosDmgController(cpDmgControllerFactoy, cpDmgController, myCellPos, grid, makeCarpet);
-
-
-            return _cpDmgControllers;
+            return base.GetSubCellPosDmgController(cpDmgControllerFactoy, cpDmgController, myCellPos, grid, makeCarpet);
         }
     }
 
