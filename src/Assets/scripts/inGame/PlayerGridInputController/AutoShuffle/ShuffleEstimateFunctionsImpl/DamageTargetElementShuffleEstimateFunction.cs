@@ -109,9 +109,7 @@ namespace Assets.Scripts.inGame.PlayerGridInputController.AutoShuffle.ShuffleEst
         {
 	        if (resource != null)
 	        {
-		        var ks =  Mathf.Pow(1f - resource.ResourceProgress, power) * height + start;
-		        
-		        return ks;
+		        return Mathf.Pow(1f - resource.ResourceProgress, power) * height + start;
 	        }
 
 	        return 1f;
