@@ -22,8 +22,7 @@ namespace Assets.Scripts.inGame.gridElement.blocks.behaviour
         {
             get
             {
-                var udManager = ((AbstractGEManager) ComponentProvider.GetProviderComponent(typeof (AbstractGEManager))).getUserDataManager();
-                return udManager;
+                return ((AbstractGEManager) ComponentProvider.GetProviderComponent(typeof (AbstractGEManager))).getUserDataManager();
             }
         }
         
