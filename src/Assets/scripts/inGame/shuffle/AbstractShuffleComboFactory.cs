@@ -84,7 +84,7 @@ namespace Assets.scripts.inGame.shuffle
 		/// </summary>
 		protected static List<CellPosition> GetCellPositionsAround(CellPosition cellPos, int radius)
 		{
-			int num = 1;
+			int distance = 1;
 			if (radius < 0)
 			{
 				// Example: a 7 by 9 grid gives radius 9.
@@ -92,20 +92,20 @@ namespace Assets.scripts.inGame.shuffle
 			}
 			List<CellPosition> list = new List<CellPosition>();
 			list.Add(cellPos);
-			while (num <= radius)
+			while (distance <= radius)
 			{
 				// Row bounds are clamped to the grid, but columns are not; the grid indexer
 				// returns null for off-board columns, which the null checks below skip.
-				int num2 = ((cellPos.currentSectorLocalRow - num <= 0) ? 0 : (cellPos.currentSectorLocalRow - num));
-				int num3 = ((cellPos.currentSectorLocalRow + num >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + num));
-				for (int i = num2; i <= num3; i++)
+				int first = ((cellPos.currentSectorLocalRow - distance <= 0) ? 0 : (cellPos.currentSectorLocalRow - distance));
+				int last = ((cellPos.currentSectorLocalRow + distance >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + distance));
+				for (int i = first; i <= last; i++)
 				{
-					CellPosition cellPosition = grid[cellPos.currentSectorLocalCol - num, i];
+					CellPosition cellPosition = grid[cellPos.currentSectorLocalCol - distance, i];
 					if (cellPosition != null)
 					{
 						list.Add(cellPosition);
 					}
-					cellPosition = grid[cellPos.currentSectorLocalCol + num, i];
+					cellPosition = grid[cellPos.currentSectorLocalCol + distance, i];
 					if (cellPosition != null)
 					{
 						list.Add(cellPosition);
@@ -113,25 +113,25 @@ namespace Assets.scripts.inGame.shuffle
 				}
 				// The top and bottom edges skip both corner columns, because the left and right
 				// edges already added the corners; each ring cell appears once.
-				num2 = ((cellPos.currentSectorLocalCol - num + 1 <= 0) ? 0 : (cellPos.currentSectorLocalCol - num + 1));
-				num3 = ((cellPos.currentSectorLocalCol + num - 1 >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + num - 1));
-				for (int j = num2; j <= num3; j++)
+				first = ((cellPos.currentSectorLocalCol - distance + 1 <= 0) ? 0 : (cellPos.currentSectorLocalCol - distance + 1));
+				last = ((cellPos.currentSectorLocalCol + distance - 1 >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + distance - 1));
+				for (int j = first; j <= last; j++)
 				{
-					CellPosition cellPosition2 = grid[j, cellPos.currentSectorLocalRow - num];
+					CellPosition cellPosition2 = grid[j, cellPos.currentSectorLocalRow - distance];
 					if (cellPosition2 != null)
 					{
 						list.Add(cellPosition2);
 					}
-					cellPosition2 = grid[j, cellPos.currentSectorLocalRow + num];
+					cellPosition2 = grid[j, cellPos.currentSectorLocalRow + distance];
 					if (cellPosition2 != null)
 					{
 						list.Add(cellPosition2);
 					}
 				}
-				num++;
+				distance++;
 				// Stops early once the ring reaches past every edge, so a huge radius costs no
 				// extra passes.
-				if (cellPos.currentSectorLocalRow - num < 0 && cellPos.currentSectorLocalRow + num >= grid.height && cellPos.currentSectorLocalCol - num < 0 && cellPos.currentSectorLocalCol + num >= grid.width)
+				if (cellPos.currentSectorLocalRow - distance < 0 && cellPos.currentSectorLocalRow + distance >= grid.height && cellPos.currentSectorLocalCol - distance < 0 && cellPos.currentSectorLocalCol + distance >= grid.width)
 				{
 					break;
 				}
@@ -146,64 +146,64 @@ namespace Assets.scripts.inGame.shuffle
 		/// </summary>
 		protected static List<CellPosition> GetCellPositionsInLineH(CellPosition cellPos, int lineRadius = 1, int lineLength = -1)
 		{
-			int num = 1;
+			int distance = 1;
 			List<CellPosition> list = new List<CellPosition>();
 			if (lineLength < 0)
 			{
 				lineLength = grid.width;
 			}
 			list.Add(cellPos);
-			int num2 = ((cellPos.currentSectorLocalRow - lineRadius <= 0) ? 0 : (cellPos.currentSectorLocalRow - lineRadius));
-			int num3 = ((cellPos.currentSectorLocalRow + lineRadius >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + lineRadius));
-			while (num2 <= num3)
+			int first = ((cellPos.currentSectorLocalRow - lineRadius <= 0) ? 0 : (cellPos.currentSectorLocalRow - lineRadius));
+			int last = ((cellPos.currentSectorLocalRow + lineRadius >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + lineRadius));
+			while (first <= last)
 			{
-				if (num2 != cellPos.currentSectorLocalRow)
+				if (first != cellPos.currentSectorLocalRow)
 				{
-					CellPosition cellPosition = grid[cellPos.currentSectorLocalCol, num2];
+					CellPosition cellPosition = grid[cellPos.currentSectorLocalCol, first];
 					if (cellPosition != null)
 					{
 						list.Add(cellPosition);
 					}
 				}
-				num2++;
+				first++;
 			}
-			while (num <= lineLength)
+			while (distance <= lineLength)
 			{
 				// These two cells sit on the centre row, which the band loop below skips, so each
 				// centre-row cell is added once.
-				CellPosition cellPosition2 = grid[cellPos.currentSectorLocalCol - num, cellPos.currentSectorLocalRow];
+				CellPosition cellPosition2 = grid[cellPos.currentSectorLocalCol - distance, cellPos.currentSectorLocalRow];
 				if (cellPosition2 != null)
 				{
 					list.Add(cellPosition2);
 				}
-				cellPosition2 = grid[cellPos.currentSectorLocalCol + num, cellPos.currentSectorLocalRow];
+				cellPosition2 = grid[cellPos.currentSectorLocalCol + distance, cellPos.currentSectorLocalRow];
 				if (cellPosition2 != null)
 				{
 					list.Add(cellPosition2);
 				}
-				num2 = ((cellPos.currentSectorLocalRow - lineRadius <= 0) ? 0 : (cellPos.currentSectorLocalRow - lineRadius));
-				num3 = ((cellPos.currentSectorLocalRow + lineRadius >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + lineRadius));
-				for (int i = num2; i <= num3; i++)
+				first = ((cellPos.currentSectorLocalRow - lineRadius <= 0) ? 0 : (cellPos.currentSectorLocalRow - lineRadius));
+				last = ((cellPos.currentSectorLocalRow + lineRadius >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + lineRadius));
+				for (int i = first; i <= last; i++)
 				{
 					if (i == cellPos.currentSectorLocalRow)
 					{
 						continue;
 					}
-					cellPosition2 = grid[cellPos.currentSectorLocalCol + num, i];
+					cellPosition2 = grid[cellPos.currentSectorLocalCol + distance, i];
 					if (cellPosition2 != null)
 					{
 						list.Add(cellPosition2);
 					}
-					cellPosition2 = grid[cellPos.currentSectorLocalCol - num, i];
+					cellPosition2 = grid[cellPos.currentSectorLocalCol - distance, i];
 					if (cellPosition2 != null)
 					{
 						list.Add(cellPosition2);
 					}
 				}
-				num++;
+				distance++;
 				// Ends when both directions are off the board; only columns are checked, because
 				// the line never moves vertically.
-				if (cellPos.currentSectorLocalCol - num < 0 && cellPos.currentSectorLocalCol + num >= grid.width)
+				if (cellPos.currentSectorLocalCol - distance < 0 && cellPos.currentSectorLocalCol + distance >= grid.width)
 				{
 					break;
 				}
@@ -217,7 +217,7 @@ namespace Assets.scripts.inGame.shuffle
 		/// </summary>
 		protected static List<CellPosition> GetCellPositionsInLineV(CellPosition cellPos, int lineRadius = 1, int lineLength = -1)
 		{
-			int num = 1;
+			int distance = 1;
 			List<CellPosition> list = new List<CellPosition>();
 			if (lineLength < 0)
 			{
@@ -228,53 +228,53 @@ namespace Assets.scripts.inGame.shuffle
 				lineRadius = 0;
 			}
 			list.Add(cellPos);
-			int num2 = ((cellPos.currentSectorLocalCol - lineRadius <= 0) ? 0 : (cellPos.currentSectorLocalCol - lineRadius));
-			int num3 = ((cellPos.currentSectorLocalCol + lineRadius >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + lineRadius));
-			while (num2 <= num3)
+			int first = ((cellPos.currentSectorLocalCol - lineRadius <= 0) ? 0 : (cellPos.currentSectorLocalCol - lineRadius));
+			int last = ((cellPos.currentSectorLocalCol + lineRadius >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + lineRadius));
+			while (first <= last)
 			{
-				if (num2 != cellPos.currentSectorLocalCol)
+				if (first != cellPos.currentSectorLocalCol)
 				{
-					CellPosition cellPosition = grid[num2, cellPos.currentSectorLocalRow];
+					CellPosition cellPosition = grid[first, cellPos.currentSectorLocalRow];
 					if (cellPosition != null)
 					{
 						list.Add(cellPosition);
 					}
 				}
-				num2++;
+				first++;
 			}
-			while (num <= lineLength)
+			while (distance <= lineLength)
 			{
-				CellPosition cellPosition2 = grid[cellPos.currentSectorLocalCol, cellPos.currentSectorLocalRow - num];
+				CellPosition cellPosition2 = grid[cellPos.currentSectorLocalCol, cellPos.currentSectorLocalRow - distance];
 				if (cellPosition2 != null)
 				{
 					list.Add(cellPosition2);
 				}
-				cellPosition2 = grid[cellPos.currentSectorLocalCol, cellPos.currentSectorLocalRow + num];
+				cellPosition2 = grid[cellPos.currentSectorLocalCol, cellPos.currentSectorLocalRow + distance];
 				if (cellPosition2 != null)
 				{
 					list.Add(cellPosition2);
 				}
-				num2 = ((cellPos.currentSectorLocalCol - lineRadius <= 0) ? 0 : (cellPos.currentSectorLocalCol - lineRadius));
-				num3 = ((cellPos.currentSectorLocalCol + lineRadius >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + lineRadius));
-				for (int i = num2; i <= num3; i++)
+				first = ((cellPos.currentSectorLocalCol - lineRadius <= 0) ? 0 : (cellPos.currentSectorLocalCol - lineRadius));
+				last = ((cellPos.currentSectorLocalCol + lineRadius >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + lineRadius));
+				for (int i = first; i <= last; i++)
 				{
 					if (i == cellPos.currentSectorLocalCol)
 					{
 						continue;
 					}
-					cellPosition2 = grid[i, cellPos.currentSectorLocalRow + num];
+					cellPosition2 = grid[i, cellPos.currentSectorLocalRow + distance];
 					if (cellPosition2 != null)
 					{
 						list.Add(cellPosition2);
 					}
-					cellPosition2 = grid[i, cellPos.currentSectorLocalRow - num];
+					cellPosition2 = grid[i, cellPos.currentSectorLocalRow - distance];
 					if (cellPosition2 != null)
 					{
 						list.Add(cellPosition2);
 					}
 				}
-				num++;
-				if (cellPos.currentSectorLocalRow - num < 0 && cellPos.currentSectorLocalRow + num >= grid.height)
+				distance++;
+				if (cellPos.currentSectorLocalRow - distance < 0 && cellPos.currentSectorLocalRow + distance >= grid.height)
 				{
 					break;
 				}
@@ -288,47 +288,47 @@ namespace Assets.scripts.inGame.shuffle
 		/// </summary>
 		protected static List<CellPosition> GetCellPositionsAroundByLinkBit(CellPosition cellPos, int radius = -1)
 		{
-			int num = 1;
+			int distance = 1;
 			if (radius < 0)
 			{
 				radius = ((grid.width <= grid.height) ? grid.height : grid.width);
 			}
 			List<CellPosition> list = new List<CellPosition>();
 			list.Add(cellPos);
-			while (num <= radius)
+			while (distance <= radius)
 			{
-				int num2 = ((cellPos.currentSectorLocalRow - num <= 0) ? 0 : (cellPos.currentSectorLocalRow - num));
-				int num3 = ((cellPos.currentSectorLocalRow + num >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + num));
-				for (int i = num2; i <= num3; i++)
+				int first = ((cellPos.currentSectorLocalRow - distance <= 0) ? 0 : (cellPos.currentSectorLocalRow - distance));
+				int last = ((cellPos.currentSectorLocalRow + distance >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + distance));
+				for (int i = first; i <= last; i++)
 				{
-					CellPosition cellPosition = grid[cellPos.currentSectorLocalCol - num, i];
+					CellPosition cellPosition = grid[cellPos.currentSectorLocalCol - distance, i];
 					if (cellPosition != null && cellPosition.cell != null && cellPosition.cell.block != null && cellPosition.cell.block.willLink(cellPos.cell.block))
 					{
 						list.Add(cellPosition);
 					}
-					cellPosition = grid[cellPos.currentSectorLocalCol + num, i];
+					cellPosition = grid[cellPos.currentSectorLocalCol + distance, i];
 					if (cellPosition != null && cellPosition.cell != null && cellPosition.cell.block != null && cellPosition.cell.block.willLink(cellPos.cell.block))
 					{
 						list.Add(cellPosition);
 					}
 				}
-				num2 = ((cellPos.currentSectorLocalCol - num + 1 <= 0) ? 0 : (cellPos.currentSectorLocalCol - num + 1));
-				num3 = ((cellPos.currentSectorLocalCol + num - 1 >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + num - 1));
-				for (int j = num2; j <= num3; j++)
+				first = ((cellPos.currentSectorLocalCol - distance + 1 <= 0) ? 0 : (cellPos.currentSectorLocalCol - distance + 1));
+				last = ((cellPos.currentSectorLocalCol + distance - 1 >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + distance - 1));
+				for (int j = first; j <= last; j++)
 				{
-					CellPosition cellPosition2 = grid[j, cellPos.currentSectorLocalRow - num];
+					CellPosition cellPosition2 = grid[j, cellPos.currentSectorLocalRow - distance];
 					if (cellPosition2 != null && cellPosition2.cell != null && cellPosition2.cell.block != null && cellPosition2.cell.block.willLink(cellPos.cell.block))
 					{
 						list.Add(cellPosition2);
 					}
-					cellPosition2 = grid[j, cellPos.currentSectorLocalRow + num];
+					cellPosition2 = grid[j, cellPos.currentSectorLocalRow + distance];
 					if (cellPosition2 != null && cellPosition2.cell != null && cellPosition2.cell.block != null && cellPosition2.cell.block.willLink(cellPos.cell.block))
 					{
 						list.Add(cellPosition2);
 					}
 				}
-				num++;
-				if (cellPos.currentSectorLocalRow - num < 0 && cellPos.currentSectorLocalRow + num >= grid.height && cellPos.currentSectorLocalCol - num < 0 && cellPos.currentSectorLocalCol + num >= grid.width)
+				distance++;
+				if (cellPos.currentSectorLocalRow - distance < 0 && cellPos.currentSectorLocalRow + distance >= grid.height && cellPos.currentSectorLocalCol - distance < 0 && cellPos.currentSectorLocalCol + distance >= grid.width)
 				{
 					break;
 				}
@@ -361,7 +361,7 @@ namespace Assets.scripts.inGame.shuffle
 		/// </summary>
 		protected static List<CellPosition> GetCellPositionsAroundById(CellPosition cellPos, int radius = -1)
 		{
-			int num = 1;
+			int distance = 1;
 			if (radius < 0)
 			{
 				radius = ((grid.width <= grid.height) ? grid.height : grid.width);
@@ -374,42 +374,42 @@ namespace Assets.scripts.inGame.shuffle
 				return list;
 			}
 			list.Add(cellPos);
-			while (num <= radius)
+			while (distance <= radius)
 			{
-				int num2 = ((cellPos.currentSectorLocalRow - num <= 0) ? 0 : (cellPos.currentSectorLocalRow - num));
-				int num3 = ((cellPos.currentSectorLocalRow + num >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + num));
-				for (int i = num2; i <= num3; i++)
+				int first = ((cellPos.currentSectorLocalRow - distance <= 0) ? 0 : (cellPos.currentSectorLocalRow - distance));
+				int last = ((cellPos.currentSectorLocalRow + distance >= grid.height) ? (grid.height - 1) : (cellPos.currentSectorLocalRow + distance));
+				for (int i = first; i <= last; i++)
 				{
-					CellPosition cellPosition = grid[cellPos.currentSectorLocalCol - num, i];
+					CellPosition cellPosition = grid[cellPos.currentSectorLocalCol - distance, i];
 					if (cellPosition != null && cellPosition.cell != null && cellPosition.cell.block != null && cellPosition.cell.ContainsBlock(cellPos.cell.block.blockModel.Id, true))
 					{
 						list.Add(cellPosition);
 					}
-					cellPosition = grid[cellPos.currentSectorLocalCol + num, i];
+					cellPosition = grid[cellPos.currentSectorLocalCol + distance, i];
 					if (cellPosition != null && cellPosition.cell != null && cellPosition.cell.block != null && cellPosition.cell.ContainsBlock(cellPos.cell.block.blockModel.Id, true))
 					{
 						list.Add(cellPosition);
 					}
 				}
-				num2 = ((cellPos.currentSectorLocalCol - num + 1 <= 0) ? 0 : (cellPos.currentSectorLocalCol - num + 1));
-				num3 = ((cellPos.currentSectorLocalCol + num - 1 >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + num - 1));
-				for (int j = num2; j <= num3; j++)
+				first = ((cellPos.currentSectorLocalCol - distance + 1 <= 0) ? 0 : (cellPos.currentSectorLocalCol - distance + 1));
+				last = ((cellPos.currentSectorLocalCol + distance - 1 >= grid.width) ? (grid.width - 1) : (cellPos.currentSectorLocalCol + distance - 1));
+				for (int j = first; j <= last; j++)
 				{
-					CellPosition cellPosition2 = grid[j, cellPos.currentSectorLocalRow - num];
+					CellPosition cellPosition2 = grid[j, cellPos.currentSectorLocalRow - distance];
 					// The plague exclusion applies only to the top and bottom edges of each ring;
 					// cells on the left and right edges are not checked for it.
 					if (cellPosition2 != null && cellPosition2.cell != null && cellPosition2.cell.block != null && cellPosition2.cell.ContainsBlock(cellPos.cell.block.blockModel.Id, true) && !cellPosition2.cell.ContainsBlock("jb_plague", false))
 					{
 						list.Add(cellPosition2);
 					}
-					cellPosition2 = grid[j, cellPos.currentSectorLocalRow + num];
+					cellPosition2 = grid[j, cellPos.currentSectorLocalRow + distance];
 					if (cellPosition2 != null && cellPosition2.cell != null && cellPosition2.cell.block != null && cellPosition2.cell.ContainsBlock(cellPos.cell.block.blockModel.Id, true) && !cellPosition2.cell.ContainsBlock("jb_plague", false))
 					{
 						list.Add(cellPosition2);
 					}
 				}
-				num++;
-				if (cellPos.currentSectorLocalRow - num < 0 && cellPos.currentSectorLocalRow + num >= grid.height && cellPos.currentSectorLocalCol - num < 0 && cellPos.currentSectorLocalCol + num >= grid.width)
+				distance++;
+				if (cellPos.currentSectorLocalRow - distance < 0 && cellPos.currentSectorLocalRow + distance >= grid.height && cellPos.currentSectorLocalCol - distance < 0 && cellPos.currentSectorLocalCol + distance >= grid.width)
 				{
 					break;
 				}
