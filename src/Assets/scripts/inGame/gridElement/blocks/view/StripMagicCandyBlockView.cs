@@ -106,7 +106,7 @@ namespace Assets.Scripts.inGame.gridElement.blocks.view
       Vector3 blockPos,
       Func<List<BlockExplosionView>> blockExplFactoryMethod)
     {
-      var res1 = new List<List<BlockExplosionView>>();
+      var explGroups = new List<List<BlockExplosionView>>();
 
       for (int i = 0, n = stripWidth; i < n; ++i)
       {
@@ -129,14 +129,14 @@ namespace Assets.Scripts.inGame.gridElement.blocks.view
 
         blockExplGroup.ForEach(expl => expl.transform.position = explGroupPos);
 
-        res1.Add(blockExplGroup);
+        explGroups.Add(blockExplGroup);
       }
 
       // Flattens the groups in creation order.
       var res = new List<BlockExplosionView>();
-      for (int i = 0; i < res1.Count; ++i)
+      for (int i = 0; i < explGroups.Count; ++i)
       {
-        var list = res1[i];
+        var list = explGroups[i];
         for (int j = 0; j < list.Count; j++)
         {
           var expl = list[j];
