@@ -40,15 +40,13 @@ namespace Assets.scripts.inGame.gridElement.blocks.view
       /// <param name="targetPosition">target position</param>
       protected virtual void OnBlockMoving(MovableBlock block, CellPosition sourcePosition, CellPosition targetPosition)
       {
-         var source = sourcePosition;
-         var target = targetPosition;
          // Snaps to the source first, so each move starts from the source cell even if an earlier
          // tween was interrupted.
-         gameObject.transform.position = source.gameObject.transform.position;
+         gameObject.transform.position = sourcePosition.gameObject.transform.position;
          // Cancels any tween still running on this object, so two tweens do not fight over its
          // position.
          LeanTween.cancel(gameObject);
-         LeanTween.move(gameObject, target.gameObject.transform.position, _movingDuration)
+         LeanTween.move(gameObject, targetPosition.gameObject.transform.position, _movingDuration)
             .setEase(LeanTweenType.linear);
       }
       
