@@ -239,7 +239,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
         private void TweakRulesToGenerateAllColors(BlockGeneratorCell cell)
         {
             var rules = GetBlockGenerationRules(cell);
-            float nonColoredChance = 0f;
+            float coloredChance = 0f;
             foreach (var layerItem in rules)
             {
                 foreach (var ruleItem in layerItem.Value)
@@ -251,7 +251,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
                         {
                             // The chance of a rule is counted once, even when it contains several
                             // colored blocks.
-                            nonColoredChance += ruleItem.Chance;
+                            coloredChance += ruleItem.Chance;
                             break;
                         }
                     }
@@ -279,7 +279,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
                 // The total chance is divided by the full list length, not by the number of colors
                 // found, so missing views shrink the total. Example: 0.7 across 7 views gives 0.1
                 // each; with only 5 present, 0.5 is handed out.
-                r.Chance = nonColoredChance / coloredViews.Length;
+                r.Chance = coloredChance / coloredViews.Length;
 
                 // New rules are added to the shared rule bank, so each trigger adds more models to
                 // it.
@@ -291,17 +291,17 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
             {
                 foreach (var ruleItem in layerItem.Value)
                 {
-                    var hasNonColored = false;
+                    var hasColored = false;
                     foreach (var blockId in ruleItem.Blocks)
                     {
                         var model = blockModelBank.getModelById(blockId) as scripts.inGame.BlockModel;
                         if (model.IsBasicColored())
                         {
-                            hasNonColored = true;
+                            hasColored = true;
                             break;
                         }
                     }
-                    if (hasNonColored)
+                    if (hasColored)
                     {
                         continue;
                     }
