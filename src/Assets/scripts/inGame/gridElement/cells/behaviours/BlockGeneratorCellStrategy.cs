@@ -526,7 +526,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
                     {
                         karma = userProfile.UserProfile.currentKarma;
                     }
-                    if (cyclesWithoutPlayer < 6 && !IsAllGeneratorsHaveQueue())
+                    if (cyclesWithoutPlayer < TURN_OFF_ADAPTIVITY_AFTER && !IsAllGeneratorsHaveQueue())
                     {
                         waitingForAdaptivity = true;
                         // The penalty rises with idle cycles: 0.04 per cycle, up to 0.20 at the
