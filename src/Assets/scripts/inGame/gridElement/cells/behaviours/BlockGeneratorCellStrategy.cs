@@ -330,8 +330,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
             BlockGeneratorCell gen = dstCellpos.relevantGenerator;
             if (gen != null)
             {
-                List<scripts.inGame.BlockModel> resultModels = GetPossibleBlockModels(gen, dstCellpos);
-                return resultModels;
+                return GetPossibleBlockModels(gen, dstCellpos);
             }
             return null;
         }
@@ -912,8 +911,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
             // MaxOnGrid filtering; when several are critical, one is chosen uniformly.
             if (criticalRules.Count > 0)
             {
-                GenerationRulesModel resultCriticalRule = criticalRules[CDRandom.RandomValue(0, criticalRules.Count)];
-                return resultCriticalRule;
+                return criticalRules[CDRandom.RandomValue(0, criticalRules.Count)];
             }
 
             rulesOnLayer = RemoveOverGenerationRules(rulesOnLayer, blockCountCache);
@@ -924,8 +922,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
             // so an index equal to the rule count returns null and the layer adds no blocks.
             if (index < rulesOnLayer.Count)
             {
-                GenerationRulesModel resultRule = rulesOnLayer[index];
-                return resultRule;
+                return rulesOnLayer[index];
             }
 
             return null;
@@ -980,8 +977,7 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours
         {
             float notGenerationProbability = 1;
             rulesOnLayer.ForEach((GenerationRulesModel rule) => notGenerationProbability -= rule.Chance);
-            float resultProbability = Mathf.Max(0, notGenerationProbability);
-            return resultProbability;
+            return Mathf.Max(0, notGenerationProbability);
         }
 
         /// <summary>
