@@ -96,15 +96,15 @@ namespace Assets.Scripts.inGame.gridElement.cells.behaviours {
             }
             // Starts true and turns false when the block matches a listed colour, so only listed
             // colours go on to be swapped.
-            bool isColorBlock = true;
+            bool isNotColorBlock = true;
             for ( int i = 0; i < _colorBlockModels.Count; i++ ) {
                 BlockModelProvider _cColorBlockModelPr = _colorBlockModels[i];
                 if ( block.blockModel.Equals( _cColorBlockModelPr.GetModel( typeof( BlockModel ) ) as BlockModel ) ) {
-                    isColorBlock = false;
+                    isNotColorBlock = false;
                     break;
                 }
             }
-            if ( isColorBlock ) {
+            if ( isNotColorBlock ) {
                 return;
             }
             BlockModel cOtherColorBlock = getOtherColorBlock( block.blockModel );
