@@ -193,8 +193,8 @@ namespace Assets.Scripts.inGame.scenarios
                     PopupManager.Instance.OpenPopup(_preLosePopupResource,
                         popup =>
                         {
-                            PreLosePopup palsePopup = (PreLosePopup)popup;
-                            palsePopup.Initialize(inGameCycleController.BoostController.boosts, new List<InGameResource>() { res }, _preloseSchemaCounter);
+                            PreLosePopup preLosePopup = (PreLosePopup)popup;
+                            preLosePopup.Initialize(inGameCycleController.BoostController.boosts, new List<InGameResource>() { res }, _preloseSchemaCounter);
 
                             if (inGameCycleController is BaseInGameCycleController)
                             {
@@ -204,24 +204,24 @@ namespace Assets.Scripts.inGame.scenarios
                         }, 
                         popup =>
                         {
-                            PreLosePopup palsePopup = (PreLosePopup)popup;
-                            if (palsePopup.IsOverchargingInGameResource)
+                            PreLosePopup preLosePopup = (PreLosePopup)popup;
+                            if (preLosePopup.IsOverchargingInGameResource)
                             {
                                 if (popupsCount > 1)
                                 {
                                     popupsCount--;
                                     return;
                                 }
-                                if (palsePopup.OverchargingInGameResourceDelay > 0)
+                                if (preLosePopup.OverchargingInGameResourceDelay > 0)
                                 {
-                                    CoroutineRunner.Instance.DelayedCall(onOverchargingInGameResourceEvent, palsePopup.OverchargingInGameResourceDelay);
+                                    CoroutineRunner.Instance.DelayedCall(onOverchargingInGameResourceEvent, preLosePopup.OverchargingInGameResourceDelay);
                                 }
                                 else
                                 {
                                     onOverchargingInGameResourceEvent();
                                 }
                             }
-                            else if (palsePopup.IsReplayRequest)
+                            else if (preLosePopup.IsReplayRequest)
                             {
                                 onPreLoseReplayRequestEvent();
                             }
