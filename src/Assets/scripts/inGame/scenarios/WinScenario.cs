@@ -100,31 +100,31 @@ namespace Assets.Scripts.inGame.scenarios {
       var isFirstLevelComplete = lvlModel.lvlUD != null && !lvlModel.lvlUD.isComplete;
       var isMainSeason = lvlModel.Episode != null && lvlModel.Episode.Season != null && lvlModel.Episode.Season.IsMain;
 
-      GameEventsArgs getClientInitializationCompleteEventArgs = new GameEventsArgs();
+      GameEventsArgs winEventArgs = new GameEventsArgs();
       if (lvlModel.Episode != null)
       {
-        getClientInitializationCompleteEventArgs.SetArg("episodeName", lvlModel.Episode.Name);
+        winEventArgs.SetArg("episodeName", lvlModel.Episode.Name);
       }
-      getClientInitializationCompleteEventArgs.SetArg("lvlTitle", inGameCycleController.CurrentLvl.Title);
-      getClientInitializationCompleteEventArgs.SetArg("currentScore", inGameCycleController.CurrentScore);
-      getClientInitializationCompleteEventArgs.SetArg("currentStarCount", stars);
-      getClientInitializationCompleteEventArgs.SetArg("isFirstLevelComplete", isFirstLevelComplete);
-      getClientInitializationCompleteEventArgs.SetArg("isMainSeason", isMainSeason);
-      getClientInitializationCompleteEventArgs.SetArg("difficulty", inGameCycleController.CurrentLvl.InGame.DifficultLevel);
+      winEventArgs.SetArg("lvlTitle", inGameCycleController.CurrentLvl.Title);
+      winEventArgs.SetArg("currentScore", inGameCycleController.CurrentScore);
+      winEventArgs.SetArg("currentStarCount", stars);
+      winEventArgs.SetArg("isFirstLevelComplete", isFirstLevelComplete);
+      winEventArgs.SetArg("isMainSeason", isMainSeason);
+      winEventArgs.SetArg("difficulty", inGameCycleController.CurrentLvl.InGame.DifficultLevel);
       // Quest stars are sent only when that resource has user data; listeners must accept the
       // argument being absent.
       if (geModelManager.RumResource.ResourceUserData != null)
       {
-        getClientInitializationCompleteEventArgs.SetArg("questStars", geModelManager.RumResource.ResourceUserData.Value);
+        winEventArgs.SetArg("questStars", geModelManager.RumResource.ResourceUserData.Value);
       }
 
       // NaN is used here to mean no starting karma was recorded, so the argument is left out.
       if (!float.IsNaN(passer.StartingKarma))
        {
-           getClientInitializationCompleteEventArgs.SetArg("startKarma", passer.StartingKarma);
+           winEventArgs.SetArg("startKarma", passer.StartingKarma);
        }
 
-      eventManager.Notify(eventManager.RegisterGameEvent("WinScenario.win"), getClientInitializationCompleteEventArgs);
+      eventManager.Notify(eventManager.RegisterGameEvent("WinScenario.win"), winEventArgs);
       
       // The queue is rebuilt on every win so that actions left over from an earlier win are never
       // run.
