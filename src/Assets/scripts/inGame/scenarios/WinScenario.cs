@@ -35,8 +35,7 @@ namespace Assets.Scripts.inGame.scenarios {
     protected virtual void Awake() {
       passer = LobbyToInGamePasser.getInstance();
       var geManager = (AbstractGEManager)ComponentProvider.GetProviderComponent(typeof (AbstractGEManager));
-      AbstractGEModelManager geModelManager = geManager.getModelManager();
-      this.geModelManager = (CommonGEModelManager)geModelManager;
+      this.geModelManager = (CommonGEModelManager)geManager.getModelManager();
       eventManager = (GameEventManager)ComponentProvider.GetProviderComponent(typeof (GameEventManager));
       // Subscribes in Awake so a win raised before Start is still caught.
       inGameCycleController.CurrentGameResultChangeEventHandler += onCurrentGameResultChangeEvent;
