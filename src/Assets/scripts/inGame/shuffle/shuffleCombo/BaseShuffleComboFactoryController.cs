@@ -10,21 +10,21 @@ namespace Assets.scripts.inGame.shuffle.shuffleCombo
         public List<AbstractShuffleComboSelector> factorySelectors;
 
         /// <summary>
-        /// Builds the combo of the first selector that accepts the pair. It is flagged isChess when
+        /// Builds the combo of the first selector that accepts the pair. It is flagged isCarpet when
         /// either cell has a carpet layer.
         /// </summary>
         public AbstractShuffleCombo CreateCombos(CellPosition fCellPos, CellPosition sCellPos)
         {
             AbstractShuffleComboSelector selector = ValidateCombo(fCellPos, sCellPos);
 
-            bool isChess = false;
+            bool isCarpet = false;
             
             if (selector != null)
             {
-                isChess = CheckCarpet(fCellPos) || CheckCarpet(sCellPos);
+                isCarpet = CheckCarpet(fCellPos) || CheckCarpet(sCellPos);
             }
             
-            AbstractShuffleCombo abstractShuffleCombo = selector == null ? null : selector.ComboFactory.CreateCombo(fCellPos, sCellPos, isChess);
+            AbstractShuffleCombo abstractShuffleCombo = selector == null ? null : selector.ComboFactory.CreateCombo(fCellPos, sCellPos, isCarpet);
             
             return abstractShuffleCombo;
         }
