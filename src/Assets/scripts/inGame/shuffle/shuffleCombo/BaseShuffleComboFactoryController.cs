@@ -24,9 +24,7 @@ namespace Assets.scripts.inGame.shuffle.shuffleCombo
                 isCarpet = CheckCarpet(fCellPos) || CheckCarpet(sCellPos);
             }
             
-            AbstractShuffleCombo abstractShuffleCombo = selector == null ? null : selector.ComboFactory.CreateCombo(fCellPos, sCellPos, isCarpet);
-            
-            return abstractShuffleCombo;
+            return selector == null ? null : selector.ComboFactory.CreateCombo(fCellPos, sCellPos, isCarpet);
         }
 
         public AbstractShuffleComboSelector ValidateCombo(CellPosition fCellPos, CellPosition sCellPos)
