@@ -33,7 +33,7 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
         /// <summary>
         /// Looked up in the scene on every access, not cached.
         /// </summary>
-        protected static CellPositionDamagingControllerFactory СellPosDmgControllerFactory
+        protected static CellPositionDamagingControllerFactory CellPosDmgControllerFactory
         {
             get
             {

@@ -37,7 +37,7 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
             // damage clears the target cell.
             blockSetter.setBlocks(new List<Block>() {BlockFactory.createBlock(targetCellPos.cell.block.blockModel)},
                 otherCellPos);
-            CellPositionDamagingController damaging = СellPosDmgControllerFactory.CreateCellPositionDamagingController(DamageType.Combo, 0);
+            CellPositionDamagingController damaging = CellPosDmgControllerFactory.CreateCellPositionDamagingController(DamageType.Combo, 0);
             damaging.AddCellPos(targetCellPos, true);
             damaging.AddCellPos(otherCellPos, true);
             // Subscribe before Damage so a queue that finishes straight away still reaches

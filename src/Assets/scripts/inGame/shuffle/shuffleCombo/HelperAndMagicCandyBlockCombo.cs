@@ -35,7 +35,7 @@ namespace Assets.Scripts.inGame.shuffle.shuffleCombo
         {
             base.Activate(grid);
             // Only the helper cell is damaged; the other cell is reached through SetComboCell.
-            CellPositionDamagingController damaging = СellPosDmgControllerFactory.CreateCellPositionDamagingController(DamageType.Combo, 0);
+            CellPositionDamagingController damaging = CellPosDmgControllerFactory.CreateCellPositionDamagingController(DamageType.Combo, 0);
             damaging.AddCellPos(targetCellPos, true);
             damaging.FinishQueueDamagingEventHandler += OnDamageCompleted;
             damaging.Damage(false);
