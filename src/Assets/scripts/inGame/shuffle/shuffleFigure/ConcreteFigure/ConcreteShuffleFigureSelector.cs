@@ -39,11 +39,11 @@ namespace Assets.Scripts.inGame.shuffle.shuffleFigure.ConcreteFigure {
             var maxSizeY = 0;
 
             for (var i = _availableShuffleFigureModels.Count - 1; i >= 0; i--) {
-                int weight, height;
-                _availableShuffleFigureModels[i].GetMaxSizes(out weight, out height);
+                int width, height;
+                _availableShuffleFigureModels[i].GetMaxSizes(out width, out height);
 
-                if (weight > maxSizeX) {
-                    maxSizeX = weight;
+                if (width > maxSizeX) {
+                    maxSizeX = width;
                 }
 
                 if (height > maxSizeY) {
@@ -92,20 +92,20 @@ namespace Assets.Scripts.inGame.shuffle.shuffleFigure.ConcreteFigure {
                 }
             }
 
-            // Bounding box of the valid cells, e.g. columns 3..5 and rows 1..2 give weight 3 and
+            // Bounding box of the valid cells, e.g. columns 3..5 and rows 1..2 give width 3 and
             // height 2. If no entry is valid, the min and max stay at their extremes and the
             // arithmetic overflows.
-            var weight = maxX - minX + 1;
+            var width = maxX - minX + 1;
             var height = maxY - minY + 1;
 
             // resize bitMap
             var bitMapWidth = celPosCcBitMap.GetLength(0);
             var bitMapHeight = celPosCcBitMap.GetLength(1);
             // The grid only ever grows and is shared by both search methods, so cells outside
-            // weight by height may hold stale data until they are cleared below.
-            if (weight > bitMapWidth || height > bitMapHeight) {
+            // width by height may hold stale data until they are cleared below.
+            if (width > bitMapWidth || height > bitMapHeight) {
                 celPosCcBitMap = new byte[
-                    (weight > bitMapWidth ? weight : bitMapWidth),
+                    (width > bitMapWidth ? width : bitMapWidth),
                     (height > bitMapHeight ? height : bitMapHeight)
                 ];
             }
@@ -143,7 +143,7 @@ namespace Assets.Scripts.inGame.shuffle.shuffleFigure.ConcreteFigure {
                 // A zero in the model bitmap is a wildcard. A nonzero entry must equal the board
                 // grid value, so the figure needs its cells occupied but may sit among other
                 // occupied cells.
-                var subResult = ArrayUtils.ArrayUtils.FindSubArray(celPosCcBitMap, weight, height, bitMap,
+                var subResult = ArrayUtils.ArrayUtils.FindSubArray(celPosCcBitMap, width, height, bitMap,
                     bitMap.GetLength(0), bitMap.GetLength(1),
                     (byte arI, byte subArI) => { return subArI == 0 || subArI == arI; }
                 );
@@ -197,20 +197,20 @@ namespace Assets.Scripts.inGame.shuffle.shuffleFigure.ConcreteFigure {
                 }
             }
 
-            var weight = maxX - minX + 1;
+            var width = maxX - minX + 1;
             var height = maxY - minY + 1;
 
             // resize bitMap
             var bitMapWidth = celPosCcBitMap.GetLength(0);
             var bitMapHeight = celPosCcBitMap.GetLength(1);
-            if (weight > bitMapWidth || height > bitMapHeight) {
+            if (width > bitMapWidth || height > bitMapHeight) {
                 celPosCcBitMap = new byte[
-                    (weight > bitMapWidth ? weight : bitMapWidth),
+                    (width > bitMapWidth ? width : bitMapWidth),
                     (height > bitMapHeight ? height : bitMapHeight)
                 ];
             }
 
-            // Clears the whole grid, including the area beyond weight by height left over from
+            // Clears the whole grid, including the area beyond width by height left over from
             // larger earlier calls.
             Array.Clear(celPosCcBitMap, 0, celPosCcBitMap.Length);
 
@@ -232,7 +232,7 @@ namespace Assets.Scripts.inGame.shuffle.shuffleFigure.ConcreteFigure {
                 var concreteModel = _availableShuffleFigureModels[i];
                 for (var j = 0; j < concreteModel.blockBitMaps.Count; j++) {
                     var bitMap = concreteModel.blockBitMaps[j];
-                    var subResult = ArrayUtils.ArrayUtils.FindSubArray(celPosCcBitMap, weight, height, bitMap,
+                    var subResult = ArrayUtils.ArrayUtils.FindSubArray(celPosCcBitMap, width, height, bitMap,
                         bitMap.GetLength(0), bitMap.GetLength(1),
                         (byte arI, byte subArI) => { return subArI == 0 || subArI == arI; }
                     );
