@@ -24,7 +24,7 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes.Impls
 			{
 				var rule = inGame.GenerationRulesModels[i];
 				// Duplicate rule ids throw here and end the fix with no changes.
-				rules_by_ids.Add((int)rule.Id, rule);
+				rules_by_ids.Add(rule.Id, rule);
 			}
 
 			List<object> cells = inGame.CellBank.CastTo(typeof(BlockGeneratorCellModel));
@@ -55,18 +55,18 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes.Impls
 
 								if(rule.LayerId < minLayerId)
 								{
-									minLayerId = (int)rule.LayerId;
+									minLayerId = rule.LayerId;
 								}
 
-								if(readedRulesByLayers.ContainsKey((int)rule.LayerId))
+								if(readedRulesByLayers.ContainsKey(rule.LayerId))
 								{
 									readedRulesByLayers[rule.LayerId].Add(rule);
 									readedRuleLayersProbability[rule.LayerId] += rule.Chance;
 								}
 								else
 								{
-									readedRuleLayersProbability.Add((int)rule.LayerId, rule.Chance);
-									readedRulesByLayers.Add((int)rule.LayerId, new List<Assets.scripts.inGame.blockGenerator.GenerationRulesModel>()
+									readedRuleLayersProbability.Add(rule.LayerId, rule.Chance);
+									readedRulesByLayers.Add(rule.LayerId, new List<Assets.scripts.inGame.blockGenerator.GenerationRulesModel>()
 																			   {
 																					rule
 																			   });
@@ -111,18 +111,18 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.InGameFixes.Impls
 
 									if(rule.LayerId < minLayerId)
 									{
-										minLayerId = (int)rule.LayerId;
+										minLayerId = rule.LayerId;
 									}
 
-									if(readedRulesByLayers.ContainsKey((int)rule.LayerId))
+									if(readedRulesByLayers.ContainsKey(rule.LayerId))
 									{
 										readedRulesByLayers[rule.LayerId].Add(rule);
 										readedRuleLayersProbability[rule.LayerId] += rule.Chance;
 									}
 									else
 									{
-										readedRuleLayersProbability.Add((int)rule.LayerId, rule.Chance);
-										readedRulesByLayers.Add((int)rule.LayerId, new List<Assets.scripts.inGame.blockGenerator.GenerationRulesModel>()
+										readedRuleLayersProbability.Add(rule.LayerId, rule.Chance);
+										readedRulesByLayers.Add(rule.LayerId, new List<Assets.scripts.inGame.blockGenerator.GenerationRulesModel>()
 																			   {
 																					rule
 																			   });
