@@ -254,13 +254,13 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager {
 		/// Orders levels by ascending level number.
 		/// </summary>
 		static readonly Comparison<LvlModel> lvlNumberComparison = delegate(LvlModel l1, LvlModel l2) {
-				int l11 = l1.calcLvlNumber();
-				int l21 = l2.calcLvlNumber();
-				if (l11 < l21) {
+				int lvlNumber1 = l1.calcLvlNumber();
+				int lvlNumber2 = l2.calcLvlNumber();
+				if (lvlNumber1 < lvlNumber2) {
 					return -1;
 				}
 
-				if (l11 == l21) {
+				if (lvlNumber1 == lvlNumber2) {
 					return 0;
 				}
 				return 1;
