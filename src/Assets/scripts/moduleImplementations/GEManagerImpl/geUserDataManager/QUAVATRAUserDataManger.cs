@@ -524,8 +524,8 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager {
 			var models = geModelManager.getModels(typeof(LvlModel));
 			for (int i = models.Count - 1; i >= 0; i--) {
 				var lvlModel = models[i] as LvlModel;
-				var zzUserData = lvlModel.UserData as LvlUserData;
-				if (lvlModel.Episode == null || lvlModel.Episode.Season == null || !lvlModel.Episode.Season.Equal(season) || zzUserData.isLock()) {
+				var lvlUserData = lvlModel.UserData as LvlUserData;
+				if (lvlModel.Episode == null || lvlModel.Episode.Season == null || !lvlModel.Episode.Season.Equal(season) || lvlUserData.isLock()) {
 					continue;
 				}
 				lvlCount++;
@@ -549,10 +549,10 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager {
 
 		    for (int i = models.Count - 1; i >= 0; i--) {
 			    LvlModel lvlModelcheck = models[i] as LvlModel;
-			    LvlUserData zzUserDatacheck = lvlModelcheck.UserData as LvlUserData;
+			    LvlUserData lvlUserDatacheck = lvlModelcheck.UserData as LvlUserData;
 			    if (lvlModelcheck.Episode == null || lvlModelcheck.Episode.Season == null ||
-				    !lvlModelcheck.Episode.Season.Equal(season) || zzUserDatacheck.score != 0 ||
-				    zzUserDatacheck.isLock()) {
+				    !lvlModelcheck.Episode.Season.Equal(season) || lvlUserDatacheck.score != 0 ||
+				    lvlUserDatacheck.isLock()) {
 				    continue;
 			    }
 			    int lvlNumber = -1;
@@ -582,9 +582,9 @@ namespace Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager {
 
 		    for (int i = models.Count - 1; i >= 0; i--) {
 			    var lvlModel = models[i] as LvlModel;
-			    var zzUserData = lvlModel.UserData as LvlUserData;
+			    var lvlUserData = lvlModel.UserData as LvlUserData;
 			    if (lvlModel.Episode == null || lvlModel.Episode.Season == null ||
-			        !lvlModel.Episode.Season.Equal(season) || zzUserData.score != 0 || zzUserData.isLock()) {
+			        !lvlModel.Episode.Season.Equal(season) || lvlUserData.score != 0 || lvlUserData.isLock()) {
 				    continue;
 			    }
 			    startIndex = i;
