@@ -22,12 +22,12 @@ namespace Assets.scripts.moduleImplementations.ServerApi
 		{
 			//Plush Crush
 			string url = "https://app.game-backend.example";
-			string debugUrl = "http://app.game-backend.example:5171";
+			string migrationUrl = "http://app.game-backend.example:5171";
 			// The debug flag switches both the main and the migration hosts.
 			if (DebugModel.UseDebugServer) 
 			{
 				url = "http://dev.game-backend.example";
-				debugUrl = "http://dev.game-backend.example:5161";
+				migrationUrl = "http://dev.game-backend.example:5161";
 			}
 			//Plush Crush
 
@@ -55,9 +55,9 @@ namespace Assets.scripts.moduleImplementations.ServerApi
 				new CommonUpdateFileApi (url);
 			RegistrateServerApi (commonUpdateFilesServerApi);
 
-			// Migration is the only API pointed at debugUrl.
+			// Migration is the only API pointed at migrationUrl.
 			CommonMigrationProviderServerApi commonMigrationProviderServerApi =
-				new CommonMigrationProviderServerApi (debugUrl);
+				new CommonMigrationProviderServerApi (migrationUrl);
 			RegistrateServerApi (commonMigrationProviderServerApi);
 			
 			CommonKarmaConstantsServerApi karmaConstApi = 
