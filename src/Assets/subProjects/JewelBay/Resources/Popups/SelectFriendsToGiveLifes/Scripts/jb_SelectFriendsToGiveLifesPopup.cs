@@ -161,8 +161,8 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveLifes.
 		/// </summary>
 		public override void OnActionButton()
 		{
-			var authUsers = new List<ISocialUser>();
-			var notAuthUsers = new List<ISocialUser>();
+			var notInstalledUsers = new List<ISocialUser>();
+			var installedUsers = new List<ISocialUser>();
 
 			for (int i = 0; i < UserList.Count; i++) 
 			{
@@ -173,27 +173,27 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveLifes.
 
 				if (user.User.IsAppInstalled) 
 				{
-					notAuthUsers.Add(user.User);
+					installedUsers.Add(user.User);
 				} 
 				else 
 				{
-					authUsers.Add(user.User);
+					notInstalledUsers.Add(user.User);
 				}
 			}
 			
-			Debug.Log ("Marked : " + authUsers.Count + notAuthUsers.Count);
+			Debug.Log ("Marked : " + notInstalledUsers.Count + installedUsers.Count);
 			var controller = (SocialRequestController)ComponentProvider.GetProviderComponent (typeof(SocialRequestController));
 
-			controller.SendRequest (sendRequest, notAuthUsers, null);
-			controller.SendRequest (askRequest, authUsers, null, "you_gave_life_to_get!");
+			controller.SendRequest (sendRequest, installedUsers, null);
+			controller.SendRequest (askRequest, notInstalledUsers, null, "you_gave_life_to_get!");
 
 			base.onCloseButton();
 		}
 
 		public void OnSingleActionButton()
 		{
-			var not_authenticated_users = new List<ISocialUser>();
-			var authenticated_users = new List<ISocialUser>();
+			var installed_users = new List<ISocialUser>();
+			var not_installed_users = new List<ISocialUser>();
 
 			foreach (UpdatableFriendView socialUser in UpdatableFriendViews) 
 			{
@@ -213,11 +213,11 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveLifes.
 				// do not resend to them.
 				if (socialUser.User.User.IsAppInstalled) 
 				{
-					not_authenticated_users.Add(socialUser.User.User);
+					installed_users.Add(socialUser.User.User);
 				} 
 				else 
 				{
-					authenticated_users.Add(socialUser.User.User);
+					not_installed_users.Add(socialUser.User.User);
 				}
 
 				RemoveFriendInView (socialUser);
@@ -225,8 +225,8 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveLifes.
 			
 			var controller = (SocialRequestController)ComponentProvider.GetProviderComponent (typeof(SocialRequestController));
 			
-			controller.SendRequest (sendRequest, not_authenticated_users, null);
-			controller.SendRequest (askRequest, authenticated_users, null, "you_gave_life_to_get!");
+			controller.SendRequest (sendRequest, installed_users, null);
+			controller.SendRequest (askRequest, not_installed_users, null, "you_gave_life_to_get!");
 		}
 	}
 }
