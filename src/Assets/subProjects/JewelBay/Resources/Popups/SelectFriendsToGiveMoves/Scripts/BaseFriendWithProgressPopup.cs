@@ -142,8 +142,7 @@ namespace Assets.subProjects.JewelBay.Resources.Popups.SelectFriendsToGiveMoves.
         /// </summary>
         protected virtual void RemoveFriendInView(UpdatableFriendView friendView)
         {
-            var vFriend = friendView;
-            var index = UpdatableFriendViews.IndexOf(vFriend);
+            var index = UpdatableFriendViews.IndexOf(friendView);
             var user = UpdatableFriendViews[index].User;
             var userIndex = UserList.IndexOf(user);
             MarkedUsers.Add(user);
