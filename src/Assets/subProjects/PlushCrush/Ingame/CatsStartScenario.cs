@@ -61,7 +61,7 @@ namespace Assets.subProjects.PlushCrush.Ingame
     {
       List<UDModification> startModifications = new List<UDModification>();
       // Marks the level state as 2 at start; the win scenarios set 3.
-      startModifications.AddRange((IEnumerable<UDModification>) LvlUserData.createLvlStateModification(InGameCycleController.CurrentLvl.Id, 2));
+      startModifications.AddRange(LvlUserData.createLvlStateModification(InGameCycleController.CurrentLvl.Id, 2));
       return startModifications;
     }
 
@@ -156,7 +156,7 @@ namespace Assets.subProjects.PlushCrush.Ingame
       if (passer.LastAppliedLevelStartModifications == null)
         passer.LastAppliedLevelStartModifications = new List<UDModification>();
       // Appends rather than replaces, so earlier recorded modifications are kept.
-      passer.LastAppliedLevelStartModifications.AddRange((IEnumerable<UDModification>) startModifications);
+      passer.LastAppliedLevelStartModifications.AddRange(startModifications);
       // Also advances the action queue, although this runs from the delayed path after
       // ResumeInGame.
       OnActionCompleted();
