@@ -61,7 +61,7 @@ namespace Assets.subProjects.PlushCrush.Ingame
     {
       List<UDModification> startModifications = new List<UDModification>();
       // Marks the level state as 2 at start; the win scenarios set 3.
-      startModifications.AddRange(LvlUserData.createLvlStateModification(InGameCycleController.CurrentLvl.Id, 2));
+      startModifications.AddRange(LvlUserData.createLvlStateModification(InGameCycleController.CurrentLvl.Id, LvlUserData.LVL_STATE_FAILED));
       return startModifications;
     }
 
