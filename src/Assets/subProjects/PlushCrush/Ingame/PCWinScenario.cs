@@ -25,7 +25,7 @@ namespace Assets.subProjects.PlushCrush.Ingame
     {
       var winModifications = base.GetWinModifications();
       var userDataManager = (QUAVATRAUserDataManger)gem.getUserDataManager();
-      winModifications.AddRange(LvlUserData.createLvlStateModification(inGameCycleController.CurrentLvl.Id, 3));
+      winModifications.AddRange(LvlUserData.createLvlStateModification(inGameCycleController.CurrentLvl.Id, LvlUserData.LVL_STATE_COMPLETED));
       // Chest season levels give no Rum.
       if(inGameCycleController.CurrentLvl.Episode.Season.Name != "seasonChests")
         winModifications.AddRange(geModelManager.RumResource.ResourceUserData.CreateModificationByValue(1, false));
