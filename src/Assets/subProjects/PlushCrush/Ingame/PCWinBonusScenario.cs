@@ -21,7 +21,7 @@ namespace Assets.subProjects.PlushCrush.Ingame
     {
       List<UDModification> winModifications = base.GetWinModifications();
       // Marks the bonus level state as 3, as normal levels do on a win.
-      winModifications.AddRange(LvlUserData.createLvlStateModification(inGameCycleController.CurrentLvl.Id, 3));
+      winModifications.AddRange(LvlUserData.createLvlStateModification(inGameCycleController.CurrentLvl.Id, LvlUserData.LVL_STATE_COMPLETED));
 
       return winModifications;
     }
