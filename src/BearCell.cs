@@ -81,7 +81,7 @@ public class BearCell : InGame.NonGridCell
 		this.grid = (SceneComponentProvider.GetComponent(typeof(InGameGrid)) as InGameGrid);
 		// While the grid is still being built, observation waits for the first state change;
 		// otherwise it starts at once.
-		if (BearCell.ingameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.inited || BearCell.ingameCycleController.CurrentInGameState == 0)
+		if (BearCell.ingameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.inited || BearCell.ingameCycleController.CurrentInGameState == AbstractInGameCycleController.InGameState.notInited)
 		{
 			BearCell.ingameCycleController.CurrentInGameStateChangeEventHandler += this.OnIngameStateChanged;
 		}
@@ -116,7 +116,7 @@ public class BearCell : InGame.NonGridCell
 
 	private void OnIngameStateChanged(AbstractInGameCycleController.InGameState prevState, AbstractInGameCycleController.InGameState curState)
 	{
-		if (curState == AbstractInGameCycleController.InGameState.inited || curState == 0)
+		if (curState == AbstractInGameCycleController.InGameState.inited || curState == AbstractInGameCycleController.InGameState.notInited)
 		{
 			return;
 		}
