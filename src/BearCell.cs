@@ -207,14 +207,11 @@ public class BearCell : InGame.NonGridCell
 		{
 			return false;
 		}
-		int currentSectorLocalCol = this.cellPosition.currentSectorLocalCol;
-		int currentSectorLocalCol2 = cellPos.currentSectorLocalCol;
-		int currentSectorLocalCol3 = this.cellPosition.currentSectorLocalCol;
-		int width = this.width;
-		int currentSectorLocalRow = this.cellPosition.currentSectorLocalRow;
-		int currentSectorLocalRow2 = cellPos.currentSectorLocalRow;
-		int currentSectorLocalRow3 = this.cellPosition.currentSectorLocalRow;
-		return currentSectorLocalCol <= currentSectorLocalCol2 && currentSectorLocalCol2 < currentSectorLocalCol3 + width && currentSectorLocalRow >= currentSectorLocalRow2 && currentSectorLocalRow2 > currentSectorLocalRow3 - this.height;
+		int anchorCol = this.cellPosition.currentSectorLocalCol;
+		int col = cellPos.currentSectorLocalCol;
+		int anchorRow = this.cellPosition.currentSectorLocalRow;
+		int row = cellPos.currentSectorLocalRow;
+		return anchorCol <= col && col < anchorCol + this.width && anchorRow >= row && row > anchorRow - this.height;
 	}
 
 	public int width;
