@@ -290,7 +290,7 @@ public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
 				return;
 			}
 
-			GEModel newModel = (GEModel)_geModelManager.CreateModel(modification.modelType, modification.model_id.HasValue ? modification.model_id.Value : -1, modification.model_name_id, modification.string_value);
+			GEModel newModel = _geModelManager.CreateModel(modification.modelType, modification.model_id.HasValue ? modification.model_id.Value : -1, modification.model_name_id, modification.string_value);
 			if (newModel == null)
 			{
 				return;
@@ -316,7 +316,7 @@ public abstract class BaseGEUserDataManger : AbstractGEUserDataManager
 					return;
 				}
 
-				GEModel newModel = (GEModel)_geModelManager.CreateModel(modification.modelType, modification.model_id.HasValue ? modification.model_id.Value : -1, modification.model_name_id);
+				GEModel newModel = _geModelManager.CreateModel(modification.modelType, modification.model_id.HasValue ? modification.model_id.Value : -1, modification.model_name_id);
 
 		        if (newModel != null)
 		        {
