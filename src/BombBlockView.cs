@@ -10,10 +10,10 @@ public class BombBlockView : MagicCandyBlockView
 {
     public override void setModel(Block block)
     {
-        var grid = SceneComponentProvider.GetComponent(typeof(BaseInGameCycleController)) as BaseInGameCycleController;
+        var inGameCycleController = SceneComponentProvider.GetComponent(typeof(BaseInGameCycleController)) as BaseInGameCycleController;
 
-        // The cast uses as, so a missing cycle controller leaves grid null and this line throws.
-        if (grid.CurrentGameResult == AbstractInGameCycleController.GameResult.preWin)
+        // The cast uses as, so a missing cycle controller leaves inGameCycleController null and this line throws.
+        if (inGameCycleController.CurrentGameResult == AbstractInGameCycleController.GameResult.preWin)
         {
             if (animator != null)
             {
