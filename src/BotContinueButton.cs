@@ -20,8 +20,8 @@ public class BotContinueButton : MonoBehaviour
 
     public void OnClick()
     {
-        var modelManager = (AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
-        var geModelManager = (EditorJBGEModelManager)(object)modelManager.getModelManager();
+        var geManager = (AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
+        var geModelManager = (EditorJBGEModelManager)(object)geManager.getModelManager();
         var passer = LobbyToInGamePasser.getInstance();
         passer.BotState = BotRunningState.Load();
         passer.IsRunBot = true;
