@@ -19,13 +19,13 @@ public class CameraDiagonalController : MonoBehaviour
 	{
 		// Applies the mobile camera position and field of view only on 16:9 and 16:10 screens;
 		// other ratios keep the scene values.
-		var scene = (DeviceStatus) SceneComponentProvider.GetComponent(typeof(DeviceStatus));
-		if (scene == null)
+		var deviceStatus = (DeviceStatus) SceneComponentProvider.GetComponent(typeof(DeviceStatus));
+		if (deviceStatus == null)
 		{
 			return;
 		}
 		var camera = (Camera) GetComponent(typeof(Camera));
-		if (scene.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by9 || scene.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by10)
+		if (deviceStatus.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by9 || deviceStatus.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by10)
 		{
 			camera.transform.position = mobPosition;
 			camera.fieldOfView = fieldOfView;
