@@ -280,9 +280,9 @@ public class CatsInGameHintBlob : Assets.scripts.inGame.blob.concreteBlob.InGame
     visibleCells = new CellPosition[count];
     for (int i = 0; i < count; i++)
     {
-      int localCol = hintModel.InGameUIMaskModel.cellPosColumns[i];
-      int localRow = hintModel.InGameUIMaskModel.cellPosRows[i];
-      visibleCells[i] = inGameCycleController.Grid.GlobalGetCellPositionForced(localCol, localRow);
+      int globalCol = hintModel.InGameUIMaskModel.cellPosColumns[i];
+      int globalRow = hintModel.InGameUIMaskModel.cellPosRows[i];
+      visibleCells[i] = inGameCycleController.Grid.GlobalGetCellPositionForced(globalCol, globalRow);
     }
 
     // When no swap among the unlocked cells makes a match, the check returns early unless a
