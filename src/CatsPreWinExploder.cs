@@ -454,9 +454,9 @@ public class CatsPreWinExploder : PreWinElementsExploder
 
     }
 
-    private void OnStableBlockDestroy(Block arg1, bool arg2)
+    private void OnStableBlockDestroy(Block block, bool isSilent)
     {
-        stableBlocks.Remove(arg1);
+        stableBlocks.Remove(block);
     }
 
     private void OnStableBlockFall(Block block)
@@ -606,13 +606,13 @@ public class CatsPreWinExploder : PreWinElementsExploder
         B_destroyEventHandler(block);
     }
 
-    private void B_destroyEventHandler(Block arg1)
+    private void B_destroyEventHandler(Block block)
     {
         // Only blocks with a configured price spawn reward coins here.
-        if (pricesDictionary.ContainsKey(arg1.blockModel))
+        if (pricesDictionary.ContainsKey(block.blockModel))
         {
-            var count = pricesDictionary[arg1.blockModel];
-            ModificateReward(count, arg1.transform.position);
+            var count = pricesDictionary[block.blockModel];
+            ModificateReward(count, block.transform.position);
         }
 
     }
