@@ -153,10 +153,10 @@ public class CatsPreWinExploder : PreWinElementsExploder
         time = null;
         for (int i = 0; i < ingameCycleController.CurrentInGameResources.Count; i++)
         {
-            var inGameCtrl = ingameCycleController.CurrentInGameResources[i];
-            if (inGameCtrl.inGameResorceModel is TimesInGameResourceModel)
+            var inGameResource = ingameCycleController.CurrentInGameResources[i];
+            if (inGameResource.inGameResorceModel is TimesInGameResourceModel)
             {
-                time = inGameCtrl;
+                time = inGameResource;
                 break;
             }
         }
