@@ -83,8 +83,8 @@ public class CatsWinPopup : WinPopup {
 	private List<int> scoresOnStars;
 	private int score;
 	private int goldToShow2;
-	private int coinsToShow1;
-	private int coinsToShow2;
+	private int coinsBeforeReward;
+	private int coinsAfterReward;
 
 	/// <summary>
 	/// Bonus coins indexed by the value passed to CalculateReward; past the end of the table the
@@ -229,8 +229,8 @@ public class CatsWinPopup : WinPopup {
 		coinsLabel = topPanel.GoldsAmountLabel;
 		// The balance is read before and after CalculateReward, and the difference is what the
 		// "+N" label counts up to.
-		coinsToShow1 = GetUserGold();
-		coinsLabel.text = coinsToShow1.ToString();
+		coinsBeforeReward = GetUserGold();
+		coinsLabel.text = coinsBeforeReward.ToString();
 		
 
 		//Виджет
@@ -239,7 +239,7 @@ public class CatsWinPopup : WinPopup {
 		string rew = CalculateReward();
 		
 		
-		coinsToShow2 = GetUserGold();
+		coinsAfterReward = GetUserGold();
 
 		scoresOnStars = currentLvl.LobbyData.Stars;
 		
@@ -316,18 +316,18 @@ public class CatsWinPopup : WinPopup {
 
 		score = 0;
 
-		while (score < coinsToShow2 - coinsToShow1)
+		while (score < coinsAfterReward - coinsBeforeReward)
 		{
 			// Each frame adds at least 1 and about delta*dt/duration, so the count ends in about
 			// coinsFlyDuration; for example 120 coins over 2 s at 0.016 s per frame gives 1+0.96,
 			// which truncates to 1 a frame.
-			score += Mathf.Min(coinsToShow2 - coinsToShow1 - score, (int) ((coinsToShow2 - coinsToShow1) * Time.deltaTime / coinsFlyDuration + 1));
+			score += Mathf.Min(coinsAfterReward - coinsBeforeReward - score, (int) ((coinsAfterReward - coinsBeforeReward) * Time.deltaTime / coinsFlyDuration + 1));
 
 			goldImages.text = "+" + score.ToString();
 			yield return null;
 		}
 
-		goldImages.text = "+" + (coinsToShow2 - coinsToShow1);
+		goldImages.text = "+" + (coinsAfterReward - coinsBeforeReward);
 	}
 
 	IEnumerator CutScoreLabel()
@@ -335,11 +335,11 @@ public class CatsWinPopup : WinPopup {
 		if (goldImages == null)
 			yield break;
 
-		int current = coinsToShow2 - coinsToShow1;
+		int current = coinsAfterReward - coinsBeforeReward;
 
 		while (current > 0)
 		{
-			current -= Mathf.Min(current, (int)((coinsToShow2 - coinsToShow1) * Time.deltaTime / coinsFlyDuration + 1));
+			current -= Mathf.Min(current, (int)((coinsAfterReward - coinsBeforeReward) * Time.deltaTime / coinsFlyDuration + 1));
 
 			goldImages.text = "+" + current;
 			yield return null;
@@ -469,7 +469,7 @@ public class CatsWinPopup : WinPopup {
 		}
 
 		if(coinsLabel != null)
-			coinsLabel.text = coinsToShow2.ToString();
+			coinsLabel.text = coinsAfterReward.ToString();
 
 		CatsLobbyTopPanelController topPanel =
 			ComponentProvider.GetProviderComponent(typeof(LobbyTopPanelController)) as CatsLobbyTopPanelController;
