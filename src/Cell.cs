@@ -234,19 +234,19 @@ public class Cell : MonoBehaviour
 	{
 		// First pass: if any block in the stack has a hiding view, only the hiding views stay
 		// visible in the second pass.
-		bool flag = false;
+		bool hasHidingBlock = false;
 		for (Block block = this.block; block != null; block = block.decoratedBlock)
 		{
 			if (block != null && block.view != null)
 			{
-				flag = (flag || block.view.IsHidingBlock);
+				hasHidingBlock = (hasHidingBlock || block.view.IsHidingBlock);
 			}
 		}
-		for (Block block2 = this.block; block2 != null; block2 = block2.decoratedBlock)
+		for (Block block = this.block; block != null; block = block.decoratedBlock)
 		{
-			if (block2 != null && block2.view != null)
+			if (block != null && block.view != null)
 			{
-				block2.view.transform.GetChild(0).gameObject.SetActive(!flag || block2.view.IsHidingBlock);
+				block.view.transform.GetChild(0).gameObject.SetActive(!hasHidingBlock || block.view.IsHidingBlock);
 			}
 		}
 	}
