@@ -59,12 +59,12 @@ public class CellPosTree{
 	/// </summary>
 	public bool isContain(CellPosition node)
 	{
-		var queue = new Stack<CellPosTreeNode> ();
-		queue.Push (root);
+		var stack = new Stack<CellPosTreeNode> ();
+		stack.Push (root);
 
-		while (queue.Count > 0) 
+		while (stack.Count > 0) 
 		{
-			var currentNode = queue.Pop ();
+			var currentNode = stack.Pop ();
 		
 			foreach (var child in currentNode.getChildren()) 
 			{
@@ -72,7 +72,7 @@ public class CellPosTree{
 				{
 					return true;
 				}
-				queue.Push (child);
+				stack.Push (child);
 			}
 		}
 		return false;
@@ -84,8 +84,8 @@ public class CellPosTree{
 	/// </summary>
 	public CellPosTreeNode getTheDeepestNode()
 	{
-		var queue = new Stack<CellPosTreeNode> ();
-		queue.Push (root);
+		var stack = new Stack<CellPosTreeNode> ();
+		stack.Push (root);
 
 		var history = new List<CellPosTreeNode> ();
 		history.Add(root);
@@ -97,18 +97,18 @@ public class CellPosTree{
 		// for iteration failure control
 		int debugCounter = 0;
 
-		while (queue.Count > 0) 
+		while (stack.Count > 0) 
 		{
 			++deepCount;
 
-			var currentNode = queue.Peek ();
+			var currentNode = stack.Peek ();
 
 			bool goingBackward = true;
 
 			if (currentNode.getChildren ().Count > 0) {
 				foreach (var child in currentNode.getChildren()) {
 					if (!history.Contains (child)) {
-						queue.Push (child);
+						stack.Push (child);
 						history.Add (child);
 
 						goingBackward = false;
@@ -122,7 +122,7 @@ public class CellPosTree{
 				}
 			}
 			if (goingBackward) {
-				queue.Pop();
+				stack.Pop();
 				--deepCount;
 			}
 
