@@ -762,7 +762,7 @@ public class CollapseSolver : MonoBehaviour
         var dstShuffleLockBit = dstCellPos.shuffleLockBit;
         switch (dstCellPos.gravityDir)
         {
-            case 0://down
+            case (int)CellPosition.GravityDir.Down://down
                 // if lock exists - target can't fall not down
                 if ((srcShuffleLockBit & 0x4) != 0 && (dstShuffleLockBit & 0x1) != 0) 
                     return false;
@@ -785,7 +785,7 @@ public class CollapseSolver : MonoBehaviour
                         return false;
                 }
                 break;
-            case 2://up
+            case (int)CellPosition.GravityDir.Up://up
                 // if lock exists - target can't fall not up
                 if ((srcShuffleLockBit & 0x1) != 0 && (dstShuffleLockBit & 0x4) != 0) 
                     return false;
@@ -808,7 +808,7 @@ public class CollapseSolver : MonoBehaviour
                         return false;
                 }
                 break;
-            case 1://left
+            case (int)CellPosition.GravityDir.Left://left
                 // if lock exists - target can't fall not left
                 if ((srcShuffleLockBit & 0x2) != 0 && (dstShuffleLockBit & 0x8) != 0) 
                     return false;
@@ -833,7 +833,7 @@ public class CollapseSolver : MonoBehaviour
                 break;
 
                 
-            case 3://right
+            case (int)CellPosition.GravityDir.Right://right
                 // if lock exists - target can't fall not right
                 if ((srcShuffleLockBit & 0x8) != 0 && (dstShuffleLockBit & 0x2) != 0) 
                     return false;
@@ -1037,7 +1037,7 @@ public class CollapseSolver : MonoBehaviour
         bool blocked = false;
         switch (cellPos.gravityDir)
         {
-            case 0:
+            case (int)CellPosition.GravityDir.Down:
                 var antiDownCellPos = grid.GetCellPositionForced(cellPos.currentSectorLocalCol, cellPos.currentSectorLocalRow - 1);
                 if (antiDownCellPos == null)
                 {
@@ -1045,13 +1045,13 @@ public class CollapseSolver : MonoBehaviour
                 }
                 blocked = (antiDownCellPos.shuffleLockBit & 0x1) != 0;
                 break;
-            case 2:
+            case (int)CellPosition.GravityDir.Up:
                 blocked = (cellPos.shuffleLockBit & 0x1) != 0;
                 break;
-            case 3:
+            case (int)CellPosition.GravityDir.Right:
                 blocked = (cellPos.shuffleLockBit & 0x2) != 0;
                 break;
-            case 1:
+            case (int)CellPosition.GravityDir.Left:
                 var antiLeftCellPos = grid.GetCellPositionForced(cellPos.currentSectorLocalCol - 1, cellPos.currentSectorLocalRow);
                 if (antiLeftCellPos == null)
                 {
@@ -1080,19 +1080,19 @@ public class CollapseSolver : MonoBehaviour
 
         switch (dstCellPos.gravityDir)
         {
-            case 0:
+            case (int)CellPosition.GravityDir.Down:
                 if (((srcShuffleLockBit & 0x4) != 0 || (dstShuffleLockBit & 0x1) != 0))
                     return false;
                 break;
-            case 2:
+            case (int)CellPosition.GravityDir.Up:
                 if ((srcShuffleLockBit & 0x1) != 0 || (dstShuffleLockBit & 0x4) != 0)
                     return false;
                 break;
-            case 1:
+            case (int)CellPosition.GravityDir.Left:
                 if ((srcShuffleLockBit & 0x2) != 0 || (dstShuffleLockBit & 0x8) != 0)
                     return false;
                 break;
-            case 3:
+            case (int)CellPosition.GravityDir.Right:
                 if ((srcShuffleLockBit & 0x8) != 0 || (dstShuffleLockBit & 0x2) != 0)
                     return false;
                 break;
