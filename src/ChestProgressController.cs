@@ -122,10 +122,10 @@ public class ChestProgressController : AbstractScenarioItem
 
         var completeLevelNum = GetOpenChestsCount(udManager.CalcLvlNumberInEpisode(lvlChest) - 1);
 
-        var comletedChestsFactorial = chestResourceUD.Value;
+        var openedChestsCount = chestResourceUD.Value;
         // Fires when the award tier from progress equals the next expected chest, counted modulo
         // 3.
-        if (completeLevelNum == (comletedChestsFactorial + 1) % 3)
+        if (completeLevelNum == (openedChestsCount + 1) % 3)
         {
             return true;
         }
