@@ -36,17 +36,17 @@ public class CircleBlackOutController : MonoBehaviour
   /// </summary>
   private static CircleBlackOutController LoadInstance()
   {
-    GameObject original = (object) Assets.Modules.utils.singletone.Singleton<CommonAssetBundleManager>.Instance.LoadResource(PREFAB_NAME) as GameObject;
+    GameObject original = Assets.Modules.utils.singletone.Singleton<CommonAssetBundleManager>.Instance.LoadResource(PREFAB_NAME) as GameObject;
     if ((UnityEngine.Object) original == (UnityEngine.Object) null)
     {
-      Debug.LogError((object) "failed to load blackout prefab");
-      return (CircleBlackOutController) null;
+      Debug.LogError("failed to load blackout prefab");
+      return null;
     }
     CircleBlackOutController component = original.GetComponent<CircleBlackOutController>();
     if (!((UnityEngine.Object) component == (UnityEngine.Object) null))
       return component;
-    Debug.LogError((object) "loaded black out doesnt have black out controller");
-    return (CircleBlackOutController) null;
+    Debug.LogError("loaded black out doesnt have black out controller");
+    return null;
   }
 
   public void PlayForward(Action callback, GameObject targetObject)
@@ -109,7 +109,7 @@ public class CircleBlackOutController : MonoBehaviour
     this.blackoutSprite.height = (int) from;
     // Waits one frame at the start size before scaling, so the first step does not use the frame's
     // deltaTime from before the wipe began.
-    yield return (object) null;
+    yield return null;
     while (progress < duration)
     {
       progress += Time.deltaTime;
@@ -121,7 +121,7 @@ public class CircleBlackOutController : MonoBehaviour
       int size = (int) ((1f - t) * from + t * to);
       this.blackoutSprite.height = size;
       this.blackoutSprite.width = size;
-      yield return (object) null;
+      yield return null;
     }
     if (callBack != null)
       callBack();
