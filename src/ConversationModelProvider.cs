@@ -57,8 +57,7 @@ public class ConversationModelProvider : AbstractModelProvider {
 
     protected override void ProcessDeleteRequest(ModelProviderDeletingRequest deletingRequest) {
         // Passes true only when the request contains no model types at all.
-        bool allModelProvidersFinishedLoading = deletingRequest.models.Count == 0;
-        FinishDeleteRequest(allModelProvidersFinishedLoading);
+        FinishDeleteRequest(deletingRequest.models.Count == 0);
     }
 
 }
