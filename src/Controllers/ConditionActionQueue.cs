@@ -158,9 +158,9 @@ namespace Controllers
 			if (_lastActionToComplete != null && action == _lastActionToComplete)
 				return null;
 
-			var retVal = action == null ? 0 : (_currentActions.IndexOf(action) + 1);
+			var startIndex = action == null ? 0 : (_currentActions.IndexOf(action) + 1);
 
-			for (int i = retVal; i < _currentActions.Count; i++)
+			for (int i = startIndex; i < _currentActions.Count; i++)
 			{
 				var nextAction = _currentActions[i];
 				if (nextAction != null && nextAction.CheckCondition())
