@@ -105,16 +105,16 @@ public class DialogueFactoriesController : MonoBehaviour
                 if (_fgID != CustomBuildSettings.Instance.defaultFocusGroupId)
                 {
                     var models = GEM.getModelManager().getModels(typeof(QuestModel));
-                    bool flag = false;
+                    bool hasQuestInGroup = false;
                     for (int i = 0; i < models.Count; ++i)
                     {
                         if (((QuestModel)models[i]).HasFocusGroup(_fgID))
                         {
-                            flag = true;
+                            hasQuestInGroup = true;
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!hasQuestInGroup)
                     {
                         _fgID = CustomBuildSettings.Instance.defaultFocusGroupId;
                     }
