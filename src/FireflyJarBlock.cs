@@ -80,11 +80,11 @@ public class FireflyJarBlock : Block
         // damaged at once.
         StaticBlockSetter.SetBlocks(list, cellPosition, setOnTop: true);
 
-        var grid = cellPosition;
-        if (grid != null && grid.cell != null && grid.cell.block != null)
+        var cellPos = cellPosition;
+        if (cellPos != null && cellPos.cell != null && cellPos.cell.block != null)
         {
-            grid.cell.block.transform.position += fireFlyPositionVector;
-            grid.cell.block.damage(DamageType.Combo);
+            cellPos.cell.block.transform.position += fireFlyPositionVector;
+            cellPos.cell.block.damage(DamageType.Combo);
         }
     }
 
