@@ -319,7 +319,7 @@ namespace FocusGroups {
             var data = arg as JSONNode;
             var jsonStrategy = new GEModelJsonModelProviderStrategy();
             var products = jsonStrategy.LoadModels(typeof(ProductModel), data["products"]);
-            var запросы = new JSONArray();
+            var modificationsJson = new JSONArray();
             var productModificationsLinks = new JSONArray();
             var productIngameModificationsLinks = new JSONArray();
             var productPrices = new JSONArray();
@@ -331,7 +331,7 @@ namespace FocusGroups {
                 {
                     foreach (JSONNode modification in product["modifications"].Childs)
                     {
-                        запросы.Add(modification);
+                        modificationsJson.Add(modification);
                         productModificationsLinks.Add(modification["product_modification"]);
                     }
                 }
@@ -339,7 +339,7 @@ namespace FocusGroups {
                 {
                     foreach (JSONNode modification in product["ingamePriceModifications"].Childs)
                     {
-                        запросы.Add(modification);
+                        modificationsJson.Add(modification);
                         productIngameModificationsLinks.Add(modification["ingame_price_modification"]);
                     }
                 }
@@ -352,7 +352,7 @@ namespace FocusGroups {
                 }
             }
             var modificationJsonStrategy = new UDModification_Json_ModelProviderStrategy();
-            var modifications = modificationJsonStrategy.LoadModels(typeof(UDModification), запросы);
+            var modifications = modificationJsonStrategy.LoadModels(typeof(UDModification), modificationsJson);
             var pricesModels = jsonStrategy.LoadModels(typeof(ProductPriceModel), productPrices);
             var productModificationsLinkModels = jsonStrategy.LoadModels(typeof(ProductModificationLinkModel), productModificationsLinks);
             var productIngameCurrencyLinkModels = jsonStrategy.LoadModels(typeof(ProductInGameCurrencyLinkModel), productIngameModificationsLinks);
