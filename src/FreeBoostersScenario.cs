@@ -60,10 +60,10 @@ public class FreeBoostersScenario : MonoBehaviour
     {
       if (currentLevel.Name == freeBoosters[_freeBoosterIndex].lvlOfAppearance && CheckForAppearanceOfBooster())
       {
-        WinPopup object2 = FindObjectOfType<WinPopup>();
+        WinPopup winPopup = FindObjectOfType<WinPopup>();
         // Moves the win popup off screen so it does not show behind the booster popup.
-        if (object2 != null)
-          object2.transform.position = new Vector3(10000.0f, 0.0f, 0.0f);
+        if (winPopup != null)
+          winPopup.transform.position = new Vector3(10000.0f, 0.0f, 0.0f);
         Singleton<PopupManager>.Instance.OpenPopup(_freeBoosterPopupName, OnBoosterPopupOpened, OnBoosterPopupClosed);
         return;
       }
