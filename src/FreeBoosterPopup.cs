@@ -62,7 +62,7 @@ public class FreeBoosterPopup : BaseNGUIPopup
     {
         _gem.getUserDataManager().applayUDModifications(_resourceModel.ResourceUserData.CreateModificationByValue(_amount));
 
-        var gem = ComponentProvider.GetProviderComponent(typeof(GameEventManager)) as GameEventManager;
+        var gameEventManager = ComponentProvider.GetProviderComponent(typeof(GameEventManager)) as GameEventManager;
         var args = new GameEventsArgs();
         args.SetArg("Type", "ResourceEvent");
         args.SetArg("flowType", "source");
@@ -70,7 +70,7 @@ public class FreeBoosterPopup : BaseNGUIPopup
         args.SetArg("itemId", "freeResource");
         args.SetArg("resourceCurrency", _resourceModel.Name);
         args.SetArg("amount", _amount.ToString());
-        gem.Notify(gem.RegisterGameEvent("fortuneReward"), args);
+        gameEventManager.Notify(gameEventManager.RegisterGameEvent("fortuneReward"), args);
 
         // The key is the resource name joined with the level id, with a value of 1 once given.
         PlayerPrefs.SetInt(_boosterType.resourceName + _lvlOfAppearance, 1);
