@@ -115,9 +115,9 @@ public class GEModel : BaseModel {
 				if (StatusChangedEvent != null) StatusChangedEvent(this, GEMStatus.Created);
 				return;
 			}
-			GEMStatus o = _status;
+			GEMStatus oldStatus = _status;
 			_status = value;
-			if (StatusChangedEvent != null) StatusChangedEvent(this, o);
+			if (StatusChangedEvent != null) StatusChangedEvent(this, oldStatus);
 		}
 	}
 
