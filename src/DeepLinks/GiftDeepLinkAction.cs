@@ -33,10 +33,10 @@ namespace DeepLinks
             modifications = new List<UDModification>(deepLinkModel.query.Count);
             foreach (KeyValuePair<string, string> resourceKvp in deepLinkModel.query)
             {
-                List<UDModification> models = CreateResourceModification(resourceKvp.Key, resourceKvp.Value);
-                if (models != null)
+                List<UDModification> resourceModifications = CreateResourceModification(resourceKvp.Key, resourceKvp.Value);
+                if (resourceModifications != null)
                 {
-                    modifications.AddRange(models);
+                    modifications.AddRange(resourceModifications);
                 }
             }
 
