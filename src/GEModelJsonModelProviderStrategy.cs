@@ -46,20 +46,20 @@ public class GEModelJsonModelProviderStrategy : ReflectionJsonModelProviderStrat
 		createInstanceParams = null;
 
 		// A missing id reads as AsInt, which gives 0 in SimpleJSON.
-		int paramInt = modelJson[geModelIdFieldName].AsInt;
-		string paramString = null;
+		int id = modelJson[geModelIdFieldName].AsInt;
+		string name = null;
 		if (!JSON.IsNull(modelJson, geModelNameFieldName))
 		{
-			paramString = (string)modelJson[geModelNameFieldName];
+			name = (string)modelJson[geModelNameFieldName];
 		}
 		else
 		{
 			// Without a name, a random GUID stands in so each instance still gets a distinct name.
-			paramString = System.Guid.NewGuid().ToString();
+			name = System.Guid.NewGuid().ToString();
 		}
 
 		// The order must match the (int id, string name) constructor of GEModel subclasses.
-		createInstanceParams = new object[] { paramInt, paramString };
+		createInstanceParams = new object[] { id, name };
 		return true;
 	}
 }
