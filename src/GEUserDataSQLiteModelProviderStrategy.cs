@@ -56,7 +56,7 @@ public class GEUserDataSQLiteModelProviderStrategy : GEUserDataModelProviderStra
 		}
 		else
 		{
-			foreach (GEModel value2 in geModelsByName.Values)
+			foreach (GEModel geModel in geModelsByName.Values)
 			{
 				StringBuilder stringBuilder2 = new StringBuilder();
 				stringBuilder2.Append("SELECT * FROM ");
@@ -65,7 +65,7 @@ public class GEUserDataSQLiteModelProviderStrategy : GEUserDataModelProviderStra
 				stringBuilder2.Append(geModelNameFieldName);
 				stringBuilder2.Append("='");
 				// Single quotes are doubled so names containing them stay inside the SQL literal.
-				stringBuilder2.Append((value2.Name ?? string.Empty).Replace("'", "''"));
+				stringBuilder2.Append((geModel.Name ?? string.Empty).Replace("'", "''"));
 				stringBuilder2.Append("'");
 				DataTable dataTable2 = null;
 				try
@@ -87,7 +87,7 @@ public class GEUserDataSQLiteModelProviderStrategy : GEUserDataModelProviderStra
 				{
 					continue;
 				}
-				GEUserData gEUserData2 = parseSQLiteRow(dataTable2.Rows[0], value2);
+				GEUserData gEUserData2 = parseSQLiteRow(dataTable2.Rows[0], geModel);
 				// In the per-model path one failed row aborts the whole load.
 				if (gEUserData2 == null)
 				{
@@ -131,44 +131,44 @@ public class GEUserDataSQLiteModelProviderStrategy : GEUserDataModelProviderStra
 		foreach (GEUDField field in uD.Fields)
 		{
 			// Each field expects its own column plus a "d_" column beside it.
-			object obj = row[field.Name];
-			if (obj == null)
+			object value = row[field.Name];
+			if (value == null)
 			{
 				Debug.LogError("can not find value for " + field.Name + "!");
 				return null;
 			}
 			if (field is GEUDFieldNumeric)
 			{
-				object obj2 = row["d_" + field.Name];
-				if (obj2 == null)
+				object dValue = row["d_" + field.Name];
+				if (dValue == null)
 				{
 					Debug.LogError("can not find dValue!");
 					return null;
 				}
 				if (IsInitGEUDFieldOnLoad)
 				{
-					((GEUDFieldNumeric)field).Init(Convert.ToInt32(obj));
+					((GEUDFieldNumeric)field).Init(Convert.ToInt32(value));
 				}
 				else
 				{
-					((GEUDFieldNumeric)field).SetValue((int)obj);
+					((GEUDFieldNumeric)field).SetValue((int)value);
 				}
 			}
 			else if (field is GEUDFieldString)
 			{
-				object obj3 = row["d_" + field.Name];
-				if (obj3 == null)
+				object lastModificationTime = row["d_" + field.Name];
+				if (lastModificationTime == null)
 				{
 					Debug.LogError("can not find lastModification time!");
 					return null;
 				}
 				if (IsInitGEUDFieldOnLoad)
 				{
-					((GEUDFieldString)field).Init(Convert.ToString(obj));
+					((GEUDFieldString)field).Init(Convert.ToString(value));
 				}
 				else
 				{
-					((GEUDFieldString)field).SetValue(Convert.ToString(obj));
+					((GEUDFieldString)field).SetValue(Convert.ToString(value));
 				}
 			}
 			else
