@@ -188,31 +188,31 @@ public class GEUserDataSQLiteModelProviderStrategy : GEUserDataModelProviderStra
 		StringBuilder stringBuilder = new StringBuilder();
 		stringBuilder.Append("INSERT or REPLACE into ");
 		stringBuilder.Append(tblName);
-		StringBuilder stringBuilder2 = new StringBuilder();
-		stringBuilder2.Append(geModelNameFieldName);
-		StringBuilder stringBuilder3 = new StringBuilder();
-		stringBuilder3.Append("'");
-		stringBuilder3.Append((geUserData.Model.Name ?? string.Empty).Replace("'", "''"));
-		stringBuilder3.Append("'");
+		StringBuilder columnsBuilder = new StringBuilder();
+		columnsBuilder.Append(geModelNameFieldName);
+		StringBuilder valuesBuilder = new StringBuilder();
+		valuesBuilder.Append("'");
+		valuesBuilder.Append((geUserData.Model.Name ?? string.Empty).Replace("'", "''"));
+		valuesBuilder.Append("'");
 		foreach (GEUDField field in geUserData.Fields)
 		{
 			if (field is GEUDFieldNumeric)
 			{
-				stringBuilder2.Append(",");
-				stringBuilder3.Append(",");
-				stringBuilder2.Append(field.Name);
-				stringBuilder3.Append(((GEUDFieldNumeric)field).Value);
-				stringBuilder2.Append(",");
-				stringBuilder3.Append(",");
-				stringBuilder2.Append("d_" + field.Name);
+				columnsBuilder.Append(",");
+				valuesBuilder.Append(",");
+				columnsBuilder.Append(field.Name);
+				valuesBuilder.Append(((GEUDFieldNumeric)field).Value);
+				columnsBuilder.Append(",");
+				valuesBuilder.Append(",");
+				columnsBuilder.Append("d_" + field.Name);
 				// The "d_" column of numeric fields is always written as 0.
-				stringBuilder3.Append(0);
+				valuesBuilder.Append(0);
 			}
 			else if (field is GEUDFieldString)
 			{
-				stringBuilder2.Append(",");
-				stringBuilder3.Append(",");
-				stringBuilder2.Append(field.Name);
+				columnsBuilder.Append(",");
+				valuesBuilder.Append(",");
+				columnsBuilder.Append(field.Name);
 				if (((GEUDFieldString)field).Value != null)
 				{
 					string text = ((GEUDFieldString)field).Value;
@@ -222,17 +222,17 @@ public class GEUserDataSQLiteModelProviderStrategy : GEUserDataModelProviderStra
 					{
 						text = text.Substring(1, text.Length - 2);
 					}
-					stringBuilder3.Append("'" + text.Replace("'", "''") + "'");
+					valuesBuilder.Append("'" + text.Replace("'", "''") + "'");
 				}
 				else
 				{
-					stringBuilder3.Append("\"\"");
+					valuesBuilder.Append("\"\"");
 				}
-				stringBuilder2.Append(",");
-				stringBuilder3.Append(",");
-				stringBuilder2.Append("d_" + field.Name);
+				columnsBuilder.Append(",");
+				valuesBuilder.Append(",");
+				columnsBuilder.Append("d_" + field.Name);
 				// The "d_" column of text fields holds the Unix time of the last local change.
-				stringBuilder3.Append(((GEUDFieldString)field).LastModificationTime);
+				valuesBuilder.Append(((GEUDFieldString)field).LastModificationTime);
 			}
 			else
 			{
@@ -240,10 +240,10 @@ public class GEUserDataSQLiteModelProviderStrategy : GEUserDataModelProviderStra
 			}
 		}
 		stringBuilder.Append(" (");
-		stringBuilder.Append(stringBuilder2.ToString());
+		stringBuilder.Append(columnsBuilder.ToString());
 		stringBuilder.Append(") VALUES ");
 		stringBuilder.Append("(");
-		stringBuilder.Append(stringBuilder3.ToString());
+		stringBuilder.Append(valuesBuilder.ToString());
 		stringBuilder.Append(")");
 		query = stringBuilder.ToString();
 		return true;
