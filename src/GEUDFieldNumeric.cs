@@ -100,9 +100,9 @@ public class GEUDFieldNumeric : GEUDField
 	/// </summary>
 	public void Init(int value)
 	{
-		int arg = Value;
+		int prevValue = Value;
 		Value = value;
-		OnValueChanged(arg);
+		OnValueChanged(prevValue);
 	}
 
 	public void SetValue(int value, bool serverSync = false)
@@ -121,7 +121,7 @@ public class GEUDFieldNumeric : GEUDField
 	/// </summary>
 	private bool UpdateValue(int value, bool serverSync = false)
 	{
-		int arg = Value;
+		int prevValue = Value;
 		// Max never lowers the value: with Value 7, a request of 3 keeps 7.
 		if (syncStrategy == SyncStrategy.Max)
 		{
@@ -137,7 +137,7 @@ public class GEUDFieldNumeric : GEUDField
 			Value = ClampValue(value, serverSync);
 		}
 		IsChanged = true;
-		OnValueChanged(arg);
+		OnValueChanged(prevValue);
 		if (Value != value)
 		{
 			return true;

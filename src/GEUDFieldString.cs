@@ -37,15 +37,15 @@ public class GEUDFieldString : GEUDField
 	/// </summary>
 	public string SetValue(string newValue)
 	{
-		string value = Value;
+		string prevValue = Value;
 		Value = newValue;
 		IsChanged = true;
 		LastModificationTime = TimeUtils.GetUnixTimeStamp();
 		if (this.ValueChangeEvent != null)
 		{
-			this.ValueChangeEvent(this, value);
+			this.ValueChangeEvent(this, prevValue);
 		}
-		return value;
+		return prevValue;
 	}
 
 	/// <summary>
@@ -53,13 +53,13 @@ public class GEUDFieldString : GEUDField
 	/// </summary>
 	public string Init(string value)
 	{
-		string value2 = Value;
+		string prevValue = Value;
 		Value = value;
 		if (this.ValueChangeEvent != null)
 		{
-			this.ValueChangeEvent(this, value2);
+			this.ValueChangeEvent(this, prevValue);
 		}
-		return value2;
+		return prevValue;
 	}
 
 	/// <summary>
