@@ -93,20 +93,20 @@ namespace InGame {
                     // left border; the same applies in each of the four directions.
                     if (colPosition == -1 && rowPosition == 0)
                     {
-                        neededBorders[0] = false;
+                        neededBorders[(byte) BordersDirections.left] = false;
                     }
                     // A larger row maps to the top border and a smaller row to the bottom.
                     if (colPosition == 0 && rowPosition == 1)
                     {
-                        neededBorders[3] = false;
+                        neededBorders[(byte) BordersDirections.top] = false;
                     }
                     if (colPosition == 1 && rowPosition == 0)
                     {
-                        neededBorders[1] = false;
+                        neededBorders[(byte) BordersDirections.right] = false;
                     }
                     if (colPosition == 0 && rowPosition == -1)
                     {
-                        neededBorders[2] = false;
+                        neededBorders[(byte) BordersDirections.bottom] = false;
                     }
                     if (colPosition == -1 && rowPosition == -1)
                     {
