@@ -60,8 +60,8 @@ namespace InGame
             dfsStack = new int[108];
             dfsMarks = new bool[108];
             ccCellPosMarks = new bool[108];
-            ccCollection = new CellPosConnectedComponentsCollection(12, 9);
-            connectedComponent = new CellPosConnectedComponent(12, 9);
+            ccCollection = new CellPosConnectedComponentsCollection(GridSector.MAX_WIDTH, GridSector.MAX_HEIGHT);
+            connectedComponent = new CellPosConnectedComponent(GridSector.MAX_WIDTH, GridSector.MAX_HEIGHT);
             linkBits = new int[108];
             lockBits = new int[108];
             currentConnectedComponentIDs = new int[108];
