@@ -1,4 +1,5 @@
 using Assets.scripts.inGame;
+using Assets.Scripts.inGame.grid;
 using System.Collections.Generic;
 
 namespace InGame
@@ -23,17 +24,17 @@ namespace InGame
 
             // Width must be 1 to 55 and height 1 to 45.
             if (model.GridWidth < 1
-                || model.GridWidth > 55)
+                || model.GridWidth > InGameGrid.MAX_WIDTH)
             {
                 result = false;
-                errors.Add($"Bad grid width: {model.GridWidth}, min: {1} max: {55}");
+                errors.Add($"Bad grid width: {model.GridWidth}, min: {1} max: {InGameGrid.MAX_WIDTH}");
             }
 
             if (model.GridHeight < 1
-                || model.GridHeight > 45)
+                || model.GridHeight > InGameGrid.MAX_HEIGHT)
             {
                 result = false;
-                errors.Add($"Bad grid height: {model.GridHeight}, min: {1} max: {45}");
+                errors.Add($"Bad grid height: {model.GridHeight}, min: {1} max: {InGameGrid.MAX_HEIGHT}");
             }
 
             if (model.DifficultLevel < 1 || model.DifficultLevel > 10)
