@@ -307,7 +307,7 @@ public class InGameIvyController : GridBuilderExtension
                 maxSpawnCount--;
                 // A position already holding an ivy cell gets an ivy block; an empty one gets a
                 // new ivy cell.
-                if (checkingGrid[destinations[i].currentSectorLocalCol, destinations[i].currentSectorLocalRow] == 1)
+                if (checkingGrid[destinations[i].currentSectorLocalCol, destinations[i].currentSectorLocalRow] == IVY_CELL)
                     SpawnIvyBlockTo(destinations[i]);
                 else
                     SpawnIvyCellTo(destinations[i]);
