@@ -201,10 +201,10 @@ public class InGameIvyController : GridBuilderExtension
         }
     }
 
-    private void BlockDestroyed(Block arg1, bool arg2)
+    private void BlockDestroyed(Block block, bool isSilent)
     {
-        arg1.destroyEventHandler -= BlockDestroyed;
-        ivyBlocks.Remove(arg1);
+        block.destroyEventHandler -= BlockDestroyed;
+        ivyBlocks.Remove(block);
         CoroutineRunner.Instance.DelayedCall(() =>
         {
             if (finishStep > 0 && !damagedIvyOnStep)
