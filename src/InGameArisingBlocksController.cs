@@ -113,23 +113,23 @@ public class InGameArisingBlocksController : GridBuilderExtension
         arising.ReachTopEvent += Arising_ReachTopEvent;
     }
 
-    private void Arising_ReachTopEvent(ArisingBlock obj)
+    private void Arising_ReachTopEvent(ArisingBlock block)
     {
-        OnTopReached(obj);
+        OnTopReached(block);
     }
 
-    private void Arising_destroyEventHandler(Block arg1, bool arg2)
+    private void Arising_destroyEventHandler(Block block, bool isSilent)
     {
-        existingDynamic.Remove(arg1 as ArisingBlock);
-        arg1.destroyEventHandler -= Arising_destroyEventHandler;
-        (arg1 as ArisingBlock).ReachTopEvent -= Arising_ReachTopEvent;
+        existingDynamic.Remove(block as ArisingBlock);
+        block.destroyEventHandler -= Arising_destroyEventHandler;
+        (block as ArisingBlock).ReachTopEvent -= Arising_ReachTopEvent;
     }
 
-    private void FinishStep(AbstractInGameCycleController.UserIntervention obj)
+    private void FinishStep(AbstractInGameCycleController.UserIntervention intervention)
     {
         // Only player turns count; other step kinds neither raise blocks nor advance the
         // countdown.
-        if (obj != AbstractInGameCycleController.UserIntervention.gridModification) return;
+        if (intervention != AbstractInGameCycleController.UserIntervention.gridModification) return;
         stepsBeforeGeneration--;
         AriseAll();
         if (stepsBeforeGeneration <= 0)
@@ -157,12 +157,12 @@ public class InGameArisingBlocksController : GridBuilderExtension
         return 0;
     }
 
-    private void OnTopReached(ArisingBlock obj)
+    private void OnTopReached(ArisingBlock block)
     {
         // Unsubscribing before destroySelf keeps the destroy handler from removing the block a
         // second time.
-        Arising_destroyEventHandler(obj, false);
-        obj.destroySelf(true);
+        Arising_destroyEventHandler(block, false);
+        block.destroySelf(true);
     }
 
     private void GenerateBlocks()
