@@ -109,7 +109,7 @@ public class QuestLogProgressView : MonoBehaviour
                 {
                     continue;
                 }
-                locationsProgressValues[indexOfLocation] += (state == 70) ? questItem.questModel.QuestDelta : 0;
+                locationsProgressValues[indexOfLocation] += (state == QuestModelUserData.ABANDONED_STATE_IND) ? questItem.questModel.QuestDelta : 0;
                 maxIndex = (indexOfLocation > maxIndex) ? indexOfLocation : maxIndex;
             }
         }
