@@ -542,9 +542,8 @@ public class ResourceUserData : GEUserData
 
 		int resourceCount = this.Value;
 		int incrementalMaxValue = this.IncrementalMaxValue;
-		// Despite its name this variable tracks the restore period, which decides whether
-		// regeneration can run.
-		int restoreDeltaValue = this.RestorePeriod;
+		// The restore period decides whether regeneration can run.
+		int restorePeriod = this.RestorePeriod;
 
 		for (int i = 0, count = mods.Count; i < count; i++)
 		{
@@ -559,7 +558,7 @@ public class ResourceUserData : GEUserData
 						incrementalMaxValue = mod.field_value != null ? (int)mod.field_value : incrementalMaxValue + (int)mod.field_delta;
 						break;
 					case restorePeriodFieldName:
-						restoreDeltaValue = mod.field_value != null ? (int)mod.field_value : restoreDeltaValue + (int)mod.field_delta;
+						restorePeriod = mod.field_value != null ? (int)mod.field_value : restorePeriod + (int)mod.field_delta;
 						break;
 					case lastRestoreStartTimeFieldName:
 						return false;
@@ -568,7 +567,7 @@ public class ResourceUserData : GEUserData
 
 		// The "before" state is read from the live fields; only a change from not required to
 		// required qualifies.
-		return !IsRegenerationRequired && CheckRegenerationNeed(resourceCount, incrementalMaxValue, restoreDeltaValue);
+		return !IsRegenerationRequired && CheckRegenerationNeed(resourceCount, incrementalMaxValue, restorePeriod);
 	}
 
 	/// <summary>
