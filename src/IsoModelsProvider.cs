@@ -35,10 +35,10 @@ public class IsoModelsProvider : AbstractModelProvider
             ModelProvider_ModelsSavingEventArgs.SavingResult.success));
     }
 
-    override protected void ProcessDeleteRequest(ModelProviderDeletingRequest loadingRequest)
+    override protected void ProcessDeleteRequest(ModelProviderDeletingRequest deletingRequest)
     {
         // Deletion reports success only for an empty request; these models cannot be deleted.
-        bool isOK = loadingRequest.models.Count == 0;
+        bool isOK = deletingRequest.models.Count == 0;
         FinishDeleteRequest(isOK);
     }
 }
