@@ -37,8 +37,8 @@ namespace Lobby
         {
             // Events missing any argument, or with a wrong type, are logged and ignored, with no
             // change to the container.
-            string questStateName = gameEventArgs.GetArg("questName") as string;
-            if (string.IsNullOrEmpty(questStateName))
+            string questName = gameEventArgs.GetArg("questName") as string;
+            if (string.IsNullOrEmpty(questName))
             {
                 DebugConsole.Log("QuestStateEvent doesnt have arg: questName", LogType.Error, true);
                 return;
@@ -80,7 +80,7 @@ namespace Lobby
             for (int i = idles.Length - 1; i >= 0; i--)
             {
 
-                if (idles[i].questName != questStateName) continue;
+                if (idles[i].questName != questName) continue;
 
                 // An idle matching the new state is added, and one matching the previous state is
                 // removed; the new state is checked first, so an idle equal to both states is only
