@@ -94,9 +94,9 @@ namespace LevelCloning {
 
       foreach (var episode in episodes) {
         GameObject episodeToggleGo = NGUITools.AddChild(episodeGrid.gameObject, episodeTogglePrefab.gameObject);
-        var seasonToggle = episodeToggleGo.GetComponent<EpisodeToggle>();
-        seasonToggle.ValueChangedEvent += OnEpisodeSelectionChanged;
-        seasonToggle.Init(episode);
+        var episodeToggle = episodeToggleGo.GetComponent<EpisodeToggle>();
+        episodeToggle.ValueChangedEvent += OnEpisodeSelectionChanged;
+        episodeToggle.Init(episode);
       }
 
       episodeGrid.Reposition();
@@ -139,8 +139,8 @@ namespace LevelCloning {
         GameObject lvlToggleGo = NGUITools.AddChild(lvlGrid.gameObject, lvlTogglePrefab.gameObject);
         // Level toggles have no change handler, because levels are leaves and only their checked
         // state is read through SelectedLevels.
-        var seasonToggle = lvlToggleGo.GetComponent<LevelToggle>();
-        seasonToggle.Init(lvl);
+        var lvlToggle = lvlToggleGo.GetComponent<LevelToggle>();
+        lvlToggle.Init(lvl);
       }
 
       lvlGrid.Reposition();
