@@ -139,16 +139,16 @@ public class InGameChangeRotation : MonoBehaviour {
 	/// </summary>
 	void SetResolution(string orientation) {
 
-		GameObject portraitResolution = AspectRatioElementsList.Find(x => x.name.Equals(orientation));
-		if (portraitResolution == null) {
+		GameObject resolutionTemplate = AspectRatioElementsList.Find(x => x.name.Equals(orientation));
+		if (resolutionTemplate == null) {
 			return;
 		}
-		portraitResolution.SetActive(true);
+		resolutionTemplate.SetActive(true);
 
-		SetCommonTransform(portraitResolution.transform);
+		SetCommonTransform(resolutionTemplate.transform);
 		if (orientation == "Landscape") {
-			SetLeftTransform(portraitResolution.transform);
-			SetRightTransform(portraitResolution.transform);
+			SetLeftTransform(resolutionTemplate.transform);
+			SetRightTransform(resolutionTemplate.transform);
 		}
 	}
 
