@@ -28,9 +28,9 @@ public class LobbyMapController : MonoBehaviour {
 		camCentr.z = 0;
 		// Viewport (1,1) is the top-right corner; its distance from the center on the z = 0 plane
 		// is the visible radius.
-		Vector3 camLeftUp = Camera.main.ViewportToWorldPoint(new Vector3(1f, 1f, Camera.main.nearClipPlane));
-		camLeftUp.z = 0;
-		float camRadius = (camLeftUp - camCentr).magnitude;
+		Vector3 camRightUp = Camera.main.ViewportToWorldPoint(new Vector3(1f, 1f, Camera.main.nearClipPlane));
+		camRightUp.z = 0;
+		float camRadius = (camRightUp - camCentr).magnitude;
 
 		OnCameraPosChanged(camRadius, camCentr);
 
