@@ -66,12 +66,12 @@ public class KarmaParametersProvider
         {
             return;
         }
-        CommonKarmaConstantsServerApi coinsServerApi = (CommonKarmaConstantsServerApi)apiManager.GetServerApi(typeof(CommonKarmaConstantsServerApi));
-        if (coinsServerApi == null)
+        CommonKarmaConstantsServerApi karmaServerApi = (CommonKarmaConstantsServerApi)apiManager.GetServerApi(typeof(CommonKarmaConstantsServerApi));
+        if (karmaServerApi == null)
         {
             return;
         }
-        coinsServerApi.GetKarmaParameters(OnKarmaParametersReceived, OnError);
+        karmaServerApi.GetKarmaParameters(OnKarmaParametersReceived, OnError);
     }
 
     private void OnKarmaParametersReceived(JSONNode obj)
