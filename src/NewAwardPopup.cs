@@ -115,8 +115,8 @@ public class NewAwardPopup : BaseNGUIPopup
         }
         else
         {
-            var goldGoldAmount = o == null ? "null " : "unknown type " + o.GetType();
-            DebugConsole.Log("Failed to parse gold reward, " + goldGoldAmount, LogType.Error, true);
+            var rewardTypeDescription = o == null ? "null " : "unknown type " + o.GetType();
+            DebugConsole.Log("Failed to parse gold reward, " + rewardTypeDescription, LogType.Error, true);
             rewardGoldAmount = 500;
         }
         //доп ккастование для отката на старую версию релиза. конец
