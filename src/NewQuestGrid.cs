@@ -132,18 +132,18 @@ public class NewQuestGrid : MonoBehaviour, IGameEventObserver
     private IEnumerator WaitForConversationEnd()
     {
         GridState = QuestGridState.waiting;
-        int bcs = 50;
-        while (DialogueManager.Instance.IsConversationActive || bcs > 0)
+        int pollsLeft = 50;
+        while (DialogueManager.Instance.IsConversationActive || pollsLeft > 0)
         {
-            if (bcs > 0)
+            if (pollsLeft > 0)
             {
                 if (DialogueManager.Instance.IsConversationActive)
                 {
-                    bcs = 0;
+                    pollsLeft = 0;
                 }
                 else
                 {
-                    bcs--;
+                    pollsLeft--;
                 }
             }
             yield return new WaitForSecondsRealtime(0.1f);
