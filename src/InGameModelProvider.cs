@@ -158,17 +158,17 @@ public class InGameModelProvider
                     }
                 }
 
-                int q = 0;
+                int lossCount = 0;
                 for (int i = 0; i < levels.Count; i++)
                 {
                     UserLevelModel curLevel = levels[i];
                     if (!curLevel.IsWin)
                     {
-                        q++;
+                        lossCount++;
                     }
                 }
 
-                return q >= selector.ConditionArgs;
+                return lossCount >= selector.ConditionArgs;
             case InGameSelectorModel.ConditionType.anythingBought:
                 if (!userProfileController.IsInitialized)
                 {
