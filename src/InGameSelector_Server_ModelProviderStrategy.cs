@@ -84,9 +84,9 @@ public class InGameSelector_Server_ModelProviderStrategy : GEModelJsonModelProvi
 		{
 			// Updating lobby data may change the selector status, so the status is saved
 			// beforehand and restored afterwards.
-			var statace = selector.status;
+			var savedStatus = selector.status;
 			selector.LobbyData.Update(selector.InGame);
-			selector.status = statace;
+			selector.status = savedStatus;
 			jsonModel["lobby_data"] = selector.LobbyData.ToJson().ToString();
 		}
 
