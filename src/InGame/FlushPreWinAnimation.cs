@@ -85,7 +85,7 @@ namespace InGame
             {
                 // The first moved block in each column gets no sideways offset; later ones
                 // alternate +dx on even rows and -dx on odd rows.
-                bool flag=true;
+                bool isFirstInColumn=true;
                 for (int y = 0; y < grid.height; y++)
                 {
                     CellPosition cp = grid.GetCellPositionForced(x, y);
@@ -101,7 +101,7 @@ namespace InGame
                     LeanTween.cancel(cp.cell.block.gameObject);
 
                     float dxDir = 0f;
-                    if(!flag)
+                    if(!isFirstInColumn)
                     {
                         if (y % 2 == 0)
                         {
@@ -114,7 +114,7 @@ namespace InGame
 
                      
 
-                    flag = false;
+                    isFirstInColumn = false;
                     // Delay grows by rowDelay per row, e.g. row 6 with defaults starts 6 * 0.0833
                     // ≈ 0.5 s after startDelay; ignoring time scale keeps the wave running while
                     // the game is paused.
