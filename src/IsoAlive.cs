@@ -320,9 +320,9 @@ public class IsoAlive : IsoFieldObject
         actionRunner.RunActionSequence(actionSequence, onStartCallback, onCompleteCallback);
     }
 
-    public void RotateWithAnim(Vector3 vector3, float v)
+    public void RotateWithAnim(Vector3 targetEulerAngles, float rotateTime)
     {
-        driver.RotateWithAnim(vector3, v);
+        driver.RotateWithAnim(targetEulerAngles, rotateTime);
     }
 
     public void SetAnimBool(string boolName, bool value)

@@ -527,23 +527,23 @@ public class IsoAliveDriver
     }
 
     /// <summary>
-    /// v is forwarded as the rotate time, which RotateCoroutine does not use. While
+    /// rotateTime is forwarded to RotateCoroutine, which does not use it. While
     /// force-completing, the turn is applied instantly and completion is reported at once.
     /// </summary>
-    public void RotateWithAnim(Vector3 vector3, float v)
+    public void RotateWithAnim(Vector3 targetEulerAngles, float rotateTime)
     {
         if (isForceCompleting)
         {
-            rotateableBody.transform.localEulerAngles = vector3;
+            rotateableBody.transform.localEulerAngles = targetEulerAngles;
             OnCompleteAction();
         }
-        else if (Mathf.Approximately(vector3.y, rotateableBody.transform.localEulerAngles.y))
+        else if (Mathf.Approximately(targetEulerAngles.y, rotateableBody.transform.localEulerAngles.y))
         {
             OnCompleteAction();
         }
         else
         {
-            turnCoroutine = CoroutineRunner.Instance.StartCoroutine(RotateCoroutine(rotateableBody, vector3, v, OnCompleteAction));
+            turnCoroutine = CoroutineRunner.Instance.StartCoroutine(RotateCoroutine(rotateableBody, targetEulerAngles, rotateTime, OnCompleteAction));
         }
     }
 
@@ -656,11 +656,11 @@ public class IsoAliveDriver
     /// Прокручивает точку во времени из текущего положения в новое
     /// </summary>
     /// <param name="rotateTime">Время вращения</param>
-    IEnumerator RotateCoroutine(GameObject rotateableBody, Vector3 vector3, float rotateTime, Action onTurnCompleted)
+    IEnumerator RotateCoroutine(GameObject rotateableBody, Vector3 targetEulerAngles, float rotateTime, Action onTurnCompleted)
     {
         // When the body already faces the target, the turn completes at once without touching the
         // animator.
-        if (Mathf.Approximately(vector3.y, rotateableBody.transform.localEulerAngles.y))
+        if (Mathf.Approximately(targetEulerAngles.y, rotateableBody.transform.localEulerAngles.y))
         {
             if (onTurnCompleted != null)
                 onTurnCompleted();
@@ -668,7 +668,7 @@ public class IsoAliveDriver
         }
 
         //prepare animation
-        rotateTargetAngle = vector3.y;
+        rotateTargetAngle = targetEulerAngles.y;
         AnimatorControllerParameter[] animParams = currentAnimRig.animator.parameters;
         bool hasTurn = false;
         for (int i = 0; i < animParams.Length; ++i)
@@ -680,14 +680,14 @@ public class IsoAliveDriver
             }
         }
 
-        float deltaAngle = Mathf.Abs(Mathf.DeltaAngle(rotateableBody.transform.localEulerAngles.y, vector3.y));
+        float deltaAngle = Mathf.Abs(Mathf.DeltaAngle(rotateableBody.transform.localEulerAngles.y, targetEulerAngles.y));
         // The animated turn is skipped after the first route steps, when the rig has no "turn"
         // parameter, or for turns under 10°; a plain tween is used instead.
         if (routeStep > 1 || !hasTurn || deltaAngle < 10f)
         {
             //simple case - we don't have time to compute sophisticated rotation(or we do not need that).
             bool walked = currentAnimRig.animator.GetBool("walk");
-            LeanTween.rotateLocal(rotateableBody, vector3, currentIsoAlive.halfStepAnimDuration).setOnComplete(() =>
+            LeanTween.rotateLocal(rotateableBody, targetEulerAngles, currentIsoAlive.halfStepAnimDuration).setOnComplete(() =>
             {
                 rotateTargetAngle = float.NaN;
                 turnCoroutine = null;
@@ -705,16 +705,16 @@ public class IsoAliveDriver
 
         currentAnimRig.SetTrigger("cancel");
         // The direction is picked from both angles normalised into [0,360).
-        if ((rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 < (vector3.y + 360 * 3) % 360)
+        if ((rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 < (targetEulerAngles.y + 360 * 3) % 360)
         {
-            if ((vector3.y + 360 * 3) % 360 - (rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 < 180)
+            if ((targetEulerAngles.y + 360 * 3) % 360 - (rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 < 180)
                 currentAnimRig.SetTrigger("turn_right");
             else
                 currentAnimRig.SetTrigger("turn_left");
         }
         else
         {
-            if ((rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 - (vector3.y + 360 * 3) % 360 < 180)
+            if ((rotateableBody.transform.localEulerAngles.y + 360 * 3) % 360 - (targetEulerAngles.y + 360 * 3) % 360 < 180)
                 currentAnimRig.SetTrigger("turn_left");
             else
                 currentAnimRig.SetTrigger("turn_right");
@@ -743,7 +743,7 @@ public class IsoAliveDriver
         currentAnimRig.SetFloat(ROTATE_MULTIPLICATOR_KEY, mult);
         // The tween ends at the clip's 0.75 mark scaled by the same multiplier, so the body stops
         // turning when the animated character does.
-        var tween = LeanTween.rotateLocal(rotateableBody, vector3, info[0].clip.length * exitTime / mult);
+        var tween = LeanTween.rotateLocal(rotateableBody, targetEulerAngles, info[0].clip.length * exitTime / mult);
         tween.setOnComplete(() =>
         {
             rotateTargetAngle = float.NaN;

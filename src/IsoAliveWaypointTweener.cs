@@ -95,12 +95,12 @@ public class IsoAliveWaypointTweener : MonoBehaviour
         animator.SetTrigger("wave");
     }
 
-    IEnumerator CatTurnCoroutine(GameObject rotateableBody, Vector3 vector3, float v, Action onTurnCompleted)
+    IEnumerator CatTurnCoroutine(GameObject rotateableBody, Vector3 targetEulerAngles, float rotateTime, Action onTurnCompleted)
     {
-        var deltaAngle = Mathf.Abs(Mathf.DeltaAngle(rotateableBody.transform.localEulerAngles.y, vector3.y));
+        var deltaAngle = Mathf.Abs(Mathf.DeltaAngle(rotateableBody.transform.localEulerAngles.y, targetEulerAngles.y));
         if (animator.GetBool("walk") && deltaAngle < maxNonAnimatigRotationAngle)
         {
-            LeanTween.rotateLocal(rotateableBody, vector3, v).setOnComplete(() =>
+            LeanTween.rotateLocal(rotateableBody, targetEulerAngles, rotateTime).setOnComplete(() =>
             {
                 turnCoroutine = null;
                 if (onTurnCompleted != null) onTurnCompleted();
@@ -112,9 +112,9 @@ public class IsoAliveWaypointTweener : MonoBehaviour
         // -45 becomes 315. Turn right when the normalized target is less than 180 degrees above
         // the normalized current heading, or more than 180 degrees below it (the short way across
         // 0/360: heading 300 to target 10); otherwise turn left.
-        if ((rotateableBody.transform.localEulerAngles.y + 1080f) % 360f < (vector3.y + 1080f) % 360f &&
-            (vector3.y + 1080f) % 360f - (rotateableBody.transform.localEulerAngles.y + 1080f) % 360f < 180f ||
-            (rotateableBody.transform.localEulerAngles.y + 1080f) % 360f - (vector3.y + 1080f) % 360f > 180f)
+        if ((rotateableBody.transform.localEulerAngles.y + 1080f) % 360f < (targetEulerAngles.y + 1080f) % 360f &&
+            (targetEulerAngles.y + 1080f) % 360f - (rotateableBody.transform.localEulerAngles.y + 1080f) % 360f < 180f ||
+            (rotateableBody.transform.localEulerAngles.y + 1080f) % 360f - (targetEulerAngles.y + 1080f) % 360f > 180f)
         {
             animator.SetTrigger("turn_right");
         }
@@ -143,7 +143,7 @@ public class IsoAliveWaypointTweener : MonoBehaviour
         // Rotate over 75% of the turn clip's length, e.g. 1.5 s for a 2 s clip, so the facing
         // settles before the clip ends.
         var exitTime = 0.75f;
-        var tween = LeanTween.rotateLocal(rotateableBody, vector3, info[0].clip.length * exitTime);
+        var tween = LeanTween.rotateLocal(rotateableBody, targetEulerAngles, info[0].clip.length * exitTime);
         tween.setOnComplete(() =>
         {
             turnCoroutine = null;
