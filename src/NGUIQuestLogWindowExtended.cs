@@ -233,20 +233,20 @@ public class NGUIQuestLogWindowExtended : NGUIQuestLogWindow
 
 		if (questTexture != null && q.questImage != null)
 		{
-			float originSize = q.questImage.width;
-			float maxSize = q.questImage.height;
+			float slotWidth = q.questImage.width;
+			float slotHeight = q.questImage.height;
 
 			q.questImage.mainTexture = questTexture;
 
 			q.questImage.MakePixelPerfect();
 
-			float widthScale = q.questImage.width;
-			float heightScale = q.questImage.height;
+			float iconWidth = q.questImage.width;
+			float iconHeight = q.questImage.height;
 
 			// Takes the larger of the two overshoot ratios so the icon fits inside the slot's
 			// original size on both axes. Example: a 200x100 pixel-perfect icon in a 100x100 slot
 			// gives scale 2 and ends at 100x50.
-			float scale = Mathf.Max(widthScale / originSize, heightScale / maxSize);
+			float scale = Mathf.Max(iconWidth / slotWidth, iconHeight / slotHeight);
 
 			if (scale > 1)
 			{
