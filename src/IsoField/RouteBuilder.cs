@@ -318,7 +318,7 @@ namespace IsoField {
 		}
 
 		private float ToDegrees(float arg) {
-			return 180f * arg / 3.14159274f;
+			return 180f * arg / Mathf.PI;
 		}
 	}
 }
