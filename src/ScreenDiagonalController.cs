@@ -18,13 +18,13 @@ public class ScreenDiagonalController : MonoBehaviour
 
 	private void Awake()
 	{
-		var scene = DeviceStatus.Instance;
-		if (scene == null)
+		var deviceStatus = DeviceStatus.Instance;
+		if (deviceStatus == null)
 		{
 			return;
 		}		
 		// 16:9 and 16:10 use the mobile parent; position resets to the new parent's origin.
-		transform.parent = scene.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by9 || scene.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by10
+		transform.parent = deviceStatus.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by9 || deviceStatus.AspectRatio == DeviceStatus.AspectRatioSupport.Aspect16by10
 			? mobileTransform
 			: notMobileTransform;
 		transform.localPosition = Vector3.zero;

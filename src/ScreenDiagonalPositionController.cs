@@ -18,14 +18,14 @@ public class ScreenDiagonalPositionController : MonoBehaviour
 
 	private void Awake()
 	{
-		var scene = DeviceStatus.Instance;
-		if (scene == null)
+		var deviceStatus = DeviceStatus.Instance;
+		if (deviceStatus == null)
 		{
 			return;
 		}
 		// The enum's default value gets the non-mobile position; every other ratio gets the mobile
 		// one.
-		transform.localPosition = scene.AspectRatio == default(DeviceStatus.AspectRatioSupport) ? notMobileTransform : mobileTransform;
+		transform.localPosition = deviceStatus.AspectRatio == default(DeviceStatus.AspectRatioSupport) ? notMobileTransform : mobileTransform;
 	}
 
 }
