@@ -44,20 +44,20 @@ public class SelectCornerChooser : MonoBehaviour
     {
         // Everything is hidden first, so only the frame chosen below can stay visible.
         DisableAllSelectables();
-        GameObject gameObject;
+        GameObject selection;
         if (cellPos != null && cellPos.cell != null && cellPos.cell.block != null && cellPos.cell.block.blockModel != null && selectionDict.ContainsKey(cellPos.cell.block.blockModel.View))
         {
-            gameObject = selectionDict[cellPos.cell.block.blockModel.View];
+            selection = selectionDict[cellPos.cell.block.blockModel.View];
             cachedViewTransform = cellPos.cell.block.view.mainObject;
         }
         else
         {
             cachedViewTransform = null;
-            gameObject = mainSelection;
+            selection = mainSelection;
         }
         // A null cell leaves every frame hidden but still caches the main frame's transform.
-        gameObject.SetActive(cellPos != null);
-        cachedSelectionTransform = gameObject.transform;
+        selection.SetActive(cellPos != null);
+        cachedSelectionTransform = selection.transform;
         if (cellPos != null)
         {
             cachedSelectionTransform.position = cellPos.transform.position;
