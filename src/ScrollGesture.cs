@@ -9,7 +9,7 @@ public class ScrollGesture : MonoBehaviour
 		void onThrow(Vector2 d);
 	}
 	
-	List<ScrollGestureListener> ls = new List<ScrollGestureListener> ();
+	List<ScrollGestureListener> listeners = new List<ScrollGestureListener> ();
 	
 	void Start ()
 	{
@@ -25,36 +25,36 @@ public class ScrollGesture : MonoBehaviour
 		{
 
 			Touch t = Input.GetTouch (0);
-			Vector2 a = Input.GetTouch (0).position;
+			Vector2 touchPos = Input.GetTouch (0).position;
 
 			if (t.fingerId == fingerId)
 			{
-				Vector2 b = a - lastTouchPos;
-				// Listeners get the delta in world units from Camera.main, while b is measured in
+				Vector2 screenDelta = touchPos - lastTouchPos;
+				// Listeners get the delta in world units from Camera.main, while screenDelta is measured in
 				// screen pixels.
-				Vector2 w = Camera.main.ScreenToWorldPoint (a) - Camera.main.ScreenToWorldPoint (lastTouchPos);
+				Vector2 worldDelta = Camera.main.ScreenToWorldPoint (touchPos) - Camera.main.ScreenToWorldPoint (lastTouchPos);
 
 				switch (t.phase)
 				{
 					case TouchPhase.Moved:
 					// Moves of 1 px or less are ignored, but lastTouchPos still advances.
-					if (b.magnitude > 1)
+					if (screenDelta.magnitude > 1)
 					{
-						foreach (ScrollGestureListener l in ls)
+						foreach (ScrollGestureListener l in listeners)
 						{
-							l.onMove (w);
+							l.onMove (worldDelta);
 						}
 					}
 
-					lastTouchPos = a;
+					lastTouchPos = touchPos;
 					break;
 				
 					case TouchPhase.Ended:
-					if (b.magnitude > 1)
+					if (screenDelta.magnitude > 1)
 					{
-						foreach (ScrollGestureListener l in ls)
+						foreach (ScrollGestureListener l in listeners)
 						{
-							l.onThrow (w);
+							l.onThrow (worldDelta);
 						}
 					}
 					// Waiting for a new Began touch. A Stationary phase on the tracked finger does
@@ -65,7 +65,7 @@ public class ScrollGesture : MonoBehaviour
 			}
 			else if (t.phase == TouchPhase.Began)
 			{
-				lastTouchPos = a;
+				lastTouchPos = touchPos;
 				fingerId = t.fingerId;
 			}
 			else
@@ -83,7 +83,7 @@ public class ScrollGesture : MonoBehaviour
 	{
 		if (l == null)
 			return;
-		ls.Add (l);
+		listeners.Add (l);
 	}
 	
 	Vector2 lastMousePos;
