@@ -8,7 +8,7 @@ public class ScaleGesture : MonoBehaviour
 		void onScale(float s);
 	}
 	
-	List<ScaleGestureListener> ls = new List<ScaleGestureListener> ();
+	List<ScaleGestureListener> listeners = new List<ScaleGestureListener> ();
 	
 	// Update is called once per frame
 	void Update ()
@@ -24,13 +24,13 @@ public class ScaleGesture : MonoBehaviour
 	    Vector2 oldt2 = t2 - Input.GetTouch(1).deltaPosition;
 	
 	    //calculate the distance between the touches in each of the 2 frames
-	    float dt2 = Mathf.Sqrt((oldt1.x - oldt2.x) * (oldt1.x - oldt2.x) + (oldt1.y - oldt2.y) * (oldt1.y - oldt2.y));
-	    float dt1 = Mathf.Sqrt((t1.x - t2.x) * (t1.x - t2.x) + (t1.y - t2.y) * (t1.y - t2.y));
+	    float previousDistance = Mathf.Sqrt((oldt1.x - oldt2.x) * (oldt1.x - oldt2.x) + (oldt1.y - oldt2.y) * (oldt1.y - oldt2.y));
+	    float currentDistance = Mathf.Sqrt((t1.x - t2.x) * (t1.x - t2.x) + (t1.y - t2.y) * (t1.y - t2.y));
 	
 	    //get offset value
-	    float scale = dt1/dt2;
+	    float scale = currentDistance/previousDistance;
 		
-		foreach (ScaleGestureListener l in ls)
+		foreach (ScaleGestureListener l in listeners)
 		{
 			l.onScale (scale);
 		}
@@ -42,14 +42,14 @@ public class ScaleGesture : MonoBehaviour
 	{
 		if (l == null)
 			return;
-		ls.Add (l);
+		listeners.Add (l);
 	}
 	/// <summary>
 	/// Fixed steps match a pinch ratio: 1.1 grows by 10%, 0.9 shrinks by 10%.
 	/// </summary>
 	public void zoomIn()
 	{
-		foreach (ScaleGestureListener l in ls)
+		foreach (ScaleGestureListener l in listeners)
 		{
 			l.onScale (1.1f);
 		}
@@ -57,7 +57,7 @@ public class ScaleGesture : MonoBehaviour
 	
 	public void zoomOut()
 	{
-		foreach (ScaleGestureListener l in ls)
+		foreach (ScaleGestureListener l in listeners)
 		{
 			l.onScale (0.9f);
 		}
