@@ -7,11 +7,11 @@ using UnityEngine;
 
 public class SkipChestWaitng : MonoBehaviour {
     public void Click() {
-        AbstractGEManager m_geManager = (AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
-        CommonGEModelManager modelManager = m_geManager.getModelManager() as CommonGEModelManager;
+        AbstractGEManager geManager = (AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
+        CommonGEModelManager modelManager = geManager.getModelManager() as CommonGEModelManager;
         // Sets the free spin resource to 1 in user data, so the next spin skips the wait.
-        List<UDModification> udmoda = modelManager.FreeSpinOfFortuneWheelResource.ResourceUserData.CreateModificationByValue(1, false);
-        QUAVATRAUserDataManger udm = m_geManager.getUserDataManager() as QUAVATRAUserDataManger;
-        udm.applayUDModifications(udmoda);
+        List<UDModification> modifications = modelManager.FreeSpinOfFortuneWheelResource.ResourceUserData.CreateModificationByValue(1, false);
+        QUAVATRAUserDataManger udm = geManager.getUserDataManager() as QUAVATRAUserDataManger;
+        udm.applayUDModifications(modifications);
     }
 }
