@@ -128,11 +128,11 @@ public class SurpriseBlock : Block
         if ((cellPos.teleportIn != null))
             return true;
 
-        int i;
+        int neighbourCount;
         int count = 0;
-        CellPosition[] poses = grid.GetOrthogonalNeighbourCellPositions(cellPos, out i);
+        CellPosition[] poses = grid.GetOrthogonalNeighbourCellPositions(cellPos, out neighbourCount);
 
-        for (int j = 0; j < i; j++)
+        for (int j = 0; j < neighbourCount; j++)
         {
             if (poses[j].cell != null)
                 count += 1;
