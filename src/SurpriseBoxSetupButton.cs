@@ -24,7 +24,7 @@ public class SurpriseBoxSetupButton : MonoBehaviour
 		(popup as SupriseBoxSetupPopup).OnAccept += OnAccepted;
 
 		MonoBehavioursModelProvider modelProvider =
-			this.GetComponent<MonoBehavioursModelProvider>() as MonoBehavioursModelProvider;
+			this.GetComponent<MonoBehavioursModelProvider>();
 		// The provider's model must be a SupriseBlockModel.
 		SupriseBlockModel model = modelProvider._baseModel as SupriseBlockModel;
 		List<string> views = model.views;
@@ -56,7 +56,7 @@ public class SurpriseBoxSetupButton : MonoBehaviour
 		}
 
 		MonoBehavioursModelProvider modelProvider =
-			this.GetComponent<MonoBehavioursModelProvider>() as MonoBehavioursModelProvider;
+			this.GetComponent<MonoBehavioursModelProvider>();
 		SupriseBlockModel model = modelProvider._baseModel as SupriseBlockModel;
 		model.views = views;
 		model.viewProbs = viewProbs;
