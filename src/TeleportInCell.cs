@@ -14,12 +14,12 @@ public class TeleportInCell : Cell {
 
     public override void SetCellModel(Assets.scripts.inGame.CellModel cellModel) {
         base.SetCellModel(cellModel);
-        var cp = (InGameGrid)SceneComponentProvider.GetComponent(typeof(InGameGrid));
+        var grid = (InGameGrid)SceneComponentProvider.GetComponent(typeof(InGameGrid));
         var tm = cellModel as Assets.scripts.inGame.TeleportInCellModel;
 
         // The out position is resolved when the model is set. When it is missing, an error is
         // logged and outCellPos stays null.
-        outCellPos = cp.GlobalGetCellPositionForced(tm.TeleportOutColumn, tm.TeleportOutRow);
+        outCellPos = grid.GlobalGetCellPositionForced(tm.TeleportOutColumn, tm.TeleportOutRow);
         if (outCellPos == null) {
             DebugConsole.Log("Out teleport position is null out c: " + tm.TeleportOutColumn + " r: " + tm.TeleportOutRow + " from " + (cellPosition != null ? cellPosition.DebugCoordinatesString : "null"), LogType.Error, true);
             return;
