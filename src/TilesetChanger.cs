@@ -25,8 +25,7 @@ public class TileSetChanger : MonoBehaviour
         EventDelegate.Add(list.onChange, OnValueChanged);
         list.items = new List<string>(tileSets);
 
-        string a = PlayerPrefs.GetString("Match3Editor.tileset", "basic");
-        list.value = a;
+        list.value = PlayerPrefs.GetString("Match3Editor.tileset", "basic");
 	}
 
     public void OnValueChanged()
