@@ -89,7 +89,7 @@ public class UDModificationSQliteStrategy : SQLiteModelProviderStrategy
             ((UDModification) model).model_name_id = null;
         } catch (FormatException)
         {
-            ((UDModification) model).model_name_id = (string) modelIdValue.ToString();
+            ((UDModification) model).model_name_id = modelIdValue.ToString();
             ((UDModification) model).model_id = null; 
         }
         
