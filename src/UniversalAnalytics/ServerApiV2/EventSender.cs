@@ -154,7 +154,7 @@ namespace UniversalAnalytics.ServerApiV2
                 HardTaskManager.runHardTask(DeleteSentEvents, OnSentEventsDeleted);
                 return;
             }
-            JSONNode res = (JSONNode)JSON.Parse(answer);
+            JSONNode res = JSON.Parse(answer);
             if (res == null)
             {
                 OnSent();
