@@ -138,8 +138,8 @@ public class InGameTunnelModel : BaseModel
 
     public void RemoveStart()
     {
-        StartCol    = -1;
-        StartRow    = -1;
+        StartCol    = UNINITED;
+        StartRow    = UNINITED;
     }
 
     public void RemoveFinish() 
