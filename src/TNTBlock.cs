@@ -68,7 +68,7 @@ public class TNTBlock : Block
 	{
 		// Only counts player moves while the game result is still 0; other interventions do not
 		// advance the countdown.
-		if (this._inGameCycleController.CurrentGameResult != 0 || intervention != AbstractInGameCycleController.UserIntervention.gridModification)
+		if (this._inGameCycleController.CurrentGameResult != AbstractInGameCycleController.GameResult.unknown || intervention != AbstractInGameCycleController.UserIntervention.gridModification)
 		{
 			return;
 		}
