@@ -166,14 +166,14 @@ namespace UserDataSync
                 // lastSendTimestamp starts at 0, so once 30 seconds have passed since startup the
                 // first check sends at once; otherwise it waits only the time left, for example 12
                 // seconds after a send at second 18.
-                if (Time.realtimeSinceStartup - lastSendTimestamp >= 30)
+                if (Time.realtimeSinceStartup - lastSendTimestamp >= ModificationsSyncConstants.TIMED_SYNC_INTERVAL)
                 {
                     SendToServer();
 
-                    yield return new WaitForSecondsRealtime(30);
+                    yield return new WaitForSecondsRealtime(ModificationsSyncConstants.TIMED_SYNC_INTERVAL);
                 } else
                 {
-                    yield return new WaitForSecondsRealtime(30 - (Time.realtimeSinceStartup - lastSendTimestamp));
+                    yield return new WaitForSecondsRealtime(ModificationsSyncConstants.TIMED_SYNC_INTERVAL - (Time.realtimeSinceStartup - lastSendTimestamp));
                 }
             }
         }
