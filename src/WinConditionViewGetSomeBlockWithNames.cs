@@ -23,16 +23,16 @@ public class WinConditionViewGetSomeBlockWithNames : Assets.scripts.lobby.popups
 
         if (arrBlockName.Length > 2)
         {
-            // s2 is the count divided by 10, so the "teens" test only works below 100; 11 gives s2
+            // tens is the count divided by 10, so the "teens" test only works below 100; 11 gives tens
             // = 1 and the third form, 21 gives the first form, 3 the second, 7 the third.
-            int s1 = targetBlockCount % 10;
-            int s2 = targetBlockCount / 10;
+            int lastDigit = targetBlockCount % 10;
+            int tens = targetBlockCount / 10;
 
-            if (s1 == 1 && s2 != 1)
+            if (lastDigit == 1 && tens != 1)
             {
                 blockName = arrBlockName[0];
             }
-            else if (s1 < 5 && s2 != 1)
+            else if (lastDigit < 5 && tens != 1)
             {
                 blockName = arrBlockName[1];
             }

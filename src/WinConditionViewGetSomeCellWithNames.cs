@@ -22,14 +22,14 @@ public class WinConditionViewGetSomeCellWithNames : WinConditionViewGetSomeCell
         // second, 11 to 14 and 5 upward the third.
         if (arrBlockName.Length > 2)
         {
-            int s1 = targetBlockCount % 10;
-            int s2 = targetBlockCount / 10;
+            int lastDigit = targetBlockCount % 10;
+            int tens = targetBlockCount / 10;
 
-            if (s1 == 1 && s2 != 1)
+            if (lastDigit == 1 && tens != 1)
             {
                 blockName = arrBlockName[0];
             }
-            else if (s1 < 5 && s2 != 1)
+            else if (lastDigit < 5 && tens != 1)
             {
                 blockName = arrBlockName[1];
             }
