@@ -153,16 +153,16 @@ namespace SocialClientModule
                 if (friendsCache.ContainsKey(FriendsType.ALL_FRIENDS) &&
                     friendsCache.ContainsKey(FriendsType.INAPP_FRIENDS))
                 {
-                    HashSet<string> dict = new HashSet<string>();
+                    HashSet<string> inAppFriendIds = new HashSet<string>();
                     foreach(var f in friendsCache[FriendsType.INAPP_FRIENDS])
                     {
-                        dict.Add(f.Id);
+                        inAppFriendIds.Add(f.Id);
                     }
                     friendsCache[FriendsType.INVITABLE_FRIENDS] = new List<ISocialUser>();
 
                     foreach (var f in friendsCache[FriendsType.ALL_FRIENDS])
                     {
-                        if (!dict.Contains(f.Id))
+                        if (!inAppFriendIds.Contains(f.Id))
                         {
                             friendsCache[FriendsType.INVITABLE_FRIENDS].Add(f);
                         }
@@ -295,9 +295,9 @@ namespace SocialClientModule
             _requestInProgress = true;
             _notifyingUsers = users;
 
-            NotificationSender inviter = new NotificationSender(_api, users, text);
-            inviter.NotificationsSent += OnNotificationsSent;
-            inviter.Start();
+            NotificationSender sender = new NotificationSender(_api, users, text);
+            sender.NotificationsSent += OnNotificationsSent;
+            sender.Start();
         }
 
         private void OnNotificationsSent(List<UserActionResult> result)
