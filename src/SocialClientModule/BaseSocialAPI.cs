@@ -55,11 +55,11 @@ namespace SocialClientModule
         protected string GetIDString(List<string> ids)
         {
             StringBuilder sb = new StringBuilder();
-            bool flag = true;
+            bool isFirst = true;
             foreach (string s in ids)
             {
-                if (flag)
-                    flag = false;
+                if (isFirst)
+                    isFirst = false;
                 else
                     sb.Append(",");
                 sb.Append(s);
