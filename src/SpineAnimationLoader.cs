@@ -31,14 +31,14 @@ public static class SpineAnimationLoader
 	public static SkeletonAnimation LoadAnimation(string animName)
 	{
 		string bundleName = bundleDictionary.GetBundle(animName);
-		GameObject animInstance = null;
+		GameObject animPrefab = null;
 
 		// The asset path is built as folder + name + ".prefab", so animName must match the prefab
 		// file name exactly.
-		animInstance = Singleton<CommonAssetBundleManager>.Instance.LoadAssetFromBundle(bundleName, SPINE_ANIM_FOLDER + animName + ".prefab") as GameObject;
+		animPrefab = Singleton<CommonAssetBundleManager>.Instance.LoadAssetFromBundle(bundleName, SPINE_ANIM_FOLDER + animName + ".prefab") as GameObject;
 
 		// Both failure cases log and return null, so callers must handle null.
-		if (animInstance == null)
+		if (animPrefab == null)
 		{
 			SendErrorLog("Failed to load " + animName + " from assetBundle " + bundleName);
 			return null;
@@ -46,7 +46,7 @@ public static class SpineAnimationLoader
 
 		// The loaded prefab asset itself is returned, not an instance; callers have to instantiate
 		// it.
-		SkeletonAnimation sa = animInstance.GetComponent<SkeletonAnimation>();
+		SkeletonAnimation sa = animPrefab.GetComponent<SkeletonAnimation>();
 		if (sa == null)
 		{
 			SendErrorLog("OneShotAnim is null " + animName + " from assetBundle " + bundleName);
