@@ -48,7 +48,7 @@ public class SimpleCell : Cell
         return oldBlock;
     }
 
-    private void SetTween(Block _block, float? animDuration, bool? rightTween)
+    private void SetTween(Block oldBlock, float? animDuration, bool? rightTween)
     {
         if (this == null || block == null)
         {
@@ -60,7 +60,7 @@ public class SimpleCell : Cell
 
         // When both the old and new blocks are immortal multicolour blocks and rightTween is
         // explicitly false, the block stays where it is without animating.
-        if (_block != null && _block as ImmortalMulticolorBlock != null && block as ImmortalMulticolorBlock != null)
+        if (oldBlock != null && oldBlock as ImmortalMulticolorBlock != null && block as ImmortalMulticolorBlock != null)
         {
             if (rightTween != null && !rightTween.Value)
             {
