@@ -89,9 +89,9 @@ public class ShowInGameDataButton : MonoBehaviour
         InGameModelJsonStrategy strategy = new InGameModelJsonStrategy();
 
         var obj = new JSONClass();
-        var dict = strategy.PrepareModels(typeof(InGameModel), new System.Collections.Generic.List<object>() { lvlModel.InGame }, obj, false);
-        if (dict.Count > 0)
-            return dict[0].ToString();
+        var preparedModels = strategy.PrepareModels(typeof(InGameModel), new System.Collections.Generic.List<object>() { lvlModel.InGame }, obj, false);
+        if (preparedModels.Count > 0)
+            return preparedModels[0].ToString();
 
         return string.Empty;
     }
