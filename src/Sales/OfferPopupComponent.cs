@@ -147,14 +147,14 @@ namespace Sales
             productViews = new OfferProductView[offers.Length];
             for (var i = 0; i < offers.Length; i++)
             {
-                var newViewGO = Instantiate(viewTemplate, viewsParent);
-                newViewGO.gameObject.SetActive(true);
-                newViewGO.Setup(offers[i]);
-                ((ProductController)newViewGO.productController).PurchasingBegan += OnPurchasingBegan;
-                ((ProductController)newViewGO.productController).PurchasingCanceled += OnPurchasingCanceled;
-                ((ProductController)newViewGO.productController).PurchasingCompleted += OnPurchasingCompleted;
-                ((ProductController)newViewGO.productController).PurchasingFailed += OnPurchasingFailed;
-                productViews[i] = newViewGO;
+                var newView = Instantiate(viewTemplate, viewsParent);
+                newView.gameObject.SetActive(true);
+                newView.Setup(offers[i]);
+                ((ProductController)newView.productController).PurchasingBegan += OnPurchasingBegan;
+                ((ProductController)newView.productController).PurchasingCanceled += OnPurchasingCanceled;
+                ((ProductController)newView.productController).PurchasingCompleted += OnPurchasingCompleted;
+                ((ProductController)newView.productController).PurchasingFailed += OnPurchasingFailed;
+                productViews[i] = newView;
             }
         }
 
