@@ -654,14 +654,14 @@ public class TORVORIOImporter : MonoBehaviour {
 				this.exists[c, r] = true;
 				cellPos.CellStack.Add(inGame.GetCellModel("simple cell").Id);
 
-				bool isSuperman = false;
+				bool isGenerator = false;
 				if (node.Attributes["isBornPoint"] != null) {
 					if (node.Attributes["isBornPoint"].Value == "true") {
-						isSuperman = true;
+						isGenerator = true;
 					}
 				}
 				
-				if (isSuperman) {
+				if (isGenerator) {
 					hasGenerator[c, r] = true;
 					cellPos.CellStack.Add(
 						inGame.GetCellModel(typeof(BlockGeneratorCellModel)).Id);
