@@ -138,7 +138,7 @@ public class SpineFingerHint : HintPointer
             // The hand lives under the UI camera, so the world cell position goes through viewport
             // coordinates. Leaving z at 0 puts the point on the UI camera's near plane.
             var viewPortPos = cameraManager.mainCamera.WorldToViewportPoint(dst.transform.position);
-            var uisrc = cameraManager.mainUICamera.ViewportToWorldPoint(new Vector3(viewPortPos.x, viewPortPos.y));
+            var uiDstPos = cameraManager.mainUICamera.ViewportToWorldPoint(new Vector3(viewPortPos.x, viewPortPos.y));
             var block1 = src.cell.block;
             var block2 = dst.cell.block;
 
@@ -164,7 +164,7 @@ public class SpineFingerHint : HintPointer
                     hand.AnimationName = "vertical";
                     hand.state.Complete += OnHandStop;
                     BlocksTween(block1, block2);
-                    LeanTween.move((hand.gameObject), uisrc, this.handTween);
+                    LeanTween.move((hand.gameObject), uiDstPos, this.handTween);
                 };
         }
         else
@@ -180,7 +180,7 @@ public class SpineFingerHint : HintPointer
             this.dst = dst;
 
             var viewPortPos = cameraManager.mainCamera.WorldToViewportPoint(dst.transform.position);
-            var uisrc = cameraManager.mainUICamera.ViewportToWorldPoint(new Vector3(viewPortPos.x, viewPortPos.y));
+            var uiDstPos = cameraManager.mainUICamera.ViewportToWorldPoint(new Vector3(viewPortPos.x, viewPortPos.y));
             var block1 = src.cell.block;
             var block2 = dst.cell.block;
 
@@ -201,7 +201,7 @@ public class SpineFingerHint : HintPointer
                     hand.AnimationName = "horizontal";
                     hand.state.Complete += OnHandStop;
                     BlocksTween(block1, block2);
-                    LeanTween.move((hand.gameObject), uisrc, this.handTween);
+                    LeanTween.move((hand.gameObject), uiDstPos, this.handTween);
                 };
         }
         yield return null;
