@@ -331,9 +331,9 @@ public class SettingsTab : MonoBehaviour
                     (GameEventManager)ComponentProvider.GetProviderComponent(typeof(GameEventManager));
         // The analytics event carries the cart, the network tag in upper case, and the action name
         // "Logout".
-        var architectureEvent = new DesignEventArgs(UniversalAnalytics.GameAnalyticsConstants.BusinessEvents.GetCurrentCart(), social.SocialNetworkTag.ToUpper(), "Logout");
+        var logoutEvent = new DesignEventArgs(UniversalAnalytics.GameAnalyticsConstants.BusinessEvents.GetCurrentCart(), social.SocialNetworkTag.ToUpper(), "Logout");
         string eventId = ge.RegisterGameEvent("INITME");
-        ge.Notify(eventId, architectureEvent, false);
+        ge.Notify(eventId, logoutEvent, false);
         OnSocialStatusChanged();
         if (!social.IsLogIn)
         {
