@@ -52,9 +52,9 @@ public class BearCell : InGame.NonGridCell
 			{
 				this.observedCellPositionHashSet.Add(item);
 			}
-			foreach (CellPosition item2 in this.observingBlocks.Values)
+			foreach (CellPosition item in this.observingBlocks.Values)
 			{
-				this.observedCellPositionHashSet.Add(item2);
+				this.observedCellPositionHashSet.Add(item);
 			}
 			return new List<CellPosition>(this.observedCellPositionHashSet);
 		}
