@@ -181,7 +181,7 @@ public class BearCell : InGame.NonGridCell
 		}
 	}
 
-	private void OnObservingBlockDestroy(Block block, bool flag)
+	private void OnObservingBlockDestroy(Block block, bool isSilent)
 	{
 		this.observingBlocks.Remove(block);
 		block.destroyEventHandler -= this.OnObservingBlockDestroy;
