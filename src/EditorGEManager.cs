@@ -186,9 +186,9 @@ public class EditorGEManager : BaseGEManager
         }
     }
 
-    private void OnSavingComplete(GEModelsServerSaver arg1, string arg2)
+    private void OnSavingComplete(GEModelsServerSaver saver, string errorMsg)
     {
-        this.modelsSavedCallback(arg2);
+        this.modelsSavedCallback(errorMsg);
     }
 
     protected override void onSuccessLoading()
