@@ -21,7 +21,7 @@ public class BotContinueButton : MonoBehaviour
     public void OnClick()
     {
         var geManager = (AbstractGEManager)ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
-        var geModelManager = (EditorJBGEModelManager)(object)geManager.getModelManager();
+        var geModelManager = (EditorJBGEModelManager)geManager.getModelManager();
         var passer = LobbyToInGamePasser.getInstance();
         passer.BotState = BotRunningState.Load();
         passer.IsRunBot = true;
