@@ -29,15 +29,15 @@ public class ModelProvider_ModelsLoadingEventArgs : EventArgs
 			return null;
 		}
 
-		List<object> modelss;
-		if (!models.TryGetValue(modelType, out modelss)) {
+		List<object> typeModels;
+		if (!models.TryGetValue(modelType, out typeModels)) {
 			Debug.LogWarning(string.Format("can not find {0} models!", modelType.Name));
 			return null;
 		}
 
 
 		List<T> list = new List<T>();
-		foreach(object a in modelss) {
+		foreach(object a in typeModels) {
 			if (!(a is T)) {
 				Debug.LogWarning(string.Format("{0} is not {1}!", a.GetType().Name, typeof(T).Name));
 				return null;
