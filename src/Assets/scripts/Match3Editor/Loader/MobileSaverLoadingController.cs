@@ -353,8 +353,8 @@ namespace Assets.Scripts.Match3Editor.Loader
                 File.Delete(file);
             }
 
-            string[] files2 = FileUtils.GetFiles(PersistentDataPathProvider.persistentDataPath, bundleNames);
-            foreach (var file in files2)
+            string[] persistentFiles = FileUtils.GetFiles(PersistentDataPathProvider.persistentDataPath, bundleNames);
+            foreach (var file in persistentFiles)
             {
                 Debug.Log(file);
                 try
