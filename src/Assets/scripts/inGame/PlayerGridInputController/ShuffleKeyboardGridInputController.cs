@@ -84,19 +84,19 @@ namespace Assets.Scripts.inGame.PlayerGridInputController
             }
             else
             {
-                int xShift2 = getXShift();
+                int xShift = getXShift();
                 // While the button is held, the target is the first cell's neighbour one step
                 // away; the x axis wins over y, and moves off the board are ignored.
-                if (xShift2 != 0 && 0 <= firstCell.currentSectorLocalCol + xShift2 && firstCell.currentSectorLocalCol + xShift2 < grid.width)
+                if (xShift != 0 && 0 <= firstCell.currentSectorLocalCol + xShift && firstCell.currentSectorLocalCol + xShift < grid.width)
                 {
-                    selectedCellPos = grid[firstCell.currentSectorLocalCol + xShift2, firstCell.currentSectorLocalRow];
+                    selectedCellPos = grid[firstCell.currentSectorLocalCol + xShift, firstCell.currentSectorLocalRow];
                 }
                 else
                 {
-                    int yShift2 = getYShift();
-                    if (yShift2 != 0 && 0 <= firstCell.currentSectorLocalRow + yShift2 && firstCell.currentSectorLocalRow + yShift2 < grid.height)
+                    int yShift = getYShift();
+                    if (yShift != 0 && 0 <= firstCell.currentSectorLocalRow + yShift && firstCell.currentSectorLocalRow + yShift < grid.height)
                     {
-                        selectedCellPos = grid[firstCell.currentSectorLocalCol, firstCell.currentSectorLocalRow + yShift2];
+                        selectedCellPos = grid[firstCell.currentSectorLocalCol, firstCell.currentSectorLocalRow + yShift];
                     }
                 }
             }
