@@ -406,14 +406,14 @@ namespace Assets.scripts.inGame.InGameCycleController
         {
             get
             {
-                var preWinTmp = preWinController != null;
-                var cLVLTmp = CurrentLvl != null;
-                var cLVLEpiTmp = cLVLTmp && CurrentLvl.Episode != null;
-                var cLVLEpiSeasonTmp = cLVLEpiTmp && CurrentLvl.Episode.Season != null;
-                var cLVLEpiSeasonMainTmp = cLVLEpiSeasonTmp && CurrentLvl.Episode.Season.IsMain;
+                var hasPreWinController = preWinController != null;
+                var hasLvl = CurrentLvl != null;
+                var hasEpisode = hasLvl && CurrentLvl.Episode != null;
+                var hasSeason = hasEpisode && CurrentLvl.Episode.Season != null;
+                var isMainSeason = hasSeason && CurrentLvl.Episode.Season.IsMain;
 
-                return preWinTmp && cLVLTmp && cLVLEpiTmp && cLVLEpiSeasonTmp &&
-                    (!cLVLEpiSeasonMainTmp || CurrentLvl.calcLvlNumber() + 1 >= prewinEnabledFrom);
+                return hasPreWinController && hasLvl && hasEpisode && hasSeason &&
+                    (!isMainSeason || CurrentLvl.calcLvlNumber() + 1 >= prewinEnabledFrom);
             }
         }
 
