@@ -303,14 +303,14 @@ namespace IsoField {
 			List<TileLight> possibleTiles = new List<TileLight>();
 			var meanAngle = (minAngle + maxAngle) / 2;
 			var diffAngle = meanAngle - minAngle;
-			foreach (TileLight tileLight3 in possibleVicinity) {
-				float Angle = ToDegrees(Mathf.Atan2((float) (lookAt.y - tileLight3.y),
-					(float) (lookAt.x - tileLight3.x)));
+			foreach (TileLight tileLight in possibleVicinity) {
+				float angle = ToDegrees(Mathf.Atan2((float) (lookAt.y - tileLight.y),
+					(float) (lookAt.x - tileLight.x)));
 				// Keeps neighbours whose bearing toward lookAt lies within half the range of its
 				// midpoint, with wrap-around. For example, min -45 and max 45 accept bearings from
 				// -45 to 45.
-				if (Mathf.Abs(Mathf.DeltaAngle(Angle, meanAngle)) <= diffAngle) {
-					possibleTiles.Add(tileLight3);
+				if (Mathf.Abs(Mathf.DeltaAngle(angle, meanAngle)) <= diffAngle) {
+					possibleTiles.Add(tileLight);
 				}
 			}
 
