@@ -43,9 +43,9 @@ namespace Assets.modules.FileManager
         /// <summary>
         /// Receives the provider's FileName, not the new status.
         /// </summary>
-        void OnCurrentFileStatusChanged(string s)
+        void OnCurrentFileStatusChanged(string fileName)
         {
-            DebugConsole.Log("Current file status changed: " + s);
+            DebugConsole.Log("Current file status changed: " + fileName);
         }
     }
 }
