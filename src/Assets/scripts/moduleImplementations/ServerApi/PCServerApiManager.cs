@@ -22,7 +22,7 @@ namespace Assets.scripts.moduleImplementations.ServerApi
 		{
 			//Plush Crush
 			string url = "https://app.game-backend.example";
-			string migrationUrl = "http://app.game-backend.example:5171";
+			string migrationUrl = "https://app.game-backend.example:5171";
 			// The debug flag switches both the main and the migration hosts.
 			if (DebugModel.UseDebugServer) 
 			{
