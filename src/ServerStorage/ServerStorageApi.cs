@@ -24,10 +24,11 @@ namespace ServerStorage
 
 		private void Load(string path, Action<string, IServerError> cb)
 		{
-			var url = settings.url + "/editor-api" + path + string.Format("?withIngameData=1&login={0}&password={1}",
-				Uri.EscapeDataString(settings.login), Uri.EscapeDataString(settings.password));
+			var url = settings.url + "/editor-api" + path + "?withIngameData=1";
 			var parameters = new Dictionary<string, string>();
 			parameters.Add("_method", "get");
+			parameters.Add("login", settings.login);
+			parameters.Add("password", settings.password);
 			NetworkRequestManager.getInstance().getNetworkRequestInstance().send(url, parameters, new Receiver(cb));
 		}
 

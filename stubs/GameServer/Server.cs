@@ -907,26 +907,26 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The servers of the editor login in the query, or null when the login or password is wrong.
+		/// The servers of the editor login in the fields, or null when the login or password is wrong.
 		/// </summary>
-		string[] EditorUserServers(Request r)
+		string[] EditorUserServers(Dictionary<string, string> fields)
 		{
 			string login;
 			string password;
 			KeyValuePair<string, string[]> user;
-			bool known = r.Query.TryGetValue("login", out login) && r.Query.TryGetValue("password", out password)
+			bool known = fields.TryGetValue("login", out login) && fields.TryGetValue("password", out password)
 				&& editorUsers.TryGetValue(login, out user) && user.Key == password;
 			return known ? editorUsers[login].Value : null;
 		}
 
 		Func<Request, Reply> Editor(Func<Request, Reply> handle)
 		{
-			return r => EditorUserServers(r) != null ? handle(r) : Text(403, "wrong login or password");
+			return r => EditorUserServers(r.Form) != null ? handle(r) : Text(403, "wrong login or password");
 		}
 
 		Reply EditorLogin(Request r)
 		{
-			string[] servers = EditorUserServers(r);
+			string[] servers = EditorUserServers(r.Query);
 			if (servers == null)
 			{
 				return Text(403, "wrong login or password");
@@ -1107,10 +1107,10 @@ namespace GameServer
 			string target = OtherEditorServer(Str(r.Data["server"]));
 			if (target != null)
 			{
-				string auth = "?login=" + Uri.EscapeDataString(r.Query["login"]) + "&password=" + Uri.EscapeDataString(r.Query["password"]);
+				Dictionary<string, string> auth = new Dictionary<string, string> { ["login"] = r.Form["login"], ["password"] = r.Form["password"] };
 				using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
 				{
-					JsonObject there = (JsonObject)ParseJson(Call(http, "get", target + "/editor-api/models" + auth, null));
+					JsonObject there = (JsonObject)ParseJson(Call(http, "get", target + "/editor-api/models", null, auth));
 					foreach (string name in names.Select(Str))
 					{
 						JsonObject level = editorTree[2].Values.First(l => Str(l["name"]) == name);
@@ -1144,16 +1144,16 @@ namespace GameServer
 								&& (kind == 0 || Num(m[EditorLinks[kind]]) == parent));
 							if (same == null)
 							{
-								same = (JsonObject)ParseJson(Call(http, "post", path + auth, copy));
+								same = (JsonObject)ParseJson(Call(http, "post", path, copy, auth));
 								list.Add(same.DeepClone());
 								levelChanged = true;
 							}
 							else if (kind == 2)
 							{
-								JsonObject stored = (JsonObject)ParseJson(Call(http, "get", path + "/" + Num(same["id"]) + auth + "&withIngameData=1", null));
+								JsonObject stored = (JsonObject)ParseJson(Call(http, "get", path + "/" + Num(same["id"]) + "?withIngameData=1", null, auth));
 								if (copy.Any(field => !JsonNode.DeepEquals(field.Value, stored[field.Key])))
 								{
-									Call(http, "put", path + "/" + Num(same["id"]) + auth, copy);
+									Call(http, "put", path + "/" + Num(same["id"]), copy, auth);
 									levelChanged = true;
 								}
 							}
@@ -1199,9 +1199,9 @@ namespace GameServer
 		/// <summary>
 		/// A request to another editor server, sent as the editor sends it; its answer, or an error when it refuses.
 		/// </summary>
-		static string Call(System.Net.Http.HttpClient http, string verb, string url, JsonNode data)
+		static string Call(System.Net.Http.HttpClient http, string verb, string url, JsonNode data, Dictionary<string, string> auth)
 		{
-			Dictionary<string, string> form = new Dictionary<string, string> { ["_method"] = verb };
+			Dictionary<string, string> form = new Dictionary<string, string>(auth) { ["_method"] = verb };
 			if (data != null)
 			{
 				form["data"] = data.ToJsonString(JsonOptions);

@@ -288,6 +288,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASaveTheServerDoesNotAnswerIsLoggedWithoutThePassword()
+        {
+            World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw-7342");
+            var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            try
+            {
+                var models = OpenEditor("ed", "pw-7342");
+                models.AddModel(typeof(SeasonModel), new SeasonModel(1, "main_season") { IsMain = true });
+                server.Stop();
+                Application.logMessageReceived += (message, stack, type) => log.Enqueue(message);
+
+                Assert.Equal("fail", Save());
+                Assert.Contains(log, m => m.Contains("/editor-api/season"));
+                Assert.DoesNotContain(log, m => m.Contains("pw-7342"));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void AnExceptionBecomesACrashReport()
         {
             string persistent = World.Start();

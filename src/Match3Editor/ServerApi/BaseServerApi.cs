@@ -3,8 +3,8 @@ using UnityEngine;
 
 namespace Match3Editor.ServerApi{
 	/// <summary>
-	/// Each call builds a URL under the editor-api path with login and password in the query, wraps
-	/// the callback in a ServerResponce, and sends the HTTP verb as the "_method" parameter.
+	/// Each call builds a URL under the editor-api path, wraps the callback in a ServerResponce, and
+	/// sends the HTTP verb as the "_method" parameter, with the login and password beside it.
 	/// </summary>
 	public class BaseServerApi : IServerAPI{
 		public ServerApiSettings settings;
@@ -32,7 +32,7 @@ namespace Match3Editor.ServerApi{
 		#region IServerAPI implementation
 		public void CreateEpisode (string serializedEpisode, int seasonId, System.Action<string, IServerError> cb) {
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode?login={1}&password={2}", seasonId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode", seasonId);
 
 			var serverResponce = new ServerResponce(cb);			
 			
@@ -40,98 +40,116 @@ namespace Match3Editor.ServerApi{
 			// A "_method" of "post" creates a resource, "put" updates one, "delete" removes one
 			// and "get" reads one.
 			parameters.Add ("_method", "post");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add ("data", serializedEpisode);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void CreateLvl(string serializedLvl, int seasonId, int episodeId, System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level?login={2}&password={3}", seasonId, episodeId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level", seasonId, episodeId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "post");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add ("data", serializedLvl);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void CreateSeason(string serializedSeason, System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season?login={0}&password={1}", settings.login, settings.password);
+			var url = settings.url + UrlPath + "/season";
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "post");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add ("data", serializedSeason);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void CreateInGameSelector(string serializedSelector, int seasonId, int episodeId, int lvlId, System.Action<string, IServerError> cb) {
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}/level-adaptation?login={3}&password={4}", seasonId, episodeId, lvlId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}/level-adaptation", seasonId, episodeId, lvlId);
 
 			var serverResponce = new ServerResponce(cb);
 			
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add("_method", "post");
+			parameters.Add("login", settings.login);
+			parameters.Add("password", settings.password);
 			parameters.Add("data", serializedSelector);
 			request.send(url, parameters, serverResponce);
 		}
 
 		public void DeleteEpisode(int seasonId, int episodeId, System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}?login={2}&password={3}", seasonId, episodeId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}", seasonId, episodeId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "delete");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void DeleteLvl(int seasonId, int episodeId, int lvlId, System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}?login={3}&password={4}", seasonId, episodeId, lvlId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}", seasonId, episodeId, lvlId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "delete");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void DeleteSeason(int seasonId, System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}?login={1}&password={2}", seasonId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}", seasonId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "delete");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void DeleteInGameSelector(int seasonId, int episodeId, int lvlId, int selectorId, System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}/level-adaptation/{3}?login={4}&password={5}", seasonId, episodeId, lvlId, selectorId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}/level-adaptation/{3}", seasonId, episodeId, lvlId, selectorId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "delete");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void LoadAllModels(System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/models?login={0}&password={1}", settings.login, settings.password);
+			var url = settings.url + UrlPath + "/models";
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "get");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			request.send (url, parameters, serverResponce);
 		}
 
@@ -139,12 +157,14 @@ namespace Match3Editor.ServerApi{
 			var request = networkRequestManager.getNetworkRequestInstance();
 			// withIngameData=1 asks the server to include the in-game level data, which the level
 			// storage driver passes on as its load result.
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}?withIngameData=1&login={3}&password={4}", seasonId, episodeId, lvlId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}?withIngameData=1", seasonId, episodeId, lvlId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "get");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			request.send (url, parameters, serverResponce);
 		}
 
@@ -156,36 +176,42 @@ namespace Match3Editor.ServerApi{
 			var request = networkRequestManager.getNetworkRequestInstance();
 			var url = settings.url + UrlPath +
 					  string.Format(
-						"/season/{0}/episode/{1}/level/{2}/level-adaptation/{3}?withIngameData=1&login={4}&password={5}", 
-						seasonId, episodeId, lvlId, inGameModelSelectorId, settings.login, settings.password);
+						"/season/{0}/episode/{1}/level/{2}/level-adaptation/{3}?withIngameData=1", 
+						seasonId, episodeId, lvlId, inGameModelSelectorId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "get");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void SaveEpisode (string serializedEpisode, int seasonId, int episodeId,  System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}?login={2}&password={3}", seasonId, episodeId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}", seasonId, episodeId);
 			
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "put");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add ("data", serializedEpisode);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void SaveLvl(string serializedLvl, int seasonId, int episodeId, int lvlId, System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}?login={3}&password={4}", seasonId, episodeId, lvlId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}", seasonId, episodeId, lvlId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "put");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add ("data", serializedLvl);
 			request.send (url, parameters, serverResponce);
 		}
@@ -196,24 +222,28 @@ namespace Match3Editor.ServerApi{
 		/// </summary>
 		public void SaveSelector(string serializedLvl, int seasonId, int episodeId, int lvlId, int selectorId, System.Action<string, IServerError> cb) {
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}/level-adaptation/{3}?login={4}&password={5}", seasonId, episodeId, lvlId, selectorId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}/episode/{1}/level/{2}/level-adaptation/{3}", seasonId, episodeId, lvlId, selectorId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "put");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add ("data", serializedLvl);
 			request.send (url, parameters, serverResponce);
 		}
 
 		public void SaveSeason(string serializedSeason, int seasonId, System.Action<string, IServerError> cb){
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/season/{0}?login={1}&password={2}", seasonId, settings.login, settings.password);
+			var url = settings.url + UrlPath + string.Format("/season/{0}", seasonId);
 
 			var serverResponce = new ServerResponce(cb);			
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "put");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add ("data", serializedSeason);
 			request.send (url, parameters, serverResponce);	
 		}
@@ -236,12 +266,14 @@ namespace Match3Editor.ServerApi{
 			}
 
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + UrlPath + string.Format("/level/load?login={0}&password={1}", settings.login, settings.password);
+			var url = settings.url + UrlPath + "/level/load";
 
 			var serverResponce = new ServerResponce(cb);			
 			
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "put");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add("data", migrationModel.ToString());
 			request.send (url, parameters, serverResponce);		
 		}
@@ -252,12 +284,14 @@ namespace Match3Editor.ServerApi{
 			var request = networkRequestManager.getNetworkRequestInstance();
 			// The path is written out in full rather than through UrlPath; it resolves to the same
 			// "/editor-api" prefix.
-			var url = settings.url + string.Format("/editor-api/mobile-migration?login={0}&password={1}", settings.login, settings.password);
+			var url = settings.url + "/editor-api/mobile-migration";
 
 			var serverResponce = new ServerResponce(cb);
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "post");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add("data", migrationModel.ToString());
 			request.send (url, parameters, serverResponce);			
 		}
@@ -269,12 +303,14 @@ namespace Match3Editor.ServerApi{
 			migrationJson["requiredIngameVersion"].AsInt = currentInGameVersion;
 
 			var request = networkRequestManager.getNetworkRequestInstance();
-			var url = settings.url + string.Format("/editor-api/mobile-migration/last-timestamp?login={0}&password={1}", settings.login, settings.password);
+			var url = settings.url + "/editor-api/mobile-migration/last-timestamp";
 
 			var serverResponce = new ServerResponce(cb);
 
 			var parameters = new System.Collections.Generic.Dictionary<string, string>();
 			parameters.Add ("_method", "get");
+			parameters.Add ("login", settings.login);
+			parameters.Add ("password", settings.password);
 			parameters.Add("data", migrationJson.ToString());
 			request.send (url, parameters, serverResponce);
 		}
