@@ -181,7 +181,7 @@ namespace GameServer
 			Add("get", "/mobile-migration", false, GetMigrations);
 			// The editor admin, the licence check and the level-editor API.
 			Add("get|post|put|delete", "/build/check", false, CheckBuild);
-			Add("get", "/editor/login", false, EditorLogin);
+			Add("post", "/editor/login", false, EditorLogin);
 			Add("get", "/editor-api/(?:models|all)", false, Editor(EditorModels));
 			Add("put", "/editor-api/level/load", false, Editor(CloneLevels));
 			Add("post", "/editor-api/mobile-migration", false, Editor(SaveMigration));
@@ -907,26 +907,26 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The servers of the editor login in the fields, or null when the login or password is wrong.
+		/// The servers of the editor login in the form, or null when the login or password is wrong.
 		/// </summary>
-		string[] EditorUserServers(Dictionary<string, string> fields)
+		string[] EditorUserServers(Request r)
 		{
 			string login;
 			string password;
 			KeyValuePair<string, string[]> user;
-			bool known = fields.TryGetValue("login", out login) && fields.TryGetValue("password", out password)
+			bool known = r.Form.TryGetValue("login", out login) && r.Form.TryGetValue("password", out password)
 				&& editorUsers.TryGetValue(login, out user) && user.Key == password;
 			return known ? editorUsers[login].Value : null;
 		}
 
 		Func<Request, Reply> Editor(Func<Request, Reply> handle)
 		{
-			return r => EditorUserServers(r.Form) != null ? handle(r) : Text(403, "wrong login or password");
+			return r => EditorUserServers(r) != null ? handle(r) : Text(403, "wrong login or password");
 		}
 
 		Reply EditorLogin(Request r)
 		{
-			string[] servers = EditorUserServers(r.Query);
+			string[] servers = EditorUserServers(r);
 			if (servers == null)
 			{
 				return Text(403, "wrong login or password");

@@ -218,6 +218,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARefusedLoginIsLoggedWithoutThePassword()
+        {
+            World.Start();
+            var server = World.StartServer();
+            server.AddEditorUser("ed", "pw");
+            var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            Application.logMessageReceived += (message, stack, type) => log.Enqueue(message);
+            try
+            {
+                Assert.False(LogIn(FirstScene(), "ed", "pw-5218"));
+                Assert.Contains(log, m => m.Contains("/editor/login"));
+                Assert.DoesNotContain(log, m => m.Contains("pw-5218"));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void TheEditorsStartWithAServerItDoesNotListSaysSoAndExitsWithoutLoading()
         {
             string persistent = World.Start();

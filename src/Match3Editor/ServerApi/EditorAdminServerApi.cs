@@ -6,7 +6,7 @@ namespace Match3Editor.ServerApi
 {
     public class EditorAdminServerApi
     {
-        const string URL = "http://editor-admin.example";
+        const string URL = "https://editor-admin.example";
         NetworkRequestManager _networkRequestManager;
 
         public EditorAdminServerApi()
@@ -28,11 +28,14 @@ namespace Match3Editor.ServerApi
 
         public void GetAllowedServerList(string login, string password, Action<bool, List<string>> cb)
         {
-            string url = String.Format("{0}/editor/login?login={1}&password={2}", URL, Uri.EscapeDataString(login ?? string.Empty), Uri.EscapeDataString(password ?? string.Empty));
+            string url = String.Format("{0}/editor/login", URL);
+            Dictionary<string, string> parameters = new Dictionary<string, string>();
+            parameters.Add("login", login ?? string.Empty);
+            parameters.Add("password", password ?? string.Empty);
 
             networkRequestManager
                 .getNetworkRequestInstance()
-                .send(url, null, new ServerResponce((string result, IServerError error) =>
+                .send(url, parameters, new ServerResponce((string result, IServerError error) =>
                 {
                     OnServerListLoaded(result, error, cb);
                 }));
