@@ -140,5 +140,27 @@ namespace Game.Tests
                 server.Stop();
             }
         }
+
+        // The web file provider takes the server's newer version of a file already in the sandbox in its place.
+        [Fact]
+        public void TheWebFileProviderTakesTheServersNewerVersionOverTheSandboxCopy()
+        {
+            string persistent = World.Start();
+            var server = World.StartServer();
+            try
+            {
+                string file = System.IO.Path.Combine(persistent, "file6.txt");
+                System.IO.File.WriteAllText(file, "old");
+                server.PutFile("file6.txt", "new");
+                ComponentProvider.RegisterComponent(typeof(BaseServerApiManager), new PCServerApiManager(DeviceIDHelper.Get()));
+                new Assets.modules.FileManager.WebFileProvider("file5.txt", "file6.txt", Assets.Modules.utils.FileUtils.FileUtils.FileContentType.binaryData, 4);
+                Assert.True(World.RunUntil(() => PlayerPrefs.GetInt("file6.txt_current_version", -1) == 1, 10));
+                Assert.Equal("new", System.IO.File.ReadAllText(file));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }

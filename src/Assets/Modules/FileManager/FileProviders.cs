@@ -416,12 +416,10 @@ namespace Assets.modules.FileManager
                 try
                 {
                     // A write to the temp path that throws does so before the existing file is
-                    // deleted.
+                    // replaced.
                     if (File.Exists(dstFullFileName))
                     {
                         WriteInFile(dstFullFileTempName, fileContent);
-
-                        FileUtils.SafeDelete(dstFullFileName);
 
                         File.Replace(dstFullFileTempName, dstFullFileName, null);
                     }
