@@ -141,7 +141,8 @@ namespace Game.Tests
             }
         }
 
-        // The web file provider takes the server's newer version of a file already in the sandbox in its place.
+        // The web file provider without the update API waits for it; with it, it takes the server's newer version of
+        // a file already in the sandbox in its place.
         [Fact]
         public void TheWebFileProviderTakesTheServersNewerVersionOverTheSandboxCopy()
         {
@@ -151,6 +152,8 @@ namespace Game.Tests
             {
                 string file = System.IO.Path.Combine(persistent, "file6.txt");
                 System.IO.File.WriteAllText(file, "old");
+                new Assets.modules.FileManager.WebFileProvider("file5.txt", "file6.txt", Assets.Modules.utils.FileUtils.FileUtils.FileContentType.binaryData, 4);
+
                 server.PutFile("file6.txt", "new");
                 ComponentProvider.RegisterComponent(typeof(BaseServerApiManager), new PCServerApiManager(DeviceIDHelper.Get()));
                 new Assets.modules.FileManager.WebFileProvider("file5.txt", "file6.txt", Assets.Modules.utils.FileUtils.FileUtils.FileContentType.binaryData, 4);

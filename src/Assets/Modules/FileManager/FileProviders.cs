@@ -278,8 +278,8 @@ namespace Assets.modules.FileManager
             : base(srcFileName, dstFileName, fileContentType, bundleFileVersion)
         {
             // Set by TryRunUpdateFileFromWeb while the base constructor ran and no API was
-            // available yet.
-            if (isRunUpdate)
+            // available yet; the update stays owed while there is still none.
+            if (isRunUpdate && Api != null)
             {
                 UpdateFileFromWeb();
             }
