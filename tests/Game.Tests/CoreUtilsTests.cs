@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Assets.modules.utils.Json;
+using Assets.Modules.utils.FileUtils;
 using Assets.Modules.utils.singletone;
 using Assets.scripts.inGame;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
@@ -15,7 +16,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The game's service locator, JSON module and resource timer, as the loader, the models and the user data use them.
+    // The game's service locator, JSON module, resource timer and file utilities, as the loader, the models and the user
+    // data use them.
     public class CoreUtilsTests
     {
         [Fact]
@@ -97,6 +99,25 @@ namespace Game.Tests
             timer = LifeTimerAfterAway(persistent, 10 * period);
             Assert.Equal(5, timer.ResourceUserData.Value);
             Assert.Equal(TimeSpan.Zero, timer.TimeToRestore);
+        }
+
+        // A sandbox file that a read can't copy from the bundle (none is shipped) reads as null, and stays free for the
+        // next write and read.
+        [Fact]
+        public void AFailedSandboxReadLeavesTheFileFreeForTheNextWriteAndRead()
+        {
+            World.Start();
+            var args = new FileUtils.FileUtilsOpArgs(FileUtils.StorageType.sandbox, "not_shipped.bin", FileUtils.FileContentType.binaryData);
+            object read = "none";
+            FileUtils.ReadFile(args, content => read = content);
+            Assert.True(World.RunUntil(() => read == null, 5));
+
+            bool written = false;
+            FileUtils.WriteInFile(args, ok => written = ok, new byte[] { 1, 2 });
+            Assert.True(World.RunUntil(() => written, 5));
+            FileUtils.ReadFile(args, content => read = content);
+            Assert.True(World.RunUntil(() => read != null, 5));
+            Assert.Equal(new byte[] { 1, 2 }, read);
         }
 
         public class CameraHolder : MonoBehaviour

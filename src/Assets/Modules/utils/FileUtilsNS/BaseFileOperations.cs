@@ -43,42 +43,47 @@ namespace Assets.modules.utils.FileUtilsNS
 						while (!accessProvider.TakeFileOnWriting(args.filePath_sandbox))
 						{ /*need wait until item give*/ }
 
-						bool writeFile = false;
-
-						if (File.Exists(args.filePath_sandbox))
+						try
 						{
-							if (replace)
+							bool writeFile = false;
+
+							if (File.Exists(args.filePath_sandbox))
 							{
-								// Deletes first because CopyBundle's File.Copy does not overwrite
-								// and would throw on an existing target.
-								Assets.Modules.utils.FileUtils.FileUtils.SafeDelete(args.filePath_sandbox);
-								writeFile = true;
+								if (replace)
+								{
+									// Deletes first because CopyBundle's File.Copy does not overwrite
+									// and would throw on an existing target.
+									Assets.Modules.utils.FileUtils.FileUtils.SafeDelete(args.filePath_sandbox);
+									writeFile = true;
+								}
+								else
+								{
+									switch (args.fileContentType)
+									{
+										case Assets.Modules.utils.FileUtils.FileUtils.FileContentType.binaryData:
+											result = File.ReadAllBytes(args.filePath_sandbox);
+											break;
+										case Assets.Modules.utils.FileUtils.FileUtils.FileContentType.textData:
+											result = File.ReadAllText(args.filePath_sandbox);
+											break;
+									}
+
+								}
 							}
 							else
 							{
-								switch (args.fileContentType)
-								{
-									case Assets.Modules.utils.FileUtils.FileUtils.FileContentType.binaryData:
-										result = File.ReadAllBytes(args.filePath_sandbox);
-										break;
-									case Assets.Modules.utils.FileUtils.FileUtils.FileContentType.textData:
-										result = File.ReadAllText(args.filePath_sandbox);
-										break;
-								}
+								writeFile = true;
+							}
 
+							if (writeFile)
+							{
+								result = CopyBundle();
 							}
 						}
-						else
+						finally
 						{
-							writeFile = true;
+							accessProvider.GiveFileFromWriting(args.filePath_sandbox);
 						}
-
-						if (writeFile)
-						{
-							result = CopyBundle();
-						}
-
-						accessProvider.GiveFileFromWriting(args.filePath_sandbox);
 					}
 					catch (Exception e)
 					{
@@ -188,16 +193,22 @@ namespace Assets.modules.utils.FileUtilsNS
 
 						if (File.Exists(args.filePath_sandbox))
 						{
-							switch (args.fileContentType)
+							try
 							{
-								case Assets.Modules.utils.FileUtils.FileUtils.FileContentType.binaryData:
-									result = File.ReadAllBytes(args.filePath_sandbox);
-									break;
-								case Assets.Modules.utils.FileUtils.FileUtils.FileContentType.textData:
-									result = File.ReadAllText(args.filePath_sandbox);
-									break;
+								switch (args.fileContentType)
+								{
+									case Assets.Modules.utils.FileUtils.FileUtils.FileContentType.binaryData:
+										result = File.ReadAllBytes(args.filePath_sandbox);
+										break;
+									case Assets.Modules.utils.FileUtils.FileUtils.FileContentType.textData:
+										result = File.ReadAllText(args.filePath_sandbox);
+										break;
+								}
 							}
-							accessProvider.GiveFileFromReading(args.sandBoxFileName);
+							finally
+							{
+								accessProvider.GiveFileFromReading(args.sandBoxFileName);
+							}
 						}
 						else
 						{
@@ -207,18 +218,23 @@ namespace Assets.modules.utils.FileUtilsNS
 							while (!accessProvider.TakeFileOnWriting(args.sandBoxFileName))
 							{ /*need wait until item give */}
 
-							// Re-checks under the write lock, since another task may have copied
-							// the file after the first check.
-							if (!File.Exists(args.filePath_sandbox))
+							try
 							{
-								result = CopyBundle();
+								// Re-checks under the write lock, since another task may have copied
+								// the file after the first check.
+								if (!File.Exists(args.filePath_sandbox))
+								{
+									result = CopyBundle();
+								}
+								else
+								{
+									recallMethodInUnityThread = true;
+								}
 							}
-							else
+							finally
 							{
-								recallMethodInUnityThread = true;
+								accessProvider.GiveFileFromWriting(args.sandBoxFileName);
 							}
-
-							accessProvider.GiveFileFromWriting(args.sandBoxFileName);
 						}
 					}
 					catch (Exception e)
@@ -266,12 +282,14 @@ namespace Assets.modules.utils.FileUtilsNS
 								result = true;
 								break;
 						}
-
-						accessProvider.GiveFileFromWriting(args.sandBoxFileName);
 					}
 					catch (Exception e)
 					{
 						Debug.LogError(string.Format("WriteInSandbox({0}): Exception: {1}", args.filePath_sandbox, e.Message));
+					}
+					finally
+					{
+						accessProvider.GiveFileFromWriting(args.sandBoxFileName);
 					}
 					return result;
 				},
