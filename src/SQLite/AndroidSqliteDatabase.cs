@@ -127,7 +127,7 @@ namespace SQLite
         /// <summary>
         /// Runs the queries in order on one open connection, and there is no rollback of earlier
         /// queries if a later one fails. On a failure it closes, optionally restores the bundled
-        /// database, and retries the whole list from the first query.
+        /// database, and retries from the query that failed, so earlier ones are not run again.
         /// </summary>
         public override bool ExecuteNonQuery(List<string> queries)
         {
@@ -151,13 +151,14 @@ namespace SQLite
                 try
                 {
                     int attemp = 0;
+                    int i = 0;
                     while (true)
                     {
                         try
                         {
                             Open();
 
-                            for (int i = 0; i < queries.Count; i++)
+                            for (; i < queries.Count; i++)
                             {
                                 var query = queries[i];
                                 // After Open has succeeded this is always true, so this branch
