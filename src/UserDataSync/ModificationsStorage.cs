@@ -339,10 +339,10 @@ namespace UserDataSync
 
 		void OnModificationsDeleted(System.Object boxedIDs)
 		{
+			// Cleared before the callback so the callback can request another deletion.
+			idsForDeleting = null;
 			if(deleteModificationsCallback != null)
 			{
-				// Cleared before the callback so the callback can request another deletion.
-				idsForDeleting = null;
 				deleteModificationsCallback((List<int>)boxedIDs);
 			}
 

@@ -111,6 +111,26 @@ namespace Game.Tests
             }
         }
 
+        // The store of the modifications not yet sent, made with no deletion callback: a deletion ends and a read asked for
+        // after it runs, without the deleted modification.
+        [Fact]
+        public void TheUnsentModificationsStoreDeletesOnceWithNoDeletionCallback()
+        {
+            World.Start();
+            UserDataSync.ModificationInfo[] read = null;
+            var storage = new UserDataSync.ModificationsStorage(DeviceIDHelper.Get(), mods => read = mods, null);
+            storage.StoreModification(UDModification.createUDModification(typeof(ResourceModel), "gold", "value", null, 5));
+            storage.GetStoredModifications();
+            Assert.True(World.RunUntil(() => read != null));
+            Assert.Single(read);
+
+            storage.DeleteModificationsFromStorage(new System.Collections.Generic.List<int> { read[0].id });
+            read = null;
+            storage.GetStoredModifications();
+            Assert.True(World.RunUntil(() => read != null, 10));
+            Assert.Empty(read);
+        }
+
         // A send that fails keeps the modifications; the next send takes them along.
         [Fact]
         public void ModificationsThatFailedToSendGoWithTheNextSend()
