@@ -7,6 +7,8 @@ using System.Text;
 using Assets.modules.utils.Json;
 using Assets.modules.utils.pool;
 using Assets.scripts.inGame;
+using Assets.scripts.inGame.AdaptiveGameplay;
+using Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory;
 using Assets.scripts.inGame.boosts;
 using Assets.scripts.inGame.boosts.concreteBoosts;
 using Assets.scripts.inGame.InGameCycleController;
@@ -23,7 +25,8 @@ using Result = Assets.scripts.inGame.InGameCycleController.AbstractInGameCycleCo
 namespace Game.Tests
 {
     // Boosts, tutorials, specials, a firefly jar and a conveyor belt on boards of the test's own level data, played in the
-    // level scene that LevelTests builds (the game's cycle controller, grid, input, damaging and collapse solver).
+    // level scene that LevelTests builds (the game's cycle controller, grid, input, damaging and collapse solver); and the
+    // snapshot of such a board that the adaptive play simulates.
     public class BoardTests
     {
         // A square board of simple cells with generators on the top row, three colours (bank ids 1-3, generated) and the
@@ -341,6 +344,35 @@ namespace Game.Tests
                 Assert.All(carried.Where(cell => cell.block != null), cell => Assert.Same(cell.cellPosition, cell.block.cellPosition));
                 LevelTests.PlayOut(cycle);
             }
+        }
+
+        // The game's snapshot of the still board for its adaptive play, as its generator takes it, once the generator's own
+        // search on its snapshots (another thread, sharing the simulation's work tables) is over.
+        private static GameState Snapshot(PCInGameCycleController cycle)
+        {
+            var searching = typeof(Adaptivity).GetField("taskRunning", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.True(World.RunUntil(() => Still(cycle) && !(bool)searching.GetValue(null), 30), "the board did not settle");
+            return new InGameGameStateFactory(cycle, () => 0f).CreateGameState();
+        }
+
+        [Fact]
+        public void TheAdaptiveSimulationFillsACellFedByAWallFromOneDiagonalAndLosesNoBlock()
+        {
+            // Level 1's snapshot: its middle cell emptied, a wall in the cell that feeds it, colour blocks in its two diagonal
+            // feeders.
+            var state = Snapshot(LevelTests.StartLevel());
+            int dir = GameState.gravityFallDirections[2, 2];
+            state.blockType[2, 2] = GameState.NO_BLOCK;
+            state.blockType[2 + GameState.gravityToFallDir[dir].y, 2 + GameState.gravityToFallDir[dir].x] = GameState.WALL_BLOCK;
+            foreach (int side in new[] { dir * 2, dir * 2 + 1 })
+                state.blockType[2 + GameState.gravityToDiagonalFallDir[side].y, 2 + GameState.gravityToDiagonalFallDir[side].x] = GameState.COLORED_MIN;
+            Func<int> blocks = () => state.blockType.Cast<byte>().Count(type => type != GameState.NO_BLOCK);
+            int before = blocks();
+
+            // The fall fills the cell from one diagonal and keeps every block.
+            state.Collapse();
+            Assert.NotEqual(GameState.NO_BLOCK, state.blockType[2, 2]);
+            Assert.Equal(before, blocks());
         }
 
         [Fact]

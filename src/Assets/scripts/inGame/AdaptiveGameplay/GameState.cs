@@ -563,8 +563,8 @@ public const int EARTH_DECORATOR = 1 << 29;
                         else
                         {
                             // gravityToDiagonalFallDir holds two diagonal offsets per direction,
-                            // at indices dir*2 and dir*2+1. Both are tried, so a single empty cell
-                            // can be refilled twice in one pass.
+                            // at indices dir*2 and dir*2+1. The second is tried only if the first
+                            // left the cell empty.
                             tr = r + gravityToDiagonalFallDir[gravityFallDirections[r, c] * 2].y;
                             tc = c + gravityToDiagonalFallDir[gravityFallDirections[r, c] * 2].x;
                             if (tr >= 0 && tr < NUM_ROWS && tc >= 0 && tc < NUM_COLS && CanCollapseFrom(tr, tc))
@@ -575,7 +575,7 @@ public const int EARTH_DECORATOR = 1 << 29;
 
                             tr = r + gravityToDiagonalFallDir[gravityFallDirections[r, c] * 2 + 1].y;
                             tc = c + gravityToDiagonalFallDir[gravityFallDirections[r, c] * 2 + 1].x;
-                            if (tr >= 0 && tr < NUM_ROWS && tc >= 0 && tc < NUM_COLS && CanCollapseFrom(tr, tc))
+                            if (blockType[r, c] == NO_BLOCK && tr >= 0 && tr < NUM_ROWS && tc >= 0 && tc < NUM_COLS && CanCollapseFrom(tr, tc))
                             {
                                 Shift(tr, tc, r, c);
                                 collapsed = true;
