@@ -376,6 +376,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InTheAdaptiveSimulationAHelperInAMatchHitsExactlyOneOfTheGoalsTargets()
+        {
+            // A board whose goal is two pearls (bank id 4); its snapshot in colours with no match but a red row of three at the
+            // left of row 2 whose middle block is a helper, and the two pearls at the right end of rows 3 and 4.
+            string pearl = ", {\"id\": 4, \"type\": \"pearlBlock\", \"view\": \"pearl\", \"lifeCount\": 1, \"linkBit\": 0, \"dynamic\": true, "
+                + "\"damageBypass\": false, \"minBlockInBlockChain\": 3}";
+            var state = Snapshot(LevelTests.StartLevel(boardData: Board(5, Stripes, pearl, Moves, "{\"id\": 1, \"type\": \"get some block\", "
+                + "\"required\": true, \"udModifications\": [], \"targetBlock\": 4, \"targetBlocks\": [4], \"targetBlockCount\": 2}")));
+            for (int row = 0; row < 5; row++)
+                for (int column = 0; column < 5; column++)
+                    state.blockType[row, column] = (byte)(row == 2 && column < 3 ? 1 : (column + 2 * row) % 3 + 1);
+            state.blockDecorator[2, 1] = GameState.HELPER_DECORATOR;
+            foreach (int row in new[] { 3, 4 })
+            {
+                state.blockType[row, 4] = GameState.PEARL;
+                state.movesToAction[row, 4] = 1;
+            }
+
+            // The match goes, and its helper takes exactly one pearl.
+            state.Blow();
+            Assert.Equal(GameState.NO_BLOCK, state.blockType[2, 1]);
+            Assert.Single(new[] { 3, 4 }, row => state.blockType[row, 4] == GameState.NO_BLOCK);
+            Assert.Equal(0.5f, state.winConditionProgresses[0]);
+        }
+
+        [Fact]
         public void ABlockSwappedIntoAnEmptyCellIsPlayedOutAndTheBoardTakesMovesAgain()
         {
             // The top left cell is empty and has no generator: nothing falls into it.

@@ -1292,14 +1292,16 @@ public const int EARTH_DECORATOR = 1 << 29;
                     {
                         if (damagedCells[i, j] != 0)
                             continue;
+                        if (!IsTargetCell(i, j))
+                            continue;
 
-                        if (IsTargetCell(i, j) && r == 0)
+                        if (r == 0)
                         {
                             damagedCells[i, j] = CELL_DAMAGED;
                             damageQueueI[damageQueueTail] = i;
                             damageQueueJ[damageQueueTail] = j;
                             ++damageQueueTail;
-                            break;
+                            return;
                         }
 
                         --r;
