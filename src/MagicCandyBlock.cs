@@ -188,7 +188,7 @@ public class MagicCandyBlock : Block
 		// as a duplicate predestroy and ignored.
 		if (wasAttemptToDestroySelf)
 		{
-			if (delayedDamagingControllers.Count == 0 ||
+			if (delayedDamagingControllers.Count == 0 &&
 			    delayedDamageCellPositions.Count == 0)
 			{
 				base.destroySelf(isSilent);

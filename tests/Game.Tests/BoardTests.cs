@@ -161,6 +161,27 @@ namespace Game.Tests
             Assert.Equal(count - 1, held.Value);
         }
 
+        [Fact]
+        public void AStripedBlockHoldingItsStripDamageIsNotDestroyedByASecondDestroyWhileThatDamageIsPending()
+        {
+            // A red striped block that holds its strip's damage back at (2,1), a red under it; the swap of the bottom row's
+            // red (1,0) with the blue beside it makes a column of three reds with it.
+            string strip = ", {\"id\": 4, \"type\": \"stripBlock\", \"view\": \"redHStrip\", \"lifeCount\": 1, \"linkBit\": 1, \"dynamic\": true, "
+                + "\"damageBypass\": false, \"minBlockInBlockChain\": 3, \"stripWidth\": 0, \"isVertical\": false}";
+            var cycle = LevelTests.StartLevel(boardData: Board(5, (column, row) => column == 2 && row == 1 ? 4 : (column / 2 + row) % 3 + 1, strip, Moves, Score),
+                extras: c => BlockFactory<StripMagicCandyBlock>("stripBlock").delaySubCellPositionsDamage = true);
+            Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
+            var block = (StripMagicCandyBlock)cycle.Grid.GlobalGetCellPositionForced(2, 1).cell.block;
+
+            // The match hits it: its strip's damage is held and its destroy waits. A second destroy while that damage is still
+            // held is ignored as well.
+            LevelTests.Play(new ShuffleDescription(cycle.Grid.GlobalGetCellPositionForced(1, 0), cycle.Grid.GlobalGetCellPositionForced(2, 0), null));
+            Assert.True(World.RunUntil(() => block.lifeCount == 0, 10), "the match did not hit it");
+            Assert.False(block.Destroyed);
+            block.destroySelf();
+            Assert.False(block.Destroyed);
+        }
+
         // A dozen draws of the board.
         public static readonly IEnumerable<object[]> Seeds = Enumerable.Range(1, 12).Select(seed => new object[] { seed }).ToList();
 
