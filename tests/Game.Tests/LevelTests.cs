@@ -473,6 +473,17 @@ namespace Game.Tests
             Assert.Equal(0, distanceAtResult);
         }
 
+        // A level run, then the profile saved as the game going to the background saves it: the session names the level.
+        [Fact]
+        public void AProfileSaveAfterALevelRunKeepsTheLevelAsTheSessionsExitLevel()
+        {
+            var cycle = StartLevel();
+            var profile = Assets.Modules.utils.singletone.Singleton<Assets.scripts.Controllers.UserProfileControllers.UserProfileController>.Instance;
+            profile.OnSave();
+            Assert.NotEmpty(cycle.CurrentLvl.Title);
+            Assert.Equal(cycle.CurrentLvl.Title, profile.UserProfile.SessionModels.Last().ExitLevel);
+        }
+
         // The lose and pre-exit popup prefabs of the level scene's popup manager.
         internal static void LosePopups(World.PopupPrefabs popups)
         {

@@ -30,6 +30,7 @@ namespace Assets.scripts.Controllers.UserProfileControllers
         {
             var gem = (AbstractGEManager)Assets.Modules.utils.singletone.ComponentProvider.GetProviderComponent(typeof(AbstractGEManager));
             _modelManager = gem.getModelManager() as BaseGEModelManager;
+            _lobbyToInGamePasser = LobbyToInGamePasser.getInstance();
             _sessionModel = CreateUserSessionModel();
             base.Initialize(profileProvider);
             
