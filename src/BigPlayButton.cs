@@ -122,13 +122,13 @@ public class BigPlayButton : MonoBehaviour
                 // through UserDataBinder in IsShowAmuletOffer.
                 PlayerPrefs.SetInt(keyPrefix + amuletResourceName[offerNum] + lvlNum, 1);
                 PlayerPrefs.Save();
-                // When the offer closes, the level targets popup opens, so clicked is reset only
-                // after both popups.
-                Singleton<PopupManager>.Instance.OpenPopup(amuletOffers[offerNum],
-                    null,
-                    popup=>OpenLevelTargetsPopup());
-                return;
             }
+            // When the offer closes, the level targets popup opens, so clicked is reset only
+            // after both popups.
+            Singleton<PopupManager>.Instance.OpenPopup(amuletOffers[offerNum],
+                null,
+                popup=>OpenLevelTargetsPopup());
+            return;
         }
 
         OpenLevelTargetsPopup();

@@ -168,6 +168,30 @@ namespace Game.Tests
             Assert.NotNull(lvl.InGame);
         }
 
+        // Three levels lost in a row and no amulet in stock: the play button of level 12 of the main season, an amulet's
+        // level, opens that amulet's offer before the level's targets.
+        [Fact]
+        public void AfterThreeLossesThePlayButtonOfAnAmuletsLevelOpensItsOfferFirst()
+        {
+            World.Start();
+            var gem = World.LoadGame();
+            var popups = World.Popups();
+            TargetsPopupPrefab(popups);
+            World.PopupPrefab<BaseNGUIPopup>(popups, "popups/Offers/amuletMovesOffer");
+            var levels = Singleton<Assets.scripts.Controllers.UserProfileControllers.UserProfileController>.Instance.UserProfile.LevelModels;
+            for (int i = 0; i < 3; i++)
+                levels.Add(new Assets.scripts.Models.UserProfile.UserLevelModel { Level = "12", IsWin = false });
+            var play = World.Add<BigPlayButton>(null, "play");
+            World.Set(play, "levelLabel", World.Add<UILabel>(play.gameObject, "level"));
+            World.Set(play, "amuletOffers", new[] { "Offers/amuletMovesOffer", "Offers/hornOffer", "Offers/amuletBombOffer" });
+            World.Set(play, "amuletResourceName", new[] { "amuletMoves", "horn", "amuletBomb" });
+            play.SetUp((LvlModel)gem.getModelManager().getModelByName(typeof(LvlModel), "12"), false);
+
+            play.HardClick();
+            Assert.True(World.RunUntil(() => PopupManager.Instance.IsPopupOpened("Offers/amuletMovesOffer"), 5));
+            Assert.False(PopupManager.Instance.IsPopupOpened(CatsLevelTargetsPopup.prefabName));
+        }
+
         [Fact]
         public void BackInTheLobbyAfterAWonLevelTheNextLevelsTargetsPopupOpens()
         {
