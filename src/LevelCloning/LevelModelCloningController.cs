@@ -103,13 +103,13 @@ namespace LevelCloning
                 {
                     cloningProgressLabel.text = string.Format("error: {0} | answer:{1}", error != null ? error.Msg : string.Empty, answer ?? string.Empty);
                     isCloning = false;
-                    if(ServerApiSettings.ValidateMobileHost((string)dstHost))
-                        CreateLevelMigration(answer);
                 }
                 else
                 {
                     cloningProgressLabel.text = string.Format("success | answer:{0}", answer ?? string.Empty);
                     isCloning = false;
+                    if(ServerApiSettings.ValidateMobileHost((string)dstHost))
+                        CreateLevelMigration(answer);
                 }
                 
             });
