@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Assets.modules.utils.Json;
 using Assets.Modules.utils.FileUtils;
@@ -8,6 +9,7 @@ using Assets.scripts.moduleImplementations.GEManagerImpl.geModelManager.models;
 using Assets.scripts.moduleImplementations.GEManagerImpl.geUserDataManager;
 using Assets.scripts.moduleImplementations.ServerApi;
 using Assets.modules.ServerApi;
+using SQLite;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -16,7 +18,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The game's service locator, JSON module, resource timer and file utilities, as the loader, the models and the user
+    // The game's service locator, JSON module, database rows, resource timer and file utilities, as the loader, the models and the user
     // data use them.
     public class CoreUtilsTests
     {
@@ -118,6 +120,27 @@ namespace Game.Tests
             FileUtils.ReadFile(args, content => read = content);
             Assert.True(World.RunUntil(() => read != null, 5));
             Assert.Equal(new byte[] { 1, 2 }, read);
+        }
+
+        // A model saved to its table and loaded back: a serializable property is stored as base64 and read back as its value.
+        [Fact]
+        public void AModelsSerializablePropertyReadsBackFromItsDatabaseRow()
+        {
+            World.Start();
+            SqliteDatabaseManager.Instance.GetDatabase("notes.db").ExecuteNonQuery("CREATE TABLE notes (id TEXT PRIMARY KEY, tags TEXT)");
+            Assert.True(SqliteDataProvider.InsertOrReplaceData("notes.db", "notes", new Note { Id = "a", Tags = new List<string> { "x", "y" } }, false));
+
+            List<object> loaded = null;
+            SqliteDataProvider.LoadData("notes.db", "notes", typeof(Note), rows => loaded = rows);
+            var note = (Note)Assert.Single(loaded);
+            Assert.Equal("a", note.Id);
+            Assert.Equal(new List<string> { "x", "y" }, note.Tags);
+        }
+
+        public class Note
+        {
+            public string Id { get; set; }
+            public List<string> Tags { get; set; }
         }
 
         public class CameraHolder : MonoBehaviour

@@ -92,7 +92,6 @@ namespace Assets.modules.utils.ReflectionUtils
 	    /// </summary>
 	    public static void SetPropertyValueFromString(object dataObject, PropertyInfo propertyInfo, object data)
 	    {
-            object propertyValue = propertyInfo.GetValue(dataObject, null);
             if (propertyInfo.PropertyType.IsPrimitive) 
 			{
                 object valueAsPrimitiveDataType = System.Convert.ChangeType(data, propertyInfo.PropertyType);
@@ -108,7 +107,7 @@ namespace Assets.modules.utils.ReflectionUtils
             }
             else if (propertyInfo.PropertyType.IsSerializable)
             {
-                propertyInfo.SetValue(dataObject, data == null ? null : StreamSerializer.Serialize(propertyValue), null);
+                propertyInfo.SetValue(dataObject, data == null ? null : StreamSerializer.DeserializeFromBase64((string)data), null);
             }
 	    }
     }
