@@ -18,8 +18,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The game's service locator, JSON module, database rows, resource timer and file utilities, as the loader, the models and the user
-    // data use them.
+    // The game's service locator, event handlers, JSON module, database rows, resource timer and file utilities, as the
+    // loader, the models and the user data use them.
     public class CoreUtilsTests
     {
         [Fact]
@@ -120,6 +120,21 @@ namespace Game.Tests
             FileUtils.ReadFile(args, content => read = content);
             Assert.True(World.RunUntil(() => read != null, 5));
             Assert.Equal(new byte[] { 1, 2 }, read);
+        }
+
+        // A handler added for an event id through the observer that subscribes it is called with the notified event.
+        [Fact]
+        public void AHandlerAddedThroughTheObserverIsCalledWhenItsEventIsNotified()
+        {
+            World.Start();
+            var events = (GameEventManager)ComponentProvider.RegisterInSingleScope(typeof(GameEventManager));
+            var observer = new ObserverEventHandler();
+            GameEventsArgs heard = null;
+            observer.AddEventHandler("level_won", events, new ObserverEventHandler.EventHandlerDelegate(args => heard = args));
+
+            var sent = new GameEventsArgs();
+            events.Notify("level_won", sent);
+            Assert.Same(sent, heard);
         }
 
         // A model saved to its table and loaded back: a serializable property is stored as base64 and read back as its value.

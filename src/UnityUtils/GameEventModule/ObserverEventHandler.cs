@@ -27,11 +27,13 @@ namespace UnityUtils.GameEventModule
         }
 
         /// <summary>
-        /// Only subscribes this observer; callbackMethod is not stored.
+        /// Subscribes this observer to the event and stores callbackMethod, an EventHandlerDelegate,
+        /// as a handler of its ID.
         /// </summary>
         public void AddEventHandler(string eventID, IGameEventObserverble observerbleObject, System.Delegate callbackMethod)
         {
             observerbleObject.Subscribe(this, eventID);
+            AddEventHandler(eventID, (EventHandlerDelegate)callbackMethod);
         }
     }
 }
