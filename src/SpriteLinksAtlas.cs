@@ -143,6 +143,7 @@ public class SpriteLinksAtlas : ScriptableObject
         materials = new Dictionary<Sprite, Material>();
         foreach (var sprite in sprites)
         {
+            paths.Add(new NamePathPair(sprite.name, sprite.name));
             if (!materialTextures.Contains(sprite.texture))
             {
                 materialTextures.Add(sprite.texture);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using AssetBundles;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.Lobby;
@@ -9,8 +11,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The game's own code on the third-party libraries' stand-ins: a Spine-animated lobby view and the popups'
-    // LeanTween tweens.
+    // The game's own code on the third-party libraries' stand-ins: a Spine-animated lobby view, the Spine attachments'
+    // sprite atlases and the popups' LeanTween tweens.
     public class LibraryTests
     {
         // A skeleton as the Spine editor exports it: a root bone and a focus bone that moves right over half a second.
@@ -46,6 +48,26 @@ namespace Game.Tests
             Assert.InRange(anim.FocusTransform.position.x, 11.3f, 11.7f);
             Engine.RunFrames(60);
             Assert.Equal(1, spawned);
+        }
+
+        // Sprites dropped on a link atlas are linked by name, and the Spine loader finds each in the atlas's bundle with a
+        // material on its texture.
+        [Fact]
+        public void ASpriteDroppedOnALinkAtlasIsLoadedFromItsBundleForASpineAttachment()
+        {
+            World.Start();
+            Singleton<CommonAssetBundleManager>.Instance.LoadAssetFromBundle("res", "arm", typeof(Sprite));
+            var atlas = ScriptableObject.CreateInstance<SpriteLinksAtlas>();
+            atlas.bundleName = "res";
+            atlas.baseRuntimeMaterial = new Material(Shader.Find("Sprites/Default"));
+            var arm = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero);
+            arm.name = "arm";
+            atlas.sprites = new List<Sprite> { arm };
+
+            Material material;
+            var found = new Spine.AtlasAttachmentLoader(new[] { atlas }).FindSprite("arm", out material);
+            Assert.Equal("arm", found.name);
+            Assert.Same(found.texture, material.mainTexture);
         }
 
         [Fact]
