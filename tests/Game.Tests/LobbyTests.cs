@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Modules.PopupManager;
 using Assets.Modules.utils.DeviceStatus;
 using Assets.Modules.utils.singletone;
+using Assets.Scripts.DebugTools;
 using Assets.scripts.JewelBay.lobby.Map;
 using Assets.scripts.JewelBay.popups.wheelOfFortunePopup;
 using Assets.scripts.JewelBay.popups.wheelOfFortunePopup.Controls;
@@ -390,6 +391,29 @@ namespace Game.Tests
             gem = World.LoadGame();
             Assert.Equal(100, Resource(gem, "gold").Value);
             Assert.Equal(0, Resource(gem, "wheelSpin").Value);
+        }
+
+        // The camera debug panel sets the lobby camera's pinch zoom and drag scroll multipliers from its two fields.
+        [Fact]
+        public void TheCameraDebugPanelSetsTheZoomAndTheScrollFromTheirFields()
+        {
+            World.Start();
+            var camera = World.Add<CameraController>(null, "Camera");
+            camera.gameObject.AddComponent<Camera>();
+            var panel = new GameObject("Camera debug");
+            var tool = panel.AddComponent<CameraControllerDebugController>();
+            var zoom = World.Add<UIInput>(panel, "zoom");
+            var scroll = World.Add<UIInput>(panel, "scroll");
+            World.Set(tool, "zoom", zoom);
+            World.Set(tool, "scroll", scroll);
+
+            zoom.value = "0.2";
+            scroll.value = "-0.05";
+            tool.SetScroll();
+            Assert.Equal(-0.05f, camera.cameraSpeedMult);
+            Assert.Equal(0.1f, camera.cameraZoomMult);
+            tool.SetZoom();
+            Assert.Equal(0.2f, camera.cameraZoomMult);
         }
     }
 }

@@ -33,9 +33,9 @@ namespace Assets.Scripts.DebugTools
         public void SetScroll()
         {
             float res;
-            // This reads the zoom field and sets the zoom, the same as SetZoom.
-            float.TryParse(zoom.value, out res);
-            cameraController.cameraZoomMult = res;
+            // If parsing fails, the result is 0.
+            float.TryParse(scroll.value, out res);
+            cameraController.cameraSpeedMult = res;
         }
     }
 }
