@@ -3,6 +3,7 @@ using Assets.Modules.PopupManager;
 using Assets.Modules.utils.DeviceStatus;
 using Assets.Modules.utils.singletone;
 using Assets.Scripts.DebugTools;
+using Assets.Scripts.Lobby;
 using Assets.scripts.JewelBay.lobby.Map;
 using Assets.scripts.JewelBay.popups.wheelOfFortunePopup;
 using Assets.scripts.JewelBay.popups.wheelOfFortunePopup.Controls;
@@ -414,6 +415,33 @@ namespace Game.Tests
             Assert.Equal(0.1f, camera.cameraZoomMult);
             tool.SetZoom();
             Assert.Equal(0.2f, camera.cameraZoomMult);
+        }
+
+        // The tutorial's screenplay button as the lobby scene holds it: its tweens on its object, the disappear one ending in
+        // OnDisappeared. A click callback that shows it again for the next step leaves it shown and waiting for that click.
+        [Fact]
+        public void AScreenplayButtonShownAgainFromItsClickCallbackStaysShownForTheNextClick()
+        {
+            World.Start();
+            var button = new GameObject("Screenplay button").AddComponent<LobbyScreenplayButton>();
+            button.button = World.Add<UITexture>(button.gameObject, "icon");
+            button.arrow = new GameObject("arrow");
+            button.blackout = new GameObject("blackout");
+            button.appearTween = button.gameObject.AddComponent<TweenScale>();
+            button.disappearTween = button.gameObject.AddComponent<TweenAlpha>();
+            button.appearTween.duration = button.disappearTween.duration = 0.25f;
+            button.disappearTween.AddOnFinished(button.OnDisappeared);
+            var clicks = 0;
+            button.ShowButton(null, () => { clicks++; button.ShowButton(null, () => clicks++); });
+            Engine.RunFrames(30);
+
+            button.OnButtonClick();
+            Engine.RunFrames(30);
+            Assert.True(button.gameObject.activeSelf);
+            button.OnButtonClick();
+            Engine.RunFrames(30);
+            Assert.Equal(2, clicks);
+            Assert.False(button.gameObject.activeSelf);
         }
     }
 }

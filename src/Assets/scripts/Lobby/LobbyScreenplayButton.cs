@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Assets.Scripts.Lobby {
   /// <summary>
-  /// A single tutorial button that is shown with an icon and a callback that fires once, then plays
+  /// A single tutorial button that is shown with an icon and a callback that fires once, as it starts
   /// its hide tween.
   /// </summary>
   public class LobbyScreenplayButton : MonoBehaviour {
@@ -22,14 +22,14 @@ namespace Assets.Scripts.Lobby {
     private DeviceStatus deviceStatus;
     public void OnButtonClick() {
       if (onButtonClicked == null) return;
-      // The callback is cleared before it is invoked, so a second click, or a ShowButton call made
-      // from inside the callback, is not lost or repeated.
+      // The callback is cleared and the hide tween started before the callback is invoked, so a
+      // second click, or a ShowButton call made from inside the callback, is not lost or repeated.
       var tempAction = onButtonClicked;
       onButtonClicked = null;
-      tempAction.Invoke();
       appearTween.enabled = false;
       disappearTween.ResetToBeginning();
       disappearTween.PlayForward();
+      tempAction.Invoke();
     }
     public void ShowButton(string iconName, Action onButtonClicked) {
       var tex = GetIcon(iconName);
