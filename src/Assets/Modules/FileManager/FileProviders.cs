@@ -278,10 +278,10 @@ namespace Assets.modules.FileManager
             : base(srcFileName, dstFileName, fileContentType, bundleFileVersion)
         {
             // Set by TryRunUpdateFileFromWeb while the base constructor ran and no API was
-            // available yet; the update stays owed while there is still none.
-            if (isRunUpdate && Api != null)
+            // available yet; tried again here, the update stays owed while there is still none.
+            if (isRunUpdate)
             {
-                UpdateFileFromWeb();
+                TryRunUpdateFileFromWeb();
             }
         }
 
