@@ -423,6 +423,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheAdaptiveSimulationFillsACellThatFallsSidewaysFromAHoleAtTheBoardsEdge()
+        {
+            // A board's snapshot whose middle row falls sideways from the left edge (gravity 1: each cell is fed from the one
+            // on its left): the edge cell of that row a hole, the cell beside it emptied, and the block below the hole, at the
+            // edge too, its only diagonal feeder.
+            var state = Snapshot(LevelTests.StartLevel(boardData: Board(5, Stripes, "", Moves, Score)));
+            GameState.cellType[2, 0] = GameState.HOLE;
+            state.blockType[2, 0] = GameState.NO_BLOCK;
+            state.blockType[2, 1] = GameState.NO_BLOCK;
+            GameState.gravityFallDirections[2, 0] = GameState.gravityFallDirections[2, 1] = GameState.gravityFallDirections[3, 0] = 1;
+            Func<int> blocks = () => state.blockType.Cast<byte>().Count(type => type != GameState.NO_BLOCK);
+            int before = blocks();
+
+            // The look through the hole ends at the edge, and the cell takes the block from its diagonal.
+            state.Collapse();
+            Assert.NotEqual(GameState.NO_BLOCK, state.blockType[2, 1]);
+            Assert.Equal(before, blocks());
+        }
+
+        [Fact]
         public void ABlockSwappedIntoAnEmptyCellIsPlayedOutAndTheBoardTakesMovesAgain()
         {
             // The top left cell is empty and has no generator: nothing falls into it.

@@ -530,15 +530,16 @@ public const int EARTH_DECORATOR = 1 << 29;
                         if (blockType[r, c] != NO_BLOCK)
                             continue;
                         // By default, the feeding cell is found by skipping over any holes along
-                        // the gravity path, so blocks can fall through gaps in the board.
+                        // the gravity path, so blocks can fall through gaps in the board. Each step
+                        // moves both coordinates by the direction of the hole just passed.
                         if (!DISABLE_HOLE_FLYTHROUGH)
                         {
                             for (tc = c + gravityToFallDir[gravityFallDirections[r, c]].x,
                                 tr = r + gravityToFallDir[gravityFallDirections[r, c]].y;
                                 tc >= 0 && tc < NUM_COLS && tr >= 0 && tr < NUM_ROWS &&
                                 gravityFallDirections[tr, tc] >= 0;
-                                tc += gravityToFallDir[gravityFallDirections[tr, tc]].x,
-                                tr += gravityToFallDir[gravityFallDirections[tr, tc]].y)
+                                (tc, tr) = (tc + gravityToFallDir[gravityFallDirections[tr, tc]].x,
+                                tr + gravityToFallDir[gravityFallDirections[tr, tc]].y))
                             {
                                 if (cellType[tr, tc] == HOLE)
                                     continue;
