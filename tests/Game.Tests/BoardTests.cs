@@ -443,6 +443,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InTheAdaptiveSimulationAMulticolourHitBesideAMatchTakesTheColourWithFewestBlocksWhenTheFirstColourIsAbsent()
+        {
+            // A board's snapshot in colours 2 to 4 with no match but a row of three of colour 2 at the left of row 2 whose middle
+            // block is a bomb, a multicolour block beside that bomb, and only two blocks of colour 6; no block of colour 1.
+            var state = Snapshot(LevelTests.StartLevel(boardData: Board(5, Stripes, "", Moves, Score)));
+            for (int row = 0; row < 5; row++)
+                for (int column = 0; column < 5; column++)
+                    state.blockType[row, column] = (byte)(row == 2 && column < 3 ? 2 : (column + 2 * row) % 3 + 2);
+            state.blockDecorator[2, 1] = GameState.BOMB2_DECORATOR;
+            state.blockType[3, 1] = GameState.MULTICOLOR_BLOCK;
+            state.blockType[0, 4] = state.blockType[4, 4] = 6;
+
+            // The bomb hits the multicolour block, which takes every block of colour 6.
+            state.Blow();
+            Assert.Equal(GameState.NO_BLOCK, state.blockType[3, 1]);
+            Assert.DoesNotContain(state.blockType.Cast<byte>(), type => type == 6);
+        }
+
+        [Fact]
         public void ABlockSwappedIntoAnEmptyCellIsPlayedOutAndTheBoardTakesMovesAgain()
         {
             // The top left cell is empty and has no generator: nothing falls into it.

@@ -1242,7 +1242,7 @@ public const int EARTH_DECORATOR = 1 << 29;
             {
                 // Colors with a count of zero are skipped, so an absent color is never chosen over
                 // one that is present.
-                if (countByColor[i] > 0 && countByColor[i] < countByColor[leastColor])
+                if (countByColor[i] > 0 && (countByColor[leastColor] == 0 || countByColor[i] < countByColor[leastColor]))
                     leastColor = i;
             }
 
