@@ -462,6 +462,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InTheAdaptiveSimulationAVortexTurnsItsBlockIntoEachOfItsAllowedColoursAndNoOther()
+        {
+            // A board's snapshot with a vortex allowing colours 2 and 4 on each block: a block of colour 2 in the middle, the
+            // others of colour 1, which the vortex does not allow.
+            var state = Snapshot(LevelTests.StartLevel(boardData: Board(5, Stripes, "", Moves, Score)));
+            var moving = typeof(GameState).GetMethod("ProcessMovingElements", BindingFlags.NonPublic | BindingFlags.Instance);
+            var turned = new HashSet<byte>();
+            for (int round = 0; round < 8; round++)
+            {
+                for (int row = 0; row < 5; row++)
+                    for (int column = 0; column < 5; column++)
+                    {
+                        state.blockType[row, column] = (byte)(row == 2 && column == 2 ? 2 : 1);
+                        state.blockDecorator[row, column] = 1 << (2 - GameState.COLORED_MIN + GameState.COLOR_BASE)
+                            | 1 << (4 - GameState.COLORED_MIN + GameState.COLOR_BASE);
+                    }
+
+                // The moves' end turns the block of colour 2 into 4, and the others into 2 or 4, both coming up.
+                moving.Invoke(state, null);
+                Assert.Equal(4, state.blockType[2, 2]);
+                for (int row = 0; row < 5; row++)
+                    for (int column = 0; column < 5; column++)
+                        if (row != 2 || column != 2)
+                            turned.Add(state.blockType[row, column]);
+            }
+            Assert.Equal(new byte[] { 2, 4 }, turned.OrderBy(type => type));
+        }
+
+        [Fact]
         public void ABlockSwappedIntoAnEmptyCellIsPlayedOutAndTheBoardTakesMovesAgain()
         {
             // The top left cell is empty and has no generator: nothing falls into it.

@@ -3088,8 +3088,8 @@ public const int EARTH_DECORATOR = 1 << 29;
 
         /// <summary>
         /// COLOR_DECORATOR holds one bit per allowed color (bit 17 + color - 1). With one allowed
-        /// color, the block becomes that color. Otherwise a color other than the current block type
-        /// is picked.
+        /// color, the block becomes that color. Otherwise an allowed color other than the current block
+        /// type is picked, each with the same chance.
         /// </summary>
         void ProcessVortexes(Random rnd)
         {
@@ -3122,10 +3122,12 @@ public const int EARTH_DECORATOR = 1 << 29;
                     }
                     else
                     {
-                        int number = rnd.Next(0, colorCount - 1);
+                        // The current color is left out of the pick only when it is an allowed one.
+                        int current = blockType[i, j] - COLORED_MIN;
+                        int number = rnd.Next(0, current >= 0 && current < a.Length && a[current] == 1 ? colorCount - 1 : colorCount);
                         for (color = COLORED_MIN; color <= COLORED_MAX; ++color)
                         {
-                            if (color == blockType[i, j])
+                            if (color == blockType[i, j] || a[color - COLORED_MIN] == 0)
                                 continue;
                             if (number == 0)
                             {
