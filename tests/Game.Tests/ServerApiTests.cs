@@ -185,5 +185,33 @@ namespace Game.Tests
                 server.Stop();
             }
         }
+
+        // A sandbox copy as new as the shipped file is not copied again, and the web file provider still takes the
+        // server's newer version in its place.
+        [Fact]
+        public void TheWebFileProviderTakesTheServersNewerVersionOverASandboxCopyAsNewAsTheShippedOne()
+        {
+            string assets = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "match3-tests", System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(assets, "StreamingAssets"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(assets, "StreamingAssets", "file5.txt"), "shipped");
+            string persistent = World.Start(null, assets);
+            var server = World.StartServer();
+            try
+            {
+                string file = System.IO.Path.Combine(persistent, "file6.txt");
+                System.IO.File.WriteAllText(file, "shipped");
+                PlayerPrefs.SetInt("file6.txt_current_version", 0);
+
+                server.PutFile("file6.txt", "new");
+                ComponentProvider.RegisterComponent(typeof(BaseServerApiManager), new PCServerApiManager(DeviceIDHelper.Get()));
+                new Assets.modules.FileManager.WebFileProvider("file5.txt", "file6.txt", Assets.Modules.utils.FileUtils.FileUtils.FileContentType.binaryData, 0);
+                Assert.True(World.RunUntil(() => PlayerPrefs.GetInt("file6.txt_current_version", -1) == 1, 10));
+                Assert.Equal("new", System.IO.File.ReadAllText(file));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }

@@ -155,10 +155,14 @@ namespace Assets.modules.FileManager
             if (isBundleFileAvailable)
             {
                 // Example: bundled version 2 against a stored 1 copies the file. Against a stored
-                // 2 it does nothing.
+                // 2 nothing is copied and the bundle step ends as after a copy.
                 if (!isSandboxFileAvailable || bundleFileVersion > sandboxFileVersion)
                 {
                     CopyFileToSandbox();
+                }
+                else
+                {
+                    OnCopySuccess();
                 }
             }
             else
