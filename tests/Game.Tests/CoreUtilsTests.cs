@@ -122,6 +122,40 @@ namespace Game.Tests
             Assert.Equal(new byte[] { 1, 2 }, read);
         }
 
+        // A read of a provider's sandbox file asked for while the provider copies a newer shipped version over it waits for
+        // the copy and reads the whole new file.
+        [Fact]
+        public void ASandboxReadDuringTheProvidersCopyOfANewerShippedFileReadsTheWholeNewFile()
+        {
+            string assets = Path.Combine(Path.GetTempPath(), "match3-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(assets, "StreamingAssets"));
+            var shipped = new byte[64 << 20];
+            new System.Random(3).NextBytes(shipped);
+            File.WriteAllBytes(Path.Combine(assets, "StreamingAssets", "file3.txt"), shipped);
+            string file = Path.Combine(World.Start(null, assets), "file4.txt");
+            try
+            {
+                File.WriteAllText(file, "old");
+                PlayerPrefs.SetInt("file4.txt_current_version", 1);
+
+                var provider = new Assets.modules.FileManager.BundleToSandboxFileProvider("file3.txt", "file4.txt", FileUtils.FileContentType.binaryData, 2);
+                // Until the copy has begun to write the new file.
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (!(new FileInfo(file) is var info && info.Exists && info.Length != 3) && clock.Elapsed.TotalSeconds < 5)
+                {
+                }
+                object read = null;
+                FileUtils.ReadFile(provider.FileOpArgs, content => read = content ?? "none");
+                Assert.True(World.RunUntil(() => read != null && PlayerPrefs.GetInt("file4.txt_current_version", -1) == 2, 10));
+                Assert.True(shipped.AsSpan().SequenceEqual(Assert.IsType<byte[]>(read)), "the read got " + ((byte[])read).Length + " bytes");
+            }
+            finally
+            {
+                Directory.Delete(assets, true);
+                File.Delete(file);
+            }
+        }
+
         // A handler added for an event id through the observer that subscribes it is called with the notified event.
         [Fact]
         public void AHandlerAddedThroughTheObserverIsCalledWhenItsEventIsNotified()

@@ -188,7 +188,7 @@ namespace Assets.modules.utils.FileUtilsNS
 					object result = null;
 					try
 					{
-						while (!accessProvider.TakeFileOnReading(args.sandBoxFileName))
+						while (!accessProvider.TakeFileOnReading(args.filePath_sandbox))
 						{ /*need wait until item give*/}
 
 						if (File.Exists(args.filePath_sandbox))
@@ -207,15 +207,15 @@ namespace Assets.modules.utils.FileUtilsNS
 							}
 							finally
 							{
-								accessProvider.GiveFileFromReading(args.sandBoxFileName);
+								accessProvider.GiveFileFromReading(args.filePath_sandbox);
 							}
 						}
 						else
 						{
 							// The reader entry must go first, because TakeFileOnWriting refuses
-							// while any reader holds the name, including this one.
-							accessProvider.GiveFileFromReading(args.sandBoxFileName);
-							while (!accessProvider.TakeFileOnWriting(args.sandBoxFileName))
+							// while any reader holds the path, including this one.
+							accessProvider.GiveFileFromReading(args.filePath_sandbox);
+							while (!accessProvider.TakeFileOnWriting(args.filePath_sandbox))
 							{ /*need wait until item give */}
 
 							try
@@ -233,7 +233,7 @@ namespace Assets.modules.utils.FileUtilsNS
 							}
 							finally
 							{
-								accessProvider.GiveFileFromWriting(args.sandBoxFileName);
+								accessProvider.GiveFileFromWriting(args.filePath_sandbox);
 							}
 						}
 					}
@@ -265,7 +265,7 @@ namespace Assets.modules.utils.FileUtilsNS
 					bool result = false;
 					try
 					{
-						while (!accessProvider.TakeFileOnWriting(args.sandBoxFileName))
+						while (!accessProvider.TakeFileOnWriting(args.filePath_sandbox))
 						{ /*need wait until item give*/}
 
 						switch (args.fileContentType)
@@ -289,7 +289,7 @@ namespace Assets.modules.utils.FileUtilsNS
 					}
 					finally
 					{
-						accessProvider.GiveFileFromWriting(args.sandBoxFileName);
+						accessProvider.GiveFileFromWriting(args.filePath_sandbox);
 					}
 					return result;
 				},
