@@ -138,12 +138,12 @@ namespace SocialClientModule
 
 
         /// <summary>
-        /// The userId argument is not stored; the request always uses the current Id.
+        /// A non-empty userId becomes this user's id before the request; an empty one refreshes the current Id.
         /// </summary>
         public void UpdateUserData(string userId="")
         {
             var id = userId;
-            if (string.IsNullOrEmpty(id)) ObjectId = Id;
+            if (!string.IsNullOrEmpty(id)) ObjectId = id;
 
             Get();
 		}

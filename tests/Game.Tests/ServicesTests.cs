@@ -82,5 +82,24 @@ namespace Game.Tests
             Assert.True(loggedIn);
             Assert.False(string.IsNullOrEmpty(facebook.User.Id));
         }
+
+        // A user made without an id, then updated with the logged-in user's id: the client loads that user's data.
+        [Fact]
+        public void AUserUpdatedWithAnIdLoadsThatUsersData()
+        {
+            World.Start();
+            new GameObject("Services").AddComponent<FacebookProxy>();
+            var facebook = new FacebookClientManager(false);
+            facebook.Init();
+            facebook.LogIn();
+            Assert.True(World.RunUntil(() => facebook.IsLogIn));
+
+            var user = facebook.CreateSocialUser(string.Empty);
+            user.UpdateUserData(facebook.User.Id);
+
+            Assert.True(World.RunUntil(() => user.Name != null, 2));
+            Assert.Equal(facebook.User.Id, user.Id);
+            Assert.Equal(facebook.User.Name, user.Name);
+        }
     }
 }
