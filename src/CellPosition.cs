@@ -397,11 +397,11 @@ public class CellPosition : MonoBehaviour {
 
     public void SetGeneratorCell(BlockGeneratorCell newCell) {
         InGameGrid.NotifyGridOfChange();
-        // The main cell's destroy handler is removed here, yet the main cell itself stays in
-        // place. It will no longer refill or clear this position when it is destroyed. The same
-        // holds for SetTeleport and SetBlockCatchCell.
-        if (cell != null) {
-            cell.DestroyEventHandler -= OnDestroyCellEvent;
+        // Only the replaced generator's destroy handler is removed; the main cell keeps its own,
+        // so its destruction still refills or clears this position. The same holds for
+        // SetTeleport and SetBlockCatchCell.
+        if (generator != null) {
+            generator.DestroyEventHandler -= OnDestroyCellEvent;
         }
         if (newCell != null) {
             newCell.transform.parent = transform;
@@ -412,10 +412,10 @@ public class CellPosition : MonoBehaviour {
         generator = newCell;
     }
 
-    private void SetTeleport(Cell newCell) {
+    private void SetTeleport(Cell oldCell, Cell newCell) {
         InGameGrid.NotifyGridOfChange();
-        if (cell != null) {
-            cell.DestroyEventHandler -= OnDestroyCellEvent;
+        if (oldCell != null) {
+            oldCell.DestroyEventHandler -= OnDestroyCellEvent;
         }
         if (newCell != null) {
             newCell.transform.parent = transform;
@@ -426,19 +426,19 @@ public class CellPosition : MonoBehaviour {
     }
 
     public void SetTeleportCell(TeleportOutCell newCell) {
-        SetTeleport(newCell);
+        SetTeleport(teleportOut, newCell);
         teleportOut = newCell;
     }
 
     public void SetTeleportCell(TeleportInCell newCell) {
-        SetTeleport(newCell);
+        SetTeleport(teleportIn, newCell);
         teleportIn = newCell;
     }
     
     public void SetBlockCatchCell(BlockCatchCell catchCell) {
         InGameGrid.NotifyGridOfChange();
-        if (cell != null) {
-            cell.DestroyEventHandler -= OnDestroyCellEvent;
+        if (this.catchCell != null) {
+            this.catchCell.DestroyEventHandler -= OnDestroyCellEvent;
         }
         if (catchCell != null) {
             catchCell.transform.parent = transform;

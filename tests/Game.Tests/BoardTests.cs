@@ -162,6 +162,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AGunShotOnACellLayerUnderAGeneratorDestroysItAndTheCellBeneathTakesThePosition()
+        {
+            // The middle cell of the top row, under its generator, has a layer of one life (cell bank id 3) over its simple cell.
+            var data = JSON.Parse(Board(5, (column, row) => (column / 2 + row) % 3 + 1, "", Moves, Score));
+            data["cellBank"].Add(JSON.Parse("{\"id\": 3, \"type\": \"simpleCell\", \"view\": \"simpleCell\", \"lifeCount\": 1, \"lockBit\": 0}"));
+            data["cellPositions"][4 * 5 + 2]["cellStack"] = JSON.Parse("[3, 1, 2]");
+            var cycle = LevelTests.StartLevel(boardData: data.ToString());
+            var gun = Gun(cycle);
+            Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
+            var position = cycle.Grid.GlobalGetCellPositionForced(2, 4);
+            var layer = position.cell;
+            var beneath = layer.decoratedCell;
+            Assert.Equal(1, layer.lifeCount);
+            Assert.NotNull(beneath);
+
+            // The gun hits it: the layer is destroyed and the simple cell beneath holds the position and its new block.
+            cycle.BoostController.activateBoost(gun);
+            Tap(position);
+            Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
+            Assert.Same(beneath, position.cell);
+        }
+
+        [Fact]
         public void AStripedBlockHoldingItsStripDamageIsNotDestroyedByASecondDestroyWhileThatDamageIsPending()
         {
             // A red striped block that holds its strip's damage back at (2,1), a red under it; the swap of the bottom row's
