@@ -205,6 +205,38 @@ namespace Game.Tests
             Assert.False(block.Destroyed);
         }
 
+        [Fact]
+        public void ASecondTapOnASelectedStripedBlockSecondsLaterKeepsItSelectedAndOnlyAQuickOneFiresIt()
+        {
+            // A red striped block at (2,1) on a board with moves; the player taps it and it is selected.
+            string strip = ", {\"id\": 4, \"type\": \"stripBlock\", \"view\": \"redHStrip\", \"lifeCount\": 1, \"linkBit\": 1, \"dynamic\": true, "
+                + "\"damageBypass\": false, \"minBlockInBlockChain\": 3, \"stripWidth\": 0, \"isVertical\": false}";
+            var cycle = LevelTests.StartLevel(boardData: Board(5, (column, row) => column == 2 && row == 1 ? 4 : (column / 2 + row) % 3 + 1, strip, Moves, Score),
+                extras: c => BlockFactory<StripMagicCandyBlock>("stripBlock"));
+            Assert.True(World.RunUntil(() => Still(cycle), 30), "the board did not settle");
+            var position = cycle.Grid.GlobalGetCellPositionForced(2, 1);
+            var block = position.cell.block;
+            Action tap = () =>
+            {
+                var touch = new PollingPlayerGridInputController.KnownTouch { isActive = true, currentWorldPosition = position.transform.position };
+                position.inputReceiver.ReceiveMouseDown(touch);
+                position.inputReceiver.ReceiveMouseUp(touch);
+            };
+            tap();
+            Assert.Same(position, cycle.shuffleInputController.firstCell);
+
+            // Two seconds later it is tapped again: that is no double tap, the block stays and stays selected.
+            Engine.RunFrames(120);
+            tap();
+            Engine.RunFrames(2);
+            Assert.Equal(1, block.lifeCount);
+            Assert.Same(position, cycle.shuffleInputController.firstCell);
+
+            // A tap right after that one is a double tap: it fires the block.
+            tap();
+            Assert.True(World.RunUntil(() => block.lifeCount == 0, 10), "the double tap did not hit it");
+        }
+
         // A dozen draws of the board.
         public static readonly IEnumerable<object[]> Seeds = Enumerable.Range(1, 12).Select(seed => new object[] { seed }).ToList();
 

@@ -19,7 +19,7 @@ namespace Assets.Scripts.inGame.InputController
     {
         private const string highSortingLayerName = "flyingTarget";
 
-        private const float TOUCH_TRESHOLD = 10;
+        private const float TOUCH_TRESHOLD = 0.3f;
         #region Inspector properties
 
         [SerializeField]
