@@ -356,8 +356,8 @@ namespace Assets.scripts.inGame.shuffle
 		}
 
 		/// <summary>
-		/// Ring walk keeping cells that hold a block with the start block's id; a start cell
-		/// holding dirtyBlockView yields an empty list.
+		/// Ring walk keeping cells that hold a block with the start block's id and no plague; a
+		/// start cell holding dirtyBlockView yields an empty list.
 		/// </summary>
 		protected static List<CellPosition> GetCellPositionsAroundById(CellPosition cellPos, int radius = -1)
 		{
@@ -381,12 +381,12 @@ namespace Assets.scripts.inGame.shuffle
 				for (int i = first; i <= last; i++)
 				{
 					CellPosition cellPosition = grid[cellPos.currentSectorLocalCol - distance, i];
-					if (cellPosition != null && cellPosition.cell != null && cellPosition.cell.block != null && cellPosition.cell.ContainsBlock(cellPos.cell.block.blockModel.Id, true))
+					if (cellPosition != null && cellPosition.cell != null && cellPosition.cell.block != null && cellPosition.cell.ContainsBlock(cellPos.cell.block.blockModel.Id, true) && !cellPosition.cell.ContainsBlock("jb_plague", false))
 					{
 						list.Add(cellPosition);
 					}
 					cellPosition = grid[cellPos.currentSectorLocalCol + distance, i];
-					if (cellPosition != null && cellPosition.cell != null && cellPosition.cell.block != null && cellPosition.cell.ContainsBlock(cellPos.cell.block.blockModel.Id, true))
+					if (cellPosition != null && cellPosition.cell != null && cellPosition.cell.block != null && cellPosition.cell.ContainsBlock(cellPos.cell.block.blockModel.Id, true) && !cellPosition.cell.ContainsBlock("jb_plague", false))
 					{
 						list.Add(cellPosition);
 					}
@@ -396,8 +396,6 @@ namespace Assets.scripts.inGame.shuffle
 				for (int j = first; j <= last; j++)
 				{
 					CellPosition cellPosition2 = grid[j, cellPos.currentSectorLocalRow - distance];
-					// The plague exclusion applies only to the top and bottom edges of each ring;
-					// cells on the left and right edges are not checked for it.
 					if (cellPosition2 != null && cellPosition2.cell != null && cellPosition2.cell.block != null && cellPosition2.cell.ContainsBlock(cellPos.cell.block.blockModel.Id, true) && !cellPosition2.cell.ContainsBlock("jb_plague", false))
 					{
 						list.Add(cellPosition2);
