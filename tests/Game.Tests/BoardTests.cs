@@ -55,6 +55,13 @@ namespace Game.Tests
         private const string Moves = "{\"id\": 1, \"type\": \"inGameResourceStepType\", \"stepCount\": 20}";
         private const string Score = "{\"id\": 1, \"type\": \"winConditionScoresOnStars\", \"required\": true, \"udModifications\": [], \"targetScore\": 100000}";
 
+        // The goal of the given number of blocks of a bank id.
+        private static string Goal(int block, int count)
+        {
+            return "{\"id\": 1, \"type\": \"get some block\", \"required\": true, \"udModifications\": [], \"targetBlock\": " + block
+                + ", \"targetBlocks\": [" + block + "], \"targetBlockCount\": " + count + "}";
+        }
+
         // The three colours in diagonal stripes: no match and no move (the game shuffles it).
         private static int Stripes(int column, int row)
         {
@@ -543,6 +550,23 @@ namespace Game.Tests
                             turned.Add(state.blockType[row, column]);
             }
             Assert.Equal(new byte[] { 2, 4 }, turned.OrderBy(type => type));
+        }
+
+        [Fact]
+        public void InTheAdaptiveSimulationACellIsATargetOfAColourGoalOnlyIfItHoldsABlockOfThatColourWithNoHelper()
+        {
+            // A board whose goal is a thousand reds (bank id 1); its snapshot in blues and greens.
+            var state = Snapshot(LevelTests.StartLevel(boardData: Board(5, Stripes, "", Moves, Goal(1, 1000))));
+            for (int row = 0; row < 5; row++)
+                for (int column = 0; column < 5; column++)
+                    state.blockType[row, column] = (byte)((column + row) % 2 + 2);
+            Assert.False(state.HaveTargets());
+
+            // A red is a target; a red helper is not.
+            state.blockType[2, 2] = 1;
+            Assert.True(state.HaveTargets());
+            state.blockDecorator[2, 2] = GameState.HELPER_DECORATOR;
+            Assert.False(state.HaveTargets());
         }
 
         [Fact]

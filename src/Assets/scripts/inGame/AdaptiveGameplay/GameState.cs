@@ -2746,14 +2746,12 @@ public const int EARTH_DECORATOR = 1 << 29;
                 {
                     if (winConditions[k] >= COLOR_MIN_CONDITION && winConditions[k] <= COLOR_MAX_CONDITION)
                     {
-                        if (blockType[i, j] == winConditions[k] - COLOR_MIN_CONDITION + COLORED_MIN)
+                        if (blockType[i, j] == winConditions[k] - COLOR_MIN_CONDITION + COLORED_MIN &&
+                            (blockDecorator[i, j] & SECOND_LEVEL_DECORATORS) == 0)
                             return true; // color cell
                         if (blockType[i, j] == COLOR4_GENERATOR_BLOCK && winConditions[k] == 4)
                             return true;
                         if (blockType[i, j] == COLOR7_GENERATOR_BLOCK && winConditions[k] == 7)
-                            return true;
-
-                        if ((blockDecorator[i, j] & SECOND_LEVEL_DECORATORS) == 0)
                             return true;
                     }
                     else if (winConditions[k] >= ICE_CONDITION_BASE && winConditions[k] <= ICE_CONDITION_BASE + MAX_ICE_LEVEL - 1)
