@@ -569,6 +569,33 @@ namespace Game.Tests
             Assert.False(state.HaveTargets());
         }
 
+        // A snapshot of a board whose goal is the bank's block 4 (of the given view, on no cell), in colours with no match but
+        // a red row of three at the left of row 2, its middle block with the given decorator.
+        private static GameState RedRow(string view, int decorator)
+        {
+            string block = ", {\"id\": 4, \"type\": \"colorBlock\", \"view\": \"" + view + "\", \"lifeCount\": 1, \"linkBit\": 0, "
+                + "\"dynamic\": false, \"damageBypass\": false, \"minBlockInBlockChain\": 3}";
+            var state = Snapshot(LevelTests.StartLevel(boardData: Board(5, Stripes, block, Moves, Goal(4, 1))));
+            for (int row = 0; row < 5; row++)
+                for (int column = 0; column < 5; column++)
+                    state.blockType[row, column] = (byte)(row == 2 && column < 3 ? 1 : (column + 2 * row) % 3 + 1);
+            state.blockDecorator[2, 1] = decorator;
+            return state;
+        }
+
+        [Fact]
+        public void InTheAdaptiveSimulationAMarkedBlockInAMatchGoesAndCountsForTheMarkGoal()
+        {
+            // The goal is a black label; the middle red carries it.
+            var state = RedRow("jb_blackLabel", 1 << GameState.MARK_DECORATOR_BASE);
+
+            // The match takes the red and its label.
+            state.Blow();
+            Assert.Equal(GameState.NO_BLOCK, state.blockType[2, 1]);
+            Assert.Equal(0, state.blockDecorator[2, 1]);
+            Assert.Equal(1f, state.winConditionProgresses[0]);
+        }
+
         [Fact]
         public void ABlockSwappedIntoAnEmptyCellIsPlayedOutAndTheBoardTakesMovesAgain()
         {

@@ -258,7 +258,7 @@ public const int EARTH_DECORATOR = 1 << 29;
         private const int WEB_DAMAGE = WEB_DECORATOR;
         private const int EARTH_DAMAGE = EARTH_DECORATOR;
 
-        private const int JELLY_DAMAGE = WEB_DECORATOR;
+        private const int JELLY_DAMAGE = 1 << JELLY_BASE;
 
         /// <summary>
         /// Built lazily by Init and indexed by block type, so every block type must be below
@@ -839,9 +839,9 @@ public const int EARTH_DECORATOR = 1 << 29;
                 blockDecorator[i, j] -= WEB_DAMAGE; // WEB_DAMAGE
                 return 0;
             }
-            if ((blockDecorator[i, j] & JELLY_DECORATOR) != 0)
+            if ((cellDecorator[i, j] & JELLY_DECORATOR) != 0)
             {
-                blockDecorator[i, j] -= JELLY_DAMAGE;
+                cellDecorator[i, j] -= JELLY_DAMAGE;
                 return 0;
             }
             if ((blockDecorator[i, j] & EARTH_DECORATOR) != 0)
