@@ -562,10 +562,12 @@ namespace Game.Tests
                     state.blockType[row, column] = (byte)((column + row) % 2 + 2);
             Assert.False(state.HaveTargets());
 
-            // A red is a target; a red helper is not.
+            // A red is a target; a red helper or a red timed bomb is not.
             state.blockType[2, 2] = 1;
             Assert.True(state.HaveTargets());
             state.blockDecorator[2, 2] = GameState.HELPER_DECORATOR;
+            Assert.False(state.HaveTargets());
+            state.blockDecorator[2, 2] = GameState.BOMB_DECORATOR;
             Assert.False(state.HaveTargets());
         }
 
@@ -593,6 +595,19 @@ namespace Game.Tests
             state.Blow();
             Assert.Equal(GameState.NO_BLOCK, state.blockType[2, 1]);
             Assert.Equal(0, state.blockDecorator[2, 1]);
+            Assert.Equal(1f, state.winConditionProgresses[0]);
+        }
+
+        [Fact]
+        public void InTheAdaptiveSimulationARedTimedBombInAMatchCountsForTheRedBombGoal()
+        {
+            // The goal is a red timed bomb; the middle red is one, five moves from going off.
+            var state = RedRow("redTnt", GameState.BOMB_DECORATOR);
+            state.movesToAction[2, 1] = 5;
+
+            // The match takes it and counts it.
+            state.Blow();
+            Assert.Equal(GameState.NO_BLOCK, state.blockType[2, 1]);
             Assert.Equal(1f, state.winConditionProgresses[0]);
         }
 

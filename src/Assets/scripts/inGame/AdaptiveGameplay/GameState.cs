@@ -1053,7 +1053,7 @@ public const int EARTH_DECORATOR = 1 << 29;
                         // A colored block carrying a helper or bomb2 decorator does not count
                         // toward its color goal. A block with the timed BOMB_DECORATOR counts
                         // toward the bomb goal for its color instead.
-                        if ((blockDecorator[i, j] & SECOND_LEVEL_DECORATORS) == 0)
+                        if ((blockDecorator[i, j] & (SECOND_LEVEL_DECORATORS | BOMB_DECORATOR)) == 0)
                         {
                              AddProgressToConditionType(blockType[i, j] - 1 + COLOR_MIN_CONDITION, 1);
                              currentScore += SCORE_FOR_COLOR;
@@ -2747,7 +2747,7 @@ public const int EARTH_DECORATOR = 1 << 29;
                     if (winConditions[k] >= COLOR_MIN_CONDITION && winConditions[k] <= COLOR_MAX_CONDITION)
                     {
                         if (blockType[i, j] == winConditions[k] - COLOR_MIN_CONDITION + COLORED_MIN &&
-                            (blockDecorator[i, j] & SECOND_LEVEL_DECORATORS) == 0)
+                            (blockDecorator[i, j] & (SECOND_LEVEL_DECORATORS | BOMB_DECORATOR)) == 0)
                             return true; // color cell
                         if (blockType[i, j] == COLOR4_GENERATOR_BLOCK && winConditions[k] == 4)
                             return true;
