@@ -612,6 +612,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheAdaptiveSimulationsSnapshotTurnsBoxesOfOneAndFiveLivesIntoBoxBlocksOfThoseLevels()
+        {
+            // Boxes of one and five lives (bank ids 4 and 5) at (1,1) and (3,3).
+            string boxes = ", {\"id\": 4, \"type\": \"colorBlock\", \"view\": \"jb_box1\", \"lifeCount\": 1, \"linkBit\": 0, \"dynamic\": false, "
+                + "\"damageBypass\": false, \"minBlockInBlockChain\": 3}, {\"id\": 5, \"type\": \"colorBlock\", \"view\": \"jb_box5\", "
+                + "\"lifeCount\": 5, \"linkBit\": 0, \"dynamic\": false, \"damageBypass\": false, \"minBlockInBlockChain\": 3}";
+            var state = Snapshot(LevelTests.StartLevel(boardData: Board(5, (column, row) => column == 1 && row == 1 ? 4 : column == 3 && row == 3 ? 5
+                : (column / 2 + row) % 3 + 1, boxes, Moves, Score)));
+            Assert.Equal(GameState.BOX1_BLOCK, state.blockType[1, 1]);
+            Assert.Equal(GameState.BOX5_BLOCK, state.blockType[3, 3]);
+            Assert.Equal(0, state.blockDecorator[1, 1] | state.blockDecorator[3, 3]);
+        }
+
+        [Fact]
         public void ABlockSwappedIntoAnEmptyCellIsPlayedOutAndTheBoardTakesMovesAgain()
         {
             // The top left cell is empty and has no generator: nothing falls into it.

@@ -3354,8 +3354,8 @@ public const int EARTH_DECORATOR = 1 << 29;
         }
 
         /// <summary>
-        /// Turns a box decorator left on an empty cell into a box block of type BOX1_BLOCK plus the
-        /// box level, and clears the decorator.
+        /// Turns a box decorator left on an empty cell into the box block of its level (BOX1_BLOCK
+        /// for level 1), and clears the decorator.
         /// </summary>
         internal void Fix()
         {
@@ -3367,7 +3367,7 @@ public const int EARTH_DECORATOR = 1 << 29;
                         continue;
                     if ((this.blockDecorator[i, j] & BOX_DECORATOR) != 0)
                     {
-                        this.blockType[i, j] = (byte) (((this.blockDecorator[i, j] & BOX_DECORATOR) >> BOX_BASE) + BOX1_BLOCK);
+                        this.blockType[i, j] = (byte) (((this.blockDecorator[i, j] & BOX_DECORATOR) >> BOX_BASE) - 1 + BOX1_BLOCK);
                         this.blockDecorator[i, j] = 0;
                     }
                 }
