@@ -599,6 +599,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InTheAdaptiveSimulationAJellyOfTwoLivesOnABlockInAMatchTakesTheHitAndKeepsTheBlock()
+        {
+            // A jelly of two lives (the bank's block 4) over a block; the snapshot in colours 2 to 4 with no match but a red row
+            // of three through the jelly's cell.
+            string jelly = ", {\"id\": 4, \"type\": \"colorBlock\", \"view\": \"jellyBlockView\", \"lifeCount\": 2, \"linkBit\": 0, "
+                + "\"dynamic\": false, \"damageBypass\": false, \"minBlockInBlockChain\": 3}";
+            var data = JSON.Parse(Board(5, Stripes, jelly, Moves, Score));
+            data["cellPositions"][2 * 5 + 2]["blockStack"].Add(new JSONData(4));
+            var state = Snapshot(LevelTests.StartLevel(boardData: data.ToString()));
+            int jellyCell = Enumerable.Range(0, 25).Single(cell => state.cellDecorator[cell / 5, cell % 5] != 0);
+            int jellyRow = jellyCell / 5, jellyColumn = jellyCell % 5, first = Math.Min(Math.Max(jellyColumn - 1, 0), 2);
+            for (int row = 0; row < 5; row++)
+                for (int column = 0; column < 5; column++)
+                    state.blockType[row, column] = (byte)(row == jellyRow && column >= first && column < first + 3 ? 1 : (column + 2 * row) % 3 + 2);
+
+            // The match takes one life of the jelly, and the block under it stays.
+            state.Blow();
+            Assert.Equal(1, state.blockType[jellyRow, jellyColumn]);
+            Assert.Equal(1 << GameState.JELLY_BASE, state.cellDecorator[jellyRow, jellyColumn]);
+        }
+
+        [Fact]
         public void InTheAdaptiveSimulationARedTimedBombInAMatchCountsForTheRedBombGoal()
         {
             // The goal is a red timed bomb; the middle red is one, five moves from going off.

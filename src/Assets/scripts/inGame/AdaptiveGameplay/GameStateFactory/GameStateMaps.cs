@@ -375,7 +375,7 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
         /// value 6, box value 3 and crab value 11 equal the lowest bit of each one's field in
         /// blockDecoratorMap. For example, jb_chain2 = 128 = 2 &lt;&lt; 6, so shifting right by 6
         /// gives level 2. jellyBlockView has no entry in blockDecoratorMap, and its value 13 is
-        /// used only here.
+        /// used only here, as GameState.JELLY_BASE in the cell decorator.
         /// </summary>
         public static Dictionary<string, int> lifeDependentBlockMap = new Dictionary<string, int>
         {

@@ -258,10 +258,10 @@ namespace Assets.scripts.inGame.AdaptiveGameplay.GameStateFactory
                         }
 
                         // Life-dependent decorators shift the life count by the mapped bit offset
-                        // instead of OR-ing a fixed flag.
+                        // instead of OR-ing a fixed flag. Jelly's lives go to the cell decorator.
                         if (GameStateMaps.lifeDependentBlockMap.ContainsKey(blockView))
                         {
-                            gameState.blockDecorator[r, c] |=
+                            (blockView == "jellyBlockView" ? gameState.cellDecorator : gameState.blockDecorator)[r, c] |=
                                 block.lifeCount << GameStateMaps.lifeDependentBlockMap[block.blockModel.View];
                             isRecognized = true;
                         }
